@@ -1,0 +1,5 @@
+namespace AutoUpdate.ViewModels;
+
+public partial class MainWindowViewModel : ViewModelBase
+{
+}

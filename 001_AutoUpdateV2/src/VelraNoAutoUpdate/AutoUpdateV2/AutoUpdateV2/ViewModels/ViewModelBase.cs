@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace AutoUpdate.ViewModels;
+
+public class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,8 @@
+namespace VelraNo.ModelInterfaces
+{
+    public interface IEditConfigModel
+    {
+        string ServiceName { get; set; }
+        bool IsInstalled { get; set; }
+    }
+}

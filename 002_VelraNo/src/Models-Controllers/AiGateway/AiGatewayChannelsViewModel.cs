@@ -1,0 +1,124 @@
+using System.Linq;
+using System.Text.Json;
+using Avalonia.Media;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using VelraNo.Models;
+using VelraNo.Services;
+
+namespace VelraNo.ViewModels.AiGatewayItems;
+
+public partial class AiGatewayChannelsViewModel : ViewModelBase
+{
+    [ObservableProperty] private string _newChannelBillingStructure = AiChannelKind.BillingCatalog.DefaultStructureId;
+    [ObservableProperty] private bool _isAdvancedSettingsExpanded;
+
+    [ObservableProperty] private string _newChannelSubscriptionExpiresAt = string.Empty;
+    [ObservableProperty] private string _newChannelBalanceSource = "API";
+
+    [ObservableProperty] private string _newChannelOssBillingKind = "level-storage";
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(NewChannelShowQuotaBlockPanel))]
+    [NotifyPropertyChangedFor(nameof(NewChannelShowPeriodicCapFields))]
+    [NotifyPropertyChangedFor(nameof(NewChannelShowBalanceCapFields))]
+    [NotifyPropertyChangedFor(nameof(NewChannelPeriodicCapPeriodLabel))]
+    private string _newChannelQuotaType = "balance";
+    [ObservableProperty] private double _newChannelQuotaLimitUsd;
+    [ObservableProperty] private string _newChannelQuotaPeriod = "monthly";
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(NewChannelModelsStatus))]
+    private bool _isDiscovering;
+    [ObservableProperty] private string? _discoverError;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(NewChannelModelsHint))]
+    private bool _newChannelUseAllModels;
+
+    [ObservableProperty] private bool _isTesting;
+    [ObservableProperty] private TestChannelResult? _testResult;
+
+    [ObservableProperty] private bool _isProbing;
+    [ObservableProperty] private string? _probeUpstreamKind;
+    [ObservableProperty] private string? _probeNormalizedBaseUrl;
+    [ObservableProperty] private string? _probeErrorMessage;
+
+    [ObservableProperty] private bool _isCapabilityProbing;
+    [ObservableProperty] private AiChannelProbeResult? _capabilityProbe;
+    [ObservableProperty] private bool _isCapabilityErrorsExpanded;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CapabilityProbeErrorPanelAccent))]
+    private string? _capabilityProbeErrorMessage;
+
+    [ObservableProperty] private int _ledgerRangeIndex = DefaultLedgerRangeDayCount switch
+    {
+        30 => 0,
+        90 => 1,
+        180 => 2,
+        365 => 3,
+        _ => 0
+    };
+    [ObservableProperty] private bool _isLedgerLoading;
+    [ObservableProperty] private bool _isTestingAll;
+
+    [ObservableProperty] private bool _isModelPricingLoading;
+
+    [ObservableProperty] private bool _modelPricingLoaded;
+    [ObservableProperty] private string? _modelPricingError;
+    [ObservableProperty] private string? _modelPricingNotice;
+    [ObservableProperty] private int _modelPricingUnpricedCount;
+
+    // OAuth 2.0 orchestration.
+    [ObservableProperty] private bool _isOAuthPanelVisible;
+    [ObservableProperty] private string? _oAuthPendingState;
+    [ObservableProperty] private string _oAuthCode = string.Empty;
+    [ObservableProperty] private bool _isOAuthBusy;
+    [ObservableProperty] private string? _oAuthError;
+    [ObservableProperty] private string? _oAuthSuccess;
+
+    private void FocusChannel(string channelId)
+    {
+        ClearChannelFocus();
+        if (string.IsNullOrWhiteSpace(channelId))
+            return;
+        var channel = Channels.FirstOrDefault(c => c.Id == channelId);
+        if (channel is not null && !channel.IsExpanded)
+            ToggleChannelExpanded(channel);
+        ScrollToChannel(channelId);
+    }
+
+    private void UpdateLedgerLoadStateFromDisk(AllowanceLoadState state)
+    {
+        OnPropertyChanged(nameof(NewChannelShowOssCard));
+    }
+
+    private void NotifyOssBillingKindDependentUi(string value)
+    {
+        OnPropertyChanged(nameof(NewChannelSubscriptionPreviewLabel));
+    }
+
+    private void IsTestingAll_Changed(bool value)
+    {
+        if (!value && EditDiscoveredModels.Count == 0 && !IsEditDiscovering
+            && !string.IsNullOrEmpty(EditingChannelId))
+        {
+            _ = AutoLoadEditModelsAsync();
+        }
+    }
+
+    private void EditChannelBillingStructure_Changed(string value)
+    {
+        EnsureCollapsibleCapControlStateForStructure();
+    }
+
+    private void ChannelFilter_Changed(bool value)
+    {
+        RefreshVisibleChannels();
+    }
+
+    private void ChannelSearchText_Changed(string value)
+    {
+        ApplyChannelSearch();
+    }
+}

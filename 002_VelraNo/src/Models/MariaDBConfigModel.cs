@@ -1,0 +1,8 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace VelraNo.Models;
+
+public class MariaDBConfigModel : ObservableObject
+{
+
+}

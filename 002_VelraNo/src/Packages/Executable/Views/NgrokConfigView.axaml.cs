@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using VelraNo.Services;
+using VelraNo.ViewModels;
+using Avalonia.Markup.Xaml;
+
+namespace VelraNo.Views
+{
+    public partial class NgrokConfigView : UserControl
+    {
+        public NgrokConfigView()
+        {
+            InitializeComponent();
+        }
+	}
+}

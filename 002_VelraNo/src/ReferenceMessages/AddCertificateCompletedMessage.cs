@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class AddCertificateCompletedMessage
+{
+    public WeakReference Sender { get; set; }
+}

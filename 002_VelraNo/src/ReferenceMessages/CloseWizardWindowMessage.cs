@@ -1,0 +1,7 @@
+namespace VelraNo.ReferenceMessages
+{
+    public class CloseWizardWindowMessage
+    {
+        public WeakReference Sender { get; set; }
+    }
+}

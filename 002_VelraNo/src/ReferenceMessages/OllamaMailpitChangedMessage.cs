@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class OllamaMailpitChangedMessage
+{
+    public WeakReference Sender { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class PackageChangedMessage
+{
+    public WeakReference Sender { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class RequestRefreshWebsiteMessage
+{
+    public WeakReference Sender { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class ServiceChangedMessage
+{
+    public WeakReference Sender { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class WebServerChangedMessage
+{
+    public WeakReference Sender { get; set; }
+}

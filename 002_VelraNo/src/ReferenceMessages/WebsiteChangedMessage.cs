@@ -1,0 +1,6 @@
+namespace VelraNo.ReferenceMessages;
+
+public class WebsiteChangedMessage
+{
+    public WeakReference Sender { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace VelraNo.ReferenceMessages;
+
+public class WebsiteCustomConfMessage
+{
+    public WeakReference Sender { get; set; }
+    public string ConfigConent { get; set; } = string.Empty;
+    public string Action { get; set; } = string.Empty;
+}

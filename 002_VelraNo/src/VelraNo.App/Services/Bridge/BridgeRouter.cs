@@ -1,0 +1,439 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using VelraNo.Infrastructure;
+using VelraNo.Services.Licensing;
+
+namespace VelraNo.Services.Bridge;
+
+/// <summary>
+/// Routes JSON-RPC requests onto the App's data services.
+/// </summary>
+public sealed partial class BridgeRouter
+{
+    private JsonRpcResponse HandleCertList(JsonRpcRequest req)
+    {
+        JsonArray arr = [];
+        foreach (CertificateRecord cert in piv.ListCertificates())
+        {
+            arr.Add(new JsonObject
+            {
+                ["serial"] = cert.Serial,
+                ["commonName"] = cert.CommonName,
+                ["domains"] = StringArr(cert.Domains),
+                ["type"] = cert.Type,
+                ["managedBy"] = cert.ManagedBy,
+                ["notAfter"] = Iso(cert.NotAfter),
+                ["id"] = cert.Id,
+                ["requestMethod"] = cert.RequestMethod,
+                ["status"] = cert.CertStatus,
+                ["keyLength"] = cert.KeyLength,
+                ["usagePurpose"] = cert.UsagePurpose,
+                ["hosts"] = StringArr(cert.HostIds),
+                ["issuedAt"] = Iso(cert.IssuedAt)
+            });
+        }
+        return JsonRpcResponse.Success(req.Id, new JsonObject { ["certificates"] = arr });
+    }
+
+    private JsonRpcResponse HandleHostList(JsonRpcRequest req)
+    {
+        JsonArray arr = [];
+        foreach (HostRecord host in piv.ListHosts())
+        {
+            JsonObject entry = new()
+            {
+                ["ip"] = host.Ip,
+                ["domain"] = host.Domain,
+                ["enabled"] = host.Enabled
+            };
+            if (host.Comment != null)
+            {
+                entry["comment"] = host.Comment;
+            }
+            arr.Add(entry);
+        }
+        return JsonRpcResponse.Success(req.Id, new JsonObject { ["hosts"] = arr });
+    }
+
+    private JsonRpcResponse HandleRuntimeDiagnostics(JsonRpcRequest req)
+    {
+        string? scope = Str(req.Params, "scope");
+        IReadOnlyList<DiagnosticCheck> checks;
+        try { checks = piv.RunDiagnostics(); }
+        catch (OperationCanceledException)
+        {
+            return Err(req, -32006, "diagnostic probe was cancelled", null);
+        }
+
+        JsonArray arr = [];
+        foreach (DiagnosticCheck c in checks.Where(c => ScopeMatches(scope, c.Scope)))
+        {
+            JsonObject entry = new()
+            {
+                ["scope"] = c.Scope,
+                ["name"] = c.Name,
+                ["ok"] = c.Ok
+            };
+            if (c.Detail != null)
+            {
+                entry["detail"] = c.Detail;
+            }
+            arr.Add(entry);
+        }
+        return JsonRpcResponse.Success(req.Id, new JsonObject { ["checks"] = arr });
+    }
+
+    // An omitted scope matches every check.
+    private static bool ScopeMatches(string? scope, string candidate) =>
+        string.IsNullOrEmpty(scope) || string.Equals(scope, candidate, StringComparison.OrdinalIgnoreCase);
+
+    private JsonRpcResponse HandleOllamaModelList(JsonRpcRequest req)
+    {
+        IReadOnlyList<OllamaModelRecord>? models = piv.ListOllamaModels();
+        if (models == null)
+        {
+            return Err(req, -32002, "Ollama is not running", null);
+        }
+
+        JsonArray arr = [];
+        foreach (OllamaModelRecord model in models)
+        {
+            JsonObject entry = new()
+            {
+                ["name"] = model.Name,
+                ["parameter"] = model.Parameter,
+                ["installed"] = model.Installed
+            };
+            if (model.Size != null)
+            {
+                entry["size"] = model.Size;
+            }
+            arr.Add(entry);
+        }
+
+        return JsonRpcResponse.Success(req.Id, new JsonObject { ["models"] = arr });
+    }
+
+    private JsonRpcResponse HandleBackupList(JsonRpcRequest req)
+    {
+        string? category = Str(req.Params, "category");
+        JsonArray arr = [];
+        foreach (BackupRecord backup in piv.ListBackups().Where(b => category == null || b.Category == category))
+        {
+            arr.Add(new JsonObject
+            {
+                ["id"] = backup.Id,
+                ["category"] = backup.Category,
+                ["createdAt"] = Iso(backup.CreatedAt),
+                ["path"] = backup.Path,
+                ["size"] = backup.Size
+            });
+        }
+        return JsonRpcResponse.Success(req.Id, new JsonObject { ["backups"] = arr });
+    }
+
+    private JsonRpcResponse HandleBackupScheduleGet(JsonRpcRequest req)
+    {
+        BackupSchedule schedule = piv.GetBackupSchedule();
+        return JsonRpcResponse.Success(req.Id, ScheduleToJson(schedule));
+    }
+
+    private static JsonObject ScheduleToJson(BackupSchedule schedule)
+    {
+        JsonObject json = new() { ["enabled"] = schedule.Enabled };
+        if (schedule.Cron != null)
+        {
+            json["cron"] = schedule.Cron;
+        }
+        json["everyPeriod"] = schedule.EveryPeriod;
+        if (schedule.WeekDay != null)
+        {
+            json["weekDay"] = schedule.WeekDay;
+        }
+        if (schedule.MonthDay.HasValue)
+        {
+            json["monthDay"] = schedule.MonthDay.Value;
+        }
+        if (schedule.Retention.HasValue)
+        {
+            json["retention"] = schedule.Retention.Value;
+        }
+        if (schedule.LastRun.HasValue)
+        {
+            json["lastRun"] = Iso(schedule.LastRun.Value);
+        }
+        if (schedule.NextRun.HasValue)
+        {
+            json["nextRun"] = Iso(schedule.NextRun.Value);
+        }
+        return json;
+    }
+
+    private JsonRpcResponse HandleRuntimeConfigRead(JsonRpcRequest req)
+    {
+        string? serviceType = Str(req.Params, "serviceType");
+        if (string.IsNullOrEmpty(serviceType))
+        {
+            return Err(req, -32004, "missing serviceType", null);
+        }
+
+        string? version = Str(req.Params, "version");
+        ServiceConfigResult read = piv.ReadServiceConfig(serviceType, version);
+        if (!read.Found)
+        {
+            return Err(req, -32002, "unknown service: " + serviceType, null);
+        }
+
+        JsonObject result = new() { ["serviceType"] = read.Service! };
+        if (read.Version != null)
+        {
+            result["version"] = read.Version;
+        }
+        result["config"] = StrMap(read.Config);
+        return JsonRpcResponse.Success(req.Id, result);
+    }
+
+    private JsonRpcResponse HandleSubscriptionGet(JsonRpcRequest req)
+    {
+        SubscriptionInfo sub = piv.GetSubscription();
+        if (!sub.LoggedIn)
+        {
+            return Err(req, -32001, "not logged in", null);
+        }
+
+        JsonObject result = new() { ["plan"] = sub.Plan, ["isTrial"] = sub.IsTrial };
+        if (sub.BillingCycle != null)
+        {
+            result["billingCycle"] = sub.BillingCycle;
+        }
+        if (sub.StartsAt.HasValue)
+        {
+            result["startsAt"] = Iso(sub.StartsAt.Value);
+        }
+        if (sub.EndsAt.HasValue)
+        {
+            result["endsAt"] = Iso(sub.EndsAt.Value);
+        }
+        result["vip"] = sub.Vip;
+        if (sub.PlanStatus != null)
+        {
+            result["planStatus"] = sub.PlanStatus;
+        }
+        result["recurring"] = sub.Recurring;
+        result["quantity"] = sub.Quantity;
+        if (sub.TrialEndsAt.HasValue)
+        {
+            result["trialEndsAt"] = Iso(sub.TrialEndsAt.Value);
+        }
+        if (sub.LastCheckedAt.HasValue)
+        {
+            result["lastCheckedAt"] = Iso(sub.LastCheckedAt.Value);
+        }
+        if (sub.NextCheckAt.HasValue)
+        {
+            result["nextCheckAt"] = Iso(sub.NextCheckAt.Value);
+        }
+        return JsonRpcResponse.Success(req.Id, result);
+    }
+
+    /// <summary>Result of <see cref="TryConfirm"/>.</summary>
+    private enum Gate
+    {
+        /// <summary>The token matched; the caller should execute the destructive action.</summary>
+        Proceed,
+        /// <summary>No token was present; a fresh one was issued — the caller returns its response as-is.</summary>
+        Issued,
+        /// <summary>A token was present but rejected — the caller returns its response as-is.</summary>
+        Rejected
+    }
+
+    private Gate TryConfirm(JsonRpcRequest req, string method, out JsonRpcResponse? response)
+    {
+        JsonObject forMac = req.Params?.DeepClone().AsObject() ?? [];
+        if (forMac.TryGetPropertyValue(Methods.ConfirmTokenKey, out JsonNode? tokenNode))
+        {
+            forMac.Remove(Methods.ConfirmTokenKey);
+        }
+
+        string? token = null;
+        try { token = tokenNode?.GetValue<string>(); } catch { /* non-string token: treated as absent */ }
+
+        if (string.IsNullOrEmpty(token))
+        {
+            BridgeConfirmationStore.IssuedConfirmation issued = pix.Issue(method, forMac);
+            int expiresIn = (int)Math.Max(0, Math.Round((issued.ExpiresAt - DateTime.UtcNow).TotalSeconds));
+            response = JsonRpcResponse.Success(req.Id, new JsonObject
+            {
+                ["confirmationRequired"] = true,
+                [Methods.ConfirmTokenKey] = issued.Token,
+                ["expiresIn"] = expiresIn,
+                ["method"] = method,
+                ["description"] = "Re-send the same request with this confirmToken to proceed."
+            });
+            return Gate.Issued;
+        }
+
+        switch (pix.Validate(token, method, forMac))
+        {
+            case BridgeConfirmationStore.ValidationResult.Valid:
+                response = null;
+                return Gate.Proceed;
+            case BridgeConfirmationStore.ValidationResult.Expired:
+                response = Err(req, -32004, "confirmToken expired", null);
+                return Gate.Rejected;
+            case BridgeConfirmationStore.ValidationResult.Mismatch:
+                response = Err(req, -32004,
+                    "confirmToken does not match the method and parameters", null);
+                return Gate.Rejected;
+            case BridgeConfirmationStore.ValidationResult.Replayed:
+                response = Err(req, -32004, "confirmToken already used", null);
+                return Gate.Rejected;
+            default: // Unknown
+                response = Err(req, -32004, "confirmToken is unknown or has expired", null);
+                return Gate.Rejected;
+        }
+    }
+
+    private async Task<JsonRpcResponse> ServiceControl(JsonRpcRequest req, bool start)
+    {
+        string? serviceType = Str(req.Params, "serviceType");
+        if (string.IsNullOrEmpty(serviceType))
+        {
+            return Err(req, Methods.ErrBadParams, "missing serviceType", null);
+        }
+
+        string? version = Str(req.Params, "version");
+        ServiceLifecycleResult result = await (start
+            ? piv.StartRuntimeAsync(serviceType, version)
+            : piv.StopRuntimeAsync(serviceType, version));
+
+        return result.Status == ServiceLifecycleStatus.Ok
+            ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true })
+            : MapLifecycleError(req, result);
+    }
+
+    private JsonRpcResponse HandleHostUpsert(JsonRpcRequest req)
+    {
+        string? ip = Str(req.Params, "ip");
+        string? domain = Str(req.Params, "domain");
+        if (string.IsNullOrEmpty(ip) || string.IsNullOrEmpty(domain))
+        {
+            return Err(req, -32004, "host.upsert requires ip and domain", null);
+        }
+
+        if (TryConfirm(req, Methods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        {
+            return confirmResponse!;
+        }
+
+        string? comment = Str(req.Params, "comment");
+        HostOpResult result = piv.UpsertHost(ip, domain, comment);
+        if (result.Status == HostOpStatus.Ok)
+        {
+            JsonObject ok = new();
+            if (result.Ip != null)
+            {
+                ok["ip"] = result.Ip;
+            }
+            if (result.Domain != null)
+            {
+                ok["domain"] = result.Domain;
+            }
+            ok["enabled"] = result.Enabled;
+            return JsonRpcResponse.Success(req.Id, ok);
+        }
+
+        return result.Status switch
+        {
+            HostOpStatus.NotElevated => Err(req, -32003,
+                "modifying /etc/hosts requires admin privileges", null),
+            HostOpStatus.InvalidArgs => Err(req, -32004,
+                result.Detail ?? "invalid host", null),
+            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+        };
+    }
+
+    private JsonRpcResponse HandleHostDelete(JsonRpcRequest req)
+    {
+        string? domain = Str(req.Params, "domain");
+        if (string.IsNullOrEmpty(domain))
+        {
+            return Err(req, -32004, "host.delete requires domain", null);
+        }
+
+        if (!piv.ListHosts().Any(h => string.Equals(h.Domain, domain, StringComparison.OrdinalIgnoreCase)))
+        {
+            return Err(req, -32002, "no local mapping for " + domain, null);
+        }
+
+        if (TryConfirm(req, Methods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        {
+            return confirmResponse!;
+        }
+
+        HostOpResult result = piv.DeleteHost(domain);
+        if (result.Status == HostOpStatus.Ok)
+        {
+            JsonObject ok = new();
+            if (result.Domain != null)
+            {
+                ok["domain"] = result.Domain;
+            }
+            ok["removed"] = true;
+            return JsonRpcResponse.Success(req.Id, ok);
+        }
+
+        return result.Status switch
+        {
+            HostOpStatus.NotElevated => Err(req, -32003,
+                "modifying /etc/hosts requires admin privileges", null),
+            HostOpStatus.NotFound => Err(req, -32002, "no local mapping for " + domain, null),
+            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+        };
+    }
+
+    private async Task<JsonRpcResponse> HandleCertIssue(JsonRpcRequest req)
+    {
+        JsonObject request = new()
+        {
+            ["Domain"] = Str(req.Params, "domain") ?? string.Empty,
+            ["Issuer"] = Str(req.Params, "issuer") ?? string.Empty,
+            ["KeyType"] = Str(req.Params, "keyType") ?? string.Empty,
+            ["KeySize"] = Int(req.Params, "keySize") ?? 0,
+            ["Days"] = Int(req.Params, "days") ?? 0,
+            ["San"] = Str(req.Params, "san") ?? string.Empty,
+            ["EncryptMethod"] = Str(req.Params, "encryptMethod") ?? string.Empty,
+            ["NoAutoRenew"] = Bool(req.Params, "noAutoRenew") ?? false
+        };
+
+        CertOpResult result = await piv.IssueCertificateAsync(request);
+        if (result.Status == CertOpStatus.Ok)
+        {
+            JsonObject ok = [];
+            if (result.Cert != null)
+            {
+                JsonArray domains = [];
+                foreach (string d in result.Cert.Domains)
+                {
+                    domains.Add(JsonValue.Create(d));
+                }
+
+                ok["cert"] = new JsonObject
+                {
+                    ["serial"] = result.Cert.Serial,
+                    ["commonName"] = result.Cert.CommonName,
+                    ["domains"] = domains
+                };
+            }
+            return JsonRpcResponse.Success(req.Id, ok);
+        }
+
+        return result.Status == CertOpStatus.MissingCa
+            ? JsonRpcResponse.Failure(req.Id, Methods.ErrCertMissingCa, "no usable root CA", result.NeededDomains)
+            : Err(req, Methods.ErrCertFailed, result.Error ?? "certificate issuance failed", null);
+    }
+}

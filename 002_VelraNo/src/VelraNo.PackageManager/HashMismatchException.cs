@@ -1,0 +1,10 @@
+using System;
+
+namespace VelraNo.PackageManager;
+
+public class HashMismatchException : Exception
+{
+    public HashMismatchException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace VelraNo.ViewModels.AiGatewayItems
+{
+    public sealed record MappingPickerOption(string Id, string Display);
+}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using VelraNo.Models;
+using VelraNo.Services;
+using VelraNo.Utils;
+
+namespace VelraNo.ViewModels.AiGatewayItems;
+
+public partial class AiGatewayClientsViewModel : ViewModelBase
+{
+    private async Task<bool> ExceedsManagedKeyLimitAsync(int addingCount)
+    {
+        try
+        {
+            var keys = await _loadBatchKeys();
+            int managedCount = keys.Count(k =>
+                !k.Disabled && BatchClientModelConfigurator.IsManagedTokenName(k.Name));
+            return managedCount + addingCount > 3;
+        }
+        catch (Exception exception)
+        {
+            DebugLog.Log($"[BatchSetup] Failed to count existing keys: {exception.Message}",
+                "[AiGateway]",
+                "BatchSetup");
+            return false;
+        }
+    }
+
+    public async Task ShowBatchSetupDialogAsync()
+    {
+        var first = Clients.FirstOrDefault();
+        if (first == null)
+            return;
+
+        await ShowSetupDialogAsync(first);
+        if (!IsSettingUpClient)
+            return;
+
+        _batchSetupToken = null;
+        foreach (var client in Clients)
+            client.IsBatchSelected = false;
+
+        _existingBatchKeys = new Dictionary<string, TokenInfo>(StringComparer.Ordinal);
+        try
+        {
+            var tokens = await _loadBatchKeys();
+            foreach (var client in Clients)
+            {
+                var existing = FindExistingBatchKey(tokens, client);
+                client.HasBatchManagedKey = existing != null;
+                if (existing != null)
+                    _existingBatchKeys[client.ClientKind] = existing;
+            }
+        }
+        catch (Exception exception)
+        {
+            foreach (var item in Clients) item.HasBatchManagedKey = false;
+            DebugLog.Log("[BatchSetup] Failed to inspect existing managed key: " + exception.Message,
+                "[AiGateway]",
+                "BatchSetup");
+        }
+
+        SetupIsBatch = true;
+        ResetSetupForm(null);
+        SetupTitle = Localize("ments.aiGateway.clients.batchSetup.title");
+        SetupHint = Localize("ments.aiGateway.clients.batchSetup.hint");
+        RefreshClientCapability();
+        ApplyLocalization();
+    }
+
+    private async Task ShowChangeChannelsDialogAsync(AiGatewayClientCardViewModel? card)
+    {
+        if (card == null || card.IsBusy)
+            return;
+
+        card.IsBusy = true;
+        card.SetMessage(null, AiClientMessageLevel.Neutral);
+        try
+        {
+            var keys = await _loadBatchKeys();
+            var definition = FindClientDefinition(card.ClientKind);
+            TokenInfo? token = null;
+            if (definition != null && !string.IsNullOrEmpty(definition.KeyId))
+                token = keys.FirstOrDefault(x => string.Equals(x.Id,
+                    definition.KeyId,
+                    StringComparison.Ordinal));
+            token ??= keys.FirstOrDefault(x => BatchClientModelConfigurator.ContainsClient(x.Name, card.ClientKind));
+            token ??= keys.FirstOrDefault(x => BatchClientModelConfigurator.IsManagedTokenName(x.Name));
+            if (token == null || string.IsNullOrEmpty(token.Id))
+            {
+                card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.noKey"), false);
+                return;
+            }
+
+            var channelsTask = _loadChannels();
+            var allowancesTask = _loadAllowances();
+            await Task.WhenAll(channelsTask, allowancesTask);
+
+            var channels = channelsTask.Result;
+            changeChannels = channels;
+            ChangeChannelChips.Clear();
+            foreach (var channel in channels)
+            {
+                ChangeChannelChips.Add(
+                    new AiGatewayKeyChipViewModel(channel.Id, channel.Name)
+                    {
+                        IsSelected = token.AllowedChannels?.Contains(channel.Id) == true,
+                    });
+            }
+
+            editingRoutingPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
+            ApplySelectedLevelWeightControls();
+            editingChannelKeyId = token.Id;
+            editingToken = token;
+            editingChannelCard = card;
+            ChangeTitle = string.Format(Localize("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
+            ChangeErrorMessage = null;
+            IsChangingChannels = true;
+        }
+        catch (Exception exception)
+        {
+            card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.loadFailed")
+                + " " + exception.Message, false);
+            DebugLog.Log($"[ChangeChannels] Failed to load catalog for {card.DisplayName}: {exception.Message}",
+                "[AiGateway]",
+                "BatchSetup");
+        }
+        finally
+        {
+            card.IsBusy = false;
+        }
+    }
+
+    private async Task<(bool Succeeded, AiGatewayConnectService.SetupModelChoice Choice)> ResolveBatchSetupModelChoiceAsync(
+        IReadOnlyList<string> selectedClientKinds)
+    {
+        var route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
+            _setupRouteChannels,
+            selectedClientKinds,
+            _setupChannelIds);
+        if (route == RoutingConnectDecision.Unknown)
+        {
+            var probeChannelIds = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
+                    _setupRouteChannels,
+                    selectedClientKinds,
+                    _setupChannelIds)
+                .Where(channel => channel.ModelEntries?.Any() != true)
+                .Select(channel => channel.ChannelId)
+                .ToList();
+            foreach (var channelId in probeChannelIds)
+            {
+                try
+                {
+                    await AiGatewayAdminClient.ProbeSavedChannelAsync(
+                        channelId,
+                        AiGatewayWriteGate.CaptureLease());
+                }
+                catch (Exception exception)
+                {
+                    DebugLog.Log($"[BatchSetup] Channel probe failed for channel {channelId}: " +
+                                 exception.Message,
+                        "[AiGateway]",
+                        "BatchSetup");
+                }
+            }
+
+            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+                .Select(ToRoutingConnectChannel)
+                .ToList();
+            route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
+                _setupRouteChannels,
+                selectedClientKinds,
+                _setupChannelIds);
+        }
+
+        if (route is RoutingConnectDecision.Refuse or RoutingConnectDecision.NoCandidates)
+        {
+            SetupErrorMessage = route == RoutingConnectDecision.NoCandidates
+                ? Localize("ments.aiGateway.clients.noClaudeModelCandidates")
+                : Localize("ments.aiGateway.routing.mixedMappings.refused");
+            return (false, new AiGatewayConnectService.SetupModelChoice.None());
+        }
+
+        var candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
+            _setupRouteChannels,
+            selectedClientKinds,
+            _setupChannelIds).ToList();
+        if (!AiGatewayClaudeTierPlanner.RequiresMappings(candidates))
+            return (true, new AiGatewayConnectService.SetupModelChoice.None());
+
+        var modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
+        if (modelCandidates.Count == 0)
+        {
+            foreach (var channelId in candidates.Select(channel => channel.ChannelId))
+            {
+                try
+                {
+                    await AiGatewayAdminClient.GetChannelModelsAsync(
+                        channelId,
+                        AiGatewayWriteGate.CaptureLease());
+                }
+                catch (Exception exception)
+                {
+                    DebugLog.Log($"[BatchSetup] Model probe failed for channel {channelId}: " +
+                                 exception.Message,
+                        "[AiGateway]",
+                        "BatchSetup");
+                }
+            }
+
+            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+                .Select(ToRoutingConnectChannel)
+                .ToList();
+            candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
+                _setupRouteChannels,
+                selectedClientKinds,
+                _setupChannelIds).ToList();
+            modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
+        }
+
+        if (modelCandidates.Count == 0)
+        {
+            SetupErrorMessage = Localize("ments.aiGateway.clients.noClaudeModelSamples");
+            return (false, new AiGatewayConnectService.SetupModelChoice.None());
+        }
+        var tierModels = AiGatewayClaudeTierPlanner.DefaultTierModels(modelCandidates);
+        return (true, new AiGatewayConnectService.SetupModelChoice.ClaudeTiers(
+            tierModels,
+            selectedClientKinds));
+    }
+
+    private async Task<bool> ShowChangeChannelsForClientAsync(string clientKind)
+    {
+        var card = Clients.FirstOrDefault(c => c.ClientKind == clientKind);
+        if (card == null)
+            return false;
+
+        await ShowChangeChannelsDialogAsync(card);
+        return IsChangingChannels;
+    }
+}

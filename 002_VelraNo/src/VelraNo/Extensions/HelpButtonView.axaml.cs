@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo;
+
+public partial class HelpButtonView : UserControl
+{
+    public HelpButtonView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+namespace VelraNo.Models;
+
+public interface ITextRepresentable
+{
+    string Text { get; }
+}
+
+public interface IIdentifiable<T>
+{
+    T Id { get; }
+}

@@ -1,0 +1,7 @@
+namespace VelraNo.Models;
+
+public enum MeiliEnvironment : byte
+{
+    Development,
+    Production,
+}

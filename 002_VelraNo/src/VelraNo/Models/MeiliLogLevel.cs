@@ -1,0 +1,10 @@
+namespace VelraNo.Models;
+
+public enum MeiliLogLevel : byte
+{
+    ERROR,
+    WARN,
+    INFO,
+    DEBUG,
+    TRACE,
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using System.Threading;
+
+namespace VelraNo.Services.Diagnostics.Checks
+{
+    public interface IHttpProbe
+    {
+        Task<(int StatusCode, string? Body)?> GetAsync(string url, CancellationToken ct);
+    }
+}

@@ -1,0 +1,7 @@
+namespace VelraNo.Services.Diagnostics
+{
+    public interface IPortProbe
+    {
+        (int? Pid, string? ProcessName) GetForeignOccupant(int port);
+    }
+}

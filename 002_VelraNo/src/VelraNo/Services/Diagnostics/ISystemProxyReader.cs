@@ -1,0 +1,7 @@
+namespace VelraNo.Services.Diagnostics
+{
+    public interface ISystemProxyReader
+    {
+        SystemProxySettings Read();
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using VelraNo.Helpers;
+using VelraNo.Models;
+using VelraNo.Services;
+using VelraNo.Utils;
+using VelraNo.ViewModels;
+using VelraNo.Views;
+using VelraNo.Views.SubscriptionPages;
+
+namespace VelraNo.ViewModels.AiGatewayItems
+{
+    public partial class AiGatewayKeysViewModel : ViewModelBase
+    {
+        private async Task RevokeKeyAsync(string id)
+        {
+            var confirmed = await _dialogService.ShowConfirmation(
+                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyTitle),
+                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyMessage),
+                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyTitle),
+                destructive: true);
+            if (confirmed != true) return;
+
+            ErrorMessage = null;
+            try
+            {
+                var writeLease = AiGatewayWriteGate.CaptureLease();
+                var response = await (_revokeKey
+                    ?? (tokenId => _api.RevokeAiGatewayKeyAsync(tokenId, writeLease.RevocationToken)))(id);
+                ShowReceipt(id, response);
+                await RefreshAsync();
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = ex.Message;
+                DebugLog.Log($"[AI Gateway] revoke key {id} failed: {ex.Message}", DebugLog.Error);
+            }
+        }
+
+        private async Task SaveKeyAndConfirmRouteChangeAsync()
+        {
+            if (IsSavingKey || !CanSaveKey) return;
+            IsSavingKey = true;
+            try
+            {
+                if (IsEditingKey)
+                {
+                    await SaveEditedKeyAsync();
+                }
+                else
+                {
+                    await AddKeyAsync();
+                }
+            }
+            finally
+            {
+                IsSavingKey = false;
+            }
+        }
+
+        private async Task SaveEditedKeyAsync()
+        {
+            if (string.IsNullOrEmpty(_tokenId)) return;
+            ErrorMessage = null;
+            if (!TryGetDraftLimits(out var limits)) return;
+            var name = NewKeyName.Trim();
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                ErrorMessage = LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelKeyNameRequired)
+                    ?? "API key name is required.";
+                return;
+            }
+
+            try
+            {
+                var existingTokenId = _tokenId!;
+                var hasDuplicateName = await _hasDuplicateKeyName(name, existingTokenId);
+                if (hasDuplicateName)
+                {
+                    ErrorMessage = AccessKeyNameExistsMessage;
+                    return;
+                }
+
+                var expiresAt = FormatDraftExpiresAt();
+                var request = new UpdateTokenRequest
+                {
+                    Name = name,
+                    Description = string.IsNullOrWhiteSpace(NewKeyDescription) ? null : NewKeyDescription,
+                    AllowedModels = SelectedModels(AvailableModelChips),
+                    AllowedChannels = _routingPolicyDraft?.ToRoutingPolicy()?.ChannelIds.ToList(),
+                    RoutingPolicy = _routingPolicyDraft?.ToRoutingPolicy(),
+                    SubscriptionAccountId = SelectedSubscriptionAccount?.Id,
+                    RequestsPerMinute = limits.RequestsPerMinute,
+                    TokensPerMinute = limits.TokensPerMinute,
+                    RequestsPerDay = limits.RequestsPerDay,
+                    TokensPerDay = limits.TokensPerDay,
+                    MaxRequests = limits.MaxRequests,
+                    MaxTokens = limits.MaxTokens,
+                    MaxCostUsd = limits.MaxCostUsd,
+                    ExpiresAt = expiresAt
+                };
+                if (request.RoutingPolicy is null
+                    || request.AllowedChannels is null
+                    || request.AllowedChannels.Count == 0)
+                {
+                    ErrorMessage = LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelKeyRouteRequired);
+                    return;
+                }
+                var keyWrite = AiGatewayWriteGate.CaptureLease();
+                if (!IsCurrentEditTarget(keyWrite)) return;
+                foreach (var protocol in AiGatewayRoutingSimulationProtocols.Accessible(
+                    request.RoutingPolicy,
+                    request.AllowedModels,
+                    _availableChannels))
+                {
+                    var simulation = await (_simulateRoutingDecision
+                        ?? (simulationRequest => _api.SimulateRoutingDecisionAsync(simulationRequest, keyWrite.UsageToken)))(new RoutingSimulationRequest
+                    {
+                        TokenId = _tokenId!,
+                        ClientKind = null,
+                        SourceProtocol = protocol.Id,
+                        SourceModel = protocol.Model,
+                        AllowedChannels = request.AllowedChannels,
+                        RoutingPolicy = request.RoutingPolicy
+                    });
+                    if (!AiGatewayRoutingSimulationProtocols.HasRoute(simulation, request.RoutingPolicy))
+                    {
+                        ErrorMessage = AiGatewayRoutingSimulationProtocols.Message(simulation, protocol.Model);
+                        return;
+                    }
+                }
+                await (_updateKey ?? ((tokenId, _) => _api.UpdateAiGatewayKeyAsync(tokenId, request))!)(_tokenId!, request);
+                IsAddingKey = false;
+                IsEditingKey = false;
+                await RefreshAsync();
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = UserFacingMessage(ex);
+                DebugLog.Log($"[AI Gateway] update key failed: {ex.Message}", DebugLog.Error);
+            }
+        }
+    }
+}

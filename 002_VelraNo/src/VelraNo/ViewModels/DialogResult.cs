@@ -1,0 +1,11 @@
+namespace VelraNo.ViewModels
+{
+    public enum DialogResult
+    {
+        None,
+        Ok,
+        Cancel,
+        Yes,
+        No,
+    }
+}

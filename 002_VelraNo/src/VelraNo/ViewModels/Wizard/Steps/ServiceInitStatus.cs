@@ -1,0 +1,10 @@
+namespace VelraNo.ViewModels.Wizard.Steps
+{
+    public enum ServiceInitStatus
+    {
+        Pending,
+        Processing,
+        Completed,
+        Failed,
+    }
+}

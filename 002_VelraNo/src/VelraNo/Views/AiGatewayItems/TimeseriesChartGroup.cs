@@ -1,0 +1,8 @@
+namespace VelraNo.Views.AiGatewayItems
+{
+    public enum TimeseriesChartGroup
+    {
+        Bars,
+        Lines,
+    }
+}

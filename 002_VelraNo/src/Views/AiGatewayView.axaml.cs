@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views;
+
+public partial class AiGatewayView : UserControl
+{
+    public AiGatewayView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views;
+
+public partial class BackupView : UserControl
+{
+    public BackupView()
+    {
+        InitializeComponent();
+    }
+}

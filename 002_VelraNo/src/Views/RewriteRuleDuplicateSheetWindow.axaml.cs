@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views;
+
+public partial class RewriteRuleDuplicateSheetWindow : Window
+{
+    public RewriteRuleDuplicateSheetWindow()
+    {
+        InitializeComponent();
+    }
+}

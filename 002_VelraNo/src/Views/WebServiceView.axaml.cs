@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views;
+
+public partial class WebServiceView : UserControl
+{
+    public WebServiceView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace VelraNo.Exceptions
+{
+    public class ForcedTerminationException : Exception
+    {
+        public ForcedTerminationException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace VelraNo.Exceptions
+{
+    public class SettingNotFoundException : Exception
+    {
+        public SettingNotFoundException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace VelraNo.Views.AiGatewayItems
+{
+    public partial class AiGatewayBudgetManageSheetWindow : Window
+    {
+        public AiGatewayBudgetManageSheetWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
