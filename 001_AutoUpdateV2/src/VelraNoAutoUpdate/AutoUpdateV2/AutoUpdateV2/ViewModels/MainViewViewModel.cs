@@ -16,6 +16,7 @@ using Common.AutoUpdate.Models;
 using Common.AutoUpdate.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using VelraNo.Models;
 
 namespace AutoUpdate.ViewModels;
 
@@ -126,7 +127,7 @@ public partial class MainViewViewModel : ViewModelBase
                 {
                     Statistics.Version = versionInfo.Version;
                     _downloadService.Stop();
-                    _downloadService.Start(versionInfo.DownloadUrl, $"{_workingDir}\\{Statistics.Version}.zip",
+                    _downloadService.Start(versionInfo.DownloadUrl, Path.Combine(_workingDir, $"{Statistics.Version}.zip"),
                         applyDir, versionInfo.FileHash, versionInfo.UpdateDbs);
                 });
             });
