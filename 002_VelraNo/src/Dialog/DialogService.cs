@@ -7,7 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media;
 using Avalonia.Threading;
-using VelraNo.Language;
+
 using VelraNo.Utils;
 
 namespace VelraNo.Dialog;

@@ -1,4 +1,3 @@
-using VelraNo.Hub;
 using VelraNo.Utils;
 using System;
 using System.Collections.Generic;

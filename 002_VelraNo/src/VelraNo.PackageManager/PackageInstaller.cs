@@ -18,10 +18,7 @@ using VelraNo.ServiceProcessManager;
 using SharpCompress.Common;
 using VelraNo.ConfigHelper;
 using System.Runtime.InteropServices;
-using VelraNo.Reports;
-using VelraNo.Core.RawModules.Bin;
 using Avalonia.Threading;
-using VelraNo.UI.ViewModels;
 
 namespace VelraNo.PackageManager;
 

@@ -10,6 +10,7 @@ public class ServiceOperationResult
     public string? Pid { get; set; }
     public string? ErrorMessage { get; set; }
     public string? ServiceStandardError { get; set; }
+    public string? ServiceName { get; set; }
 
     public static ServiceOperationResult Ok(int? processId = null) =>
         new() { Success = true, Pid = processId?.ToString() };

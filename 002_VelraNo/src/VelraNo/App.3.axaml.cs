@@ -17,6 +17,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Styling;
+using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 
@@ -33,12 +34,26 @@ public partial class App : Avalonia.Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
+            // A second start hands its arguments to the first one and exits
+            if (!StartSingleInstance())
+            {
+                desktop.Shutdown(0);
+                return;
+            }
+
+            if (!StartAppDatabase())
+            {
+                return;
+            }
+
             // Create main window with ViewModel
-            var mainViewModel = new MainViewModel();
-            desktop.MainWindow = new MainWindow
+            var mainViewModel = new MainWindowViewModel();
+            desktop.MainWindow = ServiceLocator.MainWindowView = new MainWindowView
             {
                 DataContext = mainViewModel
             };
+            HandleShutdownOf(desktop);
+            HandleStartupArguments(desktop.Args);
         }
 
         base.OnFrameworkInitializationCompleted();

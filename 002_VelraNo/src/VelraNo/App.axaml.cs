@@ -7,7 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Controls.ApplicationLifetimes;
 using CommunityToolkit.Mvvm.Messaging;
-using VelraNo.Managers;
+
 using VelraNo.Utils;
 using VelraNo.Services;
 using VelraNo.ServiceProcessManager;
@@ -16,7 +16,7 @@ using VelraNo.ApiClient.Models;
 using VelraNo.Helpers;
 using System.Text.Json.Nodes;
 using Avalonia.Controls.Shapes;
-using static VelraNo.Models.ServiceItem;
+
 using VelraNo.Models;
 using System.Web;
 

@@ -5,9 +5,8 @@ using VelraNo.Services;
 using Avalonia.Threading;
 using VelraNo.Controls;
 using System.Net.Sockets;
-using VelraNo.Constants;
+
 using VelraNo.Helpers;
-using MsgBox = VelraNo.Controls.MsgBox;
 
 namespace VelraNo.ViewModels
 {

@@ -50,27 +50,27 @@ namespace VelraNo.Services
 
         public List<ServiceItemModel> AllServices { get; private set; } = new();
 
-        public const string WebUrl = "https://www.devstack.example";
-        public const string ApiBaseUrl = WebUrl + "/api/v1";
+        public static readonly string WebUrl = Environment.GetEnvironmentVariable("VELRANO_WEB_URL") ?? "https://www.devstack.example";
+        public static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("VELRANO_API_URL") ?? WebUrl + "/api/v1";
 
         public static class ApiEndpoints
         {
-            public const string Package = ApiBaseUrl + "/package";
-            public const string User = ApiBaseUrl + "/user";
-            public const string Version = ApiBaseUrl + "/version";
-            public const string Ping = ApiBaseUrl + "/ping";
+            public static readonly string Package = ApiBaseUrl + "/package";
+            public static readonly string User = ApiBaseUrl + "/user";
+            public static readonly string Version = ApiBaseUrl + "/version";
+            public static readonly string Ping = ApiBaseUrl + "/ping";
 
             // Subscription related API endpoints
-            public const string GetSubscription = ApiBaseUrl + "/subscription/get";
+            public static readonly string GetSubscription = ApiBaseUrl + "/subscription/get";
 
-            public const string ExchangeToken = ApiBaseUrl + "/exchangetoken";
-            public const string GetLicense = ApiBaseUrl + "/license/get";
+            public static readonly string ExchangeToken = ApiBaseUrl + "/exchangetoken";
+            public static readonly string GetLicense = ApiBaseUrl + "/license/get";
 
-            public const string Logout = ApiBaseUrl + "/logout";
+            public static readonly string Logout = ApiBaseUrl + "/logout";
 
             // Subscription-based license signing endpoints
-            public const string SignLicense = ApiBaseUrl + "/subscription/license/sign";
-            public const string SignLicenseV4 = ApiBaseUrl + "/subscription/license/v4/sign";
+            public static readonly string SignLicense = ApiBaseUrl + "/subscription/license/sign";
+            public static readonly string SignLicenseV4 = ApiBaseUrl + "/subscription/license/v4/sign";
         }
 
         public void RefreshServiceList()

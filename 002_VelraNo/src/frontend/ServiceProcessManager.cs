@@ -15,7 +15,6 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Utils;
 using VelraNo.Services;
-using System.Management;
 using Avalonia.Controls.Platform;
 using VelraNo.ServiceProcessManager.LifecycleHandlers;
 using static VelraNo.ServiceProcessManager.ServiceProcessManager;
@@ -77,6 +76,7 @@ namespace VelraNo.ServiceProcessManager
                 ServiceOperationResult serviceOperationResult = ServiceOperationResult.Fail("Invalid action: " + action + " for service: " + displayName);
                 result = serviceOperationResult;
             }
+            result.ServiceName ??= displayName;
             if (autoRefresh)
             {
                 RefreshAllServiceStatus();
@@ -125,13 +125,13 @@ namespace VelraNo.ServiceProcessManager
                         if (lowerAction == "stop" || lowerAction == "fka")
                         {
                             allService.State = "Stoped";
-                            allService.Pid = 0;
+                            allService.Pid = "N/A";
                         }
                     }
                     else
                     {
                         allService.State = "Running";
-                        allService.Pid = item.Pid ?? 0;
+                        allService.Pid = item.Pid ?? "N/A";
                     }
                 }
                 else
@@ -140,7 +140,7 @@ namespace VelraNo.ServiceProcessManager
                     if (lowerAction == "start" || lowerAction == "restart")
                     {
                         allService.State = "Stoped";
-                        allService.Pid = 0;
+                        allService.Pid = "N/A";
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace VelraNo.Services
     ///   <item><description>网关版本决定推送 v3 token 还是 v4 授权。</description></item>
     /// </list>
     /// </summary>
-    public static class AiGatewayLicensePusher
+    public static partial class AiGatewayLicensePusher
     {
         // 临近过期的刷新阈值：提前一周换票。
         private static readonly TimeSpan RefreshMarginAfter = TimeSpan.FromDays(7);

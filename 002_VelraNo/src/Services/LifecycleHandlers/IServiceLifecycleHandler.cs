@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using VelraNo.ServiceProcessManager;
 
-namespace VelraNo.Services.LifecycleHandlers
+namespace VelraNo.ServiceProcessManager.LifecycleHandlers
 {
     public interface IServiceLifecycleHandler
     {

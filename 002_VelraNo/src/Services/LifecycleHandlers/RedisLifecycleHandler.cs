@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Utils;
 
-namespace VelraNo.Services.LifecycleHandlers;
+namespace VelraNo.ServiceProcessManager.LifecycleHandlers;
 
 public class RedisLifecycleHandler : IServiceLifecycleHandler
 {

@@ -19,7 +19,7 @@ namespace VelraNo.Services.Entitlement
     /// entitlement survives a restart or a transient network failure at startup. <see cref="ReloadFromCache"/> is the
     /// load-time companion: it reads the cache at construction and restores the in-memory state.
     /// </remarks>
-    public sealed class EntitlementStore
+    public sealed partial class EntitlementStore
     {
         public static readonly EntitlementStore Shared = new EntitlementStore(new DatabaseLicenseCache());
 
@@ -60,7 +60,7 @@ namespace VelraNo.Services.Entitlement
             IDegradedMarkerStore observationMarker = null)
         {
             m_Cache = cache;
-            m_DegradedFlag = new PersistentDegradedFlag(observationMarker, Optimizations.EntitlementPersistDegradedMarkerPath);
+            m_DegradedFlag = new PersistentDegradedFlag(observationMarker ?? new FileDegradedMarkerStore(() => Optimizations.EntitlementPersistDegradedMarkerPath), nameof(EntitlementStore));
             ReloadFromCache();
         }
 

@@ -57,8 +57,6 @@ namespace VelraNo.Helpers
         /// <returns>An open SqliteConnection instance.</returns>
         public static SqliteConnection CreateConnection()
         {
-            string dbPassword = CommonHelper.GenerateRandomString(64);
-
             string directoryPath = Path.GetDirectoryName(DbPath) ?? PHPType.None;
             string combinedPath = Path.Combine(directoryPath);
 
@@ -70,7 +68,6 @@ namespace VelraNo.Helpers
             var connection = new SqliteConnection(new SqliteConnectionStringBuilder()
             {
                 DataSource = DbPath,
-                Password   = dbPassword,
                 Mode       = SqliteOpenMode.ReadWriteCreate
             }.ToString());
             connection.Open();
@@ -596,15 +593,15 @@ namespace VelraNo.Helpers
                                  ID INTEGER PRIMARY KEY AUTOINCREMENT,
                                  name TEXT,
                                  domain TEXT,
-                                 web_protocol TEXT,
-                                 website_type TEXT,
-                                 web_server_type TEXT,
+                                 web_protocol INTEGER,
+                                 website_type INTEGER,
+                                 web_server_type INTEGER,
                                  php_version TEXT,
-                                 php_rewrite_rule TEXT,
+                                 php_rewrite_rule INTEGER,
                                  is_custom_port INTEGER,
                                  http_port TEXT,
                                  https_port TEXT,
-                                 ssl_mode TEXT,
+                                 ssl_mode INTEGER,
                                  ssl_id TEXT,
                                  ssl_key_path TEXT,
                                  ssl_cert_path TEXT,
@@ -934,7 +931,7 @@ namespace VelraNo.Helpers
                     reader[ServiceName.ColumnMajorVersion]?.ToString() ?? string.Empty,
                     (long)reader[ServiceName.ColumnIsEnabled] != 0,
                    (long)reader[ServiceName.ColumnIsInstalled] != 0,
-                   (long)reader["is_installed"] != 0,
+                   (long)reader["is_service"] != 0,
                     (long)reader[ServiceName.ColumnIsShowOnList] != 0,
                    reader[ServiceName.ColumnSortID]?.ToString() ?? string.Empty,
                     Convert.ToInt32(reader[ServiceName.ColumnPID]),
@@ -971,7 +968,7 @@ namespace VelraNo.Helpers
                     reader[ServiceName.ColumnMajorVersion].ToString(),
                     (long)reader[ServiceName.ColumnIsEnabled] != 0,
                     (long)reader[ServiceName.ColumnIsInstalled] != 0,
-                    (long)reader["is_installed"] != 0,
+                    (long)reader["is_service"] != 0,
                     (long)reader[ServiceName.ColumnIsShowOnList] != 0,
                     reader[ServiceName.ColumnSortID].ToString(),
                     Convert.ToInt32(reader[ServiceName.ColumnPID]),
@@ -1319,7 +1316,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             
             var cmd = connection.CreateCommand();
-            cmd.CommandText = @"INSERT INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state, can_uninstall) 
+            cmd.CommandText = @"INSERT OR IGNORE INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state, can_uninstall) 
                                 VALUES(@ServiceName, @DisplayName, @Category, @Version, @LatestVersion, @MajorVersion, @IsEnabled, @IsInstalled, @IsShowOnList, @IsService, @Pid, @SortId, @State, @CanUninstall)";
             
             foreach (var service in services)
@@ -1467,6 +1464,7 @@ namespace VelraNo.Helpers
             {
                 cmd.CommandText = @"UPDATE services SET state = @State WHERE state = 'RUNNING'";
             }
+            cmd.Parameters.AddWithValue("State", "Stopped");
 
             cmd.Parameters.AddWithValue("ServiceName", serviceName);
             cmd.Parameters.AddWithValue("MajorVersion", majorVersion);
@@ -1499,6 +1497,7 @@ namespace VelraNo.Helpers
             var       cmd         = connection.CreateCommand();
 
             cmd.CommandText = @"UPDATE services SET is_enabled=0, is_installed=0, sort_id=0, state=@State, pid=0 WHERE state = 'RUNNING'";
+            cmd.Parameters.AddWithValue("State", "Stopped");
             cmd.ExecuteNonQuery();
 
             transaction.Commit();

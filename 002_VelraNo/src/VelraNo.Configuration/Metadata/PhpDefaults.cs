@@ -25,7 +25,7 @@ public static class PhpDefaults
             Engine = true,
             ShortOpenTag = true,
             Precision = 14,
-            OutputBuffering = 4096,
+            OutputBuffering = "4096",
             ZlibOutputCompression = false,
             ImplicitFlush = false,
             UnserializeCallbackFunc = string.Empty,
@@ -44,8 +44,8 @@ public static class PhpDefaults
             ExposePHP = true,
 
             // Resource Limits
-            MaxExecutionTime = 30,
-            MaxInputTime = 60,
+            MaxExecutionTime = "30",
+            MaxInputTime = "60",
             MemoryLimit = "128M",
 
             // Error handling and logging
@@ -77,13 +77,13 @@ public static class PhpDefaults
             CgiFixPathinfo = true,
             FileUploads = true,
             UploadMaxFilesize = "128M",
-            MaxFileUploads = 20,
+            MaxFileUploads = "20",
             UploadTmpDir = string.Empty,
 
             // Fopen wrappers
             AllowUrlFopen = true,
             AllowUrlInclude = false,
-            DefaultSocketTimeout = 60,
+            DefaultSocketTimeout = "60",
 
             // Miscellaneous
             AutoDetectLineEndings = true,

@@ -22,8 +22,8 @@ namespace VelraNo.ConfigHelper
         /// <param name="MajorVersion">The version specific major version to generate configuration file for.</param>
         /// <param name="recreateCurrent">Whether re-generate Current directory or not.</param>
         public static async Task GenerateConfForService(string ServiceName, string? MajorVersion,
-            string? version,
-            bool recreateCurrent)
+            string? dbVersion = null,
+            bool recreateCurrent = false)
         {
             MajorVersion ??= string.Empty;
             switch (ServiceName.ToLower())
@@ -32,7 +32,7 @@ namespace VelraNo.ConfigHelper
 
                     // Case 1: ServiceName = PHP, Version = Like 8.3.1
                     // Case 2: ServiceName = PHP, Version = null
-                    await PHPConfGenerate(ServiceName, MajorVersion, version);
+                    await PHPConfGenerate(ServiceName, MajorVersion, dbVersion);
                     await NginxPhpFpmConfGenerate(MajorVersion);
                     await LinkPhpIniToEctPath(MajorVersion);
 
@@ -198,7 +198,7 @@ namespace VelraNo.ConfigHelper
 
             // 自动模式下证书不存在 → 尝试按需重新生成（仅当对应的 web server 正在运行）
             DebugLog.Log($"网站 '{website.Name}' 自动证书文件缺失，尝试重新生成自签名证书...");
-            return Helpers.CertificateHealthService.HealWebsite(website, requestRestart: false);
+            return Helpers.CertificateHealthService.HealWebsite(website);
         }
 
         /// <summary>
@@ -436,10 +436,10 @@ namespace VelraNo.ConfigHelper
                 ConfFileWriter.SaveConfFile(ApacheTemplate.HttpdConfTemplate(model)),
 
                 // Generate magic file content
-                ConfFileWriter.SaveConfFile(ApacheTemplate.MgicTemplate()),
+                ConfFileWriter.SaveConfFile(ApacheTemplate.MgicTemplate(Constants.APACHE, string.Empty)),
 
                 // Generate mime.types
-                ConfFileWriter.SaveConfFile(ApacheTemplate.MimeTypesTemplate())
+                ConfFileWriter.SaveConfFile(ApacheTemplate.MimeTypesTemplate(Constants.APACHE, string.Empty))
             });
         }
 

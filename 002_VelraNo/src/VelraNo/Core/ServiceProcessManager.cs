@@ -2,11 +2,12 @@ using System.Diagnostics;
 using System.Runtime.Versioning;
 using System.Text;
 using CommunityToolkit.Mvvm.Messaging;
-using VelraNo.Configuration;
+
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.ReferenceMessages;
+using VelraNo.ServiceProcessManager.LifecycleHandlers;
 using VelraNo.Utils;
 using System.Net.Sockets;
 
@@ -111,14 +112,6 @@ namespace VelraNo.ServiceProcessManager
 
         public async Task<ServiceOperationResult> StartServiceAsync(string serviceName, bool skipPortConflictCheck = false)
         {
-            if (!OperatingSystem.IsWindows())
-            {
-                var platformTag = GetPlatformTag();
-                var failMessage = $"服务管理器目前仅支持 Windows 环境，当前运行环境：{platformTag}。The service manager currently supports Windows only, current platform: {platformTag}";
-                DebugLog.Log($"[StartService] Unsupported OS for '{serviceName}': {platformTag}");
-                return ServiceOperationResult.Fail(failMessage);
-            }
-
             return await StartWindowsServiceAsync(serviceName, skipPortConflictCheck);
         }
 
@@ -141,7 +134,7 @@ namespace VelraNo.ServiceProcessManager
             if (CertificateHealthService.IsWebServerService(config.ServiceType) ||
                 CertificateHealthService.IsWebServerService(config.Name))
             {
-                await CertificateHealthService.HealAsync(verbose: true);
+                await CertificateHealthService.HealAsync(regenerateWebServerConfig: true);
             }
 
             if (!skipPortConflictCheck)
@@ -206,7 +199,7 @@ namespace VelraNo.ServiceProcessManager
                 }
             }
 
-            if (config.RunUnprivileged && OperatingSystem.IsWindows())
+            if (config.RunUnprivileged && (OperatingSystem.IsWindows() || ProcessPrivilegeHelper.IsElevated))
             {
                 return await StartServiceUnprivilegedAsync(serviceName, config, lifecycleHandler);
             }
@@ -410,7 +403,6 @@ namespace VelraNo.ServiceProcessManager
         // launches the process with a non-elevated token and waits for the launcher within a
         // bounded window. As no direct Process object remains, the long-running server process
         // is located by its process name afterwards.
-        [SupportedOSPlatform("windows")]
         private async Task<ServiceOperationResult> StartServiceUnprivilegedAsync(string serviceName, ServiceConfig config, IServiceLifecycleHandler? lifecycleHandler)
         {
             DebugLog.Log($"[StartService] Starting service '{serviceName}' via unprivileged user launch");
@@ -523,14 +515,6 @@ namespace VelraNo.ServiceProcessManager
 
         private async Task<ServiceOperationResult> RestartWindowsServiceAsync(string serviceName)
         {
-            if (!OperatingSystem.IsWindows())
-            {
-                var platformTag = GetPlatformTag();
-                var failMessage = $"服务管理器目前仅支持 Windows 环境，当前运行环境：{platformTag}";
-                DebugLog.Log($"[RestartService] Unsupported OS for '{serviceName}': {platformTag}");
-                return ServiceOperationResult.Fail(failMessage);
-            }
-
             DebugLog.Log($"[RestartService] Restarting service '{serviceName}'");
 
             var stopResult = await StopServiceAsync(serviceName, false);
@@ -571,14 +555,6 @@ namespace VelraNo.ServiceProcessManager
         #pragma warning disable CA1416
         private async Task<ServiceOperationResult> StopWindowsServiceAsync(string serviceName, bool forceKill = false)
         {
-            if (!OperatingSystem.IsWindows())
-            {
-                var platformTag = GetPlatformTag();
-                var failMessage = $"服务管理器目前仅支持 Windows 环境，当前运行环境：{platformTag}";
-                DebugLog.Log($"[StopService] Unsupported OS for '{serviceName}': {platformTag}");
-                return ServiceOperationResult.Fail(failMessage);
-            }
-
             if (!_configs.TryGetValue(serviceName, out var config))
             {
                 DebugLog.Log($"[StopService] Service '{serviceName}' not found in configs");

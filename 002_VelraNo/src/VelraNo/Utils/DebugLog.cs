@@ -6,7 +6,7 @@ using VelraNo.Services;
 
 namespace VelraNo.Utils;
 
-public static class DebugLog
+public static partial class DebugLog
 {
     // 一个计时器，用于跟踪与上一次日志调用的时间间隔
     private static readonly Stopwatch _stopwatch = new Stopwatch();

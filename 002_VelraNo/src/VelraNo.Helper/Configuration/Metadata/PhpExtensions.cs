@@ -11,7 +11,7 @@ public static class PhpExtensions
     /// <summary>
     /// PHP extension and version compatibility mapping
     /// </summary>
-    private static readonly Dictionary<string, HashSet<string>> ExtensionCompatibility = new()
+    private static readonly Dictionary<string, HashSet<string>> ExtensionCompatibility = new(StringComparer.OrdinalIgnoreCase)
     {
         [daa.eqy.biT()] = new() { daa.eqy.ayF(), daa.eqy.ayg(), daa.eqy.ayI(), daa.eqy.ayj(), daa.eqy.ayL(), daa.eqy.aym(), daa.eqy.ayO(), daa.eqy.ayp(), daa.eqy.ayR(), daa.eqy.ays(), daa.eqy.ayU(), daa.eqy.ayv(), daa.eqy.ayX() },
         [daa.eqy.qw()] = new() { daa.eqy.ayF(), daa.eqy.ayg(), daa.eqy.ayI(), daa.eqy.ayj(), daa.eqy.ayL(), daa.eqy.aym(), daa.eqy.ayO(), daa.eqy.ayp(), daa.eqy.ayR(), daa.eqy.ays(), daa.eqy.ayU(), daa.eqy.ayv(), daa.eqy.ayX() },

@@ -22,5 +22,6 @@ namespace VelraNo.Services.Entitlement
         Normal,
         NewSubscription,
         Abnormal,
+        Suppressed,
     }
 }

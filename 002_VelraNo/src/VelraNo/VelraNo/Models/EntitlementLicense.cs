@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace VelraNo.Models;
 
-public record EntitlementLicense(
+public partial record EntitlementLicense(
     [property: JsonPropertyName("v")]
     int V,
     [property: JsonPropertyName("tier")]

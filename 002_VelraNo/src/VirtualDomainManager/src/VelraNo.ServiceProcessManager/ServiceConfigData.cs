@@ -26,7 +26,7 @@ namespace VelraNo.ServiceProcessManager
             VelraNoLogPath = Path.Combine(VelraNoRootPath, "log");
             VelraNoTmpPath = Path.Combine(VelraNoRootPath, "tmp");
             VelraNoDatabasePath = Path.Combine(VelraNoRootPath, "database");
-ServiceConfigs = new List<ServiceConfig>
+_ServiceConfigs = new List<ServiceConfig>
             {
                 new()
                 {

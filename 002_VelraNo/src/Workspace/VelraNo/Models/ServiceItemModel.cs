@@ -2,7 +2,7 @@ using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using VelraNo.Models;
-using VelraNo.Resources.Languages;
+
 using VelraNo.Views;
 
 namespace VelraNo.Models

@@ -11,8 +11,8 @@ namespace VelraNo.Services.Entitlement;
 public readonly record struct ClockObservation(
     ClockVerdict Verdict, long SkewSeconds, long BelowWatermarkSeconds)
 {
-    public bool IsRollback => Verdict == ClockVerdict.WithinSafeBackward
-                              || Verdict == ClockVerdict.OutOfRangeBackward;
+    public bool IsRollback => Verdict == ClockVerdict.RollbackInProcess
+                              || Verdict == ClockVerdict.RollbackAcrossRestart;
 }
 
 /// <summary>

@@ -1,0 +1,145 @@
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using VelraNo.Data;
+using VelraNo.Dialog;
+using VelraNo.Helpers;
+using VelraNo.Utils;
+
+namespace VelraNo;
+
+/// <summary>
+/// The start and the end of the app: single instance, app database, language, shutdown through
+/// <see cref="StopAllServicesAndShutdownAsync"/>.
+/// </summary>
+public partial class App
+{
+    private readonly DialogService dialogService = new();
+
+    private SingleInstanceManager? _singleInstanceManager;
+
+    private bool _isShuttingDown;
+
+    /// <summary>True for the first instance; a later one has handed its arguments over.</summary>
+    private bool StartSingleInstance()
+    {
+        _singleInstanceManager = new SingleInstanceManager(url => Avalonia.Threading.Dispatcher.UIThread.Post(() => HandleVelraNoProtocolUrl(url)));
+        return _singleInstanceManager.Initialize();
+    }
+
+    /// <summary>
+    /// Creates the app database on a fresh folder and seeds it, or brings an existing one up to date:
+    /// the database calls of AppInitializer.InitializeApplication().
+    /// </summary>
+    internal bool StartAppDatabase()
+    {
+        try
+        {
+            if (!DatabaseHelper.IsVelraNoInitialized())
+            {
+                DebugLog.Log("Fresh installation detected. Initializing database...", "App");
+                DatabaseHelper.InitializeDatabase();
+                DatabaseHelper.ImportService(ServiceData.AllServiceList);
+                DatabaseHelper.InsertDefaultSettings();
+            }
+
+            DatabaseHelper.ImportService(ServiceData.AllServiceList);
+            DatabaseHelper.EnsureWebsiteRewriteRuleNameColumn();
+            DatabaseHelper.SyncBuiltinRewriteRules();
+            if (!DatabaseHelper.IsVelraNoDataUpdated())
+            {
+                DatabaseHelper.updatePack();
+                DatabaseHelper.MarkVelraNoDataUpdated();
+            }
+
+            LanguageManager.LoadLanguage(LanguageManager.GetSystemPreferredSupportedLanguageCode());
+            return true;
+        }
+        catch (Exception ex)
+        {
+            DebugLog.Log("Initialization failed: " + ex, "App");
+            _ = ShowInitializationFailureAndExit(ex);
+            return false;
+        }
+    }
+
+    /// <summary>Closing the window, the session's end and the tray's Exit all stop the services first.</summary>
+    private void HandleShutdownOf(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        desktop.MainWindow!.Closing += (_, e) =>
+        {
+            if (_isShuttingDown) return;
+            e.Cancel = true;
+            RequestShutdown(desktop);
+        };
+        desktop.ShutdownRequested += (_, e) =>
+        {
+            if (_isShuttingDown) return;
+            e.Cancel = true;
+            RequestShutdown(desktop);
+        };
+    }
+
+    private void RequestShutdown(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        if (_isShuttingDown) return;
+        _isShuttingDown = true;
+        _ = StopAllServicesAndShutdownAsync(desktop);
+    }
+
+    private void TrayExit_Click(object? sender, EventArgs e)
+    {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop) RequestShutdown(desktop);
+    }
+
+    /// <summary>A velrano:// link the app was started with (e.g. from the browser's sign-in).</summary>
+    private void HandleStartupArguments(string[]? args)
+    {
+        var url = args?.FirstOrDefault(a => a.StartsWith("velrano://", StringComparison.OrdinalIgnoreCase));
+        if (url != null) HandleVelraNoProtocolUrl(url);
+    }
+
+    private static Control BuildButtonTemplate(Button button, INameScope scope) => BuildPresenter(scope);
+
+    private static Control BuildToggleButtonTemplate(ToggleButton button, INameScope scope) => BuildPresenter(scope);
+
+    private static ContentPresenter BuildPresenter(INameScope scope)
+    {
+        var presenter = new ContentPresenter { Name = "PART_ContentPresenter" };
+        presenter.Bind(ContentPresenter.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+        presenter.Bind(ContentPresenter.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
+        presenter.Bind(ContentPresenter.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
+        presenter.Bind(ContentPresenter.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+        presenter.Bind(ContentPresenter.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
+        presenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
+        presenter.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(ContentControl.ContentTemplateProperty));
+        presenter.Bind(ContentPresenter.HorizontalContentAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty));
+        presenter.Bind(ContentPresenter.VerticalContentAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty));
+        presenter.RegisterInNameScope(scope);
+        return presenter;
+    }
+}
+
+/// <summary>Resource keys and style classes of the button fallback themes (see App.axaml's ButtonThemeA).</summary>
+internal static class ThemeResourceKeys
+{
+    public const string ButtonFallbackTheme = "ButtonFallbackTheme";
+    public const string ButtonBackground = "ButtonThemeABackground";
+    public const string ButtonBorderBrush = "ButtonThemeABorderBrush";
+    public const string ButtonForeground = "ButtonThemeAForeground";
+    public const string ButtonPadding = "ButtonThemeAPadding";
+    public const string ButtonBackgroundPointerOver = "ButtonThemeABackgroundStateA";
+    public const string ButtonBorderBrushPointerOver = "ButtonThemeABorderBrushStateA";
+    public const string ButtonForegroundPointerOver = "ButtonThemeAForegroundStateA";
+    public const string ButtonBackgroundPressed = "ButtonThemeABackgroundStateB";
+    public const string ButtonBorderBrushPressed = "ButtonThemeABorderBrushStateB";
+    public const string ButtonForegroundPressed = "ButtonThemeAForegroundStateB";
+    public const string PointerOverClass = ":pointerover";
+    public const string PressedClass = ":pressed";
+    public const string HiddenContentClass = "stateC";
+    public const string ToggleActiveClass = "active";
+    public const string ToggleCheckedClass = ":checked";
+}

@@ -1,0 +1,11 @@
+namespace VelraNo;
+
+public static partial class Constants
+{
+    public static partial class Menu
+    {
+        // Main-menu entry of the Services page (service configuration). Sent in MainMenuSelectedMessage.MenuItemName;
+        // equal to Network.kMenuItemService so that ServiceViewModel selects the sub-item.
+        public const string CONF = "Compilers|Packages";
+    }
+}

@@ -1,0 +1,75 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Microsoft.Data.Sqlite;
+using VelraNo.Helpers;
+using VelraNo.Utils;
+using VelraNo.ViewModels;
+using VelraNo.Views;
+using Xunit;
+
+[assembly: AvaloniaTestApplication(typeof(VelraNo.Tests.TestAppBuilder))]
+
+namespace VelraNo.Tests;
+
+public class TestAppBuilder
+{
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}
+
+/// <summary>The app's start: database, main window, menu, pages and global messages.</summary>
+public class StartTests
+{
+    private static long Count(string sql)
+    {
+        using var connection = DatabaseHelper.CreateConnection();
+        using var cmd = connection.CreateCommand();
+        cmd.CommandText = sql;
+        return Convert.ToInt64(cmd.ExecuteScalar());
+    }
+
+    [AvaloniaFact]
+    public void A_fresh_folder_gets_schema_and_seed_and_the_next_start_reuses_it()
+    {
+        SqliteConnection.ClearAllPools();
+        if (File.Exists(DatabaseHelper.DbPath)) File.Delete(DatabaseHelper.DbPath);
+        var app = (App)Application.Current!;
+
+        Assert.True(app.StartAppDatabase());
+        var services = Count("SELECT COUNT(*) FROM services");
+        Assert.True(services > 100);
+        Assert.True(Count("SELECT COUNT(*) FROM global_configs") > 10);
+        Assert.True(Count("SELECT COUNT(*) FROM Templates") > 0);
+        Assert.True(DatabaseHelper.IsVelraNoDataUpdated());
+
+        Assert.True(app.StartAppDatabase());
+        Assert.Equal(services, Count("SELECT COUNT(*) FROM services"));
+    }
+
+    [AvaloniaFact]
+    public async Task The_window_opens_with_its_menu_shows_a_page_and_a_global_message()
+    {
+        var app = (App)Application.Current!;
+        var desktop = new ClassicDesktopStyleApplicationLifetime { Args = [] };
+        app.ApplicationLifetime = desktop;
+        app.OnFrameworkInitializationCompleted();
+
+        var window = Assert.IsType<MainWindowView>(desktop.MainWindow);
+        var vm = Assert.IsType<MainWindowViewModel>(window.DataContext);
+        window.Show();
+
+        var about = vm.MainMenus.Single(m => m.ViewModel is AboutViewModel);
+        vm.SelectedMenu = about;
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(about.IsActive);
+        Assert.NotEmpty(window.GetVisualDescendants().OfType<AboutView>());
+
+        await GlobalMessageService.ShowAsync("Hello from the test");
+        Assert.Contains(vm.GlobalMessages, m => m.Text == "Hello from the test");
+    }
+}
