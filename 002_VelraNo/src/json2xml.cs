@@ -12,10 +12,13 @@ namespace VelraNo.Controls
 {
     public class CenteredTimePicker : TimePicker
     {
+        protected override Type StyleKeyOverride => typeof(TimePicker);
     }
 
     public class IconButton : Button
     {
+        protected override Type StyleKeyOverride => typeof(Button);
+
         public static readonly StyledProperty<string> IconTextProperty =
             AvaloniaProperty.Register<IconButton, string>(nameof(IconText));
 
@@ -37,6 +40,8 @@ namespace VelraNo.Controls
 
     public class MultiStyleTextBox : TextBox
     {
+        protected override Type StyleKeyOverride => typeof(TextBox);
+
         private readonly ICommand _textCopyCommand;
         private readonly ICommand _selectFolderCommand;
         private readonly ICommand _textRevealCommand;
@@ -106,6 +111,8 @@ namespace VelraNo.Controls
 
     public class NavGroupTitleButton : Button
     {
+        protected override Type StyleKeyOverride => typeof(Button);
+
         public static readonly StyledProperty<string> IconTextProperty =
             AvaloniaProperty.Register<NavGroupTitleButton, string>(nameof(IconText));
 
@@ -118,6 +125,8 @@ namespace VelraNo.Controls
 
     public class RoundIconButton : Button
     {
+        protected override Type StyleKeyOverride => typeof(Button);
+
         public static readonly new StyledProperty<IBrush> BackgroundProperty =
             AvaloniaProperty.Register<RoundIconButton, IBrush>(nameof(Background));
 
@@ -139,6 +148,8 @@ namespace VelraNo.Controls
 
     public class SearchBox : TextBox
     {
+        protected override Type StyleKeyOverride => typeof(TextBox);
+
         private readonly ICommand _textCopyCommand;
         private readonly ICommand _selectFolderCommand;
         private readonly ICommand _textRevealCommand;
@@ -208,6 +219,8 @@ namespace VelraNo.Controls
 
     public class SvgButton : Button
     {
+        protected override Type StyleKeyOverride => typeof(Button);
+
         public static readonly StyledProperty<string> IconNameProperty =
             AvaloniaProperty.Register<SvgButton, string>(nameof(IconName));
 
@@ -277,5 +290,6 @@ namespace VelraNo.Controls
 
     public class ToggleSwitchNoLabel : ToggleSwitch
     {
+        protected override Type StyleKeyOverride => typeof(ToggleSwitch);
     }
 }

@@ -10,7 +10,7 @@ namespace VelraNo.Data {
             }
         }
 
-        public static List<OllamaModelEntity> OllamaModelEntityList = [
+        public static List<OllamaModelEntity> OllamaModelEntityList = OllamaModelSeed.ToEntities([
             new("deepseek", "A powerful Mixture-of-Experts (MoE) language model with 236B total parameters.", "16B", "https://huggingface.co/deepseek-ai/DeepSeek-V2-Lite-Chat"),
             new("deepseek", "A powerful Mixture-of-Experts (MoE) language model with 236B total parameters.", "2B", "https://huggingface.co/deepseek-ai/DeepSeek-V2-Chat-0628"),
             new("deepseek", "A powerful Mixture-of-Experts (MoE) language model with 236B total parameters.", "236B", "https://huggingface.co/deepseek-ai/DeepSeek-V2-Chat-0628"),
@@ -133,6 +133,6 @@ namespace VelraNo.Data {
             new("aya", "Meta's Aya Expanse model with 32 billion parameters achieves state-of-the-art multilingual performance, surpassing models twice its size, including Gemma 2 27B, Mistral 8x22B, and Llama 3.1 70B.", "32B", "https://huggingface.co/CohereLabs/aya-expanse-32b"),
             new("reader-lm", "A series of models that convert HTML content to Markdown content, which is useful for content conversion tasks.", "500M", "https://huggingface.co/jinaai/reader-lm-1.5b"),
             new("reader-lm", "A series of models that convert HTML content to Markdown content, which is useful for content conversion tasks.", "1.5B", "https://huggingface.co/jinaai/reader-lm-1.5b"),
-        ];
+        ]);
     }
 }

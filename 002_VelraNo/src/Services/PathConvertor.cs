@@ -7,6 +7,9 @@ namespace VelraNo.Utils
     {
         public static string Convert(string pathString)
         {
+            // Backslash form is for Windows config files; elsewhere paths stay as they are.
+            if (!OperatingSystem.IsWindows()) return pathString;
+
             bool isAbsoluteWithLeadingBackslash = pathString.StartsWith("\\") || pathString.StartsWith("/");
             bool hasTrailingBackslash = pathString.StartsWith(@"\") && !isAbsoluteWithLeadingBackslash;
             bool hasDrivePattern = pathString.Length > 1 && pathString[1] == ':';

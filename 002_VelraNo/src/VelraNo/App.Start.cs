@@ -102,6 +102,21 @@ public partial class App
         if (url != null) HandleVelraNoProtocolUrl(url);
     }
 
+    /// <summary>Reads state and token of a "velrano://action?token=value&amp;state=value" link.</summary>
+    private static bool TryParseLoginProtocolUrl(string url, out string state, out string token)
+    {
+        state = token = string.Empty;
+        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !uri.Scheme.Equals("velrano", StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
+        state = query["state"] ?? string.Empty;
+        token = query["token"] ?? string.Empty;
+        return state.Length > 0;
+    }
+
     private static Control BuildButtonTemplate(Button button, INameScope scope) => BuildPresenter(scope);
 
     private static Control BuildToggleButtonTemplate(ToggleButton button, INameScope scope) => BuildPresenter(scope);

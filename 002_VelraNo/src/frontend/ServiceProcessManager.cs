@@ -21,7 +21,7 @@ using static VelraNo.ServiceProcessManager.ServiceProcessManager;
 
 namespace VelraNo.ServiceProcessManager
 {
-    public static class ServiceManager
+    public static partial class ServiceManager
     {
         private static readonly Lazy<ServiceProcessManager> _lazy;
 

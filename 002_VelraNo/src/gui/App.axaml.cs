@@ -31,7 +31,7 @@ namespace VelraNo
             {
                 if (command == "TRAY_START_ALL_SERVICES")
                 {
-                    var batchResults = await ServiceManager.ManageAllServicesAsync("SERVICE_OPERATION_RESTART");
+                    var batchResults = await ServiceManager.ManageAllServicesAsync("restart");
                     string lockKey = "TRAY_OPERATION_LOCK";
 
                     // Count successes and failures
@@ -71,7 +71,7 @@ namespace VelraNo
                 }
                 else if (command == "TRAY_GLOBAL_RESTART_WEB_SERVER")
                 {
-                    await ServiceManager.ManageWebServer("SERVICE_OPERATION_RESTART");
+                    await ServiceManager.ManageWebServer("restart");
                 }
                 else if (command == "TRAY_RESTART_ALL_SERVICES")
                 {
@@ -84,7 +84,7 @@ namespace VelraNo
                     foreach (var service in allServices)
                     {
                         // Restart the service
-                        var result = await ServiceManager.ManageServiceAsync(service.DisplayName, "SERVICE_OPERATION_RESTART", true);
+                        var result = await ServiceManager.ManageServiceAsync(service.DisplayName, "restart", true);
                         if (result.Success)
                             successCount++;
                         else
@@ -115,7 +115,7 @@ namespace VelraNo
                     // Restart independent Apache web server
                     var serviceResult = await ServiceManager.ManageServiceAsync(
                         "TRAY_INDEPENDENT_INSTANCE",
-                        "SERVICE_OPERATION_RESTART",
+                        "restart",
                         true);
                     string serviceName = "TRAY_INDEPENDENT_INSTANCE";
                     string expectedStatus = LanguageManager.GetTranslatedText("TRAY_COMMAND_SUCCESS");
@@ -142,7 +142,7 @@ namespace VelraNo
             {
                 if (command == "TRAY_START_ALL_SERVICES")
                 {
-                    var batchResults = await ServiceManager.ManageAllServicesAsync("SERVICE_OPERATION_START");
+                    var batchResults = await ServiceManager.ManageAllServicesAsync("start");
                     string lockKey = "TRAY_OPERATION_LOCK";
 
                     // Count successes and failures
@@ -182,7 +182,7 @@ namespace VelraNo
                 }
                 else if (command == "TRAY_GLOBAL_RESTART_WEB_SERVER")
                 {
-                    await ServiceManager.ManageWebServer("SERVICE_OPERATION_START");
+                    await ServiceManager.ManageWebServer("start");
                 }
                 else if (command == "TRAY_RESTART_ALL_SERVICES")
                 {
@@ -192,7 +192,7 @@ namespace VelraNo
 
                     foreach (var service in allServices)
                     {
-                        var result = await ServiceManager.ManageServiceAsync(service.DisplayName, "SERVICE_OPERATION_START", true);
+                        var result = await ServiceManager.ManageServiceAsync(service.DisplayName, "start", true);
                         if (result.Success)
                             successCount++;
                         else
@@ -222,7 +222,7 @@ namespace VelraNo
                 {
                     var serviceResult = await ServiceManager.ManageServiceAsync(
                         "TRAY_INDEPENDENT_INSTANCE",
-                        "SERVICE_OPERATION_START",
+                        "start",
                         true);
                     string serviceName = "TRAY_INDEPENDENT_INSTANCE";
 

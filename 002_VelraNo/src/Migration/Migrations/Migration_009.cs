@@ -5,7 +5,6 @@ using VelraNo.Migration.Core;
 using VelraNo.Migration.Steps;
 using VelraNo.Migration.Models;
 using System.Data;
-using VelraNo.Migration.Services;
 using Microsoft.Extensions.Logging;
 
 namespace VelraNo.Migration.Migrations;

@@ -18,7 +18,7 @@ namespace VelraNo.Helpers
     /// Provides methods for interacting with the database for storing and managing
     /// service information, websites, settings, certificates and AI models.
     /// </summary>
-    public class DatabaseHelper
+    public partial class DatabaseHelper
     {
         private const string UpsertTemplateSql = @"
                 UPDATE Templates SET Category = @Category, Template = @Template WHERE Name = @Name;
@@ -931,10 +931,10 @@ namespace VelraNo.Helpers
                     reader[ServiceName.ColumnMajorVersion]?.ToString() ?? string.Empty,
                     (long)reader[ServiceName.ColumnIsEnabled] != 0,
                    (long)reader[ServiceName.ColumnIsInstalled] != 0,
-                   (long)reader["is_service"] != 0,
                     (long)reader[ServiceName.ColumnIsShowOnList] != 0,
-                   reader[ServiceName.ColumnSortID]?.ToString() ?? string.Empty,
-                    Convert.ToInt32(reader[ServiceName.ColumnPID]),
+                   (long)reader["is_service"] != 0,
+                    reader[ServiceName.ColumnPID]?.ToString() ?? string.Empty,
+                   int.TryParse(reader[ServiceName.ColumnSortID]?.ToString(), out var sortId) ? sortId : 0,
                    reader[ServiceName.ColumnState]?.ToString() ?? string.Empty,
                     (long)reader[ServiceName.ColumnCanUninstall] != 0
                 );
@@ -968,10 +968,10 @@ namespace VelraNo.Helpers
                     reader[ServiceName.ColumnMajorVersion].ToString(),
                     (long)reader[ServiceName.ColumnIsEnabled] != 0,
                     (long)reader[ServiceName.ColumnIsInstalled] != 0,
-                    (long)reader["is_service"] != 0,
                     (long)reader[ServiceName.ColumnIsShowOnList] != 0,
-                    reader[ServiceName.ColumnSortID].ToString(),
-                    Convert.ToInt32(reader[ServiceName.ColumnPID]),
+                    (long)reader["is_service"] != 0,
+                    reader[ServiceName.ColumnPID].ToString(),
+                    int.TryParse(reader[ServiceName.ColumnSortID].ToString(), out var sortId) ? sortId : 0,
                     reader[ServiceName.ColumnState].ToString(),
                     (long)reader[ServiceName.ColumnCanUninstall] != 0
                 );

@@ -593,10 +593,11 @@ namespace VelraNo.ServiceProcessManager
 
                 DebugLog.Log($"[StopService] Stopping service '{serviceName}' via stop process");
 
+                bool stopAsUser = config.RunUnprivileged && !OperatingSystem.IsWindows() && ProcessPrivilegeHelper.IsElevated;
                 var stopExeStartInfo = new ProcessStartInfo()
                 {
-                    FileName = config.StopExecutablePath,
-                    Arguments = stopArgs,
+                    FileName = stopAsUser ? "runuser" : config.StopExecutablePath,
+                    Arguments = stopAsUser ? $"-u {ProcessPrivilegeHelper.UnprivilegedUser} -- \"{config.StopExecutablePath}\" {stopArgs}" : stopArgs,
                     WorkingDirectory = config.StopWorkingDirectory ?? config.WorkingDirectory,
                     UseShellExecute = false,
                     CreateNoWindow = true,
@@ -1298,7 +1299,7 @@ namespace VelraNo.ServiceProcessManager
                         var output = process.StandardOutput.ReadToEnd().Trim();
                         process.WaitForExit(1000);
 
-                        if (process.ExitCode == 0 && int.TryParse(output, out int pid))
+                        if (process.ExitCode == 0 && int.TryParse(output.Split('\n')[0].Trim(), out int pid))
                         {
                             DebugLog.Log($"[Linux Process By Name] Found process '{processName}' with PID: {pid}");
                             return pid;

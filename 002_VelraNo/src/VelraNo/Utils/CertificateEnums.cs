@@ -20,6 +20,7 @@ namespace VelraNo.Utils
     {
         Reissue,
         FixPathOnly,
+        ProvisionMissingFiles,
     }
 
     public enum CertificateUsagePurpose

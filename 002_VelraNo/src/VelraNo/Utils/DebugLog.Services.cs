@@ -13,4 +13,12 @@ public static partial class DebugLog
     {
         Log($"[{level}] {message}", memberName, filePath);
     }
+
+    /// <summary>
+    /// Logs a message on behalf of an object, with a detail text (ServiceCMDInfo).
+    /// </summary>
+    public static void Log(string message, object source, string detail, [CallerFilePath] string filePath = "")
+    {
+        Log(string.IsNullOrEmpty(detail) ? message : message + " " + detail, source?.GetType().Name ?? string.Empty, filePath);
+    }
 }

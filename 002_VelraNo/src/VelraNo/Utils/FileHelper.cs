@@ -6,7 +6,7 @@ namespace VelraNo.Utils
     /// <summary>
     /// 文件操作工具类
     /// </summary>
-    public class FileHelper
+    public partial class FileHelper
     {
         /// <summary>
         /// 删除目录及其所有内容

@@ -14,7 +14,6 @@ using CommunityToolkit.Mvvm.Input;
 using MySqlConnector;
 using Npgsql;
 using VelraNo.Helpers;
-using VelraNo.HTTP;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
@@ -22,21 +21,19 @@ using VelraNo.ViewModels;
 using VelraNo.Views;
 
 using VelraNo.Controls;
-using VelraNo.ToolRunners;
 using static System.Net.Mime.MediaTypeNames;
 using Avalonia.Layout;
 using System.Data.Common;
 using System.ComponentModel;
 using System.Text.Json;
 using Avalonia.Platform;
-using VelraNo.ToolRunners.CodeServer;
 using Microsoft.Data.Sqlite;
 
 namespace VelraNo.Models;
 
 public partial class OllamaModelVersionModel : ObservableObject
 {
-    public static string registryBlobUrl = "https://registry.ollama.ai/v2/library/[MODEL]/blobs/";
+    public static string registryBlobUrl = ollamaRegistryBaseUrl + "/[MODEL]/blobs/";
     
     public static string ollamaModelsPath = AiViewModel.GetOllamaModesFolder();
     

@@ -25,7 +25,7 @@ namespace VelraNo.Views
 			string md5 = RsaOaepHelper.Md5Hash(AppSettings.Instance.Uid ?? "");
 			string parameters = "/join/a/" + AppSettings.Instance.Uid + "/b/" + md5;
 			string url = "https://portal.example/en" + parameters + "/?lang=lang";
-			Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
+			UriHelper.OpenUriByUrl(url);
         }
     }
 }

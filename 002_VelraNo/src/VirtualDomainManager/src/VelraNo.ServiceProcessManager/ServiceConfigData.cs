@@ -1439,6 +1439,8 @@ _ServiceConfigs = new List<ServiceConfig>
                 },
             };
 
+            AddPlatformServiceConfigs();
+
             // Set RunUnprivileged for PostgreSQL services to ensure they run with unprivileged privilege
             foreach (var config in ServiceConfigs)
             {

@@ -1,0 +1,12 @@
+namespace VelraNo.Migration.Core;
+
+/// <summary>
+/// 备份类型
+/// </summary>
+public enum BackupType
+{
+    Database,
+    FileSystem,
+    Configuration,
+    Full
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using VelraNo.Services;
+
+namespace VelraNo.ServiceProcessManager
+{
+    // Entries the list above lacks: the web servers that ServiceManager.ManageWebServer acts on by their
+    // setting value ("nginx", "apache", "caddy"), started in the foreground on the config files that
+    // ConfHelper writes (etc/nginx/nginx.conf, Configs/apache/httpd.conf, conf/caddy/Caddyfile under
+    // AppSettings.basePath). The binary is the installed package's; on Unix, when the package is absent,
+    // the system's binary (/usr/sbin/nginx …) is used.
+    // On Unix the list's Windows file names (pg_ctl.exe …) are used without the extension.
+    public partial class ServiceConfigData
+    {
+        private void AddPlatformServiceConfigs()
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                foreach (var config in _ServiceConfigs)
+                {
+                    config.ExecutablePath = WithoutExe(config.ExecutablePath)!;
+                    config.ActualExecutablePath = WithoutExe(config.ActualExecutablePath);
+                    config.StopExecutablePath = WithoutExe(config.StopExecutablePath);
+                }
+            }
+
+            var nginxConf = Path.Combine(AppSettings.basePath, "etc", "nginx", "nginx.conf");
+            var nginx = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "nginx", "nginx"), Path.Combine(VelraNoPackagePath, "nginx", "sbin", "nginx") },
+                "/usr/sbin/nginx");
+            AddIfMissing(new ServiceConfig
+            {
+                Name = VelraNo.Constants.NGINX,
+                ServiceType = VelraNo.Constants.NGINX,
+                ExecutablePath = nginx,
+                Arguments = $"-p \"{Path.GetDirectoryName(nginxConf)}\" -c \"{nginxConf}\" -g \"daemon off;\"",
+                WorkingDirectory = Path.GetDirectoryName(nginx) ?? VelraNoPackagePath,
+                ProcessNameMatcher = "nginx",
+                ActualExecutablePath = nginx,
+                StopExecutablePath = nginx,
+                StopArguments = $"-p \"{Path.GetDirectoryName(nginxConf)}\" -c \"{nginxConf}\" -s quit",
+                DefaultPort = 80,
+                ConfigFilePath = nginxConf,
+            });
+
+            var httpdConf = Path.Combine(AppSettings.basePath, "Configs", "apache", "httpd.conf");
+            var httpd = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "apache", "bin", "httpd") }, "/usr/sbin/apache2");
+            AddIfMissing(new ServiceConfig
+            {
+                Name = VelraNo.Constants.APACHE,
+                ServiceType = "httpd",
+                ExecutablePath = httpd,
+                Arguments = $"-f \"{httpdConf}\" -DFOREGROUND",
+                WorkingDirectory = Path.GetDirectoryName(httpd) ?? VelraNoPackagePath,
+                ProcessNameMatcher = Path.GetFileNameWithoutExtension(httpd),
+                ActualExecutablePath = httpd,
+                DefaultPort = 80,
+                AdditionalPortsResolver = () => new[] { 443 },
+                ConfigFilePath = httpdConf,
+            });
+
+            var caddyfile = Path.Combine(AppSettings.basePath, "conf", "caddy", "Caddyfile");
+            var caddy = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "caddy", "caddy") }, "/usr/bin/caddy");
+            AddIfMissing(new ServiceConfig
+            {
+                Name = VelraNo.Constants.CADDY,
+                ServiceType = VelraNo.Constants.CADDY,
+                ExecutablePath = caddy,
+                Arguments = $"run --config \"{caddyfile}\" --adapter caddyfile",
+                WorkingDirectory = Path.GetDirectoryName(caddy) ?? VelraNoPackagePath,
+                ProcessNameMatcher = "caddy",
+                ActualExecutablePath = caddy,
+                StopExecutablePath = caddy,
+                StopArguments = "stop",
+                DefaultPort = 80,
+                ConfigFilePath = caddyfile,
+            });
+        }
+
+        private void AddIfMissing(ServiceConfig config)
+        {
+            if (_ServiceConfigs.All(c => c.Name != config.Name))
+            {
+                _ServiceConfigs.Add(config);
+            }
+        }
+
+        // The first package binary that exists; else, on Unix, the system binary when it exists; else the
+        // first package path (so that the start reports the missing package).
+        private static string FindBinary(IEnumerable<string> packageCandidates, string systemBinary)
+        {
+            var candidates = packageCandidates.ToList();
+            var suffix = OperatingSystem.IsWindows() ? ".exe" : string.Empty;
+            var found = candidates.Select(c => c + suffix).FirstOrDefault(File.Exists);
+            if (found != null)
+            {
+                return found;
+            }
+
+            if (!OperatingSystem.IsWindows() && File.Exists(systemBinary))
+            {
+                return systemBinary;
+            }
+
+            return candidates[0] + suffix;
+        }
+
+        private static string? WithoutExe(string? path)
+        {
+            return path != null && path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? path[..^4] : path;
+        }
+    }
+}
