@@ -13,13 +13,24 @@ using VelraNo.Views;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(VelraNo.Tests.TestAppBuilder))]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace VelraNo.Tests;
 
 public class TestAppBuilder
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<DesktopApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    /// <summary>The real App, started as on the desktop: its start runs with a desktop lifetime.</summary>
+    public class DesktopApp : App
+    {
+        public override void RegisterServices()
+        {
+            ApplicationLifetime ??= new ClassicDesktopStyleApplicationLifetime();
+            base.RegisterServices();
+        }
+    }
 }
 
 /// <summary>The app's start: database, main window, menu, pages and global messages.</summary>
@@ -54,11 +65,7 @@ public class StartTests
     [AvaloniaFact]
     public async Task The_window_opens_with_its_menu_shows_a_page_and_a_global_message()
     {
-        var app = (App)Application.Current!;
-        var desktop = new ClassicDesktopStyleApplicationLifetime { Args = [] };
-        app.ApplicationLifetime = desktop;
-        app.OnFrameworkInitializationCompleted();
-
+        var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
         var window = Assert.IsType<MainWindowView>(desktop.MainWindow);
         var vm = Assert.IsType<MainWindowViewModel>(window.DataContext);
         window.Show();

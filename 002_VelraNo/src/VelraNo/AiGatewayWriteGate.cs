@@ -11,6 +11,9 @@ namespace VelraNo.Services;
 /// </summary>
 public static class AiGatewayWriteGate
 {
+    /// <summary>写入所需的最低网关版本（RuntimeMeetsMinimum、GatewayTooOld 文案）。</summary>
+    public const string MinimumSupportedGatewayVersion = "1.5.0";
+
     /// <summary>诊断得到的版本快照的有效期。</summary>
     private static readonly TimeSpan FirstUseLifetime = TimeSpan.FromSeconds(60);
 
@@ -184,7 +187,7 @@ public static class AiGatewayWriteGate
             return false;
         }
 
-        if (!SemanticVersion.TryParse("1.5.0", out SemanticVersion? minimum)
+        if (!SemanticVersion.TryParse(MinimumSupportedGatewayVersion, out SemanticVersion? minimum)
             || minimum is null)
         {
             return false;

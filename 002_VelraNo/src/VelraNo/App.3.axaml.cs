@@ -37,7 +37,7 @@ public partial class App : Avalonia.Application
             // A second start hands its arguments to the first one and exits
             if (!StartSingleInstance())
             {
-                desktop.Shutdown(0);
+                Environment.Exit(0);
                 return;
             }
 

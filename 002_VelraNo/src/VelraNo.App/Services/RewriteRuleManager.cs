@@ -8,7 +8,7 @@ using VelraNo.Models;
 
 namespace VelraNo.Services;
 
-public class RewriteRuleManager
+public partial class RewriteRuleManager
 {
 
     private static readonly Regex ValidRuleName = new(@"^\w+$", RegexOptions.Compiled | RegexOptions.CultureInvariant);
@@ -69,17 +69,17 @@ public class RewriteRuleManager
 
     private static WebServerType ServerFromCategory(string category)
     {
-        if (category.StartsWith(VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinNginxCategory, StringComparison.OrdinalIgnoreCase))
+        if (category.StartsWith(nameof(WebServerType.NGINX), StringComparison.OrdinalIgnoreCase))
         {
             return WebServerType.NGINX;
         }
 
-        if (category.StartsWith(VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinApacheCategory, StringComparison.OrdinalIgnoreCase))
+        if (category.StartsWith(nameof(WebServerType.APACHE), StringComparison.OrdinalIgnoreCase))
         {
             return WebServerType.APACHE;
         }
 
-        if (category.StartsWith(VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinCaddyCategory, StringComparison.OrdinalIgnoreCase))
+        if (category.StartsWith(nameof(WebServerType.CADDY), StringComparison.OrdinalIgnoreCase))
         {
             return WebServerType.CADDY;
         }
@@ -185,9 +185,9 @@ public class RewriteRuleManager
                 var ruleName = remainder.Substring(separatorIndex + 1);
                 var server = categoryKey.ToUpperInvariant() switch
                 {
-                    VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinNginxCategory => WebServerType.NGINX,
-                    VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinCaddyCategory => WebServerType.CADDY,
-                    VelraNo.ConfigTemplate.RewriteRuleSeeds.BuiltinApacheCategory => WebServerType.APACHE,
+                    nameof(WebServerType.NGINX) => WebServerType.NGINX,
+                    nameof(WebServerType.CADDY) => WebServerType.CADDY,
+                    nameof(WebServerType.APACHE) => WebServerType.APACHE,
                     _ => webServer
                 };
                 return AddNameFor(server, ruleName) ?? $"{categoryKey}_{ruleName}";

@@ -3543,7 +3543,7 @@ namespace VelraNo.Helpers
         /// <param name="localDomain">Domain name (for example local.example.com).</param>
         /// <returns>(PortArea, Protocol).</returns>
         /// <exception cref="T:System.Collections.Generic.KeyNotFoundException">Thrown if no matching domain name entry is found in the database.</exception>
-        public static (string PortArea, string Protocol) GetWebsitePortPtorocolByDomain(string localDomain)
+        public static (string port, string protocol) GetWebsitePortPtorocolByDomain(string localDomain)
         {
             if (string.IsNullOrEmpty(localDomain))
             {

@@ -12,7 +12,7 @@ namespace VelraNo.ConfigTemplate;
 /// and the raw rule text for apache. The category keys are exposed so callers
 /// stay aligned.
 /// </summary>
-public static class RewriteRuleSeeds
+public static partial class RewriteRuleSeeds
 {
     public const string NginxBuiltinCategory = "builtin_rewrite_nginx";
     public const string NginxCustomCategory = "custom_rewrite_nginx";
@@ -22,10 +22,10 @@ public static class RewriteRuleSeeds
     public static string ToRuleName(PhpRewriteRule rule)
         => rule == PhpRewriteRule.None ? "none" : rule.ToString().ToLowerInvariant();
 
-    public static string NginxBuiltinName(PhpRewriteRule rule) => $"builtin_{rule.ToString().ToLowerInvariant()}";
-    public static string ApacheBuiltinName(PhpRewriteRule rule) => $"builtin_{rule.ToString().ToLowerInvariant()}";
-    public static string NginxCustomName(string customName) => $"custom_{customName}";
-    public static string CaddyCustomName(string customName) => $"custom_{customName}";
+    public static string NginxBuiltinName(PhpRewriteRule rule) => $"{NginxBuiltinNamePrefix}{rule.ToString().ToLowerInvariant()}";
+    public static string ApacheBuiltinName(PhpRewriteRule rule) => $"{ApacheBuiltinNamePrefix}{rule.ToString().ToLowerInvariant()}";
+    public static string NginxCustomName(string customName) => $"{NginxCustomNamePrefix}{customName}";
+    public static string CaddyCustomName(string customName) => $"{CaddyCustomNamePrefix}{customName}";
 
     public static IReadOnlyDictionary<string, string> BuildNginxBuiltinRules()
     {

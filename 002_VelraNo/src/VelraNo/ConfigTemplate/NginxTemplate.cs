@@ -683,7 +683,7 @@ namespace VelraNo.ConfigTemplate
                     nameof(NginxTemplate)
                 );
 
-                return GenerateRewriteRules(PHPRewriteRuleType.Typecho.ToString());
+                return GenerateRewriteRules(PhpRewriteRule.Typecho.ToString());
             }
 
             // Other web server types

@@ -19,6 +19,9 @@ namespace VelraNo.Helpers
 	{
 		private static readonly SemaphoreSlim HealLock = new SemaphoreSlim(1, 1);
 
+		// Usage purpose recorded for re-issued site certificates (as PostInstall records them).
+		private const string WebsiteUsage = "website";
+
 		private static string CertificateBaseDirectory => Path.GetFullPath(
 			Path.Combine(AppSettings.basePath, Constants.kCaBaseDir, Constants.kPemDir));
 

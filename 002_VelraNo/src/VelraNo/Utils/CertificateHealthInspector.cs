@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VelraNo.Helpers;
 using SslMode = VelraNo.Models.SSLMode;
 namespace VelraNo.Utils;
 

@@ -165,7 +165,7 @@ namespace VelraNo.ConfigTemplate
                 return $"php_fastcgi {fastCgiPass}";
             }
 
-            if (website.PhpRewriteRule != PhpRewriteRuleType.DEFAULT)
+            if (website.PhpRewriteRule is not (PhpRewriteRule.None or PhpRewriteRule.PHP))
             {
                 return $"import {website.PhpRewriteRule.ToString().ToLowerInvariant()}\nphp_fastcgi {fastCgiPass}";
             }

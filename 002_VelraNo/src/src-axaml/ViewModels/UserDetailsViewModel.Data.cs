@@ -16,11 +16,11 @@ public partial class UserDetailsViewModel
 {
     public UserDetailsViewModel()
     {
-        _data = UserDetailsModel.Instance;
-        _userPlan = PlanText();
-        _memberSinceText = MemberSince(_data.CreatedAt);
-        _avatarImageBitmap = _data.AvatarImageBitmap;
-        _isStorageUnwritable = EntitlementStore.Shared.IsStorageUnwritable;
+        Data = UserDetailsModel.Instance;
+        UserPlan = PlanText();
+        MemberSinceText = MemberSince(Data.CreatedAt);
+        AvatarImageBitmap = Data.AvatarImageBitmap;
+        IsStorageUnwritable = EntitlementStore.Shared.IsStorageUnwritable;
 
         WeakReferenceMessenger.Default.Register<UserDetailsViewModel, UserDetailsModelAvatarUpdatedMessage>(this,
             (r, m) => Dispatcher.UIThread.Post(() => r.AvatarImageBitmap = UserDetailsModel.Instance.AvatarImageBitmap));

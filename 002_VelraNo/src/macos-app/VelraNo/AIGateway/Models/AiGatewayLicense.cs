@@ -19,6 +19,9 @@ public class AiGatewayLicense
 
     [JsonPropertyName("supported_license_versions")]
     public List<int>? SupportedLicenseVersions { get; set; }
+
+    [JsonPropertyName("status")]
+    public string? Status { get; set; }
 }
 
 public class AiGatewayLicenseV4Push

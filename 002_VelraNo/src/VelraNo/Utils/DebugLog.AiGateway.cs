@@ -1,0 +1,14 @@
+using System.Runtime.CompilerServices;
+
+namespace VelraNo.Utils;
+
+public static partial class DebugLog
+{
+    /// <summary>
+    /// Logs a failure (the AI gateway admin client's "[AiGateway] … failed" lines).
+    /// </summary>
+    public static void Error(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string filePath = "")
+    {
+        Log("[ERROR] " + message, memberName, filePath);
+    }
+}
