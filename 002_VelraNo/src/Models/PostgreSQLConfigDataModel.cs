@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace VelraNo.Models
 {
     // https://www.postgresql.org/docs/17/runtime-config.html
-    public class PostgreSQLConfigDataModel: ObservableObject
+    public partial class PostgreSQLConfigModel: ObservableObject
     {
         private string _DbServerVersion = "";
         public string DbServerVersion

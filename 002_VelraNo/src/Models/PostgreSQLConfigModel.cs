@@ -3,28 +3,12 @@ using VelraNo.Utils;
 
 namespace VelraNo.Models
 {
-    /// <summary>
-    /// Configuration of one PostgreSQL major version (rendered into postgresql.conf, stored as JSON in the settings).
-    /// https://www.postgresql.org/docs/17/runtime-config.html
-    /// </summary>
-    public partial class PostgreSQLConfigModel : ObservableObject
+    // The members of PostgreSQLConfigModel (Models/PostgreSQLConfigDataModel.cs) that the settings page,
+    // the config writer and the diagnostics add: the new password, the command line and the defaults of a version.
+    public partial class PostgreSQLConfigModel
     {
-        [ObservableProperty] private string _dbServerVersion = string.Empty;
-        [ObservableProperty] private string _rootUser = "postgres";
-        [ObservableProperty] private string _rootPassword = string.Empty;
         // Password typed on the settings page before it replaces RootPassword.
         [ObservableProperty] private string _rootPasswordNew = string.Empty;
-        [ObservableProperty] private string _dataDir = string.Empty;
-        [ObservableProperty] private string _listenAddresses = "127.0.0.1";
-        [ObservableProperty] private string _port = "5432";
-        [ObservableProperty] private string _unixSocketDirectories = string.Empty;
-        [ObservableProperty] private string _maxConnections = "100";
-        [ObservableProperty] private string _sharedBuffers = "128MB";
-        [ObservableProperty] private string _workMem = "4MB";
-        [ObservableProperty] private string _walBuffers = "-1";
-        [ObservableProperty] private string _maxWalSize = "1GB";
-        [ObservableProperty] private string _minWalSize = "80MB";
-        [ObservableProperty] private string _additionalParameters = string.Empty;
         // Command line the server is started with (filled by the settings page on Unix).
         [ObservableProperty] private string _commandLine = string.Empty;
 
@@ -32,9 +16,19 @@ namespace VelraNo.Models
         {
         }
 
+        /// <summary>The stock configuration of one PostgreSQL major version.</summary>
         public PostgreSQLConfigModel(string majorVersion)
         {
             DbServerVersion = majorVersion;
+            RootUser = "postgres";
+            ListenAddresses = "127.0.0.1";
+            Port = "5432";
+            MaxConnections = "100";
+            SharedBuffers = "128MB";
+            WorkMem = "4MB";
+            WalBuffers = "-1";
+            MaxWalSize = "1GB";
+            MinWalSize = "80MB";
             DataDir = PathConvertor.CreateAndGetFullPathForConfig("data", "postgresql", majorVersion);
             if (!System.OperatingSystem.IsWindows())
             {
