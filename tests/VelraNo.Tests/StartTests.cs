@@ -60,6 +60,14 @@ public class StartTests
 
         Assert.True(app.StartAppDatabase());
         Assert.Equal(services, Count("SELECT COUNT(*) FROM services"));
+
+        // the seed reads back as it was written: flags, sort number and pid in their own columns
+        var php = DatabaseHelper.GetAllServices().Single(s => s.ServiceName == "php" && s.MajorVersion == "8.2");
+        Assert.Equal(2080270, php.SortId);
+        Assert.Equal("0", php.Pid);
+        Assert.True(php.IsService);
+        Assert.True(php.IsShowOnList);
+        Assert.False(php.IsInstalled);
     }
 
     [AvaloniaFact]
