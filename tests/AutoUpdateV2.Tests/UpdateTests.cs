@@ -65,8 +65,15 @@ public sealed class UpdateTests : IDisposable
             lock (_requests) _requests.Add(name);
             if (_files.TryGetValue(name, out var body))
             {
-                ctx.Response.ContentLength64 = body.Length;
-                await ctx.Response.OutputStream.WriteAsync(body);
+                var from = 0;
+                if (ctx.Request.Headers["Range"] is { } range)
+                {
+                    lock (_requests) _requests.Add(range);
+                    from = int.Parse(range["bytes=".Length..].TrimEnd('-'));
+                    ctx.Response.StatusCode = 206;
+                }
+                ctx.Response.ContentLength64 = body.Length - from;
+                await ctx.Response.OutputStream.WriteAsync(body.AsMemory(from));
             }
             else ctx.Response.StatusCode = 404;
             ctx.Response.Close();
@@ -139,6 +146,21 @@ public sealed class UpdateTests : IDisposable
         Assert.Equal(new[] { "B.zip" }, _requests);
         Assert.Equal("A", Read("version.txt"));
         Assert.False(File.Exists(Path.Combine(_appDir, "UpdateTemp", "B.zip")));
+    }
+
+    [AvaloniaFact]
+    public async Task A_partly_downloaded_package_is_resumed_from_where_it_stopped()
+    {
+        var b = AddVersion("B", new() { ["version.txt"] = "B", ["big.txt"] = new string('x', 50_000) });
+        var partial = _files["B.zip"].Length / 2;
+        Directory.CreateDirectory(Path.Combine(_appDir, "UpdateTemp"));
+        File.WriteAllBytes(Path.Combine(_appDir, "UpdateTemp", "B.zip"), _files["B.zip"][..partial]);
+
+        var service = await RunUpdater(b);
+
+        Assert.Equal(DownloadStatus.Completed, service.Status);
+        Assert.Equal(new[] { "B.zip", $"bytes={partial}-" }, _requests);
+        Assert.Equal("B", Read("version.txt"));
     }
 
     public void Dispose()
