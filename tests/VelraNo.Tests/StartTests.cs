@@ -34,6 +34,7 @@ public class TestAppBuilder
 }
 
 /// <summary>The app's start: database, main window, menu, pages and global messages.</summary>
+[Collection("App")]
 public class StartTests
 {
     private static long Count(string sql)

@@ -105,6 +105,7 @@ namespace VelraNo.KeyManager
                 string confFilePath = Path.Combine(baseDirectory, CheckFiles.ConfItem());
                 string dataFilePath = Path.Combine(baseDirectory, CheckFiles.DataItem());
 
+                if (!File.Exists(keyFilePath) && !File.Exists(confFilePath) && !File.Exists(dataFilePath)) CreateKeyFiles(keyFilePath, confFilePath, dataFilePath);
                 if (!File.Exists(keyFilePath)) throw new FileNotFoundException("A required key file was not found.", CheckFiles.KeyItem());
                 if (!File.Exists(confFilePath)) throw new FileNotFoundException("A required key file was not found.", CheckFiles.ConfItem());
                 if (!File.Exists(dataFilePath)) throw new FileNotFoundException("A required key file was not found.", CheckFiles.DataItem());
@@ -157,6 +158,19 @@ namespace VelraNo.KeyManager
                 
                 throw new KeyGenerationException(userMessage, ex);
             }
+        }
+
+        /// <summary>
+        /// A fresh install that has no key files gets its own client key pair, written as the deployment would write it.
+        /// </summary>
+        private static void CreateKeyFiles(string keyFilePath, string confFilePath, string dataFilePath)
+        {
+            DebugLog.Log("No key files found, creating a client key pair.", nameof(CreateKeyFiles), nameof(KeyManager));
+            using var rsa = RSA.Create(2048);
+            var (keyFileContent, confItemContent, dataContent) = GenerateEncryptedKeyFilesContent(rsa.ExportSubjectPublicKeyInfoPem(), rsa.ExportPkcs8PrivateKeyPem());
+            File.WriteAllText(keyFilePath, keyFileContent);
+            File.WriteAllText(confFilePath, confItemContent);
+            File.WriteAllText(dataFilePath, dataContent);
         }
 
         /// <summary>
@@ -252,9 +266,9 @@ namespace VelraNo.KeyManager
     internal static class CheckFiles
     {
         // Base64-encoded file names
-        private const string EncodedKeyItem = "ENCODED_KEY_ITEM";
-        private const string EncodedConfItem = "ENCODED_CONF_ITEM";
-        private const string EncodedDataItem = "ENCODED_DATA_ITEM";
+        private const string EncodedKeyItem = "dmVscmFuby5rZXk=";
+        private const string EncodedConfItem = "dmVscmFuby5jb25m";
+        private const string EncodedDataItem = "dmVscmFuby5kYXQ=";
 
         private static string Decode(string encoded)
         {

@@ -66,6 +66,12 @@ public class ApiRequestManager
         }
     }
 
+    /// <summary>
+    /// Telemetry ping (GET ping): <paramref name="action"/> is the step or event, or the address whose reachability is checked.
+    /// </summary>
+    public Task<ApiResponse<PingModel>> PingAsync(string action) =>
+        RequestWithSystemInfoAsync<PingModel>("ping", new Dictionary<string, string> { ["action"] = action });
+
     private static string BuildUrl(string path)
     {
         if (path.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return path;

@@ -53,7 +53,7 @@ public partial class App : Avalonia.Application
                 DataContext = mainViewModel
             };
             HandleShutdownOf(desktop);
-            HandleStartupArguments(desktop.Args);
+            _ = StartSessionAsync(desktop.Args);
         }
 
         base.OnFrameworkInitializationCompleted();

@@ -6,7 +6,9 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using VelraNo.Data;
 using VelraNo.Dialog;
+using VelraNo.ApiClient;
 using VelraNo.Helpers;
+using VelraNo.Services;
 using VelraNo.Utils;
 
 namespace VelraNo;
@@ -93,6 +95,30 @@ public partial class App
     private void TrayExit_Click(object? sender, EventArgs e)
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop) RequestShutdown(desktop);
+    }
+
+    /// <summary>
+    /// The client keys (they decrypt the sign-in callback), the session stored by the last run (LoginController),
+    /// then a velrano:// link the app was started with, then the stored session is checked with the account server.
+    /// Without keys sign-in is unavailable; the rest starts.
+    /// </summary>
+    internal async Task StartSessionAsync(string[]? args)
+    {
+        AppSettings.Instance.Uid = DatabaseHelper.GetUid();
+        try
+        {
+            (AppSettings.Instance.PublicKey, AppSettings.Instance.PrivateKey) = await Task.Run(KeyManager.KeyManager.GetKeys);
+        }
+        catch (Exception ex)
+        {
+            DebugLog.Log("No client keys, sign-in is unavailable: " + ex.Message, "App");
+        }
+
+        await LoginController.SetTokenFromDbAsync();
+        LoginController.SetUserInfoFromDb();
+        LoginController.SetSubscriptionInfoFromDb();
+        HandleStartupArguments(args);
+        await LoginController.ValidateLoginAndSubscription();
     }
 
     /// <summary>A velrano:// link the app was started with (e.g. from the browser's sign-in).</summary>

@@ -124,7 +124,6 @@ namespace VelraNo.Helpers
                 catch (KeyGenerationException ex)
                 {
                     DebugLog.Log($"Key generation failed on fresh installation: {ex.Message}", Constant.LOG_TAG_APPINIT);
-                    return;
                 }
 
                 DebugLog.Log("Database initialization and key generation completed.", Constant.LOG_TAG_APPINIT);

@@ -27,3 +27,8 @@ public class ExchangeTokenModel : IDecodableData
     [JsonPropertyName("token")]
     public string Token { get; set; } = string.Empty;
 }
+
+/// <summary>Data of a ping: none beyond the reply's code and message.</summary>
+public class PingModel : IDecodableData
+{
+}

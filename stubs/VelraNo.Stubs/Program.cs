@@ -1,0 +1,15 @@
+// Stand-ins for the hosts VelraNo talks to that can't be had here. One subcommand each:
+//   api  — the account/package API (sign-in, user, subscription, licence signing, pings, version): AccountApi.cs
+using VelraNo.Stubs;
+
+if (args.Length == 0 || args[0] != "api")
+{
+    Console.Error.WriteLine("usage: VelraNo.Stubs api --port 5080 --app-dir <VelraNo folder> [--user Name] [--email a@b] [--version 1.0.0]");
+    return 2;
+}
+
+var options = AccountApi.Options.Parse(args[1..]);
+var app = AccountApi.Build(options, $"http://127.0.0.1:{options.Port}");
+Console.WriteLine($"account API stand-in on http://127.0.0.1:{options.Port}/api/v1 — sign-in page: http://127.0.0.1:{options.Port}/login");
+await app.RunAsync();
+return 0;
