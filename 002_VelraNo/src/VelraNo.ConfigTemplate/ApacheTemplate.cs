@@ -47,7 +47,7 @@ public class ApacheTemplate
             return new ConfigFile
             {
                 FileName = domains + ".conf",
-                FilePath = Path.Combine(AppSettings.basePath, "Configs", "apache", "apache", "extra"),
+                FilePath = Path.Combine(AppSettings.basePath, "etc", "apache", "vhosts"),
                 FileContent = website.FullyCustomCode  // 直接使用用户自定义的完整配置
             };
         }
@@ -77,7 +77,7 @@ public class ApacheTemplate
         return new ConfigFile
         {
             FileName = domains + ".conf",
-            FilePath = Path.Combine(AppSettings.basePath , "Configs", "apache", "apache", "extra"),
+            FilePath = Path.Combine(AppSettings.basePath , "etc", "apache", "vhosts"),
             FileContent = content
         };
     }
@@ -117,7 +117,7 @@ public class ApacheTemplate
                 // FPM代理并设置目录索引文件
                 result.AppendLine($"    SetEnv HTTP_HOST \"{PathConvertor.GetFullPathForConfig("Sites", website.GetPHPVersion())}\"");
                 result.AppendLine($"    <FilesMatch \"\\.php$\">");
-                result.AppendLine($"        SetHandler \"proxy:fcgi://127.0.0.1:{PathConvertor.GetFullPathForConfig("Sites", website.GetPHPVersion())}\"");
+                result.AppendLine($"        SetHandler \"proxy:fcgi://{website.GetPHPVersionAsPort()}\"");
                 result.AppendLine("    </FilesMatch>");
                 result.AppendLine();
 
@@ -131,6 +131,7 @@ public class ApacheTemplate
                 result.AppendLine("    </Directory>");
                 result.AppendLine();
                 break;
+            case "static":
             case "vuesitehistory":
                 result.AppendLine($"    DocumentRoot \"{PathConvertor.Convert(website.PublicRootPath)}\"");
                 result.AppendLine($"    <Directory \"{PathConvertor.Convert(website.PublicRootPath)}\">");
@@ -140,7 +141,7 @@ public class ApacheTemplate
                 result.AppendLine("    </Directory>");
                 result.AppendLine();
                 break;
-            case "proxy":
+            case "rproxy":
                 result.AppendLine("    RewriteEngine On");
                 result.AppendLine("    ProxyRequests off");
 
@@ -160,10 +161,7 @@ public class ApacheTemplate
                 break;
         }
             
-        // SSL 证书配置
-        result.AppendLine($"    SSLCertificateFile \"{PathConvertor.CreateAndGetFullFilePathForConfig("Certificates/" + website.Domains + ".pem")}\"");
-        result.AppendLine($"    SSLCertificateKeyFile \"{PathConvertor.CreateAndGetFullFilePathForConfig("Certificates/" + website.Domains + ".key")}\"");
-        result.AppendLine();
+        // SSL 证书配置: the vhost template writes SSLCertificateFile/KeyFile from ssl_cert_path/ssl_key_path
     }
     
     /// <summary>
@@ -179,6 +177,7 @@ public class ApacheTemplate
             ["timestamp"] = DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture),
             ["apache_path"] = PathConvertor.GetFullPathForConfig("homebrew", "bin", "httpd"),
             ["server_name"] = model.ServerName,
+            ["server_root"] = model.ServerRoot,
             ["modules"] = GenerateModuleList(model),
             ["http_port"] = model.HttpPort,
             ["https_port"] = model.HttpsPort,
@@ -208,7 +207,7 @@ public class ApacheTemplate
             ["directory_index"] = model.DirectoryIndex,
             ["pid_file"] = PathConvertor.CreateAndGetFullFilePathForConfig("Logs" , "apache" , "apache-httpd.pid"),
             ["lock_file"] = PathConvertor.CreateAndGetFullFilePathForConfig("Logs" , "apache" , "accept.lock"),
-            ["virtual_host_include"] = PathConvertor.GetFullPathForConfig($"httpd-vhosts.conf"),
+            ["virtual_host_include"] = PathConvertor.GetFullPathForConfig("etc", "apache", "httpd-vhosts.conf"),
             ["ssl_session_cache_timeout"] = model.SslSessionCacheTimeout,
 
             // SSL加密与协议
@@ -221,7 +220,7 @@ public class ApacheTemplate
             ["protocols_honor_order"] = model.ProtocolsHonorOrder,
             
             // 自定义配置注入
-            ["include_configs"] = PathConvertor.CreateAndGetFullPathForConfig("Configs", "apache", "apache", "extra", "httpd.conf"),
+            ["include_configs"] = PathConvertor.CreateAndGetFullPathForConfig("etc", "apache", "vhosts"),
             ["webdav_configs"] = PathConvertor.GetFullPathForConfig("envs", "environments", "options.conf"),
         };
 
@@ -230,7 +229,7 @@ public class ApacheTemplate
         return new ConfigFile
         {
             FileName = "httpd.conf",
-            FilePath = Path.Combine(AppSettings.basePath , "Configs", "apache"),
+            FilePath = Path.Combine(AppSettings.basePath , "etc", "apache"),
             FileContent = content
         };
     }
@@ -356,7 +355,7 @@ public class ApacheTemplate
         return new ConfigFile
         {
             FileName = fileName,
-            FilePath = Path.Combine(AppSettings.basePath , "Configs", directory ?? string.Empty, subDirectory ?? string.Empty),
+            FilePath = Path.Combine(AppSettings.basePath , "etc", directory ?? string.Empty, subDirectory ?? string.Empty),
             FileContent = content
         };
     }

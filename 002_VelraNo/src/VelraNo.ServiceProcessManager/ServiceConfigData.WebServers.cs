@@ -8,7 +8,7 @@ namespace VelraNo.ServiceProcessManager
 {
     // Entries the list above lacks: the web servers that ServiceManager.ManageWebServer acts on by their
     // setting value ("nginx", "apache", "caddy"), started in the foreground on the config files that
-    // ConfHelper writes (etc/nginx/nginx.conf, Configs/apache/httpd.conf, conf/caddy/Caddyfile under
+    // ConfHelper writes (etc/nginx/nginx.conf, etc/apache/httpd.conf, etc/caddy/Caddyfile under
     // AppSettings.basePath). The binary is the installed package's; on Unix, when the package is absent,
     // the system's binary (/usr/sbin/nginx …) is used.
     // On Unix the list's Windows file names (pg_ctl.exe …) are used without the extension.
@@ -44,7 +44,7 @@ namespace VelraNo.ServiceProcessManager
                 ConfigFilePath = nginxConf,
             });
 
-            var httpdConf = Path.Combine(AppSettings.basePath, "Configs", "apache", "httpd.conf");
+            var httpdConf = Path.Combine(AppSettings.basePath, "etc", "apache", "httpd.conf");
             var httpd = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "apache", "bin", "httpd") }, "/usr/sbin/apache2");
             AddIfMissing(new ServiceConfig
             {
@@ -60,7 +60,7 @@ namespace VelraNo.ServiceProcessManager
                 ConfigFilePath = httpdConf,
             });
 
-            var caddyfile = Path.Combine(AppSettings.basePath, "conf", "caddy", "Caddyfile");
+            var caddyfile = Path.Combine(AppSettings.basePath, "etc", "caddy", "Caddyfile");
             var caddy = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "caddy", "caddy") }, "/usr/bin/caddy");
             AddIfMissing(new ServiceConfig
             {

@@ -19,9 +19,9 @@ public partial class ApacheModul : ObservableObject
 
     public string ToConfigLine()
     {
-        var moduleConfig = $"LoadModule {Name} " +
+        var moduleConfig = $"LoadModule {Name}_module " + (OperatingSystem.IsLinux() ? $"/usr/lib/apache2/modules/mod_{Name}.so" :
                            Utils.PathConvertor.GetFullPathForConfig("${VELRANO_APP_ROOT}",
-                                                                  $"modules/mod_{Name}.so");
+                                                                  $"modules/mod_{Name}.so"));
         return (IsEnabled ? "" : "#") + moduleConfig;
     }
 }

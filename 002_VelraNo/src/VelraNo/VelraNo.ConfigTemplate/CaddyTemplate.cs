@@ -30,7 +30,7 @@ namespace VelraNo.ConfigTemplate
             {
                 ["datetime"] = DateTime.Now.ToString("MMM dd, yyyy hh:mm:ss tt", CultureInfo.InvariantCulture),
                 ["server_root"] = PathConvertor.GetFullPath("bin").Replace("\\", "/"),
-                ["home_dir"] = PathConvertor.GetFullPath("conf", "caddy").Replace("\\", "/"),
+                ["home_dir"] = PathConvertor.GetFullPath("etc", "caddy").Replace("\\", "/"),
                 ["http_port"] = model.HttpPort ?? string.Empty,
                 ["https_port"] = model.HttpsPort ?? string.Empty,
                 ["bind_ip"] = model.BindIp ?? string.Empty,
@@ -57,7 +57,7 @@ namespace VelraNo.ConfigTemplate
                 FileName = "Caddyfile",
                 FilePath = Path.Combine(
                     AppSettings.basePath,
-                    "conf", "caddy"
+                    "etc", "caddy"
                 ),
                 FileContent = mainContent,
             };
@@ -72,7 +72,7 @@ namespace VelraNo.ConfigTemplate
                 return new ConfigFile
                 {
                     FileName = serverName + ".conf",
-                    FilePath = PathConvertor.CreateAndGetFullPath("conf", "webserver"),
+                    FilePath = PathConvertor.CreateAndGetFullPath("etc", "caddy", "vhosts"),
                     FileContent = website.FullyCustomCode,
                 };
             }
@@ -83,7 +83,7 @@ namespace VelraNo.ConfigTemplate
             return new ConfigFile
             {
                 FileName = serverName + ".conf",
-                FilePath = PathConvertor.CreateAndGetFullPath("conf", "webserver"),
+                FilePath = PathConvertor.CreateAndGetFullPath("etc", "caddy", "vhosts"),
                 FileContent = vhostContent,
             };
         }

@@ -94,7 +94,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ProcessNameMatcher = "caddy",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "caddy", "caddy"),
                     DefaultPort = 8025,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("caddy/caddy.json")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/caddy/Caddyfile")
                 },
 
                 new()
