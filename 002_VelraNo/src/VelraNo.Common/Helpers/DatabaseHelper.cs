@@ -3554,7 +3554,7 @@ namespace VelraNo.Helpers
             // Prepare sql statements, use parameterized query to prevent sql injection risks
             using var connection = CreateConnection();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT http_port, https_port, protocol, isEnabled FROM url WHERE domain=:domain AND isEnabled = 1 LIMIT 1";
+            cmd.CommandText = @"SELECT http_port, https_port, web_protocol, is_enabled FROM sites WHERE domain=@domain AND is_enabled = 1 LIMIT 1";
             cmd.Parameters.AddWithValue("@domain", localDomain);
 
             using var reader = cmd.ExecuteReader();
@@ -3563,7 +3563,7 @@ namespace VelraNo.Helpers
                 string httpPortArea = reader.GetString(0); //Read http_port field
                 string httpsPort    = reader.GetString(1); //Read https_port field
                 
-                return (httpPortArea, httpsPort);
+                return reader.GetInt64(2) == (long)HostProtocolType.Https ? (httpsPort, ProtocolConst.HTTPS) : (httpPortArea, ProtocolConst.HTTP);
             }
             else
             {

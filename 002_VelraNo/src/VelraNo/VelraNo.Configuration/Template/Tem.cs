@@ -211,7 +211,7 @@ namespace VelraNo.Configuration.Template
             return new ConfigFile
             {
                 FileName = "minio.conf",
-                FilePath = PathConvertor.GetFullPath(new string[] { "etc/minio/minio.conf" }),
+                FilePath = PathConvertor.GetFullPath(new string[] { "etc/minio" }),
                 FileContent = renderedContent
             };
         }

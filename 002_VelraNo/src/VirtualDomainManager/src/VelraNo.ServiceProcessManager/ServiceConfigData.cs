@@ -122,7 +122,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ProcessNameMatcher = "ollama",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath,  "ollama", "ollama"),
                     DefaultPort = 11434,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("ollama/ollama.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/ollama/ollama.conf")
                 },
 
                 new()
@@ -1267,7 +1267,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ProcessNameMatcher = "minio",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "minio", "minio"),
                     DefaultPort = 9000,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("minio/minio.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/minio/minio.conf")
                 },
                 new()
                 {
@@ -1275,12 +1275,12 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "meilisearch",
                     Version = null,
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "meilisearch", "meilisearch"),
-                    Arguments = "--config-file-path \"" + PathConvertor.CreateAndGetFullFilePathForConfig("meilisearch/config.toml") + "\"",
+                    Arguments = "--config-file-path \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/meilisearch/meilisearch.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "meilisearch"),
                     ProcessNameMatcher = "meilisearch",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "meilisearch", "meilisearch"),
                     DefaultPort = 7700,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("meilisearch/config.toml")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/meilisearch/meilisearch.conf")
                 },
                 new()
                 {

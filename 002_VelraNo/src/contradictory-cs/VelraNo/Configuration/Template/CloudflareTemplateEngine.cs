@@ -26,7 +26,7 @@ public class CloudflareTemplateEngine
         var configFile = new ConfigFile()
         {
             FileName = "config.yaml",
-            FilePath = PathConvertor.CreateAndGetFullPath(new[] { "Cloudflared" }),
+            FilePath = PathConvertor.CreateAndGetFullPath(new[] { "etc", "cloudflared" }),
             FileContent = content
         };
 

@@ -30,7 +30,7 @@ public class FrpTemplateEngine
         var configFile = new ConfigFile()
         {
             FileName = "frpc.ini",
-            FilePath = PathConvertor.CreateAndGetFullPath(new[] { "Frp" }),
+            FilePath = PathConvertor.CreateAndGetFullPath(new[] { "etc", "frp" }),
             FileContent = content
         };
 
