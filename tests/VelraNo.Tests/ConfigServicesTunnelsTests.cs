@@ -151,46 +151,58 @@ public class ConfigServicesTunnelsTests
     {
         Assert.True(((App)Application.Current!).StartAppDatabase());
         var site = new WebsiteNavItemModel { Name = "tunnel.test", Domains = "tunnel.test", HttpPort = "8080", IsEnabled = true };
-        DatabaseHelper.InsertWebsite(site);
+        var siteId = DatabaseHelper.InsertWebsite(site)!.Value;
         var certFile = Path.Combine(AppSettings.basePath, "ssl", "tunnel.test", "tunnel.test.crt");
-        DatabaseHelper.AddCertificates(new SslModel { CommonName = "tunnel.test", CertFile = certFile, CertKeyFile = certFile + ".key" });
+        var certId = DatabaseHelper.AddCertificates(new SslModel { CommonName = "tunnel.test", CertFile = certFile, CertKeyFile = certFile + ".key" });
+        try
+        {
+            // ngrok
+            var ngrok = new NgrokConfigModel { AuthToken = "tok" };
+            ngrok.NgrokDomainInfoList[0].LocalDomain = "tunnel.test";
+            ngrok.NgrokDomainInfoList[0].ExternalDomain = "https://x.ngrok.app";
+            await ConfHelper.NgrokConfGenerate("ngrok", "", ngrok);
+            var yaml = "import sys, yaml; c = yaml.safe_load(open(sys.argv[1])); ";
+            var ngrokParsed = Python(yaml + "t = c['tunnels']['tunnel.test']; print(c['authtoken'], t['addr'], t['domain'])", Etc("ngrok", "ngrok.yml"));
+            if (ngrokParsed != null) Assert.Equal("tok http://tunnel.test:80 x.ngrok.app", ngrokParsed);
 
-        // ngrok
-        var ngrok = new NgrokConfigModel { AuthToken = "tok" };
-        ngrok.NgrokDomainInfoList[0].LocalDomain = "tunnel.test";
-        ngrok.NgrokDomainInfoList[0].ExternalDomain = "https://x.ngrok.app";
-        await ConfHelper.NgrokConfGenerate("ngrok", "", ngrok);
-        var yaml = "import sys, yaml; c = yaml.safe_load(open(sys.argv[1])); ";
-        var ngrokParsed = Python(yaml + "t = c['tunnels']['tunnel.test']; print(c['authtoken'], t['addr'], t['domain'])", Etc("ngrok", "ngrok.yml"));
-        if (ngrokParsed != null) Assert.Equal("tok http://tunnel.test:80 x.ngrok.app", ngrokParsed);
+            // cloudflared: the local port and protocol come from the site
+            var cloudflare = new CloudflaredConfigModel { TunnelId = "0000-tunnel", PrimaryDomain = "example.com" };
+            cloudflare.CloudflaredTunnelDomainList[0].SubDomain = "app";
+            cloudflare.CloudflaredTunnelDomainList[0].LocalDomain = "tunnel.test";
+            await ConfHelper.CloudflareConfGenerate("cloudflared", "", cloudflare);
+            var cfParsed = Python(yaml + "i = c['ingress']; print(c['tunnel'], i[0]['hostname'], i[0]['service'], i[-1]['service'])", Etc("cloudflared", "config.yaml"));
+            if (cfParsed != null) Assert.Equal("0000-tunnel app.example.com http://127.0.0.1:8080 http_status:404", cfParsed);
+            Assert.Contains("    service: \"http://127.0.0.1:8080\"", File.ReadAllLines(Etc("cloudflared", "config.yaml")));
 
-        // cloudflared: the local port and protocol come from the site
-        var cloudflare = new CloudflaredConfigModel { TunnelId = "0000-tunnel", PrimaryDomain = "example.com" };
-        cloudflare.CloudflaredTunnelDomainList[0].SubDomain = "app";
-        cloudflare.CloudflaredTunnelDomainList[0].LocalDomain = "tunnel.test";
-        await ConfHelper.CloudflareConfGenerate("cloudflared", "", cloudflare);
-        var cfParsed = Python(yaml + "i = c['ingress']; print(c['tunnel'], i[0]['hostname'], i[0]['service'], i[-1]['service'])", Etc("cloudflared", "config.yaml"));
-        if (cfParsed != null) Assert.Equal("0000-tunnel app.example.com http://127.0.0.1:8080 http_status:404", cfParsed);
-        Assert.Contains("    service: \"http://127.0.0.1:8080\"", File.ReadAllLines(Etc("cloudflared", "config.yaml")));
+            // frp (TOML)
+            var frp = new FrpConfigModel { ServerAddress = "frp.example.com", ServerPort = "7000", AuthToken = "secret" };
+            frp.FrpDomainInfoList[0].LocalDomain = "tunnel.test";
+            frp.FrpDomainInfoList[0].ExternalDomain = "a.example.com, b.example.com";
+            frp.FrpDomainInfoList[0].CertFile = "tunnel.test";
+            await ConfHelper.FrpConfGenerate("frp", "", frp);
+            var frpParsed = Python("import sys, tomllib; c = tomllib.load(open(sys.argv[1], 'rb')); p = c['proxies'][0]; "
+                + "print(c['serverPort'], c['auth']['token'], p['customDomains'], p['plugin']['type'], p['plugin']['localAddr'], p['plugin']['crtPath'])", Etc("frp", "frpc.ini"));
+            if (frpParsed != null) Assert.Equal($"7000 secret ['a.example.com', 'b.example.com'] https2http tunnel.test:8080 {certFile}", frpParsed);
+            Assert.Contains("type = \"https2http\"", File.ReadAllLines(Etc("frp", "frpc.ini")));
 
-        // frp (TOML)
-        var frp = new FrpConfigModel { ServerAddress = "frp.example.com", ServerPort = "7000", AuthToken = "secret" };
-        frp.FrpDomainInfoList[0].LocalDomain = "tunnel.test";
-        frp.FrpDomainInfoList[0].ExternalDomain = "a.example.com, b.example.com";
-        frp.FrpDomainInfoList[0].CertFile = "tunnel.test";
-        await ConfHelper.FrpConfGenerate("frp", "", frp);
-        var frpParsed = Python("import sys, tomllib; c = tomllib.load(open(sys.argv[1], 'rb')); p = c['proxies'][0]; "
-            + "print(c['serverPort'], c['auth']['token'], p['customDomains'], p['plugin']['type'], p['plugin']['localAddr'], p['plugin']['crtPath'])", Etc("frp", "frpc.ini"));
-        if (frpParsed != null) Assert.Equal($"7000 secret ['a.example.com', 'b.example.com'] https2http tunnel.test:8080 {certFile}", frpParsed);
-        Assert.Contains("type = \"https2http\"", File.ReadAllLines(Etc("frp", "frpc.ini")));
-
-        // pinggy
-        var pinggy = new PinggyConfigModel { AuthToken = "ptok" };
-        pinggy.PinggyDomainInfoList[0].LocalDomain = "tunnel.test";
-        await ConfHelper.PinggyConfGenerate("pinggy", "", pinggy);
-        var env = File.ReadAllLines(Path.Combine(AppSettings.basePath, "pinggy", ".env"));
-        Assert.Equal(["PINGGY_TOKEN=ptok", "LOCAL_PROTOCOL=http", "LOCAL_DOMAIN=tunnel.test", "LOCAL_PORT=8080"], env.Where(l => !l.StartsWith('#')));
-        Assert.Contains("    HostName a.pinggy.io", File.ReadAllLines(Path.Combine(AppSettings.basePath, "pinggy", "pinggy.conf")));
+            // pinggy
+            var pinggy = new PinggyConfigModel { AuthToken = "ptok" };
+            pinggy.PinggyDomainInfoList[0].LocalDomain = "tunnel.test";
+            await ConfHelper.PinggyConfGenerate("pinggy", "", pinggy);
+            var env = File.ReadAllLines(Path.Combine(AppSettings.basePath, "pinggy", ".env"));
+            Assert.Equal(["PINGGY_TOKEN=ptok", "LOCAL_PROTOCOL=http", "LOCAL_DOMAIN=tunnel.test", "LOCAL_PORT=8080"], env.Where(l => !l.StartsWith('#')));
+            Assert.Contains("    HostName a.pinggy.io", File.ReadAllLines(Path.Combine(AppSettings.basePath, "pinggy", "pinggy.conf")));
+        }
+        finally
+        {
+            // leave no site or certificate behind for the web server tests that read them all
+            DatabaseHelper.DeleteWebsite(siteId);
+            using var connection = DatabaseHelper.CreateConnection();
+            using var cmd = connection.CreateCommand();
+            cmd.CommandText = "DELETE FROM certificates WHERE ID = @id";
+            cmd.Parameters.AddWithValue("@id", certId);
+            cmd.ExecuteNonQuery();
+        }
 
         // the DnsMasq and AI gateway keys run on Linux without throwing
         await ConfHelper.GenerateConfForService("dnsmasq", null);
