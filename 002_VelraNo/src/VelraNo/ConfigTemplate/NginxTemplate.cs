@@ -352,7 +352,7 @@ namespace VelraNo.ConfigTemplate
 
         public static ConfigFile VHostTemplate(WebsiteNavItemModel website)
         {
-            var serverName = website.Domains.Split(" ")[0];
+            var serverName = website.Domains.Split(",")[0];
 
             if (website.IsFullyCustomMode && !string.IsNullOrEmpty(website.FullyCustomCode))
             {
@@ -395,9 +395,9 @@ namespace VelraNo.ConfigTemplate
         {
             var sb = new StringBuilder();
 
-            sb.AppendLine($@"access_log logs/nginx/access.{website.Domains}.log;");
+            sb.AppendLine($@"access_log {PathConvertor.CreateAndGetFullFilePathForConfig($"logs/nginx/access.{website.Domains}.log")};");
             sb.AppendLine();
-            sb.AppendLine($"error_log logs/nginx/error.{website.Domains}.log;");
+            sb.AppendLine($"error_log {PathConvertor.CreateAndGetFullFilePathForConfig($"logs/nginx/error.{website.Domains}.log")};");
             sb.AppendLine();
 
             // CORS headers
@@ -457,8 +457,8 @@ namespace VelraNo.ConfigTemplate
 
             sb.AppendLine($"root {PathConvertor.Convert(website.PublicRootPath)};");
             sb.AppendLine();
-            sb.AppendLine($"fastcgi_pass {website.GetPHPVersionAsPort()};");
-            sb.AppendLine($"include {publicPathSepecialHandle};");
+            sb.AppendLine($"set $php_fpm_pass {website.GetPHPVersionAsPort()};");
+            sb.AppendLine($"location ~ [^/]\\.php(/|$) {{ include {publicPathSepecialHandle}; }}");
 
             sb.AppendLine();
 
@@ -507,9 +507,6 @@ namespace VelraNo.ConfigTemplate
                 sb.AppendLine(result.LocationBlockRules);
             }
 
-            sb.AppendLine("""
-            }
-            """);
             sb.AppendLine();
 
             return sb.ToString();

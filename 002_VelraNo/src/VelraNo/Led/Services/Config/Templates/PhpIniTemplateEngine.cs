@@ -68,7 +68,7 @@ public class PhpIniTemplateEngine : ITemplateEngine
         var configFile = new ConfigFile
         {
             FileName = "php.ini",
-            FilePath = Path.Combine(AppSettings.basePath, "var", "config", version),
+            FilePath = Path.Combine(AppSettings.basePath, Constants.DIR_CONF, Constants.PHP, version),
             FileContent = content
         };
         return configFile;
