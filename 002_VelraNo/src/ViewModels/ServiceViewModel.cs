@@ -10,7 +10,6 @@ using VelraNo.ApiClient;
 using VelraNo.ApiClient.Models;
 using VelraNo.Data;
 using VelraNo.Helpers;
-using VelraNo.InterProcess;
 using VelraNo.Models;
 using VelraNo.ReferenceMessages;
 using VelraNo.Services;
