@@ -61,7 +61,7 @@ public class ApiRequestManager
             catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
             {
                 DebugLog.Log("API request failed: " + ex.Message, "ApiRequestManager");
-                return new ApiResponse<T> { StatusCode = -1, Message = ex.Message };
+                return new ApiResponse<T> { StatusCode = -1, Message = ex.Message, Error = ex };
             }
         }
     }

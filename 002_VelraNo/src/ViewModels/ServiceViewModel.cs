@@ -181,7 +181,7 @@ public partial class ServiceViewModel : ViewModelBase
         service.IsService = false;
         service.IsEnabled = false;
         service.State = Defaults.kServiceStateNormal;
-        service.Pid = 0;
+        service.Pid = "N/A";
       }
     }
   }
@@ -277,12 +277,42 @@ public partial class ServiceViewModel : ViewModelBase
     services = services.OrderBy(x => x.SortId);
 
     var filteredList = services.ToList();
+    SetRowCommands(filteredList);
 
     // Dispatch UI update to UI thread to avoid threading issues
     Dispatcher.UIThread.Post(() =>
     {
       this.ServiceLists = new ObservableCollection<ServiceItemModel>(filteredList);
     });
+  }
+
+  // Row commands of the list (nothing else sets them): Start/Stop/Restart act on the row's service
+  // through ServiceManager, update the row's state and show the result.
+  private void SetRowCommands(IEnumerable<ServiceItemModel> rows)
+  {
+    foreach (var row in rows)
+    {
+      row.StartServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "start"));
+      row.StopServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "stop"));
+      row.RestartServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "restart"));
+    }
+  }
+
+  private async Task ManageRowServiceAsync(ServiceItemModel row, string action)
+  {
+    var result = await Task.Run(() => ServiceManager.ManageServiceAsync(row.DisplayName, action));
+    var stop = action == "stop";
+    if (result.Success)
+    {
+      row.State = stop ? Defaults.kServiceStateNormal : "Running";
+      row.Pid = stop ? "N/A" : result.Pid ?? "N/A";
+      _ = GlobalMessageService.ShowAsync(LanguageManager.GetTranslatedText("MSG_SERVICE") + " " + row.DisplayName + " " + LanguageManager.GetTranslatedText(stop ? "MSG_SERVICE_STOP_SUCCESS" : "MSG_SERVICE_START_SUCCESS") + ".");
+    }
+    else
+    {
+      DebugLog.Log("Service " + action + " failed: " + row.DisplayName + ", " + result.ErrorMessage, "ServiceViewModel", Network.kHorizontalDivider);
+      _ = GlobalMessageService.ShowAsync(LanguageManager.GetTranslatedText(stop ? "MSG_SERVICE_STOP_ERROR" : "MSG_SERVICE_START_ERROR") + " " + row.DisplayName + ": " + LanguageManager.GetTranslatedText("MSG_SERVICE_ERROR") + " " + result.ErrorMessage, TimeSpan.FromSeconds(10.0));
+    }
   }
 
   /// <summary>

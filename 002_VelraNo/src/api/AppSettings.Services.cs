@@ -25,6 +25,9 @@ namespace VelraNo.Services
         // Home of the packages that keep their own directory structure (elasticsearch, opensearch)
         public static string HomePath => basePath;
 
+        // Web server used while the setting service_web is not set
+        public const string DefaultWebServer = VelraNo.Constants.kWebServerNginx;
+
         // CPU architecture of this machine: x64, arm64, …
         public static readonly string arch = RuntimeInformation.OSArchitecture.ToString().ToLowerInvariant();
     }

@@ -17,6 +17,10 @@ public class ApiResponse<T> where T : class, IDecodableData
     [JsonPropertyName("data")]
     public T? Data { get; set; }
 
+    /// <summary>The exception that kept the request from reaching the server, if any.</summary>
+    [JsonIgnore]
+    public Exception? Error { get; set; }
+
     [JsonIgnore]
     public bool IsSuccess => StatusCode is >= 200 and < 300;
 }

@@ -1093,7 +1093,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT * FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='PHP' AND display_name=@PhpVersion ORDER BY display_name ASC";
+            cmd.CommandText = @"SELECT * FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion ORDER BY display_name ASC";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             using (var reader = cmd.ExecuteReader())
@@ -1140,7 +1140,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var cmd = connection.CreateCommand();
-            cmd.CommandText = @"SELECT DISTINCT display_name FROM services where service_name IN('PHP', 'Python', 'Ruby', 'NodeJS', 'Elixir', 'Deno', 'Bun') AND is_installed = 1;";
+            cmd.CommandText = @"SELECT DISTINCT display_name FROM services where service_name COLLATE NOCASE IN('PHP', 'Python', 'Ruby', 'NodeJS', 'Elixir', 'Deno', 'Bun') AND is_installed = 1;";
             
             using var reader = cmd.ExecuteReader();
             while (reader.Read())
@@ -1162,7 +1162,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var cmd = connection.CreateCommand();
-            cmd.CommandText = @"SELECT * FROM services where service_name IN('MongoDB', 'Memcached', 'MySQL', 'PostgreSQL', 'MariaDB', 'MinIO', 'Minio-Mc', 'Meilisearch', 'Redis') AND is_installed = 1 order by display_name asc;";
+            cmd.CommandText = @"SELECT * FROM services where service_name COLLATE NOCASE IN('MongoDB', 'Memcached', 'MySQL', 'PostgreSQL', 'MariaDB', 'MinIO', 'Minio-Mc', 'Meilisearch', 'Redis') AND is_installed = 1 order by display_name asc;";
             
             using var reader = cmd.ExecuteReader();
             while (reader.Read())
@@ -1216,7 +1216,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='PHP' AND display_name=@PhpVersion AND is_installed = 1;";
+            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion AND is_installed = 1;";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             var result = cmd.ExecuteScalar();
@@ -1462,7 +1462,7 @@ namespace VelraNo.Helpers
             // Update all service versions
             else
             {
-                cmd.CommandText = @"UPDATE services SET state = @State WHERE state = 'RUNNING'";
+                cmd.CommandText = @"UPDATE services SET state = @State WHERE state = 'Running'";
             }
             cmd.Parameters.AddWithValue("State", "Stopped");
 
@@ -1496,7 +1496,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"UPDATE services SET is_enabled=0, is_installed=0, sort_id=0, state=@State, pid=0 WHERE state = 'RUNNING'";
+            cmd.CommandText = @"UPDATE services SET is_enabled=0, is_installed=0, sort_id=0, state=@State, pid=0 WHERE state = 'Running'";
             cmd.Parameters.AddWithValue("State", "Stopped");
             cmd.ExecuteNonQuery();
 
@@ -1512,7 +1512,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"UPDATE services SET category = 'Mail' WHERE service_name = 'Mailpit';";
+            cmd.CommandText = @"UPDATE services SET category = 'Mail' WHERE service_name = 'mailpit';";
             cmd.ExecuteNonQuery();
 
             transaction.Commit();
