@@ -161,12 +161,12 @@ namespace VelraNo.ServiceProcessManager
 
         public static int? GetDefaultPort(string displayName)
         {
-            return _serviceConfigData.ServiceConfigs.FirstOrDefault((ServiceConfig s) => s.Name == displayName)?.GetEffectivePort();
+            return _serviceConfigData.ServiceConfigs.FirstOrDefault((ServiceConfig s) => string.Equals(s.Name, displayName, StringComparison.OrdinalIgnoreCase))?.GetEffectivePort();
         }
 
         public static IEnumerable<int> GetAllPorts(string displayName)
         {
-            return _serviceConfigData.ServiceConfigs.FirstOrDefault((ServiceConfig s) => s.Name == displayName)?.GetAllEffectivePorts() ?? Enumerable.Empty<int>();
+            return _serviceConfigData.ServiceConfigs.FirstOrDefault((ServiceConfig s) => string.Equals(s.Name, displayName, StringComparison.OrdinalIgnoreCase))?.GetAllEffectivePorts() ?? Enumerable.Empty<int>();
         }
 
         public static void RefreshAllServiceStatus()

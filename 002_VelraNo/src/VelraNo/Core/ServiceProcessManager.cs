@@ -25,11 +25,14 @@ namespace VelraNo.ServiceProcessManager
 
         public ServiceProcessManager(IEnumerable<ServiceConfig> configs, string appTmpPath, string? velraNoRootPath, IEnumerable<IServiceLifecycleHandler> lifecycleHandlers)
         {
-            _configs = configs.ToDictionary(c => c.Name, c => c);
+            // Callers name a service by its row's display name ("Nginx") or by the web-server setting ("nginx"):
+            // look names up without case; of two entries differing only in case the later (platform) one wins.
+            _configs = new Dictionary<string, ServiceConfig>(StringComparer.OrdinalIgnoreCase);
+            foreach (var c in configs) _configs[c.Name] = c;
             _tmpPath = Path.Combine(appTmpPath, "pids");
             Directory.CreateDirectory(_tmpPath);
 
-            _pidCache = new Dictionary<string, int?>();
+            _pidCache = new Dictionary<string, int?>(StringComparer.OrdinalIgnoreCase);
 
             InitializePidCache();
 
@@ -86,7 +89,7 @@ namespace VelraNo.ServiceProcessManager
                     try
                     {
                         var process = Process.GetProcessById(pid);
-                        if (!process.HasExited && process.ProcessName.Equals(_configs[serviceName].ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
+                        if (!process.HasExited && NameOf(process).Equals(_configs[serviceName].ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
                         {
                             DebugLog.Log($"[PidFile] PID {pid} for '{serviceName}' read from pid file is valid");
                             return pid;
@@ -749,7 +752,7 @@ namespace VelraNo.ServiceProcessManager
                 try
                 {
                     var process = Process.GetProcessById(trackedPid.Value);
-                    if (!process.HasExited && process.ProcessName.Equals(config.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
+                    if (!process.HasExited && NameOf(process).Equals(config.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
                     {
                         return ServiceStatus.Running;
                     }
@@ -887,7 +890,7 @@ namespace VelraNo.ServiceProcessManager
                 {
                     var process = Process.GetProcessById(cachedId.Value);
                     if (!process.HasExited && _configs.TryGetValue(serviceName, out var serviceConfig) &&
-                        process.ProcessName.Equals(serviceConfig.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
+                        NameOf(process).Equals(serviceConfig.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
                     {
                         DebugLog.Log($"[GetPID] Found PID {cachedId.Value} from cache for service '{serviceName}'");
                         return cachedId.Value;
@@ -1053,7 +1056,7 @@ namespace VelraNo.ServiceProcessManager
         {
             try
             {
-                if (!process.ProcessName.Equals(config.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
+                if (!NameOf(process).Equals(config.ProcessNameMatcher, StringComparison.OrdinalIgnoreCase))
                 {
                     DebugLog.Log($"[ProcessVerify] Process '{process.ProcessName}' does not match expected name '{config.ProcessNameMatcher}'");
                     return false;
@@ -1114,6 +1117,24 @@ namespace VelraNo.ServiceProcessManager
                 DebugLog.Log($"[ProcessVerify] Error verifying process: {ex.Message}");
                 return false;
             }
+        }
+
+        // The process's name as the kernel knows it: on Linux /proc/<pid>/comm (what pgrep -x matches), since
+        // ProcessName comes from the command line, which servers such as nginx rewrite ("nginx: master process …").
+        private static string NameOf(Process process)
+        {
+            try
+            {
+                if (OperatingSystem.IsLinux())
+                {
+                    return File.ReadAllText($"/proc/{process.Id}/comm").Trim();
+                }
+            }
+            catch (IOException)
+            {
+            }
+
+            return process.ProcessName;
         }
 
         // Get the process id of the specified process name.

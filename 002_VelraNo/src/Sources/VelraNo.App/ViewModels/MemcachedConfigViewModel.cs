@@ -80,7 +80,7 @@ public partial class MemcachedConfigViewModel : ViewModelBase
                 if (ServiceManager.GetServiceStatus(sName) == ServiceStatus.Running)
                 {
                     DebugLog.Log($"尝试重启：{sName}", "SETTINGS", "M.Configuration.Load");
-                    var result = await ServiceManager.ManageServiceAsync(sName, ServiceStatusOperation.Reload, true);
+                    var result = await ServiceManager.ManageServiceAsync(sName, "restart", true);
 
                     if (result.Success)
                     {
