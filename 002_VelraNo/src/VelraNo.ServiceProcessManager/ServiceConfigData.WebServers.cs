@@ -11,6 +11,7 @@ namespace VelraNo.ServiceProcessManager
     // ConfHelper writes (etc/nginx/nginx.conf, etc/apache/httpd.conf, etc/caddy/Caddyfile under
     // AppSettings.basePath). The binary is the installed package's; on Unix, when the package is absent,
     // the system's binary (/usr/sbin/nginx …) is used.
+    // One version of each: Version is the "current" one (the config processors need a version).
     // On Unix the list's Windows file names (pg_ctl.exe …) are used without the extension.
     public partial class ServiceConfigData
     {
@@ -32,6 +33,7 @@ namespace VelraNo.ServiceProcessManager
             AddIfMissing(new ServiceConfig
             {
                 Name = VelraNo.Constants.NGINX,
+                Version = VelraNo.Constants.CURRENT_FOLDER_NAME,
                 ServiceType = VelraNo.Constants.NGINX,
                 ExecutablePath = nginx,
                 Arguments = $"-p \"{Path.GetDirectoryName(nginxConf)}\" -c \"{nginxConf}\" -g \"daemon off;\"",
@@ -49,6 +51,7 @@ namespace VelraNo.ServiceProcessManager
             AddIfMissing(new ServiceConfig
             {
                 Name = VelraNo.Constants.APACHE,
+                Version = VelraNo.Constants.CURRENT_FOLDER_NAME,
                 ServiceType = "httpd",
                 ExecutablePath = httpd,
                 Arguments = $"-f \"{httpdConf}\" -DFOREGROUND",
@@ -65,6 +68,7 @@ namespace VelraNo.ServiceProcessManager
             AddIfMissing(new ServiceConfig
             {
                 Name = VelraNo.Constants.CADDY,
+                Version = VelraNo.Constants.CURRENT_FOLDER_NAME,
                 ServiceType = VelraNo.Constants.CADDY,
                 ExecutablePath = caddy,
                 Arguments = $"run --config \"{caddyfile}\" --adapter caddyfile",

@@ -1025,7 +1025,7 @@ namespace VelraNo.ServiceProcessManager
             if (serviceType == "caddy" || serviceType == "frankenphp" ||
                 serviceType == "httpd" || serviceType == "nginx" || serviceType == "mysql")
             {
-                serviceKey = serviceType;
+                serviceKey = serviceType == "httpd" ? VelraNo.Constants.APACHE : serviceType;
                 return !string.IsNullOrEmpty(serviceVersion);
             }
 
