@@ -85,13 +85,12 @@ namespace VelraNo.ServiceProcessManager
             }
         }
 
-        // Same root as ServiceConfigData.VelraNoEtcPath: <parent of the app folder>/etc.
+        // Same root as ServiceConfigData.VelraNoEtcPath: <AppSettings.basePath>/etc, where ConfHelper writes.
         private static string EtcRoot
         {
             get
             {
-                var root = new DirectoryInfo(AppContext.BaseDirectory).Parent?.FullName ?? AppContext.BaseDirectory;
-                return Path.Combine(root, "etc");
+                return Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF);
             }
         }
     }

@@ -25,7 +25,7 @@ public class MySqlLifecycleHandler : IServiceLifecycleHandler
             string dataRootPath = Path.Combine(velraNoRootPath, ".data", serviceType);
             string specificDataPath = Path.Combine(velraNoRootPath, ".data", serviceType, version);
             string packagePath = Path.Combine(velraNoRootPath, "package", serviceType, version);
-            string mysqlConfigPath = Path.Combine(velraNoRootPath, ".config", serviceType, version, "my.cnf");
+            string mysqlConfigPath = Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF, serviceType, version, "my.ini");
 
             Directory.CreateDirectory(dataRootPath);
             Directory.CreateDirectory(specificDataPath);

@@ -27,7 +27,7 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                 string dbDataBaseDir = Path.Combine(velraNoRootPath, "data", serviceType);
                 string dbDataDir = Path.Combine(velraNoRootPath, "data", serviceType, version);
                 string dbPackageDir = Path.Combine(velraNoRootPath, "current", serviceType, version);
-                string configFileToUsePath = Path.Combine(velraNoRootPath, "etc", serviceType, version, "my.ini");
+                string configFileToUsePath = Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF, serviceType, version, "my.ini");
 
                 Directory.CreateDirectory(dbDataBaseDir);
                 Directory.CreateDirectory(dbLogDir);

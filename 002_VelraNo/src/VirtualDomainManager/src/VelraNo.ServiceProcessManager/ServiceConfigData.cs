@@ -22,7 +22,7 @@ namespace VelraNo.ServiceProcessManager
                 DebugLog.Log("ServiceConfigData", "Warning", "Unable to determine VelraNo root path from app path. Using current directory.");
             }
             VelraNoPackagePath = Path.Combine(VelraNoRootPath, "package");
-            VelraNoEtcPath = Path.Combine(VelraNoRootPath, "etc");
+            VelraNoEtcPath = Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF); // the layout ConfHelper writes
             VelraNoLogPath = Path.Combine(VelraNoRootPath, "log");
             VelraNoTmpPath = Path.Combine(VelraNoRootPath, "tmp");
             VelraNoDatabasePath = Path.Combine(VelraNoRootPath, "database");
@@ -167,7 +167,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "REDIS",
                     Version = null,
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "redis", "redis-server"),
-                    Arguments = "redis.conf",
+                    Arguments = Path.Combine(VelraNoEtcPath, "redis", "redis.conf"),
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "redis"),
                     ProcessNameMatcher = "redis-server",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "redis", "redis-server"),
@@ -1331,7 +1331,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "4.2",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "4.2", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/4.2/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/4.2/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "4.2", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "4.2", "bin", "mongod"),
@@ -1339,7 +1339,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "4.2") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "4.2", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/4.2/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/4.2/mongodb.conf")
                 },
                 new()
                 {
@@ -1347,7 +1347,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "4.4",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "4.4", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/4.4/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/4.4/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "4.4", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "4.4", "bin", "mongod"),
@@ -1355,7 +1355,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "4.4") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "4.4", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/4.4/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/4.4/mongodb.conf")
                 },
                 new()
                 {
@@ -1363,7 +1363,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "5.0",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "5.0", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/5.0/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/5.0/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "5.0", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "5.0", "bin", "mongod"),
@@ -1371,7 +1371,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "5.0") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "5.0", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/5.0/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/5.0/mongodb.conf")
                 },
                 new()
                 {
@@ -1379,7 +1379,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "6.0",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "6.0", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/6.0/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/6.0/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "6.0", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "6.0", "bin", "mongod"),
@@ -1387,7 +1387,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "6.0") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "6.0", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/6.0/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/6.0/mongodb.conf")
                 },
                 new()
                 {
@@ -1395,7 +1395,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "8.0",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.0", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.0/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.0/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.0", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.0", "bin", "mongod"),
@@ -1403,7 +1403,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "8.0") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.0", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.0/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.0/mongodb.conf")
                 },
                 new()
                 {
@@ -1411,7 +1411,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "8.2",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.2", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.2/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.2/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.2", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.2", "bin", "mongod"),
@@ -1419,7 +1419,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "8.2") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.2", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.2/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.2/mongodb.conf")
                 },
                 new()
                 {
@@ -1427,7 +1427,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "MONGODB",
                     Version = "8.3",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.3", "bin", "mongod"),
-                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.3/mongod.conf") + "\"",
+                    Arguments = "--config \"" + PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.3/mongodb.conf") + "\"",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.3", "bin"),
                     ProcessNameMatcher = "mongod",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "mongodb", "8.3", "bin", "mongod"),
@@ -1435,7 +1435,7 @@ _ServiceConfigs = new List<ServiceConfig>
                     StopArguments = "--shutdown --dbpath \"" + Path.Combine(VelraNoDatabasePath, "mongodb", "8.3") + "\"",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "mongodb", "8.3", "bin"),
                     DefaultPort = 27017,
-                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("mongodb/8.3/mongod.conf")
+                    ConfigFilePath = PathConvertor.CreateAndGetFullFilePathForConfig("etc/mongodb/8.3/mongodb.conf")
                 },
             };
 
@@ -1467,13 +1467,13 @@ _ServiceConfigs = new List<ServiceConfig>
                     }
                     case "POSTGRESQL":
                     {
-                        var configRelativePath = "postgresql" + Path.DirectorySeparatorChar + config.Version + Path.DirectorySeparatorChar + "my.ini";
+                        var configRelativePath = "postgresql" + Path.DirectorySeparatorChar + config.Version + Path.DirectorySeparatorChar + "postgresql.conf";
                         config.PortResolver = () => IniParser.GetPort(null, configRelativePath) ?? defaultPortValue;
                         break;
                     }
                     case "MONGODB":
                     {
-                        var configRelativePath = "mongodb" + Path.DirectorySeparatorChar + config.Version + Path.DirectorySeparatorChar + "my.ini";
+                        var configRelativePath = "mongodb" + Path.DirectorySeparatorChar + config.Version + Path.DirectorySeparatorChar + "mongodb.conf";
                         config.PortResolver = () => IniParser.GetPort(null, configRelativePath) ?? defaultPortValue;
                         break;
                     }
