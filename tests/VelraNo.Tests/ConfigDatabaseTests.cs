@@ -75,16 +75,25 @@ public class ConfigDatabaseTests
             AdditionalParameters = "max_heap_table_size = 32M",
         };
         var full = await MySqlTemplateEngine.RenderAsync("mariadb", "10.11", model);
-        var fullPath = Path.Combine(TempDir(), "my.ini");
+        var dir = TempDir();
+        var fullPath = Path.Combine(dir, "my.ini");
         File.WriteAllText(fullPath, full.FileContent);
+        if (!File.Exists("/usr/sbin/mariadbd")) return;
 
-        foreach (var file in new[] { myIni, fullPath })
+        try
         {
-            var (code, output) = Run("mariadbd", $"--defaults-file={file}", "--help", "--verbose");
-            Assert.True(code == 0, output);
-            Assert.DoesNotContain("unknown variable", output);
+            foreach (var file in new[] { myIni, fullPath })
+            {
+                var (code, output) = Run("mariadbd", $"--defaults-file={file}", "--help", "--verbose");
+                Assert.True(code == 0, output);
+                Assert.DoesNotContain("unknown variable", output);
+            }
+            Assert.Matches(@"(?m)^port\s+3307$", Run("mariadbd", $"--defaults-file={fullPath}", "--help", "--verbose").output);
         }
-        Assert.Matches(@"(?m)^port\s+3307$", Run("mariadbd", $"--defaults-file={fullPath}", "--help", "--verbose").output);
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 
     [Theory]
@@ -112,13 +121,14 @@ public class ConfigDatabaseTests
 
         var postgres = "/usr/lib/postgresql/15/bin/postgres";
         if (!File.Exists(postgres)) return;
-        // a copy that nobody can read, beside an empty data dir
+        // a copy that nobody can read, beside an empty -D dir
         var dir = TempDir();
         var copy = Path.Combine(dir, "postgresql.conf");
         File.Copy(conf, copy);
         File.SetUnixFileMode(copy, (UnixFileMode)0x1A4);
 
         var (code, output) = RunUnprivileged(postgres, "-C", "max_connections", "-D", dir, "-c", $"config_file={copy}");
+        Directory.Delete(dir, true);
         Assert.True(code == 0, output);
         Assert.Equal("100", output.Split('\n')[0].Trim());
         Assert.Contains($"data_directory = '{Path.Combine(AppSettings.basePath, "data", "postgresql", "15")}'", File.ReadAllText(conf));
