@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
+using MySqlConnector;
+using VelraNo.ConfigHelper;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
@@ -95,6 +97,49 @@ public class ServiceTests
         {
             holder.Kill(true);
             holder.WaitForExit();
+        }
+    }
+
+    // MariaDB 10.11 (Debian's mariadbd) on a free port: the first start initialises the data dir
+    // (MariaDbLifecycleHandler: mariadb-install-db, root's password), then the server answers and stops.
+    [AvaloniaFact]
+    public async Task MariaDb_first_start_initialises_it_runs_answers_and_stops()
+    {
+        if (!File.Exists("/usr/sbin/mariadbd")) return;
+        const string name = "MariaDB 10.11";
+        var port = FreePort();
+        await ConfHelper.GenerateConfForService("mariadb", "10.11");
+        var myIni = Path.Combine(AppSettings.basePath, "etc", "mariadb", "10.11", "my.ini");
+        File.WriteAllText(myIni, File.ReadAllText(myIni).Replace("[mysqld]", $"[mysqld]\nport = {port}"));
+        var data = Path.Combine(AppSettings.basePath, "data", "mariadb", "10.11");
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+        int? pid = null;
+        try
+        {
+            var start = await ServiceManager.ManageServiceAsync(name, "start", autoRefresh: false);
+            Assert.True(start.Success, start.ErrorMessage);
+            Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus(name));
+            pid = ServiceManager.GetProcessIdForService(name);
+            Assert.True(File.Exists(Path.Combine(data, "ibdata1")));
+
+            await using var db = new MySqlConnection($"Server=127.0.0.1;Port={port};User ID=root;Password=CHANGE_ME");
+            for (var i = 0; db.State != System.Data.ConnectionState.Open; i++)
+            {
+                try { await db.OpenAsync(); }
+                catch (MySqlException) when (i < 50) { await Task.Delay(200); }
+            }
+            Assert.Equal(1, Convert.ToInt32(await new MySqlCommand("SELECT 1", db).ExecuteScalarAsync()));
+            await db.CloseAsync();
+
+            var stop = await ServiceManager.ManageServiceAsync(name, "stop", autoRefresh: false);
+            Assert.True(stop.Success, stop.ErrorMessage);
+            Assert.Equal(ServiceStatus.Stopped, ServiceManager.GetServiceStatus(name));
+            Assert.False(Answers(port));
+        }
+        finally
+        {
+            try { using var left = Process.GetProcessById(pid ?? -1); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
+            Directory.Delete(data, true);
         }
     }
 }

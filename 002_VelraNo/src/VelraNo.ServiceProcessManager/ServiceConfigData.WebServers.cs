@@ -25,6 +25,20 @@ namespace VelraNo.ServiceProcessManager
                     config.ActualExecutablePath = WithoutExe(config.ActualExecutablePath);
                     config.StopExecutablePath = WithoutExe(config.StopExecutablePath);
                 }
+
+                // Databases and caches that Debian serves in the same version: a binary the package lacks is Debian's.
+                // The running process's /proc/<pid>/exe is Debian's binary (an exec wrapper under package/ runs it too).
+                foreach (var (name, dirs) in DebianBinaryDirs)
+                {
+                    var config = _ServiceConfigs.FirstOrDefault(c => c.Name == name);
+                    if (config == null) continue;
+                    string Debian(string? path) => dirs.Select(d => Path.Combine(d, Path.GetFileName(path ?? ""))).FirstOrDefault(File.Exists) ?? path!;
+                    config.ActualExecutablePath = Debian(config.ActualExecutablePath ?? config.ExecutablePath);
+                    config.ExecutablePath = FindBinary(new[] { config.ExecutablePath }, Debian(config.ExecutablePath));
+                    config.StopExecutablePath = config.StopExecutablePath == null ? null : FindBinary(new[] { config.StopExecutablePath }, Debian(config.StopExecutablePath));
+                    config.WorkingDirectory = Path.GetDirectoryName(config.ExecutablePath)!;
+                    config.StopWorkingDirectory = Path.GetDirectoryName(config.StopExecutablePath ?? config.ExecutablePath);
+                }
             }
 
             var nginxConf = Path.Combine(AppSettings.basePath, "etc", "nginx", "nginx.conf");
@@ -81,6 +95,14 @@ namespace VelraNo.ServiceProcessManager
                 ConfigFilePath = caddyfile,
             });
         }
+
+        private static readonly (string Name, string[] Dirs)[] DebianBinaryDirs =
+        {
+            ("MariaDB 10.11", new[] { "/usr/sbin", "/usr/bin" }),
+            ("PostgreSQL 15", new[] { "/usr/lib/postgresql/15/bin" }),
+            ("Redis", new[] { "/usr/bin" }),
+            ("Memcached", new[] { "/usr/bin" }),
+        };
 
         private void AddIfMissing(ServiceConfig config)
         {

@@ -17,12 +17,13 @@ public class RedisLifecycleHandler : IServiceLifecycleHandler
         try
         {
             string serviceTypeLower = config.ServiceType.ToLowerInvariant();
-            string dataDirRelative = Path.Combine(config.DataDir, serviceTypeLower); 
+            velraNoRootPath = VelraNo.Services.AppSettings.basePath; // where redis.conf (ConfHelper) puts dir, pidfile and logfile
+            string dataDirRelative = Path.Combine(config.DataDir ?? "data", serviceTypeLower); 
             string dataDirAbsolute = Path.Combine(velraNoRootPath, dataDirRelative);
             Directory.CreateDirectory(dataDirAbsolute);
             DebugLog.Log($"[{ServiceNameMatcher}] Ensured data dir exists: {dataDirAbsolute}", "RedisLifecycleHandler", "PreStartSetupAsync");
 
-            string logDirRelative = Path.Combine(config.LogDir, serviceTypeLower);
+            string logDirRelative = Path.Combine(config.LogDir ?? "logs", serviceTypeLower);
             string logDirAbsolute = Path.Combine(velraNoRootPath, logDirRelative);
             Directory.CreateDirectory(logDirAbsolute);
             DebugLog.Log($"[{ServiceNameMatcher}] Ensured log dir exists: {logDirAbsolute}", "RedisLifecycleHandler", "PreStartSetupAsync");

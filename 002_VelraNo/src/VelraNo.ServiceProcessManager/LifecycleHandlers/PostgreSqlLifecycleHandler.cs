@@ -22,7 +22,13 @@ public class PostgreSqlLifecycleHandler : IServiceLifecycleHandler
         try
         {
             string dataDir = GetDataDirectory(config, velraNoRootPath);
-            Directory.CreateDirectory(Path.Combine(velraNoRootPath, "logs", "postgresql"));
+            // postgresql.conf (ConfHelper) puts the socket and pid file under <basePath>/tmp and the log under
+            // <basePath>/logs: the account PostgreSQL runs as writes there too (sticky, like /tmp).
+            foreach (var dir in new[] { "tmp", "logs" })
+            {
+                var path = Directory.CreateDirectory(Path.Combine(VelraNo.Services.AppSettings.basePath, dir)).FullName;
+                if (!OperatingSystem.IsWindows() && ProcessPrivilegeHelper.IsElevated) File.SetUnixFileMode(path, (UnixFileMode)0x3FF);
+            }
 
             if (await IsDatabaseServiceInitializedAsync(config, velraNoRootPath, dataDir))
             {

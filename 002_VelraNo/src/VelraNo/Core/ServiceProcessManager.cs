@@ -1023,7 +1023,8 @@ namespace VelraNo.ServiceProcessManager
 
             // Map service type to service key for registered config processors
             if (serviceType == "caddy" || serviceType == "frankenphp" ||
-                serviceType == "httpd" || serviceType == "nginx" || serviceType == "mysql")
+                serviceType == "httpd" || serviceType == "nginx" || serviceType == "mysql" ||
+                serviceType == "mariadb" || serviceType == "postgresql")
             {
                 serviceKey = serviceType == "httpd" ? VelraNo.Constants.APACHE : serviceType;
                 return !string.IsNullOrEmpty(serviceVersion);
@@ -1038,6 +1039,9 @@ namespace VelraNo.ServiceProcessManager
                     return true;
                 case "nginx":
                     serviceKey = "nginx";
+                    return true;
+                case "redis":
+                    serviceKey = "redis";
                     return true;
                 default:
                     return false;

@@ -24,9 +24,9 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                 string version = config.Version ?? VelraNoConfiguration.DefaultVersion;
 
                 string dbLogDir = Path.Combine(velraNoRootPath, "logs", serviceType);
-                string dbDataBaseDir = Path.Combine(velraNoRootPath, "data", serviceType);
-                string dbDataDir = Path.Combine(velraNoRootPath, "data", serviceType, version);
-                string dbPackageDir = Path.Combine(velraNoRootPath, "current", serviceType, version);
+                string dbDataBaseDir = Path.Combine(VelraNo.Services.AppSettings.basePath, "data", serviceType);
+                string dbDataDir = Path.Combine(VelraNo.Services.AppSettings.basePath, "data", serviceType, version); // my.ini's datadir
+                string dbPackageDir = Path.GetDirectoryName(Path.GetDirectoryName(config.StopExecutablePath))!; // <package>/bin/mariadb-admin, or Debian's /usr
                 string configFileToUsePath = Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF, serviceType, version, "my.ini");
 
                 Directory.CreateDirectory(dbDataBaseDir);
@@ -189,7 +189,7 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                 return ServiceOperationResult.Fail("Version not specified.");
             }
 
-            string dbServerExec = Path.Combine(packageDir, "bin", "mysqld");
+            string dbServerExec = config.ExecutablePath;
             string dbClientExec = Path.Combine(packageDir, "bin", "mysql");
             string dbAdminExec = Path.Combine(packageDir, "bin", "mysqladmin");
             string installToolName = "mariadb-install-db";
@@ -235,6 +235,7 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                             // touch the file, so a crash mid-init can hand us
                             // back a clean my.ini on the next start.
                             DatabaseConfigBackup.Save(configFilePath, originalConfigContent);
+                            initPort = match.Groups[1].Value.Trim(); // the init runs on the configured port
                             string configContent = portRegex.Replace(originalConfigContent, $"port={initPort}");
                             configContent = Regex.Replace(configContent, @"^\s*skip-external-locking\s*=.*$", @"skip-external-locking=1", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                             configContent += "\r\n";
@@ -284,6 +285,12 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                     Directory.CreateDirectory(Path.Combine(velraNoRootPath, "tmp"));
 
                     var initializeArgs = $"{defaultsFileArg} {dataDirArg}";
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        // the share/ files are under the package's folder, not the basedir of my.ini; root gets no
+                        // unix_socket-only login, so that the accounts below can be set over TCP
+                        initializeArgs += $" --basedir=\"{packageDir}\"" + (version >= new System.Version(10, 4) ? " --auth-root-authentication-method=normal" : "");
+                    }
 
                     DebugLog.Log($"[DatabaseInit] Executing: {dbInstallExec} {initializeArgs}", "MariaDbLifecycle");
 

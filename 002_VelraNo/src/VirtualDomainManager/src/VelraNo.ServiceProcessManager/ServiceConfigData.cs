@@ -25,7 +25,7 @@ namespace VelraNo.ServiceProcessManager
             VelraNoEtcPath = Path.Combine(VelraNo.Services.AppSettings.basePath, VelraNo.Constants.DIR_CONF); // the layout ConfHelper writes
             VelraNoLogPath = Path.Combine(VelraNoRootPath, "log");
             VelraNoTmpPath = Path.Combine(VelraNoRootPath, "tmp");
-            VelraNoDatabasePath = Path.Combine(VelraNoRootPath, "database");
+            VelraNoDatabasePath = Path.Combine(VelraNo.Services.AppSettings.basePath, "data"); // the data dirs ConfHelper's configs name
 _ServiceConfigs = new List<ServiceConfig>
             {
                 new()
@@ -1202,14 +1202,15 @@ _ServiceConfigs = new List<ServiceConfig>
                     ServiceType = "POSTGRESQL",
                     Version = "15",
                     ExecutablePath = Path.Combine(VelraNoPackagePath, "postgresql", "15", "bin", "pg_ctl.exe"),
-                    Arguments = "-D " + Path.Combine(VelraNoDatabasePath, "postgresql", "15") + " start",
+                    Arguments = "-D " + Path.Combine(VelraNoDatabasePath, "postgresql", "15") + " -o \"-c config_file=" + Path.Combine(VelraNoEtcPath, "postgresql", "15", "postgresql.conf") + "\" start",
                     WorkingDirectory = Path.Combine(VelraNoPackagePath, "postgresql", "15", "bin"),
                     ProcessNameMatcher = "postgres",
                     ActualExecutablePath = Path.Combine(VelraNoPackagePath, "postgresql", "15", "bin", "postgres.exe"),
                     StopExecutablePath = Path.Combine(VelraNoPackagePath, "postgresql", "15", "bin", "pg_ctl.exe"),
                     StopArguments = "-D " + Path.Combine(VelraNoDatabasePath, "postgresql", "15") + " stop",
                     StopWorkingDirectory = Path.Combine(VelraNoPackagePath, "postgresql", "15", "bin"),
-                    DefaultPort = 5432
+                    DefaultPort = 5432,
+                    ConfigFilePath = Path.Combine(VelraNoEtcPath, "postgresql", "15", "postgresql.conf")
                 },
                 new()
                 {
