@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using VelraNo.ConfigHelper;
+using VelraNo.Helpers;
 using VelraNo.PackageManager;
 using VelraNo.Utils;
 

@@ -1,0 +1,10 @@
+namespace VelraNo.Services;
+
+/// <summary>Outcome of PackageUninstallService.UninstallAsync.</summary>
+public enum PackageUninstallStatus
+{
+    Ok,
+    NotFound,
+    Running,
+    Failed
+}

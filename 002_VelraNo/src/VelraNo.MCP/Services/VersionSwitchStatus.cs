@@ -1,0 +1,9 @@
+namespace VelraNo.Services;
+
+/// <summary>Outcome of VersionSwitchService.SwitchVersionAsync.</summary>
+public enum VersionSwitchStatus
+{
+    Ok,
+    NotInstalled,
+    Failed
+}
