@@ -14,7 +14,7 @@ namespace VelraNo.Stubs;
 
 public static class AccountApi
 {
-    public sealed record Options(int Port, string AppDir, string User, string Email, string Version)
+    public sealed record Options(int Port, string AppDir, string User, string Email, string Version, string? Packages = null)
     {
         public static Options Parse(string[] args)
         {
@@ -25,7 +25,8 @@ public static class AccountApi
             }
 
             return new Options(int.Parse(Arg("--port", "5080")), Arg("--app-dir", AppContext.BaseDirectory),
-                Arg("--user", "Ada Lovelace"), Arg("--email", "ada@example.test"), Arg("--version", "1.0.0"));
+                Arg("--user", "Ada Lovelace"), Arg("--email", "ada@example.test"), Arg("--version", "1.0.0"),
+                Arg("--packages", null!));
         }
     }
 
@@ -92,6 +93,12 @@ public static class AccountApi
         });
 
         app.MapGet("/api/v1/version", () => Results.Json(new { code = 200, message = "success", data = new { version = options.Version } }));
+
+        // the package catalogue and the archives: PackageApi.cs
+        if (options.Packages != null)
+        {
+            PackageApi.Map(app, options.Packages);
+        }
 
         app.Logger.LogInformation("user {User}, app folder {AppDir}", options.User, options.AppDir);
         return app;

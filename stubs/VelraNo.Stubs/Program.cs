@@ -1,10 +1,11 @@
 // Stand-ins for the hosts VelraNo talks to that can't be had here. One subcommand each:
-//   api  — the account/package API (sign-in, user, subscription, licence signing, pings, version): AccountApi.cs
+//   api  — the account/package API (sign-in, user, subscription, licence signing, pings, version): AccountApi.cs;
+//          with --packages <folder>, the package catalogue and archive downloads of that folder: PackageApi.cs
 using VelraNo.Stubs;
 
 if (args.Length == 0 || args[0] != "api")
 {
-    Console.Error.WriteLine("usage: VelraNo.Stubs api --port 5080 --app-dir <VelraNo folder> [--user Name] [--email a@b] [--version 1.0.0]");
+    Console.Error.WriteLine("usage: VelraNo.Stubs api --port 5080 --app-dir <VelraNo folder> [--user Name] [--email a@b] [--version 1.0.0] [--packages <archive folder>]");
     return 2;
 }
 

@@ -111,7 +111,9 @@ public class PackageInstaller
     {
         var path = new string[3];
 
-        path[0] = Path.Combine(AppSettings.PackagesPath, ServiceName);
+        // 包解压到服务管理器启动二进制的位置（ServiceConfigData.VelraNoPackagePath: <程序上一级>/package/<svc>[/<ver>]）
+        var PackagesPath = new ServiceConfigData().VelraNoPackagePath;
+        path[0] = Path.Combine(PackagesPath, ServiceName);
 
         // 对于特殊目录结构的服务，需要加上 home 目录
         if (StandaloneDirectoryStructureModules.Contains(ServiceName.ToLower()))
@@ -125,14 +127,17 @@ public class PackageInstaller
         // 对于 PHP Python 等客户端模块 packages/$NAME/$VERSION
         if (ClientModuleNames.Contains(ServiceName.ToLower()))
         {
-            path[1] = Path.Combine(AppSettings.PackagesPath, ServiceName, MajorVersion);
+            path[1] = Path.Combine(PackagesPath, ServiceName, MajorVersion);
         }
 
         // 针对一些特殊服务，解压的时候需要省略版本号
         if (DevSupportServices.Contains(ServiceName.ToLower()))
         {
-            path[1] = Path.Combine(AppSettings.PackagesPath, ServiceName);
+            path[1] = Path.Combine(PackagesPath, ServiceName);
         }
+
+        // 其他服务（数据库等）packages/$NAME/$VERSION
+        path[1] ??= Path.Combine(PackagesPath, ServiceName, MajorVersion);
 
         // 配置文件的主目录
         if (ClientModulesRequireBoth.Contains(ServiceName.ToLower()))
@@ -287,7 +292,7 @@ public class PackageInstaller
             {
                 connection.Open();
                 var command = connection.CreateCommand();
-                command.CommandText = "UPDATE ServiceVersions SET IsInstalled = 1 WHERE ServiceName = @ServiceName AND MajorVersion = @MajorVersion";
+                command.CommandText = "UPDATE services SET is_installed = 1, is_enabled = 1 WHERE service_name = @ServiceName AND major_version = @MajorVersion";
                 command.Parameters.AddWithValue("@ServiceName", serviceName);
                 command.Parameters.AddWithValue("@MajorVersion", majorVersion);
                 command.ExecuteNonQuery();
@@ -452,7 +457,7 @@ public class PackageInstaller
         {
             connection.Open();
             var command = connection.CreateCommand();
-            command.CommandText = "UPDATE ServiceVersions SET IsInstalled = 0 WHERE ServiceName = @ServiceName AND MajorVersion = @MajorVersion";
+            command.CommandText = "UPDATE services SET is_installed = 0, is_enabled = 0 WHERE service_name = @ServiceName AND major_version = @MajorVersion";
             command.Parameters.AddWithValue("@ServiceName", serviceName);
             command.Parameters.AddWithValue("@MajorVersion", majorVersion);
             command.ExecuteNonQuery();
@@ -506,7 +511,8 @@ public class PackageInstaller
                 DebugLog.Log("[CleanupExtractPath] 删除解压目录时出错: " + ex.Message);
             }
 
-            if (!string.IsNullOrEmpty(CurrentExtractPath[2]))
+            // etc 本身是所有服务的配置主目录，只删除服务自己的配置目录
+            if (!string.IsNullOrEmpty(CurrentExtractPath[2]) && CurrentExtractPath[2] != AppSettings.MainConfigPath)
             {
                 var removeConfPath = Path.Combine(BasePath, CurrentExtractPath[2]);
 
