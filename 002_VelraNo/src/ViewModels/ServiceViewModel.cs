@@ -295,7 +295,46 @@ public partial class ServiceViewModel : ViewModelBase
       row.StartServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "start"));
       row.StopServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "stop"));
       row.RestartServiceCommand ??= new AsyncRelayCommand<string>(_ => ManageRowServiceAsync(row, "restart"));
+      row.StartDownloadCommand ??= new AsyncRelayCommand(() => InstallRowAsync(row));
+      row.UnInstallServiceCommand ??= new AsyncRelayCommand<object>(_ => UninstallRowAsync(row));
+      row.EnableToggleCommand ??= new AsyncRelayCommand<object>(_ => ToggleRowEnabledAsync(row));
     }
+  }
+
+  // Install: catalogue → download (progress and speed in the row) → hash check → extract → config → PATH → database.
+  private async Task InstallRowAsync(ServiceItemModel row)
+  {
+    row.IsDownloading = true;
+    var progress = new Progress<PackageProgress>(p =>
+    {
+      row.Progress = p.Percent;
+      row.StatusText = p.Phase + (p.Percent.HasValue ? " " + p.Percent + "%" : "") + (string.IsNullOrEmpty(p.Message) ? "" : " " + p.Message);
+    });
+    var result = await PackageInstallService.InstallAsync(row.ServiceName, row.MajorVersion, progress);
+    row.IsDownloading = false;
+    row.StatusText = result.Status == PackageInstallStatus.Ok ? string.Empty : result.Status + " " + result.Detail;
+    if (result.Status != PackageInstallStatus.Ok)
+    {
+      _ = GlobalMessageService.ShowAsync(row.DisplayName + ": " + result.Status + " " + result.Detail, TimeSpan.FromSeconds(10.0));
+    }
+    OnServiceMenuItemChanged(this, new ServiceChangedMessage());
+  }
+
+  private async Task UninstallRowAsync(ServiceItemModel row)
+  {
+    var result = await PackageUninstallService.UninstallAsync(row.ServiceName);
+    _ = GlobalMessageService.ShowAsync(row.DisplayName + ": " + (result.Status == PackageUninstallStatus.Ok ? "uninstalled" : result.Status + " " + result.Detail));
+    OnServiceMenuItemChanged(this, new ServiceChangedMessage());
+  }
+
+  private async Task ToggleRowEnabledAsync(ServiceItemModel row)
+  {
+    var result = row.IsEnabled ? await PackageEnableService.DisableAsync(row.ServiceName) : await PackageEnableService.EnableAsync(row.ServiceName);
+    if (result.Status != PackageEnableStatus.Ok)
+    {
+      _ = GlobalMessageService.ShowAsync(row.DisplayName + ": " + result.Status + " " + result.Detail);
+    }
+    OnServiceMenuItemChanged(this, new ServiceChangedMessage());
   }
 
   private async Task ManageRowServiceAsync(ServiceItemModel row, string action)

@@ -49,6 +49,7 @@ namespace VelraNo.Services
                     {
                         Phase = PackageInstallPhase.Download,
                         Percent = (int)e.ProgressPercentage,
+                        Message = $"{e.DownloadSpeed / 1024:0} KB/s",
                     });
                 downloader.InstallProcessing += (_, d) => zipFilePath = d.zipFilePath;
 

@@ -1,0 +1,152 @@
+using System.Formats.Tar;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using Avalonia.Headless.XUnit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using VelraNo.Helpers;
+using VelraNo.Services;
+using VelraNo.ServiceProcessManager;
+using VelraNo.Stubs;
+using Xunit;
+
+namespace VelraNo.Tests;
+
+/// <summary>Package install chain against the package stand-in: install, hash mismatch, a cut-off range resumed, uninstall.</summary>
+[Collection("App")]
+public class PackageTests
+{
+    private static readonly string Folder = Path.Combine(Path.GetTempPath(), "velrano-packages-" + Environment.ProcessId);
+    private static readonly string Installed = Path.Combine(new ServiceConfigData().VelraNoPackagePath, "mailpit", "1");
+
+    // mailpit 1 (the seed's row): a wrapper script under bin/, plus `size` random bytes
+    private static byte[] WriteArchive(int size = 0)
+    {
+        Directory.CreateDirectory(Folder);
+        foreach (var old in Directory.GetFiles(Folder)) File.Delete(old);
+        var data = RandomNumberGenerator.GetBytes(size);
+        using (var gz = new GZipStream(File.Create(Path.Combine(Folder, "mailpit-1-1.27.10.tar.gz")), CompressionLevel.Fastest))
+        using (var tar = new TarWriter(gz))
+        {
+            tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "bin/mailpit")
+            {
+                Mode = (UnixFileMode)0b111_101_101,
+                DataStream = new MemoryStream("#!/bin/sh\nexec /bin/sleep 3600 \"$@\"\n"u8.ToArray()),
+            });
+            tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "share/data.bin") { DataStream = new MemoryStream(data) });
+        }
+        return data;
+    }
+
+    private static async Task<WebApplication> StartStandIn(Action<WebApplication>? before = null)
+    {
+        var url = new Uri(Environment.GetEnvironmentVariable("VELRANO_API_URL")!);
+        var api = AccountApi.Build(new AccountApi.Options(url.Port, AppContext.BaseDirectory, "Ada", "ada@example.test", "1.0.0", Folder),
+            $"http://127.0.0.1:{url.Port}");
+        before?.Invoke(api);
+        await api.StartAsync();
+        Assert.True(await PackageCatalogService.RefreshAsync() > 0);
+        return api;
+    }
+
+    private static bool IsInstalled() => DatabaseHelper.GetServiceVersionList("mailpit").Any(v => v.VersionNumber == "1");
+
+    private static async Task Cleanup(WebApplication api)
+    {
+        await PackageUninstallService.UninstallAsync("mailpit");
+        await api.StopAsync();
+        Directory.Delete(Folder, true);
+        Directory.Delete(PathHelper.VelraNoCachePath(), true);
+    }
+
+    private static Task<PackageInstallResult> Install() => PackageInstallService.InstallAsync("mailpit", "1", new Progress<PackageProgress>());
+
+    [AvaloniaFact]
+    public async Task Install_downloads_checks_extracts_and_marks_the_row_installed_and_uninstall_removes_it()
+    {
+        var data = WriteArchive(1000);
+        var api = await StartStandIn();
+        try
+        {
+            var result = await Install();
+
+            Assert.True(result.Status == PackageInstallStatus.Ok, result.Detail);
+            Assert.True(File.Exists(Path.Combine(Installed, "bin", "mailpit")));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(Installed, "share", "data.bin")));
+            Assert.True(IsInstalled());
+
+            var uninstall = await PackageUninstallService.UninstallAsync("mailpit");
+            Assert.Equal(PackageUninstallStatus.Ok, uninstall.Status);
+            Assert.False(Directory.Exists(Installed));
+            Assert.False(IsInstalled());
+        }
+        finally
+        {
+            await Cleanup(api);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task A_hash_mismatch_fails_and_leaves_nothing_installed()
+    {
+        WriteArchive(1000);
+        var api = await StartStandIn();
+        try
+        {
+            AppSettings.Instance.AllServices!.First(s => s.ServiceName == "mailpit" && s.MajorVersion == "1").DownloadHash = new string('0', 64);
+
+            var result = await Install();
+
+            Assert.Equal(PackageInstallStatus.Failed, result.Status);
+            Assert.False(IsInstalled());
+            Assert.False(Directory.Exists(Installed));
+        }
+        finally
+        {
+            await Cleanup(api);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task A_range_cut_off_fails_the_download_and_the_next_install_fetches_only_that_range()
+    {
+        var data = WriteArchive(5 * 1024 * 1024); // three 2 MB work units
+        var ranges = new List<string>();
+        bool cut = true;
+        var api = await StartStandIn(app => app.Use(async (context, next) =>
+        {
+            string range = context.Request.Headers.Range.ToString();
+            if (range.Length > 0) lock (ranges) ranges.Add(range);
+            if (cut && range.StartsWith("bytes=2097152-"))
+            {
+                // the second unit: a part of it, then the connection drops
+                cut = false;
+                context.Response.StatusCode = 206;
+                context.Response.ContentLength = 2097152;
+                await context.Response.Body.WriteAsync(new byte[4096]);
+                await context.Response.Body.FlushAsync();
+                context.Abort();
+                return;
+            }
+            await next();
+        }));
+        try
+        {
+            var first = await Install();
+            Assert.Equal(PackageInstallStatus.Failed, first.Status);
+            Assert.False(IsInstalled());
+
+            ranges.Clear();
+            var second = await Install();
+
+            Assert.True(second.Status == PackageInstallStatus.Ok, second.Detail);
+            Assert.Equal(["bytes=2097152-4194303"], ranges);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(Installed, "share", "data.bin")));
+            Assert.True(IsInstalled());
+        }
+        finally
+        {
+            await Cleanup(api);
+        }
+    }
+}
