@@ -71,7 +71,7 @@ public class PackageTests
             var result = await Install();
 
             Assert.True(result.Status == PackageInstallStatus.Ok, result.Detail);
-            Assert.True(File.Exists(Path.Combine(Installed, "bin", "mailpit")));
+            Assert.True(File.GetUnixFileMode(Path.Combine(Installed, "bin", "mailpit")).HasFlag(UnixFileMode.UserExecute));
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(Installed, "share", "data.bin")));
             Assert.True(IsInstalled());
 

@@ -286,6 +286,10 @@ namespace VelraNo.Utils
                 {
                     reader.WriteEntryToDirectory(targetPath, options);
 
+                    // Unix：保留包内的权限位（tar 的 mode），安装的可执行文件才能启动
+                    if (!OperatingSystem.IsWindows() && reader.Entry is SharpCompress.Common.Tar.TarEntry tarEntry && (tarEntry.Mode & 0x100) != 0)
+                        File.SetUnixFileMode(Path.Combine(targetPath, fileName!), (UnixFileMode)(tarEntry.Mode & 0xFFF));
+
                     return; // 成功，直接返回
                 }
                 catch (IOException ex) when (ex.Message.Contains("already exists") && retryCount < maxRetries)
