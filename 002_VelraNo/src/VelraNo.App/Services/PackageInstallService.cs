@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using VelraNo.ConfigHelper;
+using VelraNo.Helpers;
 using VelraNo.PackageManager;
 using VelraNo.Utils;
 
@@ -48,6 +49,7 @@ namespace VelraNo.Services
                     {
                         Phase = PackageInstallPhase.Download,
                         Percent = (int)e.ProgressPercentage,
+                        Message = $"{e.DownloadSpeed / 1024:0} KB/s",
                     });
                 downloader.InstallProcessing += (_, d) => zipFilePath = d.zipFilePath;
 
