@@ -18,7 +18,7 @@ public partial class HelpButtonView : UserControl
     /// Document URL property for help link
     /// </summary>
     public static readonly StyledProperty<string?> DocumentUrlProperty =
-        AvaloniaProperty.Register<EditConfigView, string?>(nameof(DocumentUrl));
+        AvaloniaProperty.Register<HelpButtonView, string?>(nameof(DocumentUrl));
 
     /// <summary>
     /// 构造函数
