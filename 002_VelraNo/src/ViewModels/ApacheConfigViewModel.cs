@@ -93,8 +93,8 @@ public partial class ApacheConfigViewModel : ViewModelBase, IEditConfigViewModel
         DebugLog.Log("Applying Apache config and reload service.", "ConfigValidAndSave", "Apache");
         var configFile = ApacheTemplate.HttpdConfTemplate(ConfigModel);
         var wokConfPath = configFile.GetFullFilePath(true);
-        ConfFileWriter.SaveConfFile(configFile, true);
-        ConfHelper.RegenerateAllVhostsConfig(Constants.ApcheServiceName);
+        Task.Run(() => ConfFileWriter.SaveConfFile(configFile, true)).Wait();
+        Task.Run(() => ConfHelper.RegenerateAllVhostsConfig(Constants.ApcheServiceName)).Wait();
         
         var result = TestApacheConfig(wokConfPath);
         if (result == true)
@@ -177,7 +177,7 @@ public partial class ApacheConfigViewModel : ViewModelBase, IEditConfigViewModel
             var processInfo = new ProcessStartInfo
             {
                 FileName = PathConvertor.GetFullPath(Constants.ApacheCTLPath),
-                Arguments = "-k restart",
+                Arguments = "-f \"" + Path.Combine(AppSettings.basePath, "etc", "apache", "httpd.conf") + "\" -k restart",
                 WorkingDirectory = AppSettings.basePath,
                 UseShellExecute = false,
                 CreateNoWindow = true,

@@ -14,7 +14,6 @@ using VelraNo.ConfigTemplate;
 using VelraNo.Helpers;
 using VelraNo.ModelInterfaces;
 using VelraNo.Models;
-using VelraNo.Persistence;
 using VelraNo.ReferenceMessages;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
@@ -39,7 +38,7 @@ public partial class CaddyConfigViewModel : ViewModelBase, IEditConfigViewModel
 
     public CaddyConfigViewModel()
     {
-        IsInstalled = DatabaseHelper.IsServiceInstalled(Services.Caddy, Prohibited.None);
+        IsInstalled = DatabaseHelper.IsServiceInstalled(VelraNoService.Caddy, Prohibited.None);
 
         string? configJson = DatabaseHelper.GetSettingValueByName(settingKey);
         if (!string.IsNullOrEmpty(configJson))
@@ -61,8 +60,8 @@ public partial class CaddyConfigViewModel : ViewModelBase, IEditConfigViewModel
         // Generate new config file
         ConfigFile confFile;
         confFile = CaddyTemplate.CaddyConfTemplate(ConfigModel);
-        string confPath = confFile.GetFullFilePath();
-        ConfFileWriter.SaveConfFile(confFile);
+        string confPath = confFile.GetFullFilePath(true);  // the edited copy; CopyEditToWorkCopy applies it once valid
+        Task.Run(() => ConfFileWriter.SaveConfFile(confFile, true)).Wait();
 
         // Test the edited config file
         if (TestCaddyConfig(confPath))

@@ -12,7 +12,6 @@ using VelraNo.ConfigTemplate;
 using VelraNo.Helpers;
 using VelraNo.ModelInterfaces;
 using VelraNo.Models;
-using VelraNo.Persistence;
 using VelraNo.ReferenceMessages;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
@@ -36,7 +35,7 @@ public partial class NginxConfigViewModel : ViewModelBase, IEditConfigViewModel
 
     public NginxConfigViewModel()
     {
-        IsInstalled = DatabaseHelper.IsServiceInstalled(Services.Nginx, Prohibited.None);
+        IsInstalled = DatabaseHelper.IsServiceInstalled(VelraNoService.Nginx, Prohibited.None);
 
         // Try to get the config from the database first
         string? configJson = DatabaseHelper.GetSettingByKeyName(settingKey);
@@ -65,7 +64,7 @@ public partial class NginxConfigViewModel : ViewModelBase, IEditConfigViewModel
         ConfigFile confFile;
         confFile = ConfigTemplate.NginxTemplate.NginxConfTemplate(ConfigModel);
         string confPath = confFile.GetFullFilePath(true);
-        ConfFileWriter.SaveConfFile(confFile, true);
+        Task.Run(() => ConfFileWriter.SaveConfFile(confFile, true)).Wait();
 
         // Test the edited config file
         if (TestNginxConfig(confPath))
@@ -93,7 +92,7 @@ public partial class NginxConfigViewModel : ViewModelBase, IEditConfigViewModel
             ProcessStartInfo startInfo = new()
             {
                 FileName = PathConvertor.GetFullPath([VelraNoPath.srvNginxBinaryPath]),  // Path to the Nginx executable
-                Arguments = $"-c {AppSettings.basePath}{VelraNoPath.srvNginxConfWorkerFile} -p {configPath} -t",
+                Arguments = $"-t -p \"{Path.GetDirectoryName(configPath)}\" -c \"{configPath}\"",  // the edited copy, includes and pid beside it
                 WorkingDirectory = AppSettings.basePath, // Set the working directory
                 UseShellExecute = false,  // Don't use OS shell to start the process
                 CreateNoWindow = true,    // Don't create a window for this process
@@ -145,7 +144,7 @@ public partial class NginxConfigViewModel : ViewModelBase, IEditConfigViewModel
             ProcessStartInfo startInfo = new()
             {
                 FileName = PathConvertor.GetFullPath([VelraNoPath.srvNginxBinaryPath]),  // Path to the Nginx executable
-                Arguments = $"-c {AppSettings.basePath}{VelraNoPath.srvNginxConfWorkerFile} -p {AppSettings.basePath} -s reload",  // Nginx reload command
+                Arguments = $"-c {AppSettings.basePath}{VelraNoPath.srvNginxConfWorkerFile} -p {Path.GetDirectoryName(AppSettings.basePath + VelraNoPath.srvNginxConfWorkerFile)} -s reload",  // Nginx reload command
                 WorkingDirectory = AppSettings.basePath, // Set the working directory
                 UseShellExecute = false,  // Don't use OS shell to start the process
                 CreateNoWindow = true,    // Don't create a window for this process

@@ -32,7 +32,7 @@ namespace VelraNo.Data
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Databases, () => new DatabaseViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Language_Runtime, () => new LanguageViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Email_Delivery, () => new MailViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Web_Server, () => new WebServiceViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Web_Server, () => new WebServiceViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_NAT, () => new NatViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_MODELS, () => new AiViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_Gateway, () => new AiGatewayViewModel()),

@@ -1,0 +1,103 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using VelraNo.ConfigHelper;
+using VelraNo.Helpers;
+using VelraNo.Services;
+using VelraNo.ViewModels;
+using VelraNo.Views;
+using Xunit;
+
+namespace VelraNo.Tests;
+
+/// <summary>Web Server page (config frame, Nginx / Apache / Caddy settings): a changed setting is saved into the
+/// file under etc/&lt;server&gt; once the server's own test accepts it; a value the server rejects leaves the file as it was.</summary>
+[Collection("App")]
+public class SettingsWebServerTests
+{
+    private static void StartDatabase()
+    {
+        if (!File.Exists(DatabaseHelper.DbPath)) Assert.True(((App)Application.Current!).StartAppDatabase());
+    }
+
+    private static string Etc(params string[] parts) => File.ReadAllText(Path.Combine([AppSettings.basePath, "etc", .. parts]));
+
+    [AvaloniaFact]
+    public void Web_server_page_shows_nginx_apache_caddy_in_the_config_frame()
+    {
+        StartDatabase();
+        var vm = new WebServiceViewModel();
+        Assert.Equal(["Nginx", "Apache", "Caddy"], vm.WebMenus.Select(m => m.Title));
+        var window = new Window { Content = new WebServiceView { DataContext = vm } };
+        window.Show();
+        var frame = window.GetVisualDescendants().OfType<EditConfigView>().Single();
+        Assert.Equal("Nginx", frame.PageTitle);
+        Assert.True(frame.SaveBtnIsVisible);
+        Assert.Single(window.GetVisualDescendants().OfType<NginxConfigView>());
+
+        vm.MenuItemSelectedCommand.Execute(vm.WebMenus[2]);
+        window.UpdateLayout();
+        Assert.IsType<CaddyConfigViewModel>(vm.CurrentPage);
+        Assert.Single(window.GetVisualDescendants().OfType<CaddyConfigView>());
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Nginx_setting_saved_after_nginx_t_invalid_value_rejected()
+    {
+        StartDatabase();
+        await ConfHelper.GenerateConfForService("nginx", null);
+        var vm = new NginxConfigViewModel();
+        vm.ConfigModel.ClientMaxBodySize = "64m";
+        Assert.True(vm.ValidAndSaveConfFile());
+        Assert.Contains("client_max_body_size 64m;", Etc("nginx", "nginx.conf"));
+
+        vm.ConfigModel.WorkerConnections = "many";
+        Assert.False(vm.ValidAndSaveConfFile());
+        Assert.DoesNotContain("worker_connections many", Etc("nginx", "nginx.conf"));
+
+        vm.ConfigReseted();
+        Assert.Equal("512", vm.ConfigModel.WorkerConnections);
+        vm.ConfigModel.ClientMaxBodySize = "20m";
+        Assert.True(vm.ValidAndSaveConfFile());
+    }
+
+    [AvaloniaFact]
+    public async Task Apache_setting_saved_after_apache2_M_invalid_value_rejected()
+    {
+        if (!File.Exists("/usr/sbin/apache2")) return;
+        StartDatabase();
+        await ConfHelper.GenerateConfForService("apache", "2.4");
+        var vm = new ApacheConfigViewModel();
+        vm.ConfigModel.Timeout = "77";
+        Assert.True(vm.ValidAndSaveConfFile());
+        Assert.Contains("Timeout 77", Etc("apache", "httpd.conf"));
+
+        vm.ConfigModel.KeepAlive = "Maybe";
+        Assert.False(vm.ValidAndSaveConfFile());
+        Assert.DoesNotContain("KeepAlive Maybe", Etc("apache", "httpd.conf"));
+
+        vm.ConfigReseted();
+        Assert.True(vm.ValidAndSaveConfFile());
+    }
+
+    [AvaloniaFact]
+    public async Task Caddy_setting_saved_after_caddy_validate_invalid_value_rejected()
+    {
+        if (!File.Exists("/usr/bin/caddy")) return;
+        StartDatabase();
+        await ConfHelper.GenerateConfForService("caddy", "2");
+        var vm = new CaddyConfigViewModel();
+        vm.ConfigModel.HttpPort = "8089";
+        Assert.True(vm.ValidAndSaveConfFile());
+        Assert.Contains("http_port 8089", Etc("caddy", "Caddyfile"));
+
+        vm.ConfigModel.HttpsPort = "many";
+        Assert.False(vm.ValidAndSaveConfFile());
+        Assert.DoesNotContain("https_port many", Etc("caddy", "Caddyfile"));
+
+        vm.ConfigReseted();
+        Assert.True(vm.ValidAndSaveConfFile());
+    }
+}
