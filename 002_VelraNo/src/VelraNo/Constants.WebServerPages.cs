@@ -2,9 +2,10 @@ namespace VelraNo;
 
 public static partial class Constants
 {
-    // Apache settings page: the service name and the binary that tests (-M) and restarts (-k restart) the config.
-    public const string ApcheServiceName = APACHE;  // also the vhosts folder key (etc/apache/vhosts)
+    // Apache settings page: the service name (also the vhosts folder key, etc/apache/vhosts) and the binary that tests
+    // (-M) and restarts (-k restart) the config: the one ServiceManager starts (package httpd, else Debian's apache2).
+    public const string ApcheServiceName = APACHE;
     public const string ApacheServiceName = "Apache";
-    public static string ApacheEXEPath => OperatingSystem.IsWindows() ? "package/apache/bin/httpd.exe" : "/usr/sbin/apache2";
+    public static string ApacheEXEPath => VelraNo.Utils.Constants.VelraNoPath.Binary(APACHE);
     public static string ApacheCTLPath => ApacheEXEPath;
 }
