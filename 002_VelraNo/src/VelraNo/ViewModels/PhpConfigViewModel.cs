@@ -10,8 +10,6 @@ using VelraNo.Configuration.Template;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Ruler;
-using VelraNo.Ruler.Rules;
 using System.IO;
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -91,10 +89,6 @@ namespace VelraNo.ViewModels
         }
 
         private void InitializeValidationRules()
-        {
-        }
-        
-        private void OnValidationCompleted(object? sender, ValidationResultArgs e)
         {
         }
     }

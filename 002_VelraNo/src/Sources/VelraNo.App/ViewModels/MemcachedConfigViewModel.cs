@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using VelraNo.ConfigHelper;
 using VelraNo.Configuration.Template;
-using VelraNo.Constants;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;

@@ -1,0 +1,7 @@
+namespace VelraNo.ServiceProcessManager;
+
+// Actions of ServiceManager.ManageServiceAsync (PostgreSQLConfigViewModel).
+public static class ServiceOperation
+{
+    public const string Stop = "stop";
+}
