@@ -123,7 +123,7 @@ namespace VelraNo.ViewModels
                 );
 
                 DebugLog.Log($"{_name}[{_version}]: PostgreSQL Config: {file.GetFullFilePath(false)}");
-                ConfFileWriter.SaveConfFile(file, false);
+                await ConfFileWriter.SaveConfFile(file, false);
 
                 // Upsert
                 var json = JsonSerializer.Serialize(ConfigModel);

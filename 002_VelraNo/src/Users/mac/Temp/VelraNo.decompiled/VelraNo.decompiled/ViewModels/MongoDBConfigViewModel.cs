@@ -89,7 +89,7 @@ public partial class MongoDBConfigViewModel : ViewModelBase
 			DebugLog.Log(eqy.aji() + _serviceName + eqy.pO() + _majorVersion + eqy.cVG(), eqy.CtG(), eqy.CSc());
 			ConfigFile configFile = await MongoDbTemplateEngine.RenderAsync(_majorVersion, ConfigModel);
 			DebugLog.Log(eqy.aji() + _serviceName + eqy.pO() + _majorVersion + eqy.cVg() + configFile.GetFullFilePath(false), eqy.CtG(), eqy.CSc());
-			ConfFileWriter.SaveConfFile(configFile, false);
+			await ConfFileWriter.SaveConfFile(configFile, false);
 			string json = JsonSerializer.Serialize(ConfigModel);
 			DebugLog.Log(eqy.aji() + _serviceName + eqy.pO() + _majorVersion + eqy.cVH() + json.Length + eqy.cVb(), eqy.CtG(), eqy.CSc());
 			DatabaseHelper.UpsertSettingByKeyName(_settingKey, json);
