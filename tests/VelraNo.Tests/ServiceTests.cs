@@ -87,7 +87,8 @@ public class ServiceTests
         })!;
         try
         {
-            for (var i = 0; i < 50 && !Answers(port); i++) await Task.Delay(100);
+            for (var i = 0; i < 300 && !Answers(port); i++) await Task.Delay(100);
+            Assert.True(Answers(port));
             var start = await ServiceManager.ManageServiceAsync("Nginx", "start", autoRefresh: false);
             Assert.False(start.Success);
             Assert.Contains(port.ToString(), start.ErrorMessage);
@@ -97,6 +98,7 @@ public class ServiceTests
         {
             holder.Kill(true);
             holder.WaitForExit();
+            await ServiceManager.ManageServiceAsync("Nginx", "fka", autoRefresh: false);
         }
     }
 
