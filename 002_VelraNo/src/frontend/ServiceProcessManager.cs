@@ -269,7 +269,7 @@ namespace VelraNo.ServiceProcessManager
             }
 
             // Check if the service is installed
-            if (DatabaseHelper.IsServiceInstalled(serviceDisplayName, "service"))
+            if (DatabaseHelper.IsServiceInstalled(serviceDisplayName))
             {
                 await ConfHelper.RegenerateWebServerConfig(webService);
                 var result = await ManageServiceAsync(webService, action);

@@ -46,7 +46,7 @@ public partial class RewriteRuleManager
             return webServer;
         }
 
-        var settingValue = DatabaseHelper.GetSettingValueByName(nameof(WebServerType));
+        var settingValue = DatabaseHelper.GetSettingValueByName(VelraNo.Constants.kSettingWebServer);
         return ParseWebServerName(settingValue);
     }
 

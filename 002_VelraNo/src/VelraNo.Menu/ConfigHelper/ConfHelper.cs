@@ -395,7 +395,7 @@ namespace VelraNo.ConfigHelper
                 Models.WebServerType.NGINX => Constants.NGINX,
                 Models.WebServerType.APACHE => Constants.APACHE,
                 Models.WebServerType.CADDY => Constants.CADDY,
-                _ => DatabaseHelper.GetSettingValueByName("WebServer")?.ToLower() ?? Constants.NGINX,
+                _ => DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer)?.ToLower() ?? Constants.NGINX,
             };
 
             var filePath = Path.Combine(

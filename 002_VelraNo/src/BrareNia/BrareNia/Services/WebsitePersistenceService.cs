@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using VelraNo.Models;
-using VelraNo.Services.Engines;
 
 namespace VelraNo.Services;
 
@@ -27,15 +26,15 @@ public sealed class WebsiteCorsRequest
 
 public sealed class CreateWebsiteRequest
 {
-    public string Name { get; init; } = WebsiteDnsApplyFlow.RandomName();
+    public string Name { get; init; } = string.Empty;
 
     public IReadOnlyList<string> Domains { get; init; } = new List<string>();
 
     public WebsiteType Type { get; init; }
 
-    public string RootPath { get; init; } = WebsiteDnsApplyFlow.RandomName();
+    public string RootPath { get; init; } = string.Empty;
 
-    public string Server { get; init; } = WebsiteDnsApplyFlow.RandomName();
+    public string Server { get; init; } = string.Empty;
 
     public string? PhpVersion { get; init; }
 
@@ -80,7 +79,7 @@ public sealed class CreateWebsiteRequest
 
 public sealed class UpdateWebsiteRequest
 {
-    public string Name { get; init; } = WebsiteDnsApplyFlow.RandomName();
+    public string Name { get; init; } = string.Empty;
 
     public IReadOnlyList<string>? Domains { get; init; }
 

@@ -60,12 +60,9 @@ namespace VelraNo.Services
         {
             var hostsContent = BuildHostsContent(websites);
 
-            if (hostsContent.Length > 0)
-            {
-                // 追加方式写入 hosts（不覆盖已有内容）
-                await HostsFileEditor.AppendWithNewLineAsync(new StringBuilder(hostsContent));
-                DebugLog.Log(Lang.WebsitePage_UpdateHostsContentSuccess, Lang.WebsitePage_UpdateHostsContentTitle);
-            }
+            // VelraNo 的 hosts 区块整体替换（没有站点时清空区块）
+            await HostsFileService.UpdateAsync(new StringBuilder(hostsContent));
+            DebugLog.Log(Lang.WebsitePage_UpdateHostsContentSuccess, Lang.WebsitePage_UpdateHostsContentTitle);
         }
 
         /// <summary>
@@ -80,7 +77,7 @@ namespace VelraNo.Services
                     WebServerType.NGINX => "nginx",
                     WebServerType.APACHE => "apache",
                     WebServerType.CADDY => "caddy",
-                    _ => DatabaseHelper.GetSettingValueByName("GlobalWebServer")?.ToLower() ?? "nginx"
+                    _ => DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer)?.ToLower() ?? "nginx"
                 };
 
                 await ConfHelper.VhostConfGenerate(website, webServer);
@@ -196,7 +193,7 @@ namespace VelraNo.Services
                         DebugLog.Log($"Failed to generate SSL certificate for '{websiteName}'. Certificate file: {certDirectory}. Please verify SSL certificate setup for the site.",
                             Lang.Common_Error);
 
-                        return WebsiteSaveResult.Of(VelraNo.CertGenFailed);
+                        return WebsiteSaveResult.Of(WebsiteSaveStatus.CertGenFailed);
                     }
 
                     website.SslId = String.Empty;
@@ -257,7 +254,7 @@ namespace VelraNo.Services
 
                 if (website.SslMode == SSLMode.ACME)
                 {
-                    if (!SubscriptionModel.Instance.IsUserVIP) return WebsiteSaveResult.Of(VelraNo.VipRequired);
+                    if (!SubscriptionModel.Instance.IsUserVIP) return WebsiteSaveResult.Of(WebsiteSaveStatus.VipRequired);
 
                     if (isDomainChanged)
                     {
@@ -267,7 +264,7 @@ namespace VelraNo.Services
                         }
                     }
 
-                    if (website.AcmeCertificateItem == null) return WebsiteSaveResult.Of(VelraNo.AcmeCertNotSelected);
+                    if (website.AcmeCertificateItem == null) return WebsiteSaveResult.Of(WebsiteSaveStatus.AcmeCertNotSelected);
                 }
             }
             else
@@ -363,13 +360,13 @@ namespace VelraNo.Services
         /// <summary>重启当前 Web 服务器</summary>
         public static Task RestartWebServerAsync()
         {
-            return ServiceManager.ManageWebServer(new WebsitePagePhpService().WebServerName);
+            return ServiceManager.ManageWebServer(Constants.Restart);
         }
 
         /// <summary>检查全局设置中选定的 Web 服务器是否已安装</summary>
         private static bool IsWebServerInstalled()
         {
-            var globalWebServer = DatabaseHelper.GetSettingValueByName("GlobalWebServer");
+            var globalWebServer = DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer);
             if (string.IsNullOrEmpty(globalWebServer))
             {
                 globalWebServer = "Nginx";
@@ -420,7 +417,7 @@ namespace VelraNo.Services
 
             if (IsWebServerInstalled())
             {
-                await ServiceManager.ManageWebServer(new WebsitePagePhpService().WebServerName);
+                await ServiceManager.ManageWebServer(Constants.Restart);
             }
 
             return true;
@@ -439,7 +436,7 @@ namespace VelraNo.Services
             allWebsites.Add(website);
 
             var result = await SaveWebsiteAsync(website, null, allWebsites);
-            if (result.Status != VelraNo.Ok) return result;
+            if (result.Status != WebsiteSaveStatus.Ok) return result;
 
             if (!IsWebServerInstalled())
             {
@@ -447,11 +444,11 @@ namespace VelraNo.Services
             }
 
             // Ensure the configured web server is running so the new site actually becomes accessible.
-            var reloaded = await ServiceManager.ManageWebServer(new WebsitePagePhpService().WebServerName);
+            var reloaded = await ServiceManager.ManageWebServer(Constants.Restart);
             if (!reloaded)
             {
                 await DeleteWebsiteByNameAsync(website.Name, true);
-                return WebsiteSaveResult.Of(VelraNo.ReloadFailed);
+                return WebsiteSaveResult.Of(WebsiteSaveStatus.ReloadFailed);
             }
 
             return WebsiteSaveResult.Ok;
@@ -462,7 +459,7 @@ namespace VelraNo.Services
         {
             if (sites.Any(w => w.Name == req.Name))
             {
-                return WebsiteSaveResult.Of(VelraNo.AlreadyExists, "Website name already exists: " + req.Name);
+                return WebsiteSaveResult.Of(WebsiteSaveStatus.AlreadyExists, "Website name already exists: " + req.Name);
             }
 
             var existingDomains = new HashSet<string>(sites.SelectMany(w =>
@@ -472,7 +469,7 @@ namespace VelraNo.Services
             {
                 if (existingDomains.Contains(domain))
                 {
-                    return WebsiteSaveResult.Of(VelraNo.AlreadyExists, "Domain already exists: " + domain);
+                    return WebsiteSaveResult.Of(WebsiteSaveStatus.AlreadyExists, "Domain already exists: " + domain);
                 }
             }
 
@@ -665,14 +662,14 @@ namespace VelraNo.Services
             ApplyWebsiteFields(website, req.RootPath, req.PhpVersion, req.Rewrite, req.ProxyHost, req.ProxyPort, req.RedirectUrl, req.RedirectCode, req.SslEmail, req.SslCertId, req.SslCertPath, req.SslKeyPath, req.HttpPort, req.HttpsPort, req.Cors, req.FullyCustomMode, req.FullyCustomCode);
 
             var result = await SaveWebsiteAsync(website, originSnapshot, sites);
-            if (result.Status != VelraNo.Ok) return result;
+            if (result.Status != WebsiteSaveStatus.Ok) return result;
 
             if (!IsWebServerInstalled())
             {
                 return WebsiteSaveResult.Ok;
             }
 
-            var reloaded = await ServiceManager.ManageWebServer(new WebsitePagePhpService().WebServerName);
+            var reloaded = await ServiceManager.ManageWebServer(Constants.Restart);
             if (!reloaded)
             {
                 if (originSnapshot != null)
@@ -688,7 +685,7 @@ namespace VelraNo.Services
                     await Task.WhenAll(rollbackTasks);
                 }
 
-                return WebsiteSaveResult.Of(VelraNo.ReloadFailed);
+                return WebsiteSaveResult.Of(WebsiteSaveStatus.ReloadFailed);
             }
 
             return WebsiteSaveResult.Ok;

@@ -18,6 +18,9 @@ namespace VelraNo.Services
         // --- Platform-Specific Logic ---
         private static string GetHostsPath()
         {
+              // 设置：VELRANO_HOSTS_FILE 指向另一个 hosts 文件（测试用临时副本）
+              var hostsFile = Environment.GetEnvironmentVariable("VELRANO_HOSTS_FILE");
+              if (!string.IsNullOrEmpty(hostsFile)) return hostsFile;
               if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
               {
                   return daa.eqy.ajV();
