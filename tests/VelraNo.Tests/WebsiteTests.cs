@@ -1,0 +1,130 @@
+using System.Diagnostics;
+using Avalonia.Headless.XUnit;
+using VelraNo.ConfigHelper;
+using VelraNo.Helpers;
+using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
+using VelraNo.Services;
+using Xunit;
+
+namespace VelraNo.Tests;
+
+/// <summary>Sites through HostManager (as the page and the Bridge call it): database row, hosts entry (a temp hosts file), nginx vhost, reload.</summary>
+[Collection("App")]
+public class WebsiteTests
+{
+    private static (int Code, string Output) Run(string file, string arguments)
+    {
+        using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        var error = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, output.Result + error);
+    }
+
+    private static string Etc => Path.Combine(AppSettings.basePath, "etc", "nginx");
+
+    private static string Vhost(string domain) => Path.Combine(Etc, "vhosts", domain + ".conf");
+
+    private static (int Code, string Output) NginxT()
+    {
+        var nginx = new ServiceConfigData().ServiceConfigs.Single(c => c.Name == "nginx");
+        return Run(nginx.ExecutablePath, $"-t -p \"{Etc}\" -c \"{nginx.ConfigFilePath}\"");
+    }
+
+    // a temp hosts file (VELRANO_HOSTS_FILE), the nginx main config, and a site root; everything removed after
+    private static async Task WithSetup(Func<string, string, Task> test)
+    {
+        var temp = Directory.CreateTempSubdirectory("velrano-web-").FullName;
+        var hosts = Path.Combine(temp, "hosts");
+        File.WriteAllText(hosts, "127.0.0.1 localhost\n");
+        Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
+        try
+        {
+            await ConfHelper.GenerateConfForService("nginx", null);
+            await test(temp, hosts);
+        }
+        finally
+        {
+            foreach (var site in DatabaseHelper.GetAllWebsites().Where(w => w.Domains.EndsWith(".velrano.test")).ToList())
+            {
+                await HostManager.DeleteWebsiteByNameAsync(site.Name);
+            }
+            await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Directory.Delete(temp, true);
+        }
+    }
+
+    private static CreateWebsiteRequest Request(string name, WebsiteType type, string root) => new()
+    {
+        Name = name,
+        Domains = [name + ".velrano.test"],
+        Type = type,
+        Server = "nginx",
+        RootPath = root,
+        PhpVersion = "8.2",
+        ProxyHost = "http://127.0.0.1",
+        ProxyPort = 3000,
+        RedirectUrl = "https://example.org",
+        RedirectCode = 301,
+    };
+
+    [AvaloniaFact]
+    public async Task A_php_site_is_created_with_hosts_entry_and_vhost_passing_nginx_t_then_deleted()
+    {
+        await WithSetup(async (temp, hosts) =>
+        {
+            var result = await HostManager.CreateWebsiteAsync(Request("shop", WebsiteType.Php, temp));
+            Assert.Equal(WebsiteSaveStatus.Ok, result.Status);
+
+            Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "shop" && w.Domains == "shop.velrano.test");
+            Assert.Contains("127.0.0.1 shop.velrano.test", File.ReadAllText(hosts));
+            Assert.StartsWith("127.0.0.1 localhost", File.ReadAllText(hosts));
+            Assert.Contains("server_name shop.velrano.test", File.ReadAllText(Vhost("shop.velrano.test")));
+            var check = NginxT();
+            Assert.True(check.Code == 0, check.Output);
+
+            Assert.True(await HostManager.DeleteWebsiteByNameAsync("shop"));
+            Assert.DoesNotContain(DatabaseHelper.GetAllWebsites(), w => w.Name == "shop");
+            Assert.DoesNotContain("shop.velrano.test", File.ReadAllText(hosts));
+            Assert.False(File.Exists(Vhost("shop.velrano.test")));
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task Rules_duplicate_domain_disable_and_each_site_types_vhost()
+    {
+        await WithSetup(async (temp, hosts) =>
+        {
+            foreach (var type in new[] { WebsiteType.Php, WebsiteType.Static, WebsiteType.Rproxy, WebsiteType.Redirect })
+            {
+                var created = await HostManager.CreateWebsiteAsync(Request(type.ToString().ToLower(), type, temp));
+                Assert.True(created.Status == WebsiteSaveStatus.Ok, $"{type}: {created.Status}");
+            }
+            var check = NginxT();
+            Assert.True(check.Code == 0, check.Output);
+            Assert.Contains("php_fpm_pass", File.ReadAllText(Vhost("php.velrano.test")));
+            Assert.Contains(temp, File.ReadAllText(Vhost("static.velrano.test")));
+            Assert.DoesNotContain("php_fpm_pass", File.ReadAllText(Vhost("static.velrano.test")));
+            // the reloaded nginx answers on the static site's domain
+            File.WriteAllText(Path.Combine(temp, "index.html"), "static site");
+            File.SetUnixFileMode(temp, (UnixFileMode)0b111_101_101); // nginx workers read it
+            using var http = new HttpClient();
+            var page = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/index.html") { Headers = { Host = "static.velrano.test" } };
+            Assert.Equal("static site", await (await http.SendAsync(page)).Content.ReadAsStringAsync());
+            Assert.Contains("proxy_pass http://127.0.0.1:3000", File.ReadAllText(Vhost("rproxy.velrano.test")));
+            Assert.Contains("https://example.org", File.ReadAllText(Vhost("redirect.velrano.test")));
+            Assert.Contains("permanent", File.ReadAllText(Vhost("redirect.velrano.test")));
+
+            // duplicate domain
+            var again = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "other", Domains = ["static.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp });
+            Assert.Equal(WebsiteSaveStatus.AlreadyExists, again.Status);
+
+            // disable removes the vhost and the hosts entry
+            Assert.True(await HostManager.SetWebsiteEnabledByNameAsync("static", false));
+            Assert.False(File.Exists(Vhost("static.velrano.test")));
+            Assert.DoesNotContain("static.velrano.test", File.ReadAllText(hosts));
+        });
+    }
+}
