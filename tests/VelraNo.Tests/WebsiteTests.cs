@@ -1,10 +1,16 @@
 using System.Diagnostics;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using VelraNo.ConfigHelper;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
+using VelraNo.ViewModels;
+using VelraNo.Views;
 using Xunit;
 
 namespace VelraNo.Tests;
@@ -125,6 +131,49 @@ public class WebsiteTests
             Assert.True(await HostManager.SetWebsiteEnabledByNameAsync("static", false));
             Assert.False(File.Exists(Vhost("static.velrano.test")));
             Assert.DoesNotContain("static.velrano.test", File.ReadAllText(hosts));
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task The_projects_page_creates_toggles_and_deletes_a_site()
+    {
+        await WithSetup(async (temp, hosts) =>
+        {
+            var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
+            var window = Assert.IsType<MainWindowView>(desktop.MainWindow);
+            var main = Assert.IsType<MainWindowViewModel>(window.DataContext);
+            window.Show();
+            var menu = main.MainMenus.Single(m => m.ViewModel is WebsiteViewModel);
+            main.SelectedMenu = menu;
+            Dispatcher.UIThread.RunJobs();
+            Assert.NotEmpty(window.GetVisualDescendants().OfType<WebsiteView>());
+
+            var page = (WebsiteViewModel)menu.ViewModel;
+            page.NewWebsiteCommand.Execute(null);
+            page.Website.Name = "page";
+            page.Website.Domains = "page.velrano.test";
+            page.Website.WebsiteType = WebsiteType.Static;
+            page.Website.PublicRootPath = temp;
+            await page.SaveWebsiteCommand.ExecuteAsync(null);
+            var site = Assert.Single(page.Websites, w => w.Name == "page");
+            Assert.True(File.Exists(Vhost("page.velrano.test")));
+            Assert.Contains("127.0.0.1 page.velrano.test", File.ReadAllText(hosts));
+
+            // the same domain again is refused
+            page.NewWebsiteCommand.Execute(null);
+            page.Website.Name = "page2";
+            page.Website.Domains = "page.velrano.test";
+            await page.SaveWebsiteCommand.ExecuteAsync(null);
+            Assert.Contains("page.velrano.test", page.StatusMessage);
+            Assert.DoesNotContain(page.Websites, w => w.Name == "page2");
+
+            await page.ToggleEnabledCommand.ExecuteAsync(site);
+            Assert.False(File.Exists(Vhost("page.velrano.test")));
+            Assert.False(page.Websites.Single(w => w.Name == "page").IsEnabled);
+
+            await page.DeleteWebsiteCommand.ExecuteAsync(page.Websites.Single(w => w.Name == "page"));
+            Assert.DoesNotContain(page.Websites, w => w.Name == "page");
+            Assert.DoesNotContain("page.velrano.test", File.ReadAllText(hosts));
         });
     }
 }

@@ -4,7 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using VelraNo.ViewModels;
-using VelraNo.Controls;
+using VelraNo.Helpers;
 
 namespace VelraNo.Views;
 
@@ -38,15 +38,15 @@ public partial class WebsiteView : UserControl
         if (control.Name == "SslKeyFileButton")
         {
             // Key
-            title = Localizer.GetString("WebsiteView_OpenFilePanel_Title_Key");
+            title = LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Title_Key");
 
             fileTypeFilters = new List<FilePickerFileType>
             {
-                new FilePickerFileType(Localizer.GetString("WebsiteView_OpenFilePanel_Filter_Windows_Title"))
+                new FilePickerFileType(LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Filter_Windows_Title"))
                 {
                     Patterns = [ "*.key", "*.pem" ],
                 },
-                new FilePickerFileType(Localizer.GetString("WebsiteView_OpenFilePanel_Filter_All_Title"))
+                new FilePickerFileType(LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Filter_All_Title"))
                 {
                     Patterns = [ "*.*" ],
                 },
@@ -55,15 +55,15 @@ public partial class WebsiteView : UserControl
         else
         {
             // Cert
-            title = Localizer.GetString("WebsiteView_OpenFilePanel_Title_Cert");
+            title = LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Title_Cert");
 
             fileTypeFilters = new List<FilePickerFileType>
             {
-                new FilePickerFileType(Localizer.GetString("WebsiteView_OpenFilePanel_Filter_macOS_Title"))
+                new FilePickerFileType(LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Filter_macOS_Title"))
                 {
                     Patterns = [ "*.crt", "*.pem" ],
                 },
-                new FilePickerFileType(Localizer.GetString("WebsiteView_OpenFilePanel_Filter_All_Title"))
+                new FilePickerFileType(LanguageManager.GetTranslatedText("WebsiteView_OpenFilePanel_Filter_All_Title"))
                 {
                     Patterns = [ "*.*" ],
                 },
@@ -103,7 +103,7 @@ public partial class WebsiteView : UserControl
 
         var storageFolders = await top.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
         {
-            Title = Localizer.GetString("WebsiteView_OpenFolderPanel_Title"),
+            Title = LanguageManager.GetTranslatedText("WebsiteView_OpenFolderPanel_Title"),
             AllowMultiple = false
         });
 

@@ -26,7 +26,7 @@ namespace VelraNo.Data
 
             var menus = new (string, string, string, Func<ViewModelBase>)[] {
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Projects, () => new WebsiteViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Projects, () => new WebsiteViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DNS, () => new DnsViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SSL, () => new SslViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Databases, () => new DatabaseViewModel()),
