@@ -108,6 +108,13 @@ public class WebsiteTests
                 var created = await HostManager.CreateWebsiteAsync(Request(type.ToString().ToLower(), type, temp));
                 Assert.True(created.Status == WebsiteSaveStatus.Ok, $"{type}: {created.Status}");
             }
+            // HTTPS: a certificate from the app's CA, bound in the vhost
+            var secure = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "secure", Domains = ["secure.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp, Scheme = HostProtocolType.HttpHttps, SslMode = SSLMode.VelraNo_CA });
+            Assert.Equal(WebsiteSaveStatus.Ok, secure.Status);
+            Assert.Contains("ssl_certificate \"", File.ReadAllText(Vhost("secure.velrano.test")));
+            var acme = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "acme", Domains = ["acme.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp, Scheme = HostProtocolType.Https, SslMode = SSLMode.ACME });
+            Assert.Equal(WebsiteSaveStatus.VipRequired, acme.Status);
+
             var check = NginxT();
             Assert.True(check.Code == 0, check.Output);
             Assert.Contains("php_fpm_pass", File.ReadAllText(Vhost("php.velrano.test")));
