@@ -178,6 +178,12 @@ public class WebsiteTests
             Assert.False(File.Exists(Vhost("page.velrano.test")));
             Assert.False(page.Websites.Single(w => w.Name == "page").IsEnabled);
 
+            // the website monitor lists it and starts it again; the page follows
+            var monitor = new WebsiteMonitorViewModel();
+            await monitor.StartWebSiteCommand.ExecuteAsync(monitor.WebsiteList.Single(w => w.Name == "page"));
+            Assert.True(File.Exists(Vhost("page.velrano.test")));
+            Assert.True(page.Websites.Single(w => w.Name == "page").IsEnabled);
+
             await page.DeleteWebsiteCommand.ExecuteAsync(page.Websites.Single(w => w.Name == "page"));
             Assert.DoesNotContain(page.Websites, w => w.Name == "page");
             Assert.DoesNotContain("page.velrano.test", File.ReadAllText(hosts));

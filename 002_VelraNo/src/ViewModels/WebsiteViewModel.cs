@@ -46,6 +46,7 @@ public partial class WebsiteViewModel : ViewModelBase
     public WebsiteViewModel()
     {
         WeakReferenceMessenger.Default.Register<RequestRefreshWebsiteMessage>(this, (r, m) => Dispatcher.UIThread.Post(Refresh));
+        WeakReferenceMessenger.Default.Register<WebsiteChangedMessage>(this, (r, m) => Refresh());
         WeakReferenceMessenger.Default.Register<EditWebsiteMessage>(this, (r, m) => Dispatcher.UIThread.Post(() => Select(m.Website?.Id)));
         WeakReferenceMessenger.Default.Register<SslViewMenuSelectedMessage>(this, (r, m) =>
             Dispatcher.UIThread.Post(() => Select(Websites.FirstOrDefault(w => w.Name == m.MenuItemName)?.Id)));
@@ -141,7 +142,7 @@ public partial class WebsiteViewModel : ViewModelBase
         var origin = website.Id.HasValue ? DatabaseHelper.GetWebsiteById(website.Id, this) : null;
         var result = await HostManager.SaveWebsiteAsync(website, origin, others.Append(website));
         StatusMessage = result.Status == WebsiteSaveStatus.Ok ? await RestartWebServer($"Saved {website.Name}.") : Describe(result);
-        Refresh();
+        Changed();
     }
 
     /// <summary>Turns the selected site on or off (hosts entry and vhost written or removed).</summary>
@@ -155,7 +156,7 @@ public partial class WebsiteViewModel : ViewModelBase
         var all = Websites.Where(w => w.Id != website.Id).Append(website).ToList();
         await HostManager.SetWebsiteEnabledAsync(website, enabled, all);
         StatusMessage = await RestartWebServer($"{website.Name} {(enabled ? "enabled" : "disabled")}.");
-        Refresh();
+        Changed();
     }
 
     /// <summary>Deletes the selected site: row, hosts entry, vhost and certificate; the site folder is kept.</summary>
@@ -168,7 +169,7 @@ public partial class WebsiteViewModel : ViewModelBase
         await HostManager.DeleteWebsiteAsync(website, Websites.Where(w => w.Id != website.Id).ToList());
         StatusMessage = await RestartWebServer($"Deleted {website.Name}.");
         Website = NewSite();
-        Refresh();
+        Changed();
     }
 
     /// <summary>Opens the site's first domain in the browser.</summary>
@@ -184,6 +185,9 @@ public partial class WebsiteViewModel : ViewModelBase
         OpenUrlInBrowser((website.IsHttps ? "https://" : "http://") + domain +
                          (string.IsNullOrEmpty(port) || port == defaultPort ? string.Empty : ":" + port));
     }
+
+    /// <summary>Tells the page and the website monitor that the sites changed (both read them again).</summary>
+    private void Changed() => WeakReferenceMessenger.Default.Send(new WebsiteChangedMessage { Sender = new WeakReference(this) });
 
     private static async Task<string> RestartWebServer(string done)
     {

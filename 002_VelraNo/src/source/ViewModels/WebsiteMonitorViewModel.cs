@@ -33,7 +33,7 @@ public partial class WebsiteMonitorViewModel : ViewModelBase
     {
         if (parameter is WebsiteNavItemModel website)
         {
-            WebsiteViewModel.OpenUrlInBrowser((website.IsHttps ? "https://" : "http://") + ":" +
+            WebsiteViewModel.OpenUrlInBrowser((website.IsHttps ? "https://" : "http://") +
             website.Domains.Split(",", StringSplitOptions.None).FirstOrDefault());
 
             await GlobalMessageService.ShowAsync(
