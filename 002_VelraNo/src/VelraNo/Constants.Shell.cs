@@ -8,4 +8,10 @@ public static partial class Constants
         // equal to Network.kMenuItemService so that ServiceViewModel selects the sub-item.
         public const string CONF = "Compilers|Packages";
     }
+
+    public static partial class Application
+    {
+        // Services-page sub-menu title that DatabaseView opens for MariaDB and MySQL (the MySQL settings page).
+        public const string MySQL = "MySQL";
+    }
 }
