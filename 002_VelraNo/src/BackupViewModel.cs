@@ -85,8 +85,8 @@ namespace VelraNo.ViewModels
                 new SubNavItemModel(GlobalWords.Mysql, GlobalWords.DefaultCategory, GlobalWords.Default, new BackupCategoryViewModel(), false),
                 new SubNavItemModel(GlobalWords.Postgresql, GlobalWords.PostgresqlCategory, GlobalWords.Default, new BackupCategoryViewModel(), false),
                 new SubNavItemModel(GlobalWords.Redis, GlobalWords.RedisCategory, GlobalWords.Default, new BackupCategoryViewModel(), false),
-                new SubNavItemModel(GlobalWords.GetWord(WordKey.Log), GlobalWords.LogCategory, GlobalWords.Default, new BackupCategoryViewModel(), false),
-                new SubNavItemModel(GlobalWords.GetWord(WordKey.RustFS), GlobalWords.RustFSCategory, GlobalWords.Default, new BackupCategoryViewModel(), false),
+                new SubNavItemModel(GlobalWords.Default, CategoryTypeFixed.sWebSite, GlobalWords.Default, new BackupCategoryViewModel(), false),
+                new SubNavItemModel(GlobalWords.Default, CategoryTypeFixed.sExtraTools, GlobalWords.Default, new BackupCategoryViewModel(), false),
                 new SubNavItemModel(GlobalWords.GetWord(WordKey.Config), GlobalWords.ConfigCategory, GlobalWords.Default, new BackupCategoryViewModel(), false)
             ];
 

@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using MySqlConnector;
 using VelraNo.ConfigHelper;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
@@ -70,5 +72,68 @@ public class DatabaseBackupTests
             vm.DropDatabaseCommand.Execute(null);
             Assert.DoesNotContain("velrano_test_db", vm.Databases);
         });
+    }
+
+    // runs the UI jobs until the condition holds (LoadCurrentBackup posts the list to the UI thread)
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.True(condition());
+    }
+
+    [AvaloniaFact]
+    public async Task Backup_page_dumps_a_MariaDB_database_and_restores_it_and_zips_and_restores_the_config()
+    {
+        var page = new BackupViewModel();
+        Assert.Equal(new[] { "MariaDB", "PostgreSQL", "Redis", "Website", "ExtraTools", "Config" }, page.CategoryMenus.Select(m => m.Title));
+        var backupDir = Path.Combine(AppSettings.basePath, "backup");
+        if (Directory.Exists(backupDir)) Directory.Delete(backupDir, true);
+
+        // config: etc/ zipped, a removed file comes back on restore
+        var marker = Path.Combine(AppSettings.basePath, "etc", "backup-test.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(marker)!);
+        File.WriteAllText(marker, "kept");
+        var config = new BackupCategoryViewModel();
+        config.GetCategoryItem(CategoryTypeFixed.sConfig);
+        config.ManualBackup(CategoryTypeFixed.sConfig);
+        await Until(() => config.BackupList.Any(b => b.FileName.StartsWith("etc_")));
+        File.Delete(marker);
+        config.RestoreBackupCommand.Execute(config.BackupList.First(b => b.FileName.StartsWith("etc_")));
+        Assert.Equal("kept", File.ReadAllText(marker));
+        File.Delete(marker);
+
+        if (File.Exists("/usr/sbin/mariadbd"))
+        {
+            await WithMariaDb(async () =>
+            {
+                var port = ServiceManager.GetDefaultPort("MariaDB 10.11");
+                await using var db = new MySqlConnection($"Server=127.0.0.1;Port={port};User ID=root;Password=CHANGE_ME");
+                for (var i = 0; db.State != System.Data.ConnectionState.Open; i++)
+                {
+                    try { await db.OpenAsync(); }
+                    catch (MySqlException) when (i < 50) { await Task.Delay(200); }
+                }
+                await new MySqlCommand("CREATE DATABASE velrano_backup_db; CREATE TABLE velrano_backup_db.t (v INT); INSERT INTO velrano_backup_db.t VALUES (42);", db).ExecuteNonQueryAsync();
+
+                var vm = new BackupCategoryViewModel();
+                vm.GetCategoryItem(CategoryTypeFixed.sMySql);
+                Assert.True(vm.HasRunningDb);
+                vm.CategoryItemList.Single(i => i.ItemName == "velrano_backup_db").IsChecked = true;
+                vm.ManualBackup(CategoryTypeFixed.sMySql);
+                await Until(() => vm.BackupList.Count == 1);
+                var dump = vm.BackupList[0];
+                Assert.EndsWith("_10.11.sql", dump.FileName);
+
+                await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
+                vm.RestoreBackupCommand.Execute(dump);
+                Assert.Equal(42, Convert.ToInt32(await new MySqlCommand("SELECT v FROM velrano_backup_db.t", db).ExecuteScalarAsync()));
+                await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
+
+                vm.DeleteBackupCommand.Execute(dump);
+                Assert.False(File.Exists(dump.FilePath));
+                Assert.Empty(vm.BackupList);
+            });
+        }
+        Directory.Delete(backupDir, true);
     }
 }

@@ -142,7 +142,7 @@ namespace VelraNo.ViewModels
                     );
                 }
             }
-            else if (categoryName == CategoryTypeFixed.sMySql || categoryName == CategoryTypeFixed.sPostgreSql)
+            else if (categoryName == CategoryTypeFixed.sMySql)
             {
                 //获取正在运行的服务
                 var dbType = categoryName.ToLower();
@@ -184,11 +184,12 @@ namespace VelraNo.ViewModels
                     }
                 }
             }
-            else if (categoryName == CategoryTypeFixed.sRedis)
+            else if (categoryName == CategoryTypeFixed.sPostgreSql)
             {
                 //获取正在运行的服务
                 var name = categoryName.ToLower();
-                var (isRunning, config) = MySqlBackupHelper.GetRunningDb(name);
+                var config = PostgreSqlBackupHelper.GetRunningDb(name);
+                var isRunning = config != null;
                 HasRunningDb = isRunning;
                 if (!isRunning)
                 {
@@ -293,11 +294,11 @@ namespace VelraNo.ViewModels
                     }
                 }
             }
-            else if (categoryName == CategoryTypeFixed.sMySql || categoryName == CategoryTypeFixed.sPostgreSql)
+            else if (categoryName == CategoryTypeFixed.sMySql)
             {
                 hasBackup = _mysqlHelper.BackupByDatabaseName(CategoryItemList.Where(x => x.IsChecked).Select(x => x.ItemName).ToList());
             }
-            else if (categoryName == CategoryTypeFixed.sRedis)
+            else if (categoryName == CategoryTypeFixed.sPostgreSql)
             {
                 hasBackup = _postgresHelper.BackupByDatabaseName(CategoryItemList.Where(x => x.IsChecked).Select(x => x.ItemName).ToList());
             }
@@ -356,7 +357,7 @@ namespace VelraNo.ViewModels
                 {
                     restored = RestoreExpressaFile(info);
                 }
-                else if (categroyName == CategoryTypeFixed.sMySql || categroyName == CategoryTypeFixed.sPostgreSql)
+                else if (categroyName == CategoryTypeFixed.sMySql)
                 {
                     if (_mysqlHelper == null)
                     {
@@ -367,7 +368,7 @@ namespace VelraNo.ViewModels
                         restored = _mysqlHelper.RestoreMultipleDatabases(info.FilePath, out _);
                     }
                 }
-                else if (categroyName == CategoryTypeFixed.sRedis)
+                else if (categroyName == CategoryTypeFixed.sPostgreSql)
                 {
                     if (_postgresHelper == null)
                     {

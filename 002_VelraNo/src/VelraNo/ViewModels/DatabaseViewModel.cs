@@ -38,7 +38,8 @@ public partial class DatabaseViewModel : ViewModelBase
 
     partial void OnSelectedServerChanged(ServiceItemModel? value)
     {
-        ServiceName = value?.ServiceName ?? string.Empty;
+        // the Services page sub-menu title of the server ("MariaDB", "PostgreSQL"); DatabaseView maps MariaDB/MySQL to "MySQL"
+        ServiceName = value?.DisplayName.Split(' ')[0] ?? string.Empty;
         LoadDatabases();
     }
 

@@ -39,7 +39,7 @@ namespace VelraNo.Data
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", "<<BASKERVILLE_TOC_LIST_EXAMPLE>>", Translations.L2_MCP, () => new McpViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SEARCH, () => new SearchViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_COS, () => new CosViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Backup, () => new BackupViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Backup, () => new BackupViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Services, () => new ServiceViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Diag, () => new DiagnosticsViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Settings, () => new SettingViewModel()),

@@ -8,9 +8,9 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
-using VelraNo.ViewModels.Settings;
 using VelraNo.ServiceProcessManager;
 using System.Web;
+using System.Text.Json;
 
 
 namespace VelraNo.ViewModels.BackupItems
@@ -55,6 +55,9 @@ namespace VelraNo.ViewModels.BackupItems
       this._dbType = dbType;
       this._mysqlPath = PathConvertor.GetFullPath(AppSettings.basePath, VelraNoMigration.BrandStrings.PackageRootDir, this._dbType, VelraNoMigration.PathLayout.PackageSubDir, VelraNoMigration.PathLayout.BinDir, VelraNoMigration.ExecutableNames.MariaDb + VelraNoMigration.ExecutableNames.ExeExtension);
       this._mysqlAdminPath = PathConvertor.GetFullPath(AppSettings.basePath, VelraNoMigration.BrandStrings.PackageRootDir, this._dbType, VelraNoMigration.PathLayout.PackageSubDir, VelraNoMigration.PathLayout.BinDir, VelraNoMigration.ExecutableNames.MariaDbAdmin + VelraNoMigration.ExecutableNames.ExeExtension);
+      // no package installed: Debian's client tools (the Services page runs Debian's server the same way)
+      if (!File.Exists(this._mysqlPath) && !OperatingSystem.IsWindows()) this._mysqlPath = Path.Combine("/usr/bin", Path.GetFileName(this._mysqlPath));
+      if (!File.Exists(this._mysqlAdminPath) && !OperatingSystem.IsWindows()) this._mysqlAdminPath = Path.Combine("/usr/bin", Path.GetFileName(this._mysqlAdminPath));
     }
 
     /// <summary>
@@ -66,10 +69,7 @@ namespace VelraNo.ViewModels.BackupItems
 
       // Find running MySQL database
       var runningDb = AppSettings.Instance.AllServices
-          .Where(service => service.ServiceName == dbType
-          && service.IsEnabled == true
-          && service.IsInstalled == true
-          );
+          .Where(service => service.ServiceName == dbType);
 
 
       if (runningDb == null || runningDb.Count() == 0)
@@ -87,8 +87,10 @@ namespace VelraNo.ViewModels.BackupItems
       if (runningDbItem == null)
         return (false, "");
 
-      string? currentBindAddress = DatabaseHelper.GetSettingValueByName($"{dbType}{VelraNoMigration.PathLayout.VersionSegment}{runningDbItem.MajorVersion}.listen_addresses");
-      return (true, currentBindAddress);
+      // the server's config model as JSON (what the callers deserialize); without a saved one, the started server's
+      // port and the root account its first start sets up
+      string? config = DatabaseHelper.GetSettingValueByName($"{dbType}{VelraNoMigration.PathLayout.VersionSegment}{runningDbItem.MajorVersion}_config");
+      return (true, !string.IsNullOrEmpty(config) ? config : JsonSerializer.Serialize(new MySQLConfigModel(dbType, runningDbItem.MajorVersion) { BindAddress = VelraNoMigration.HostNames.Localhost, Port = $"{ServiceManager.GetDefaultPort(runningDbItem.DisplayName)}", RootUser = "root", RootPassword = "CHANGE_ME" }));
     }
 
     /// <summary>

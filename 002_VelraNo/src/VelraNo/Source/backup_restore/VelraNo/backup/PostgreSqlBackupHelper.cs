@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using VelraNo.Helpers;
 using VelraNo.Models;
@@ -44,6 +45,9 @@ namespace VelraNo.ViewModels.BackupItems
       this._dbType = dbType;
       this._dbClientPath = PathConvertor.GetFullPath(AppSettings.basePath, VelraNoMigration.BrandStrings.PackageRootDir, this._dbType, VelraNoMigration.PathLayout.PackageSubDir, VelraNoMigration.PathLayout.BinDir, VelraNoMigration.ExecutableNames.Psql + VelraNoMigration.ExecutableNames.ExeExtension);
       this._dbAdminPath = PathConvertor.GetFullPath(AppSettings.basePath, VelraNoMigration.BrandStrings.PackageRootDir, this._dbType, VelraNoMigration.PathLayout.PackageSubDir, VelraNoMigration.PathLayout.BinDir, VelraNoMigration.ExecutableNames.PgDump + VelraNoMigration.ExecutableNames.ExeExtension);
+      // no package installed: Debian's client tools (the Services page runs Debian's server the same way)
+      if (!File.Exists(this._dbClientPath) && !OperatingSystem.IsWindows()) this._dbClientPath = Path.Combine("/usr/bin", Path.GetFileName(this._dbClientPath));
+      if (!File.Exists(this._dbAdminPath) && !OperatingSystem.IsWindows()) this._dbAdminPath = Path.Combine("/usr/bin", Path.GetFileName(this._dbAdminPath));
     }
 
     /// <summary>
@@ -53,9 +57,7 @@ namespace VelraNo.ViewModels.BackupItems
     public static string GetRunningDb(string dbType = "postgresql")
     {
       var runningDb = AppSettings.Instance.AllServices
-        .Where(service => service.ServiceName == dbType
-          && service.IsEnabled == true
-          && service.IsInstalled == true);
+        .Where(service => service.ServiceName == dbType);
 
       if (runningDb == null || !runningDb.Any())
         return null;
@@ -73,8 +75,9 @@ namespace VelraNo.ViewModels.BackupItems
       if (runningDbItem == null)
         return null;
 
-      string currentBindAddress = DatabaseHelper.GetSettingValueByName($"{dbType}{VelraNoMigration.PathLayout.VersionSegment}{runningDbItem.MajorVersion}{VelraNoMigration.ConfigKeys.DbListenAddresses}");
-      return currentBindAddress;
+      // the server's config model as JSON (what the callers deserialize); without a saved one, the stock model on the started port
+      string config = DatabaseHelper.GetSettingValueByName($"{dbType}{VelraNoMigration.PathLayout.VersionSegment}{runningDbItem.MajorVersion}_config");
+      return !string.IsNullOrEmpty(config) ? config : JsonSerializer.Serialize(new PostgreSQLConfigModel(runningDbItem.MajorVersion) { Port = $"{VelraNo.ServiceProcessManager.ServiceManager.GetDefaultPort(runningDbItem.DisplayName)}" });
     }
 
     /// <summary>

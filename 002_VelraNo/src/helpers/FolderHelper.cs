@@ -1,0 +1,20 @@
+namespace VelraNo.Helpers
+{
+    public static class FolderHelper
+    {
+        /// <summary>Copies a folder (with its sub-folders when <paramref name="recursive"/>) into <paramref name="destination"/>,
+        /// which is created even when the source is missing (the Backup page zips it afterwards).</summary>
+        public static void CopyFolder(string source, string destination, bool recursive, bool overwrite)
+        {
+            Directory.CreateDirectory(destination);
+            if (!Directory.Exists(source))
+                return;
+            foreach (var file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
+            if (!recursive)
+                return;
+            foreach (var dir in Directory.GetDirectories(source))
+                CopyFolder(dir, Path.Combine(destination, Path.GetFileName(dir)), recursive, overwrite);
+        }
+    }
+}
