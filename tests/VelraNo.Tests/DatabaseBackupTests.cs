@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using MySqlConnector;
+using VelraNo.Helpers;
 using VelraNo.ConfigHelper;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
@@ -135,5 +136,57 @@ public class DatabaseBackupTests
             });
         }
         Directory.Delete(backupDir, true);
+    }
+
+    private static void Sql(string sql)
+    {
+        using var connection = DatabaseHelper.CreateConnection();
+        connection.Open();
+        using var cmd = connection.CreateCommand();
+        cmd.CommandText = sql;
+        cmd.ExecuteNonQuery();
+    }
+
+    private static string? Scalar(string sql)
+    {
+        using var connection = DatabaseHelper.CreateConnection();
+        connection.Open();
+        using var cmd = connection.CreateCommand();
+        cmd.CommandText = sql;
+        return cmd.ExecuteScalar()?.ToString();
+    }
+
+    // a database stamped at schema 18 (an old one with its phpCliVersions table) is brought to 19 at start; without that
+    // table Migration_018's step fails: the backup taken before is restored and the version stays
+    [AvaloniaFact]
+    public void An_old_schema_is_migrated_at_start_and_a_failing_step_restores_the_backup()
+    {
+        var app = (App)Avalonia.Application.Current!;
+        Assert.Equal(19, MigrationSystemV3.GetLatestSchemaVersionFromCode());
+        var backups = Path.Combine(AppContext.BaseDirectory, "app", "backup", "migration");
+        string[] Fulls() => Directory.Exists(backups) ? Directory.GetDirectories(backups, "full_*") : [];
+        var before = Fulls();
+        try
+        {
+            // an installed database (its setup wizard marked it) of the older schema
+            Sql("INSERT OR IGNORE INTO app_metadata (Key, Value) VALUES ('IsInitialized', 'True'); DROP TABLE IF EXISTS phpCliVersions; DROP TABLE IF EXISTS MigrationHistory;");
+            DatabaseHelper.SetDatabaseSchemaVersion(18);
+            Assert.True(app.StartAppDatabase());
+            Assert.Equal(18, DatabaseHelper.GetDatabaseSchemaVersion());
+            Assert.Equal("0", Scalar("SELECT COUNT(*) FROM MigrationHistory WHERE MigrationId = '018'"));
+            Assert.Single(Fulls().Except(before));
+
+            Sql("CREATE TABLE phpCliVersions (name TEXT, binDir TEXT);");
+            Assert.True(app.StartAppDatabase());
+            Assert.Equal(19, DatabaseHelper.GetDatabaseSchemaVersion());
+            Assert.Equal("1", Scalar("SELECT COUNT(*) FROM MigrationHistory WHERE MigrationId = '018' AND Status = 'Success'"));
+            Assert.Equal(2, Fulls().Except(before).Count());
+        }
+        finally
+        {
+            Sql("DROP TABLE IF EXISTS phpCliVersions; DELETE FROM app_metadata WHERE Key = 'IsInitialized';");
+            DatabaseHelper.SetDatabaseSchemaVersion(19);
+            foreach (var dir in Fulls().Except(before)) { Directory.Delete(dir, true); File.Delete(dir + ".json"); }
+        }
     }
 }

@@ -47,6 +47,11 @@ public partial class App
                 DatabaseHelper.ImportService(ServiceData.AllServiceList);
                 DatabaseHelper.InsertDefaultSettings();
             }
+            else if (DatabaseHelper.GetDatabaseSchemaVersion() > 0)
+            {
+                // a database of an older schema version: MigrationSystemV3 backs it up, migrates it, restores it on failure
+                MigrationSystemV3.Run();
+            }
 
             DatabaseHelper.ImportService(ServiceData.AllServiceList);
             DatabaseHelper.EnsureWebsiteRewriteRuleNameColumn();
