@@ -1,0 +1,192 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using MySqlConnector;
+using VelraNo.Helpers;
+using VelraNo.ConfigHelper;
+using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
+using VelraNo.Services;
+using VelraNo.ViewModels;
+using Xunit;
+
+namespace VelraNo.Tests;
+
+/// <summary>Databases page and Backup page against a MariaDB 10.11 (Debian's mariadbd) started on a free port.</summary>
+[Collection("App")]
+public class DatabaseBackupTests
+{
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    // starts MariaDB 10.11 on a free port (first start initialises it, root/CHANGE_ME), runs the job, stops it
+    private static async Task WithMariaDb(Func<Task> job)
+    {
+        const string name = "MariaDB 10.11";
+        var port = FreePort();
+        await ConfHelper.GenerateConfForService("mariadb", "10.11");
+        var myIni = Path.Combine(AppSettings.basePath, "etc", "mariadb", "10.11", "my.ini");
+        File.WriteAllText(myIni, File.ReadAllText(myIni).Replace("[mysqld]", $"[mysqld]\nport = {port}"));
+        var data = Path.Combine(AppSettings.basePath, "data", "mariadb", "10.11");
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+        int? pid = null;
+        try
+        {
+            var start = await ServiceManager.ManageServiceAsync(name, "start", autoRefresh: false);
+            Assert.True(start.Success, start.ErrorMessage);
+            pid = ServiceManager.GetProcessIdForService(name);
+            await job();
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync(name, "stop", autoRefresh: false);
+            try { using var left = Process.GetProcessById(pid ?? -1); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Databases_page_creates_lists_and_drops_a_database_on_running_MariaDB()
+    {
+        if (!File.Exists("/usr/sbin/mariadbd")) return;
+        await WithMariaDb(async () =>
+        {
+            var vm = new DatabaseViewModel();
+            for (var i = 0; i < 50 && !vm.Databases.Contains("mysql"); i++) { await Task.Delay(200); vm.Refresh(); }
+            Assert.Equal("MariaDB 10.11", vm.SelectedServer!.DisplayName);
+            Assert.Equal("MariaDB", vm.ServiceName, ignoreCase: true);
+            Assert.Contains("mysql", vm.Databases);
+
+            vm.NewDatabaseName = "velrano_test_db";
+            vm.CreateDatabaseCommand.Execute(null);
+            Assert.Contains("velrano_test_db", vm.Databases);
+
+            vm.SelectedDatabase = "velrano_test_db";
+            vm.DropDatabaseCommand.Execute(null);
+            Assert.DoesNotContain("velrano_test_db", vm.Databases);
+        });
+    }
+
+    // runs the UI jobs until the condition holds (LoadCurrentBackup posts the list to the UI thread)
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+        Assert.True(condition());
+    }
+
+    [AvaloniaFact]
+    public async Task Backup_page_dumps_a_MariaDB_database_and_restores_it_and_zips_and_restores_the_config()
+    {
+        var page = new BackupViewModel();
+        Assert.Equal(new[] { "MariaDB", "PostgreSQL", "Redis", "Website", "ExtraTools", "Config" }, page.CategoryMenus.Select(m => m.Title));
+        var backupDir = Path.Combine(AppSettings.basePath, "backup");
+        if (Directory.Exists(backupDir)) Directory.Delete(backupDir, true);
+
+        // config: etc/ zipped, a removed file comes back on restore
+        var marker = Path.Combine(AppSettings.basePath, "etc", "backup-test.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(marker)!);
+        File.WriteAllText(marker, "kept");
+        var config = new BackupCategoryViewModel();
+        config.GetCategoryItem(CategoryTypeFixed.sConfig);
+        config.ManualBackup(CategoryTypeFixed.sConfig);
+        await Until(() => config.BackupList.Any(b => b.FileName.StartsWith("etc_")));
+        File.Delete(marker);
+        config.RestoreBackupCommand.Execute(config.BackupList.First(b => b.FileName.StartsWith("etc_")));
+        Assert.Equal("kept", File.ReadAllText(marker));
+        File.Delete(marker);
+
+        if (File.Exists("/usr/sbin/mariadbd"))
+        {
+            await WithMariaDb(async () =>
+            {
+                var port = ServiceManager.GetDefaultPort("MariaDB 10.11");
+                await using var db = new MySqlConnection($"Server=127.0.0.1;Port={port};User ID=root;Password=CHANGE_ME");
+                for (var i = 0; db.State != System.Data.ConnectionState.Open; i++)
+                {
+                    try { await db.OpenAsync(); }
+                    catch (MySqlException) when (i < 50) { await Task.Delay(200); }
+                }
+                await new MySqlCommand("CREATE DATABASE velrano_backup_db; CREATE TABLE velrano_backup_db.t (v INT); INSERT INTO velrano_backup_db.t VALUES (42);", db).ExecuteNonQueryAsync();
+
+                var vm = new BackupCategoryViewModel();
+                vm.GetCategoryItem(CategoryTypeFixed.sMySql);
+                Assert.True(vm.HasRunningDb);
+                vm.CategoryItemList.Single(i => i.ItemName == "velrano_backup_db").IsChecked = true;
+                vm.ManualBackup(CategoryTypeFixed.sMySql);
+                await Until(() => vm.BackupList.Count == 1);
+                var dump = vm.BackupList[0];
+                Assert.EndsWith("_10.11.sql", dump.FileName);
+
+                await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
+                vm.RestoreBackupCommand.Execute(dump);
+                Assert.Equal(42, Convert.ToInt32(await new MySqlCommand("SELECT v FROM velrano_backup_db.t", db).ExecuteScalarAsync()));
+                await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
+
+                vm.DeleteBackupCommand.Execute(dump);
+                Assert.False(File.Exists(dump.FilePath));
+                Assert.Empty(vm.BackupList);
+            });
+        }
+        Directory.Delete(backupDir, true);
+    }
+
+    private static void Sql(string sql)
+    {
+        using var connection = DatabaseHelper.CreateConnection();
+        connection.Open();
+        using var cmd = connection.CreateCommand();
+        cmd.CommandText = sql;
+        cmd.ExecuteNonQuery();
+    }
+
+    private static string? Scalar(string sql)
+    {
+        using var connection = DatabaseHelper.CreateConnection();
+        connection.Open();
+        using var cmd = connection.CreateCommand();
+        cmd.CommandText = sql;
+        return cmd.ExecuteScalar()?.ToString();
+    }
+
+    // a database stamped at schema 18 (an old one with its phpCliVersions table) is brought to 19 at start; without that
+    // table Migration_018's step fails: the backup taken before is restored and the version stays
+    [AvaloniaFact]
+    public void An_old_schema_is_migrated_at_start_and_a_failing_step_restores_the_backup()
+    {
+        var app = (App)Avalonia.Application.Current!;
+        Assert.Equal(19, MigrationSystemV3.GetLatestSchemaVersionFromCode());
+        var backups = Path.Combine(AppContext.BaseDirectory, "app", "backup", "migration");
+        string[] Fulls() => Directory.Exists(backups) ? Directory.GetDirectories(backups, "full_*") : [];
+        var before = Fulls();
+        try
+        {
+            // an installed database (its setup wizard marked it) of the older schema
+            Sql("INSERT OR IGNORE INTO app_metadata (Key, Value) VALUES ('IsInitialized', 'True'); DROP TABLE IF EXISTS phpCliVersions; DROP TABLE IF EXISTS MigrationHistory;");
+            DatabaseHelper.SetDatabaseSchemaVersion(18);
+            Assert.True(app.StartAppDatabase());
+            Assert.Equal(18, DatabaseHelper.GetDatabaseSchemaVersion());
+            Assert.Equal("0", Scalar("SELECT COUNT(*) FROM MigrationHistory WHERE MigrationId = '018'"));
+            Assert.Single(Fulls().Except(before));
+
+            Sql("CREATE TABLE phpCliVersions (name TEXT, binDir TEXT);");
+            Assert.True(app.StartAppDatabase());
+            Assert.Equal(19, DatabaseHelper.GetDatabaseSchemaVersion());
+            Assert.Equal("1", Scalar("SELECT COUNT(*) FROM MigrationHistory WHERE MigrationId = '018' AND Status = 'Success'"));
+            Assert.Equal(2, Fulls().Except(before).Count());
+        }
+        finally
+        {
+            Sql("DROP TABLE IF EXISTS phpCliVersions; DELETE FROM app_metadata WHERE Key = 'IsInitialized';");
+            DatabaseHelper.SetDatabaseSchemaVersion(19);
+            foreach (var dir in Fulls().Except(before)) { Directory.Delete(dir, true); File.Delete(dir + ".json"); }
+        }
+    }
+}
