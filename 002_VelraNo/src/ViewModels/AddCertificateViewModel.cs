@@ -31,7 +31,7 @@ namespace VelraNo.ViewModels
         private AddCertificateModel _configModel = new AddCertificateModel();
 
         // ServStack 根目录的完整路径
-        private readonly string _servStackPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", VelraNo.Consts.Name, VelraNo.Consts.Name));
+        private readonly string _servStackPath = Path.GetFullPath(AppLayout.VelranoSysSslCaPath);
 
         // 构造函数，初始化默认值
         public AddCertificateViewModel()
@@ -503,6 +503,9 @@ namespace VelraNo.ViewModels
         private bool CheckPurchasePlan()
         {
             // 获取所有可用证书列表
+            // ACME（acme.sh）只对 VIP 开放（许可证）
+            if (ConfigModel.RequestMethod == VelraNo.Consts.ManualRequest && !SubscriptionModel.Instance.IsUserVIP) return false;
+
             var listCerts = DatabaseHelper.GetAllCertificates();
             
             var totalBasicCertCount = listCerts.Where(c => c.UsagePurpose == VelraNo.Consts.TslPurposeServer).Count();

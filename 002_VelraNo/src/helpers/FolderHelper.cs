@@ -16,5 +16,13 @@ namespace VelraNo.Helpers
             foreach (var dir in Directory.GetDirectories(source))
                 CopyFolder(dir, Path.Combine(destination, Path.GetFileName(dir)), recursive, overwrite);
         }
+
+        /// <summary>Asks for a folder with the main window's picker (SslViewModel.ExportCertificate); null when cancelled.</summary>
+        public static async Task<string?> SelectFolderPath()
+        {
+            if (Avalonia.Application.Current?.ApplicationLifetime is not Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime { MainWindow: { } window })
+                return null;
+            return await new VelraNo.Services.AvaloniaFolderPickerService(window).PickFolderAsync();
+        }
     }
 }

@@ -203,6 +203,11 @@ public partial class AddCertificateModel : ObservableObject
 
     public string AlgorithmString => AlgorithmType + " " + KeyLength;
 
+    // 算法列表的值（AddCertificateViewModel 比较用）
+    public string AlgorithmRSA => "RSA";
+
+    public string AlgorithmECDSA => "ECDSA";
+
     public string CommonName
     {
         get => _commonName;

@@ -5,6 +5,7 @@ using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Utils;
+using VelraNo.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -138,7 +139,7 @@ namespace VelraNo.ViewModels
                         }
 
                         // 开始创建证书（重新用旧参数调用创建证书）
-                        var finalDestinationFolder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "var", "cert", "ssl"));
+                        var finalDestinationFolder = Path.GetFullPath(AppLayout.VelranoSysSslCaPath);
                         var addCertmodel = new AddCertificateModel();
                         if (row.CertFile.Contains(HelperClass.Client_Pem))
                         {
@@ -359,6 +360,16 @@ namespace VelraNo.ViewModels
                 DebugLog.Log($"[InstallRootCertificate] make Private CA ...");
 
                 helper.MakePrivateCA();
+
+                if (OperatingSystem.IsLinux())
+                {
+                    // Linux：复制到系统信任库（update-ca-certificates 读取的目录）并更新
+                    File.Copy(PkiHelper.CaCertFile, "/usr/local/share/ca-certificates/velrano-ca.crt", true);
+                    using var update = Process.Start("update-ca-certificates");
+                    update?.WaitForExit();
+                    DebugLog.Log($"[InstallRootCertificate] update-ca-certificates exit code {update?.ExitCode}");
+                    return;
+                }
 
                 DebugLog.Log($"[InstallRootCertificate] install Certificates To WindowsStore ...");
 

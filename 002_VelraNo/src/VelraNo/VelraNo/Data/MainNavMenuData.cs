@@ -28,7 +28,7 @@ namespace VelraNo.Data
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Projects, () => new WebsiteViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DNS, () => new DnsViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SSL, () => new SslViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SSL, () => new SslViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Databases, () => new DatabaseViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Language_Runtime, () => new LanguageViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Email_Delivery, () => new MailViewModel()),
