@@ -2,10 +2,13 @@ using System.Diagnostics;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Controls;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.ViewModels;
+using VelraNo.Views;
 using Xunit;
 
 namespace VelraNo.Tests;
@@ -28,7 +31,11 @@ public class SslTests
         desktop.MainWindow!.Show();
         var vm = new SslViewModel();
 
+        var window = new Window { Content = new SslView { DataContext = vm } };
+        window.Show();
         vm.CreateCertificate();
+        Dispatcher.UIThread.RunJobs();
+        Assert.NotNull(window.GetVisualDescendants().OfType<AddCertificateView>().FirstOrDefault());
         vm.AddCertificateVm.ConfigModel.CommonName = domain;
         vm.AddCertificateVm.ConfigModel.Domains = domain;
         Assert.True(vm.AddCertificateVm.ConfigModel.CanRequest);
@@ -56,5 +63,6 @@ public class SslTests
         Assert.DoesNotContain(vm.SslModelList, c => c.San == domain);
         Assert.DoesNotContain(DatabaseHelper.GetAllCertificates(), c => c.San == domain);
         Assert.False(Directory.Exists(Path.GetDirectoryName(row.CertFile)));
+        window.Close();
     }
 }
