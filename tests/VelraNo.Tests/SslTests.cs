@@ -29,6 +29,8 @@ public class SslTests
         const string domain = "ssl-page.velrano.test";
         var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
         desktop.MainWindow!.Show();
+        // the account stand-in's plan: signed in, unpaid (local certificates within the free quota)
+        VelraNo.Models.SubscriptionModel.Instance.Plan = "free";
         var vm = new SslViewModel();
 
         var window = new Window { Content = new SslView { DataContext = vm } };

@@ -503,9 +503,6 @@ namespace VelraNo.ViewModels
         private bool CheckPurchasePlan()
         {
             // 获取所有可用证书列表
-            // ACME（acme.sh）只对 VIP 开放（许可证）
-            if (ConfigModel.RequestMethod == VelraNo.Consts.ManualRequest && !SubscriptionModel.Instance.IsUserVIP) return false;
-
             var listCerts = DatabaseHelper.GetAllCertificates();
             
             var totalBasicCertCount = listCerts.Where(c => c.UsagePurpose == VelraNo.Consts.TslPurposeServer).Count();

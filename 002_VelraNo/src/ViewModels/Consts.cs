@@ -19,10 +19,10 @@ namespace VelraNo
         public const string ManagedByManual = "acme.sh";
         public const string ManagedByVelraNo = "velrano";
 
-        // 订阅方案（SubscriptionModel.Plan，小写：账户接口的 free，SubscriptionModel 的 plus/max）
+        // 订阅方案（SubscriptionModel.Plan 小写，账户接口给出的方案名）：free 免费，starter/pro 付费
         public const string SubscriptionFree = "free";
-        public const string SubscriptionStarter = "plus";
-        public const string SubscriptionPro = "max";
+        public const string SubscriptionStarter = "starter";
+        public const string SubscriptionPro = "pro";
 
         // 签发机构（AddCertificateModel.IssuerList2 的值）
         public const string IssuerLetsEncrypt = "Let's Encrypt Production";
