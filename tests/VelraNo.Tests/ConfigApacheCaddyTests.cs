@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Avalonia;
 using Avalonia.Headless.XUnit;
 using VelraNo.ConfigHelper;
@@ -6,6 +5,7 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -13,23 +13,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class ConfigApacheCaddyTests
 {
-    private static (int Code, string Output) Run(string file, params string[] args)
-    {
-        var psi = new ProcessStartInfo(file) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in args) psi.ArgumentList.Add(a);
-        psi.Environment["HOME"] = Directory.CreateTempSubdirectory("velrano-home").FullName;
-        using var p = Process.Start(psi)!;
-        var output = p.StandardOutput.ReadToEndAsync();
-        var error = p.StandardError.ReadToEnd();
-        if (!p.WaitForExit(60000)) p.Kill(true);
-        return (p.ExitCode, output.Result + error);
-    }
-
-    private static void StartDatabase()
-    {
-        if (!File.Exists(DatabaseHelper.DbPath)) Assert.True(((App)Application.Current!).StartAppDatabase());
-    }
-
     // A self-signed certificate for the HTTPS sites (cert, key)
     private static (string, string) Certificate(string domain)
     {

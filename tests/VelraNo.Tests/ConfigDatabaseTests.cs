@@ -8,6 +8,7 @@ using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -20,28 +21,8 @@ public class ConfigDatabaseTests
     private static string? ConfigPathOf(string serviceName) =>
         new ServiceConfigData().ServiceConfigs.First(c => c.Name == serviceName).ConfigFilePath;
 
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private static (int code, string output) Run(string file, params string[] args)
-    {
-        var psi = new ProcessStartInfo(file) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in args) psi.ArgumentList.Add(a);
-        using var p = Process.Start(psi)!;
-        var stdout = p.StandardOutput.ReadToEndAsync();
-        var stderr = p.StandardError.ReadToEndAsync();
-        p.WaitForExit(60_000);
-        return (p.ExitCode, stdout.Result + stderr.Result);
-    }
-
     // Runs a server that refuses root (postgres) as nobody when the tests run as root.
-    private static (int code, string output) RunUnprivileged(string file, params string[] args) =>
+    private static (int Code, string Output) RunUnprivileged(string file, params string[] args) =>
         Environment.UserName == "root" ? Run("runuser", ["-u", "nobody", "--", file, .. args]) : Run(file, args);
 
     private static string TempDir()
@@ -88,7 +69,7 @@ public class ConfigDatabaseTests
                 Assert.True(code == 0, output);
                 Assert.DoesNotContain("unknown variable", output);
             }
-            Assert.Matches(@"(?m)^port\s+3307$", Run("mariadbd", $"--defaults-file={fullPath}", "--help", "--verbose").output);
+            Assert.Matches(@"(?m)^port\s+3307$", Run("mariadbd", $"--defaults-file={fullPath}", "--help", "--verbose").Output);
         }
         finally
         {
@@ -153,7 +134,7 @@ public class ConfigDatabaseTests
             {
                 await Task.Delay(100);
                 if (server.HasExited) Assert.Fail(File.ReadAllText(Path.Combine(AppSettings.basePath, "logs", "redis.log")));
-                reply = Run("redis-cli", "-p", port.ToString(), "ping").output.Trim();
+                reply = Run("redis-cli", "-p", port.ToString(), "ping").Output.Trim();
             }
             Assert.Equal("PONG", reply);
         }

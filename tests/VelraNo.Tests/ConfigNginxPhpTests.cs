@@ -1,10 +1,10 @@
-using System.Diagnostics;
 using Avalonia.Headless.XUnit;
 using VelraNo.ConfigHelper;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -12,19 +12,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class ConfigNginxPhpTests
 {
-    private static (int Code, string Output) Run(string file, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(file, arguments)
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        })!;
-        var output = process.StandardOutput.ReadToEndAsync();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        return (process.ExitCode, output.Result + error);
-    }
-
     [AvaloniaFact]
     public async Task Nginx_main_conf_and_http_https_php_static_vhosts_pass_nginx_t()
     {
@@ -33,7 +20,7 @@ public class ConfigNginxPhpTests
         {
             var cert = Path.Combine(temp, "secure.test.crt");
             var key = Path.Combine(temp, "secure.test.key");
-            var openssl = Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=secure.test -keyout \"{key}\" -out \"{cert}\"");
+            var openssl = Run("openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "1", "-subj", "/CN=secure.test", "-keyout", key, "-out", cert);
             Assert.True(openssl.Code == 0, openssl.Output);
 
             await ConfHelper.GenerateConfForService("nginx", null);
@@ -52,7 +39,7 @@ public class ConfigNginxPhpTests
             var nginx = new ServiceConfigData().ServiceConfigs.Single(c => c.Name == "nginx");
             var etc = Path.Combine(AppSettings.basePath, "etc", "nginx");
             Assert.Equal(Path.Combine(etc, "nginx.conf"), nginx.ConfigFilePath);
-            var check = Run(nginx.ExecutablePath, $"-t -p \"{etc}\" -c \"{nginx.ConfigFilePath}\"");
+            var check = Run(nginx.ExecutablePath, "-t", "-p", etc, "-c", nginx.ConfigFilePath!);
             Assert.True(check.Code == 0, check.Output);
 
             var vhost = (string domain) => File.ReadAllText(Path.Combine(etc, "vhosts", domain + ".conf"));
@@ -82,14 +69,14 @@ public class ConfigNginxPhpTests
         var link = new FileInfo(Path.Combine(AppSettings.basePath, "ect", "php", "8.2", "php.ini"));
         Assert.Equal(ini, link.LinkTarget);
 
-        var php = Run("php", $"-c \"{ini}\" -r \"echo php_ini_loaded_file(), '|', ini_get('memory_limit'), '|', ini_get('post_max_size');\"");
+        var php = Run("php", "-c", ini, "-r", "echo php_ini_loaded_file(), '|', ini_get('memory_limit'), '|', ini_get('post_max_size');");
         Assert.True(php.Code == 0, php.Output);
         var settings = (await ServiceLocator.GetService<Configuration.Services.IPhpConfigurationService>()!.LoadConfigurationAsync("8.2")).PhpSettings;
         Assert.Contains($"{ini}|{settings.MemoryLimit}|{settings.PostMaxSize}", php.Output);
         Assert.DoesNotContain("syntax error", php.Output, StringComparison.OrdinalIgnoreCase);
 
         // php-fpm reads the same php.ini (with Debian's own pool config: the program writes none)
-        var fpm = Run("/usr/sbin/php-fpm8.2", $"-t -c \"{ini}\"");
+        var fpm = Run("/usr/sbin/php-fpm8.2", "-t", "-c", ini);
         Assert.True(fpm.Code == 0, fpm.Output);
         Assert.DoesNotContain("syntax error", fpm.Output, StringComparison.OrdinalIgnoreCase);
     }

@@ -1,8 +1,4 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using MySqlConnector;
 using VelraNo.Helpers;
 using VelraNo.ConfigHelper;
@@ -11,6 +7,7 @@ using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -18,46 +15,11 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class DatabaseBackupTests
 {
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    // starts MariaDB 10.11 on a free port (first start initialises it, root/CHANGE_ME), runs the job, stops it
-    private static async Task WithMariaDb(Func<Task> job)
-    {
-        const string name = "MariaDB 10.11";
-        var port = FreePort();
-        await ConfHelper.GenerateConfForService("mariadb", "10.11");
-        var myIni = Path.Combine(AppSettings.basePath, "etc", "mariadb", "10.11", "my.ini");
-        File.WriteAllText(myIni, File.ReadAllText(myIni).Replace("[mysqld]", $"[mysqld]\nport = {port}"));
-        var data = Path.Combine(AppSettings.basePath, "data", "mariadb", "10.11");
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-        int? pid = null;
-        try
-        {
-            var start = await ServiceManager.ManageServiceAsync(name, "start", autoRefresh: false);
-            Assert.True(start.Success, start.ErrorMessage);
-            pid = ServiceManager.GetProcessIdForService(name);
-            await job();
-        }
-        finally
-        {
-            await ServiceManager.ManageServiceAsync(name, "stop", autoRefresh: false);
-            try { using var left = Process.GetProcessById(pid ?? -1); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
-    }
-
     [AvaloniaFact]
     public async Task Databases_page_creates_lists_and_drops_a_database_on_running_MariaDB()
     {
         if (!File.Exists("/usr/sbin/mariadbd")) return;
-        await WithMariaDb(async () =>
+        await WithMariaDb(async (_, _) =>
         {
             var vm = new DatabaseViewModel();
             for (var i = 0; i < 50 && !vm.Databases.Contains("mysql"); i++) { await Task.Delay(200); vm.Refresh(); }
@@ -73,13 +35,6 @@ public class DatabaseBackupTests
             vm.DropDatabaseCommand.Execute(null);
             Assert.DoesNotContain("velrano_test_db", vm.Databases);
         });
-    }
-
-    // runs the UI jobs until the condition holds (LoadCurrentBackup posts the list to the UI thread)
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
-        Assert.True(condition());
     }
 
     [AvaloniaFact]
@@ -105,7 +60,7 @@ public class DatabaseBackupTests
 
         if (File.Exists("/usr/sbin/mariadbd"))
         {
-            await WithMariaDb(async () =>
+            await WithMariaDb(async (_, _) =>
             {
                 var port = ServiceManager.GetDefaultPort("MariaDB 10.11");
                 await using var db = new MySqlConnection($"Server=127.0.0.1;Port={port};User ID=root;Password=CHANGE_ME");

@@ -8,6 +8,7 @@ using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -15,15 +16,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class ServiceTests
 {
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     private static bool Answers(int port)
     {
         try { using var client = new TcpClient(); client.Connect(IPAddress.Loopback, port); return true; }
@@ -109,19 +101,9 @@ public class ServiceTests
     {
         if (!File.Exists("/usr/sbin/mariadbd")) return;
         const string name = "MariaDB 10.11";
-        var port = FreePort();
-        await ConfHelper.GenerateConfForService("mariadb", "10.11");
-        var myIni = Path.Combine(AppSettings.basePath, "etc", "mariadb", "10.11", "my.ini");
-        File.WriteAllText(myIni, File.ReadAllText(myIni).Replace("[mysqld]", $"[mysqld]\nport = {port}"));
-        var data = Path.Combine(AppSettings.basePath, "data", "mariadb", "10.11");
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-        int? pid = null;
-        try
+        await WithMariaDb(async (port, data) =>
         {
-            var start = await ServiceManager.ManageServiceAsync(name, "start", autoRefresh: false);
-            Assert.True(start.Success, start.ErrorMessage);
             Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus(name));
-            pid = ServiceManager.GetProcessIdForService(name);
             Assert.True(File.Exists(Path.Combine(data, "ibdata1")));
 
             await using var db = new MySqlConnection($"Server=127.0.0.1;Port={port};User ID=root;Password=CHANGE_ME");
@@ -137,11 +119,6 @@ public class ServiceTests
             Assert.True(stop.Success, stop.ErrorMessage);
             Assert.Equal(ServiceStatus.Stopped, ServiceManager.GetServiceStatus(name));
             Assert.False(Answers(port));
-        }
-        finally
-        {
-            try { using var left = Process.GetProcessById(pid ?? -1); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
-            Directory.Delete(data, true);
-        }
+        });
     }
 }

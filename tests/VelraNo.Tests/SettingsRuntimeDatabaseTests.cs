@@ -9,6 +9,7 @@ using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -17,17 +18,6 @@ namespace VelraNo.Tests;
 public class SettingsRuntimeDatabaseTests
 {
     private static string Etc(params string[] parts) => Path.Combine([AppSettings.basePath, "etc", .. parts]);
-
-    // runs the UI jobs until the condition holds (the pages save from async void handlers)
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
-        Assert.True(condition());
-    }
 
     [AvaloniaFact]
     public async Task Language_runtime_page_opens_php_settings_saves_php_ini_and_rejects_a_bad_memory_limit()

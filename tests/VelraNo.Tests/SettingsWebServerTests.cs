@@ -8,6 +8,7 @@ using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -16,11 +17,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class SettingsWebServerTests
 {
-    private static void StartDatabase()
-    {
-        if (!File.Exists(DatabaseHelper.DbPath)) Assert.True(((App)Application.Current!).StartAppDatabase());
-    }
-
     private static string Etc(params string[] parts) => File.ReadAllText(Path.Combine([AppSettings.basePath, "etc", .. parts]));
 
     [AvaloniaFact]

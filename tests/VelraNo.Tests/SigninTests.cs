@@ -1,16 +1,14 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Stubs;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -24,20 +22,8 @@ public class SigninTests
     [ModuleInitializer]
     internal static void PointTheAppAtTheStandIn()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        _apiPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        _apiPort = FreePort();
         Environment.SetEnvironmentVariable("VELRANO_API_URL", $"http://127.0.0.1:{_apiPort}/api/v1");
-    }
-
-    private static async Task Until(Func<bool> done)
-    {
-        for (int i = 0; i < 200 && !done(); i++)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
     }
 
     [AvaloniaFact]
@@ -52,7 +38,7 @@ public class SigninTests
             string callback = (await new HttpClient().GetStringAsync($"http://127.0.0.1:{_apiPort}/login")).Trim();
 
             await app.StartSessionAsync([callback]);
-            await Until(() => UserDetailsModel.Instance.Name == "Ada Lovelace" && SubscriptionModel.Instance.Plan == "free");
+            await Until(() => UserDetailsModel.Instance.Name == "Ada Lovelace" && SubscriptionModel.Instance.Plan == "free", 400);
 
             Assert.True(UserDetailsModel.Instance.IsUserLogin);
             Assert.Equal("Ada Lovelace", UserDetailsModel.Instance.Name);
@@ -83,7 +69,7 @@ public class SigninTests
 
         await app.StartSessionAsync(["velrano://login?state=exchange_token&token=not-a-token"]);
         CommonDialog? dialog = null;
-        await Until(() => (dialog = desktop.MainWindow.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null);
+        await Until(() => (dialog = desktop.MainWindow.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null, 400);
 
         Assert.NotNull(dialog);
         Assert.Equal("Sign-in failed", ((BaseDialogViewModel)dialog!.DataContext!).Title);

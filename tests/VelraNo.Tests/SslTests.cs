@@ -10,6 +10,7 @@ using VelraNo.Helpers;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -17,12 +18,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class SslTests
 {
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
-        Assert.True(condition());
-    }
-
     [AvaloniaFact]
     public async Task A_created_certificate_is_listed_with_its_details_and_deleted_is_gone()
     {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
@@ -12,6 +11,7 @@ using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
+using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
@@ -19,15 +19,6 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class WebsiteTests
 {
-    private static (int Code, string Output) Run(string file, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        var output = process.StandardOutput.ReadToEndAsync();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        return (process.ExitCode, output.Result + error);
-    }
-
     private static string Etc => Path.Combine(AppSettings.basePath, "etc", "nginx");
 
     private static string Vhost(string domain) => Path.Combine(Etc, "vhosts", domain + ".conf");
@@ -35,7 +26,7 @@ public class WebsiteTests
     private static (int Code, string Output) NginxT()
     {
         var nginx = new ServiceConfigData().ServiceConfigs.Single(c => c.Name == "nginx");
-        return Run(nginx.ExecutablePath, $"-t -p \"{Etc}\" -c \"{nginx.ConfigFilePath}\"");
+        return Run(nginx.ExecutablePath, "-t", "-p", Etc, "-c", nginx.ConfigFilePath!);
     }
 
     // a temp hosts file (VELRANO_HOSTS_FILE), the nginx main config, and a site root; everything removed after
