@@ -21,16 +21,16 @@ public class WebsiteTests
 {
     private static string Etc => Path.Combine(AppSettings.basePath, "etc", "nginx");
 
-    private static string Vhost(string domain) => Path.Combine(Etc, "vhosts", domain + ".conf");
+    internal static string Vhost(string domain) => Path.Combine(Etc, "vhosts", domain + ".conf");
 
-    private static (int Code, string Output) NginxT()
+    internal static (int Code, string Output) NginxT()
     {
         var nginx = new ServiceConfigData().ServiceConfigs.Single(c => c.Name == "nginx");
         return Run(nginx.ExecutablePath, "-t", "-p", Etc, "-c", nginx.ConfigFilePath!);
     }
 
     // a temp hosts file (VELRANO_HOSTS_FILE), the nginx main config, and a site root; everything removed after
-    private static async Task WithSetup(Func<string, string, Task> test)
+    internal static async Task WithSetup(Func<string, string, Task> test)
     {
         var temp = Directory.CreateTempSubdirectory("velrano-web-").FullName;
         var hosts = Path.Combine(temp, "hosts");

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Media;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -70,6 +71,37 @@ public partial class MainWindowViewModel : ViewModelBase
         WeakReferenceMessenger.Default.Register<PresentOverlayMessage>(this, (r, m) => ShowOverlay(m.Content));
         WeakReferenceMessenger.Default.Register<UpgradeViewRequestedMessage>(this, (r, m) => ShowOverlay(m.Content));
         WeakReferenceMessenger.Default.Register<AiGatewayWriteGateMessage>(this, (r, m) => ShowOverlay(m.View));
+        WeakReferenceMessenger.Default.Register<OpenRewriteRuleMessage>(this, (r, m) => RunOnUiThread(() => OpenRewriteRule(m)));
+    }
+
+    /// <summary>
+    /// Opens the rewrite-rule editor (OpenRewriteRuleMessage) over the page, in the config frame: Save, Reset and
+    /// Delete go to the editor; a saved or deleted rule makes the website page read its rule choices again.
+    /// </summary>
+    private void OpenRewriteRule(OpenRewriteRuleMessage message)
+    {
+        var editor = new RewriteRuleEditViewModel(message.WebServer, message.RuleId);
+        var title = LanguageManager.GetTranslatedText("Rewrite rule");
+        var frame = new EditConfigView { DisplayTitle = title, PageTitle = title, BusinessPage = editor };
+        var refresh = () => WeakReferenceMessenger.Default.Send(new RequestRefreshWebsiteMessage { Sender = new WeakReference(this) });
+        frame.OnSavedCommand = new RelayCommand(() =>
+        {
+            if (editor.SaveRule())
+            {
+                frame.ShowButton(editor);
+                refresh();
+            }
+        });
+        frame.OnResetedCommand = new RelayCommand(editor.ConfigReseted);
+        frame.OnDeleteCommand = new RelayCommand(() =>
+        {
+            if (editor.DeleteRule())
+            {
+                CloseOverlay();
+                refresh();
+            }
+        });
+        ShowOverlay(new Border { Background = Brush.Parse("#202024"), Padding = new Thickness(16), Width = 860, Height = 620, Child = frame });
     }
 
     partial void OnSelectedMenuChanged(MainNavItemModel? oldValue, MainNavItemModel? newValue)

@@ -41,6 +41,11 @@ public partial class WebsiteViewModel : ViewModelBase
     public HostProtocolType[] ProtocolTypes { get; } = Enum.GetValues<HostProtocolType>().Distinct().ToArray();
     public SSLMode[] SslModes { get; } = Enum.GetValues<SSLMode>().Distinct().ToArray();
     public PhpRewriteRule[] RewriteRules { get; } = Enum.GetValues<PhpRewriteRule>();
+
+    /// <summary>Choices of the rewrite-rule control: the built-in rules, then the custom rules of the web server.</summary>
+    [ObservableProperty] private List<RewriteRuleOption> _rewriteRuleOptions = new();
+
+    [ObservableProperty] private RewriteRuleOption? _selectedRewriteRule;
     public string[] RedirectCodes { get; } = { Lang.WebsiteDetail_RedirectCodePermanent, Lang.Common_302 };
 
     public WebsiteViewModel()
@@ -88,6 +93,41 @@ public partial class WebsiteViewModel : ViewModelBase
         }
 
         SelectedWebsite = Websites.FirstOrDefault(w => id.HasValue && w.Id == id);
+        LoadRewriteRules();
+    }
+
+    partial void OnWebsiteChanged(WebsiteNavItemModel value) => LoadRewriteRules();
+
+    /// <summary>Reads the rule choices (RewriteRuleManager) and selects the edited site's rule.</summary>
+    private void LoadRewriteRules()
+    {
+        RewriteRuleOptions = new RewriteRuleManager().BuildOptions(Website.WebServerType, LanguageManager.GetTranslatedText);
+        SelectedRewriteRule = RewriteRuleOptions.FirstOrDefault(o => o.SiteValue != null && string.Equals(o.SiteValue, Website.PhpRewriteRuleName, StringComparison.OrdinalIgnoreCase))
+                              ?? RewriteRuleOptions.FirstOrDefault(o => o.BuiltinRule == Website.PhpRewriteRule);
+    }
+
+    /// <summary>The chosen rule goes on the site as HostManager resolves one: a built-in rule by its value, a custom rule by name.</summary>
+    partial void OnSelectedRewriteRuleChanged(RewriteRuleOption? value)
+    {
+        if (value?.SiteValue == null) return;
+
+        Website.PhpRewriteRule = value.BuiltinRule ?? PhpRewriteRule.PHP;
+        Website.PhpRewriteRuleName = value.SiteValue;
+    }
+
+    /// <summary>Opens the rule editor (OpenRewriteRuleMessage) on the chosen rule; a built-in rule opens read-only.</summary>
+    [RelayCommand]
+    private void EditRewriteRule() => OpenRewriteRule(SelectedRewriteRule?.SiteValue);
+
+    /// <summary>Opens the rule editor on a new rule of the site's web server.</summary>
+    [RelayCommand]
+    private void NewRewriteRule() => OpenRewriteRule(null);
+
+    private void OpenRewriteRule(string? siteValue)
+    {
+        var server = RewriteRuleManager.ResolveWebServer(Website.WebServerType);
+        var rule = siteValue == null ? null : DatabaseHelper.GetTemplateByName(RewriteRuleManager.ResolveTemplateName(siteValue, server));
+        WeakReferenceMessenger.Default.Send(new OpenRewriteRuleMessage { Sender = new WeakReference(this), WebServer = server, RuleId = rule?.Id });
     }
 
     partial void OnSelectedWebsiteChanged(WebsiteNavItemModel? value)
