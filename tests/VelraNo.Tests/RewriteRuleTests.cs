@@ -58,10 +58,17 @@ public class RewriteRuleTests
                 // a rule a site uses is not deleted
                 var rules = new RewriteRuleManager();
                 Assert.Equal(RewriteRuleError.RuleInUse, rules.DeleteCustomRule(editor.RuleId!.Value).Error);
+
+                // duplicate (the sheet's job): a new custom rule with the same text
+                editor.PrepareDuplicate();
+                Assert.True(editor.DuplicateRule());
+                var copy = rules.GetRuleById(editor.DuplicatedRuleId!.Value)!;
+                Assert.Equal(("nginx_custom_velrano_test_ruleCopy", rules.GetRuleById(editor.RuleId.Value)!.Template), (copy.Name, copy.Template));
             }
             finally
             {
                 DatabaseHelper.DeleteTemplateByName("nginx_custom_velrano_test_rule");
+                DatabaseHelper.DeleteTemplateByName("nginx_custom_velrano_test_ruleCopy");
             }
         });
     }
