@@ -94,6 +94,37 @@ namespace VelraNo.ServiceProcessManager
                 DefaultPort = 80,
                 ConfigFilePath = caddyfile,
             });
+
+            AddPhpServiceConfigs();
+        }
+
+        // The PHP rows of the service list ("PHP 8.2" …): PHP's FastCGI server on the address the sites' vhosts pass
+        // PHP requests to (WebsiteNavItemModel.GetPHPVersionAsPort, 127.0.0.1:90xy), php-cgi as the start code
+        // expects it, reading the php.ini that ConfHelper writes (etc/php/<version>/php.ini). The package's php-cgi;
+        // on Unix, when the package is absent, the system's (/usr/bin/php-cgi8.2).
+        private void AddPhpServiceConfigs()
+        {
+            foreach (var php in VelraNo.Data.ServiceData.AllServiceList.Where(s => s.ServiceName == VelraNo.Constants.PHP))
+            {
+                var address = new VelraNo.Models.WebsiteNavItemModel { PhpVersion = php.MajorVersion }.GetPHPVersionAsPort();
+                var phpIni = Path.Combine(AppSettings.basePath, VelraNo.Constants.DIR_CONF, "php", php.MajorVersion, "php.ini");
+                var phpCgi = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "php", php.MajorVersion, "php-cgi") }, "/usr/bin/php-cgi" + php.MajorVersion);
+                AddIfMissing(new ServiceConfig
+                {
+                    Name = php.DisplayName,
+                    ServiceType = VelraNo.Constants.PHP,
+                    Version = php.MajorVersion,
+                    ExecutablePath = phpCgi,
+                    Arguments = $"-b {address} -c \"{phpIni}\"",
+                    WorkingDirectory = Path.GetDirectoryName(phpCgi) ?? VelraNoPackagePath,
+                    ProcessNameMatcher = WithoutExe(Path.GetFileName(phpCgi))!,
+                    ActualExecutablePath = phpCgi,
+                    DefaultPort = int.Parse(address.Split(':')[1]),
+                    ConfigFilePath = phpIni,
+                    // php-cgi exits after 500 requests unless told otherwise (0: no limit)
+                    EnvironmentVariables = new Dictionary<string, string> { { "PHP_FCGI_MAX_REQUESTS", "0" } },
+                });
+            }
         }
 
         private static readonly (string Name, string[] Dirs)[] DebianBinaryDirs =

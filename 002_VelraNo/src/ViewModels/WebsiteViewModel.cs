@@ -41,7 +41,8 @@ public partial class WebsiteViewModel : ViewModelBase
     public HostProtocolType[] ProtocolTypes { get; } = Enum.GetValues<HostProtocolType>().Distinct().ToArray();
     public SSLMode[] SslModes { get; } = Enum.GetValues<SSLMode>().Distinct().ToArray();
     public PhpRewriteRule[] RewriteRules { get; } = Enum.GetValues<PhpRewriteRule>();
-    public string[] RedirectCodes { get; } = { Lang.WebsiteDetail_RedirectCodePermanent, Lang.Common_302 };
+    // static: the view reads it before the site's binding, so a page shown again keeps the site's code (no null written back)
+    public static string[] RedirectCodes { get; } = { Lang.WebsiteDetail_RedirectCodePermanent, Lang.Common_302 };
 
     public WebsiteViewModel()
     {

@@ -1024,7 +1024,7 @@ namespace VelraNo.ServiceProcessManager
             // Map service type to service key for registered config processors
             if (serviceType == "caddy" || serviceType == "frankenphp" ||
                 serviceType == "httpd" || serviceType == "nginx" || serviceType == "mysql" ||
-                serviceType == "mariadb" || serviceType == "postgresql")
+                serviceType == "mariadb" || serviceType == "postgresql" || serviceType == "php")
             {
                 serviceKey = serviceType == "httpd" ? VelraNo.Constants.APACHE : serviceType;
                 return !string.IsNullOrEmpty(serviceVersion);
