@@ -28,6 +28,9 @@ public partial class WebsiteViewModel : ViewModelBase
 {
     public ObservableCollection<WebsiteNavItemModel> Websites { get; } = new();
 
+    /// <summary>The sites as the list shows them: by their group (website_groups), then the sites of no group.</summary>
+    public ObservableCollection<WebsiteGroup> WebsiteGroups { get; } = new();
+
     /// <summary>The site being edited (a copy of the selected row read again from the database, or a new site).</summary>
     [ObservableProperty] private WebsiteNavItemModel _website = NewSite();
 
@@ -48,6 +51,7 @@ public partial class WebsiteViewModel : ViewModelBase
     {
         WeakReferenceMessenger.Default.Register<RequestRefreshWebsiteMessage>(this, (r, m) => Dispatcher.UIThread.Post(Refresh));
         WeakReferenceMessenger.Default.Register<WebsiteChangedMessage>(this, (r, m) => Refresh());
+        WeakReferenceMessenger.Default.Register<WebsiteActionMessage>(this, (r, m) => Dispatcher.UIThread.Post(async () => await ApplyWebsiteAction(m)));
         WeakReferenceMessenger.Default.Register<EditWebsiteMessage>(this, (r, m) => Dispatcher.UIThread.Post(() => Select(m.Website?.Id)));
         WeakReferenceMessenger.Default.Register<SslViewMenuSelectedMessage>(this, (r, m) =>
             Dispatcher.UIThread.Post(() => Select(Websites.FirstOrDefault(w => w.Name == m.MenuItemName)?.Id)));
@@ -58,6 +62,7 @@ public partial class WebsiteViewModel : ViewModelBase
             Dispatcher.UIThread.Post(async () => await SaveWebsite());
         });
 
+        UISettingsService.Instance.LoadSync();
         Refresh();
     }
 
@@ -89,6 +94,49 @@ public partial class WebsiteViewModel : ViewModelBase
         }
 
         SelectedWebsite = Websites.FirstOrDefault(w => id.HasValue && w.Id == id);
+        GroupWebsites();
+    }
+
+    private void GroupWebsites()
+    {
+        WebsiteGroups.Clear();
+        try
+        {
+            using var connection = DatabaseHelper.CreateConnection();
+            connection.Open();
+            var cmd = connection.CreateCommand();
+            cmd.CommandText = "SELECT ID, name FROM website_groups ORDER BY ID;";
+            using var reader = cmd.ExecuteReader();
+            while (reader.Read())
+            {
+                var group = new WebsiteGroup(reader.GetInt64(0).ToString(), reader.GetString(1));
+                group.Websites.AddRange(Websites.Where(w => w.WebsiteGroupId == group.Id));
+                WebsiteGroups.Add(group);
+            }
+        }
+        catch (Exception ex)
+        {
+            DebugLog.Log("Reading the site groups failed: " + ex.Message, nameof(GroupWebsites), "ViewModels/WebsiteViewModel.cs");
+        }
+
+        var others = new WebsiteGroup(string.Empty, "Uncategorized");
+        others.Websites.AddRange(Websites.Where(w => WebsiteGroups.All(g => g.Id != w.WebsiteGroupId)));
+        WebsiteGroups.Add(others);
+    }
+
+    /// <summary>Selects a site of the list (its row is a WebsiteNavButton).</summary>
+    [RelayCommand]
+    private void SelectWebsite(WebsiteNavItemModel? website) => SelectedWebsite = website;
+
+    // A site row stored the site's state and restarts the web server: its vhost and hosts entries follow.
+    private async Task ApplyWebsiteAction(WebsiteActionMessage message)
+    {
+        var website = DatabaseHelper.GetWebsiteById(message.WebsiteId, this);
+        if (website == null) return;
+
+        var all = Websites.Where(w => w.Id != website.Id).Append(website).ToList();
+        await HostManager.SetWebsiteEnabledAsync(website, message.Action == WebsiteAction.Start, all);
+        StatusMessage = $"{website.Name} {(website.IsEnabled ? "enabled" : "disabled")}.";
     }
 
     partial void OnSelectedWebsiteChanged(WebsiteNavItemModel? value)
@@ -251,5 +299,29 @@ public partial class WebsiteViewModel : ViewModelBase
         }
 
         return HostsFileService.UpdateAsync(hosts);
+    }
+}
+
+/// <summary>A group of the Projects list; the group of no row (Id empty) keeps its expanded state in the UI settings.</summary>
+public partial class WebsiteGroup : ObservableObject
+{
+    public WebsiteGroup(string id, string name)
+    {
+        Id = id;
+        Name = name;
+        _isExpanded = id.Length > 0 || UISettingsService.Instance.Settings.Website.IsUncategoryGroupExpanded;
+    }
+
+    public string Id { get; }
+    public string Name { get; }
+    public List<WebsiteNavItemModel> Websites { get; } = new();
+
+    [ObservableProperty] private bool _isExpanded;
+
+    partial void OnIsExpandedChanged(bool value)
+    {
+        if (Id.Length > 0) return;
+        UISettingsService.Instance.Settings.Website.IsUncategoryGroupExpanded = value;
+        Task.Run(async () => await UISettingsService.Instance.SaveAsync());
     }
 }

@@ -1093,7 +1093,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT * FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion ORDER BY display_name ASC";
+            cmd.CommandText = @"SELECT * FROM services WHERE category = 'PHP' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion ORDER BY display_name ASC";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             using (var reader = cmd.ExecuteReader())
@@ -1216,7 +1216,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion AND is_installed = 1;";
+            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'PHP' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion AND is_installed = 1;";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             var result = cmd.ExecuteScalar();
@@ -1883,7 +1883,7 @@ namespace VelraNo.Helpers
         /// <summary>
         /// Gets a single website by its ID.
         /// </summary>
-        public static WebsiteNavItemModel? GetWebsiteById(long? Id, WebsiteViewModel websiteView)
+        public static WebsiteNavItemModel? GetWebsiteById(long? Id, WebsiteViewModel websiteView = null)
         {
             string defaultPHPVersion = GetSettingValueByName(GlobalConfig.DefaultPHPVersion) ?? PHPType.PHP;
             using var connection = CreateConnection();

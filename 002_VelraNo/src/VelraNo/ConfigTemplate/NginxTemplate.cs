@@ -368,6 +368,7 @@ namespace VelraNo.ConfigTemplate
             {
                 ["timestamp"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 ["serverName"] = serverName,
+                ["server_names"] = string.Join(" ", website.Domains.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)),
                 ["is_http"] = website.WebProtocol == HostProtocolType.Http,
                 ["is_https_http"] = website.WebProtocol == HostProtocolType.HttpHttps,
                 ["is_https"] = website.IsHttps,

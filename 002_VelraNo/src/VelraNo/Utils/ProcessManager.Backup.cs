@@ -9,5 +9,11 @@ namespace VelraNo.Utils
         {
             UriHelper.OpenUriByUrl(folderPath);
         }
+
+        // Opens a file with the desktop's default program (WebsiteNavButton: a site's log file)
+        public static void OpenFile(string filePath)
+        {
+            UriHelper.OpenUriByUrl(filePath);
+        }
     }
 }

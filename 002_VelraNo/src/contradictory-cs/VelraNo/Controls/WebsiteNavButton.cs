@@ -13,7 +13,6 @@ using VelraNo.ServiceProcessManager;
 using VelraNo.ReferenceMessages;
 using VelraNo.Utils;
 using Color = Avalonia.Media.Color;
-using Microsoft.EntityFrameworkCore;
 using VelraNo.Helpers;
 
 namespace VelraNo.Controls;
