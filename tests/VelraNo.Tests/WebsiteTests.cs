@@ -1,9 +1,12 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using CommunityToolkit.Mvvm.Input;
 using VelraNo.ConfigHelper;
+using VelraNo.Controls;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
@@ -66,6 +69,83 @@ public class WebsiteTests
         RedirectUrl = "https://example.org",
         RedirectCode = 301,
     };
+
+    // a page of the site's domain from nginx on 127.0.0.1
+    private static async Task<string> Get(string domain)
+    {
+        using var http = new HttpClient();
+        var page = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/") { Headers = { Host = domain } };
+        return await (await http.SendAsync(page)).Content.ReadAsStringAsync();
+    }
+
+    [AvaloniaFact]
+    public async Task A_php_site_answers_through_php_8_2_and_an_edit_adds_a_domain_and_keeps_its_version()
+    {
+        await WithSetup(async (temp, hosts) =>
+        {
+            File.WriteAllText(Path.Combine(temp, "index.php"), "<?php echo 'php ', PHP_MAJOR_VERSION, '.', PHP_MINOR_VERSION, ' at ', $_SERVER['HTTP_HOST'];");
+            File.SetUnixFileMode(temp, (UnixFileMode)0b111_101_101);
+            try
+            {
+                var php = await ServiceManager.ManageServiceAsync("PHP 8.2", "start", autoRefresh: false);
+                Assert.True(php.Success, php.ErrorMessage);
+                var page = new WebsiteViewModel();
+                page.NewWebsiteCommand.Execute(null);
+                page.Website.Name = "phpsite";
+                page.Website.Domains = "phpsite.velrano.test";
+                page.Website.PublicRootPath = temp;
+                page.Website.PhpVersion = "PHP 8.2";
+                await page.SaveWebsiteCommand.ExecuteAsync(null);
+                Assert.Equal("php 8.2 at phpsite.velrano.test", await Get("phpsite.velrano.test"));
+
+                page.Website.Domains += ",www.phpsite.velrano.test";
+                await page.SaveWebsiteCommand.ExecuteAsync(null);
+                Assert.Equal("PHP 8.2", DatabaseHelper.GetWebsiteById(page.Website.Id)!.PhpVersion);
+                Assert.Equal("php 8.2 at www.phpsite.velrano.test", await Get("www.phpsite.velrano.test"));
+            }
+            finally
+            {
+                await ServiceManager.ManageServiceAsync("PHP 8.2", "stop", autoRefresh: false);
+            }
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task A_site_row_pauses_and_starts_its_site_and_the_list_shows_its_group()
+    {
+        await WithSetup(async (temp, hosts) =>
+        {
+            Assert.Equal(WebsiteSaveStatus.Ok, (await HostManager.CreateWebsiteAsync(Request("row", WebsiteType.Static, temp))).Status);
+            var page = new WebsiteViewModel();
+            var site = page.Websites.Single(w => w.Name == "row");
+            using (var connection = DatabaseHelper.CreateConnection())
+            {
+                connection.Open();
+                var cmd = connection.CreateCommand();
+                cmd.CommandText = $"INSERT INTO website_groups(name) VALUES ('Row group'); UPDATE sites SET website_group_id = last_insert_rowid() WHERE ID = {site.Id};";
+                cmd.ExecuteNonQuery();
+            }
+            page.RefreshCommand.Execute(null);
+            Assert.Contains(page.WebsiteGroups.Single(g => g.Name == "Row group").Websites, w => w.Name == "row");
+            Assert.DoesNotContain(page.WebsiteGroups.Single(g => g.Name == "Uncategorized").Websites, w => w.Name == "row");
+
+            var row = new WebsiteNavButton { WebsiteId = site.Id!.Value, Domain = site.Domains, IndicatorColor = new SolidColorBrush(Color.Parse("#4CAF50")) };
+            await ((IAsyncRelayCommand)row.WebsiteActionCommand).ExecuteAsync(null);
+            await Until(() => !File.Exists(Vhost("row.velrano.test")) && !File.ReadAllText(hosts).Contains("row.velrano.test"));
+            Assert.False(DatabaseHelper.GetWebsiteById(site.Id)!.IsEnabled);
+
+            await ((IAsyncRelayCommand)row.WebsiteActionCommand).ExecuteAsync(null);
+            await Until(() => File.Exists(Vhost("row.velrano.test")) && File.ReadAllText(hosts).Contains("row.velrano.test"));
+
+            using (var connection = DatabaseHelper.CreateConnection())
+            {
+                connection.Open();
+                var cmd = connection.CreateCommand();
+                cmd.CommandText = "DELETE FROM website_groups WHERE name = 'Row group';";
+                cmd.ExecuteNonQuery();
+            }
+        });
+    }
 
     [AvaloniaFact]
     public async Task A_php_site_is_created_with_hosts_entry_and_vhost_passing_nginx_t_then_deleted()
