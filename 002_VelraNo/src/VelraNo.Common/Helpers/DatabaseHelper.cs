@@ -3040,6 +3040,27 @@ namespace VelraNo.Helpers
             transaction.Commit();
         }
         
+        /// <summary>
+        /// Updates what a re-issue changes: serial number, dates, key, status and files.
+        /// </summary>
+        public static void UpdateCertification(SslModel model)
+        {
+            using var connection = CreateConnection();
+            connection.Open();
+
+            var cmd = connection.CreateCommand();
+            cmd.CommandText = @"UPDATE certificates SET serial_number = @SerialNumber, issued_at = @IssuedAt, expires_at = @ExpiresAt, key_length = @KeyLength, cert_status = @CertStatus, cert_file = @CertFile, certkey_file = @CertKeyFile WHERE ID = @Id";
+            cmd.Parameters.AddWithValue("@SerialNumber", model.SerialNumber);
+            cmd.Parameters.AddWithValue("@IssuedAt", model.IssuedAt);
+            cmd.Parameters.AddWithValue("@ExpiresAt", model.ExpiresAt);
+            cmd.Parameters.AddWithValue("@KeyLength", model.KeyLength);
+            cmd.Parameters.AddWithValue("@CertStatus", model.CertStatus);
+            cmd.Parameters.AddWithValue("@CertFile", model.CertFile);
+            cmd.Parameters.AddWithValue("@CertKeyFile", model.CertKeyFile);
+            cmd.Parameters.AddWithValue("@Id", model.Id);
+            cmd.ExecuteNonQuery();
+        }
+
         public static void AlterCertificatesTable()
         {
             ExecuteSql(CertificatesTable.AlterTableSql);

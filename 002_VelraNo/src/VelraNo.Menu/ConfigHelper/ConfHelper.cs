@@ -198,7 +198,7 @@ namespace VelraNo.ConfigHelper
 
             // 自动模式下证书不存在 → 尝试按需重新生成（仅当对应的 web server 正在运行）
             DebugLog.Log($"网站 '{website.Name}' 自动证书文件缺失，尝试重新生成自签名证书...");
-            return Helpers.CertificateHealthService.HealWebsite(website);
+            return Helpers.CertificateHealthService.HealWebsite(website, requestRestart: false);
         }
 
         /// <summary>

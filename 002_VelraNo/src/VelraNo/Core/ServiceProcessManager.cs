@@ -137,7 +137,7 @@ namespace VelraNo.ServiceProcessManager
             if (CertificateHealthService.IsWebServerService(config.ServiceType) ||
                 CertificateHealthService.IsWebServerService(config.Name))
             {
-                await CertificateHealthService.HealAsync(regenerateWebServerConfig: true);
+                await CertificateHealthService.HealAsync(verbose: true);
             }
 
             if (!skipPortConflictCheck)

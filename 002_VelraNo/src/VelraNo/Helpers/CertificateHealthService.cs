@@ -39,7 +39,8 @@ namespace VelraNo.Helpers
 				   normalized == "ws";
 		}
 
-		public static async Task<bool> HealAsync(bool regenerateWebServerConfig = true)
+		/// <param name="verbose">Log each site's repair plan, not only their number.</param>
+		public static async Task<bool> HealAsync(bool regenerateWebServerConfig = true, bool verbose = false)
 		{
 			await HealLock.WaitAsync();
 			try
@@ -57,6 +58,13 @@ namespace VelraNo.Helpers
 				}
 
 				DebugLog.Log($"Found {plans.Count} site certificate inconsistencies", "CertificateHealthService", "CertificateHealthService");
+				if (verbose)
+				{
+					foreach (var plan in plans)
+					{
+						DebugLog.Log($"'{plan.Website.Name}': {plan.Action} -> {plan.ExpectedCertPath}", "CertificateHealthService", "CertificateHealthService");
+					}
+				}
 				var configChanged = false;
 				foreach (var plan in plans)
 				{
@@ -105,7 +113,9 @@ namespace VelraNo.Helpers
 				website.SslKeyPath);
 		}
 
-		public static bool HealWebsite(WebsiteNavItemModel website, bool persistToDatabase = true)
+		/// <param name="requestRestart">Restart the web server after a repair, so that it serves the repaired files
+		/// (false while its config is being written, as ConfHelper does).</param>
+		public static bool HealWebsite(WebsiteNavItemModel website, bool persistToDatabase = true, bool requestRestart = true)
 		{
 			try
 			{
@@ -118,7 +128,12 @@ namespace VelraNo.Helpers
 					return true;
 				}
 
-				return HealWebsite(plans[0], website, persistToDatabase);
+				var healed = HealWebsite(plans[0], website, persistToDatabase);
+				if (healed && requestRestart)
+				{
+					_ = VelraNo.ServiceProcessManager.ServiceManager.ManageWebServer(Constants.Restart);
+				}
+				return healed;
 			}
 			catch (Exception ex)
 			{
@@ -131,7 +146,7 @@ namespace VelraNo.Helpers
 		private static bool HealWebsite(CertificateRepairPlan plan, WebsiteNavItemModel website,
 			bool persistToDatabase = true)
 		{
-			if (plan.Action == CertificateRepairAction.ProvisionMissingFiles &&
+			if (plan.Action == CertificateRepairAction.Reissue &&
 				!ProvisionCertificateFiles(plan, website))
 			{
 				return false;
@@ -142,7 +157,7 @@ namespace VelraNo.Helpers
 
 			if (persistToDatabase && website.Id.HasValue)
 			{
-				string? sslId = plan.Action == CertificateRepairAction.ProvisionMissingFiles
+				string? sslId = plan.Action == CertificateRepairAction.Reissue
 					? RecordGeneratedCertificate(plan, website)
 					: website.SslId;
 				DatabaseHelper.UpdateWebsiteSslBinding(website.Id.Value, sslId,

@@ -69,7 +69,7 @@ Issuing
   Managed By: {ManagedBy}
   Certificate Status: {CertStatus}
 Certificate File
-  Certificate: {CertKeyFile}
-  Key: {CertFile}";
+  Certificate: {CertFile}
+  Key: {CertKeyFile}";
     }
 }

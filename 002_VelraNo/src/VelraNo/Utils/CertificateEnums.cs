@@ -20,7 +20,6 @@ namespace VelraNo.Utils
     {
         Reissue,
         FixPathOnly,
-        ProvisionMissingFiles,
     }
 
     public enum CertificateUsagePurpose

@@ -201,6 +201,17 @@ namespace VelraNo.ViewModels
                             }
                         }
 
+                        // 记录新证书的序列号、日期与文件
+                        row.SerialNumber = details.SerialNumber;
+                        row.IssuedAt = details.IssuedAt;
+                        row.ExpiresAt = details.ExpiresAt;
+                        row.KeyLength = details.KeyLength;
+                        row.CertStatus = details.CertStatus;
+                        row.CertFile = backInfo;
+                        row.CertKeyFile = certName;
+                        DatabaseHelper.UpdateCertification(row);
+                        RefreshViewModel();
+
                         var cnString2 = LanguageManager.GetTranslatedText("FormatString143");
                         GlobalMessageService.ShowAsync(string.Format(cnString2, cn), TimeSpan.FromSeconds(10));
 
@@ -338,7 +349,8 @@ namespace VelraNo.ViewModels
                 case "2":
                     return "3072";
                 default:
-                    return "2048";
+                    // the stored curve name or RSA size (PkiHelper reads both)
+                    return size;
             }
         }
 
