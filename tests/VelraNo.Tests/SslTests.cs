@@ -1,5 +1,10 @@
 using System.Diagnostics;
+using System.IO.Compression;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Avalonia;
+using Avalonia.Platform.Storage;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Controls;
@@ -7,6 +12,8 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
+using VelraNo.Models;
+using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
@@ -14,12 +21,13 @@ using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
-/// <summary>The SSL page through SslViewModel: a certificate made with New certificate is listed with its details; deleted, it is gone.</summary>
+/// <summary>The SSL page through SslViewModel: a certificate made with New certificate is listed with its details, exported, re-issued
+/// and deleted; certificate health re-issues a site's deleted key; an expired certificate reads as such.</summary>
 [Collection("App")]
 public class SslTests
 {
     [AvaloniaFact]
-    public async Task A_created_certificate_is_listed_with_its_details_and_deleted_is_gone()
+    public async Task A_created_certificate_is_listed_exported_reissued_and_deleted()
     {
         const string domain = "ssl-page.velrano.test";
         var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
@@ -34,6 +42,10 @@ public class SslTests
         Dispatcher.UIThread.RunJobs();
         Assert.NotNull(window.GetVisualDescendants().OfType<AddCertificateView>().FirstOrDefault());
         vm.AddCertificateVm.ConfigModel.CommonName = domain;
+        // a wildcard first domain is refused by the form
+        vm.AddCertificateVm.ConfigModel.Domains = "*." + domain;
+        Assert.False(vm.AddCertificateVm.ConfigModel.CanRequest);
+        Assert.NotEmpty(vm.AddCertificateVm.ConfigModel.DomainValidationError);
         vm.AddCertificateVm.ConfigModel.Domains = domain;
         Assert.True(vm.AddCertificateVm.ConfigModel.CanRequest);
         await vm.AddCertificateVm.RequestCommand.ExecuteAsync(null);
@@ -50,16 +62,110 @@ public class SslTests
             Assert.Contains(": OK", verify.StandardOutput.ReadToEnd());
         }
 
+        // Export: the zip (in the folder picked) holds the CA, the certificate and its key
+        var folder = Directory.CreateTempSubdirectory("velrano-export").FullName;
+        var main = desktop.MainWindow;
+        FolderPick.Folder = folder;
+        desktop.MainWindow = new Window();
+        typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(desktop.MainWindow, DispatchProxy.Create<IStorageProvider, FolderPick>());
+        await vm.ExportCertificateCommand.ExecuteAsync(row);
+        desktop.MainWindow = main;
+        using (var zip = ZipFile.OpenRead(Path.Combine(folder, domain + ".zip")))
+        {
+            Assert.Equal(new[] { HelperClass.Server_Ca_Cert, Path.GetFileName(row.CertFile), Path.GetFileName(row.CertKeyFile) }, zip.Entries.Select(e => e.Name));
+            using var key = new StreamReader(zip.GetEntry(Path.GetFileName(row.CertKeyFile))!.Open());
+            Assert.Equal(File.ReadAllText(row.CertKeyFile), key.ReadToEnd());
+        }
+        Directory.Delete(folder, true);
+
+        // Re-issue (confirmed): new files and the row's serial and dates follow them
+        var serial = row.SerialNumber;
+        var reissue = vm.UpdateCertificateCommand.ExecuteAsync(row);
+        await Confirm(desktop);
+        await reissue;
+        var renewed = Assert.Single(vm.SslModelList, c => c.San == domain);
+        Assert.NotEqual(serial, renewed.SerialNumber);
+        Assert.Equal(new PkiHelper(string.Empty).GetCertificateInfo(renewed.CertFile)!.SerialNumber, renewed.SerialNumber);
+        Assert.Equal("secp384r1", renewed.KeyLength);
+
         // Delete asks first; confirm the dialog
-        var delete = vm.DeleteCertificateCommand.ExecuteAsync(row);
-        CommonDialog? dialog = null;
-        await Until(() => (dialog = desktop.MainWindow.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null);
-        dialog!.Close(true);
+        var delete = vm.DeleteCertificateCommand.ExecuteAsync(renewed);
+        await Confirm(desktop);
         await delete;
 
         Assert.DoesNotContain(vm.SslModelList, c => c.San == domain);
         Assert.DoesNotContain(DatabaseHelper.GetAllCertificates(), c => c.San == domain);
         Assert.False(Directory.Exists(Path.GetDirectoryName(row.CertFile)));
         window.Close();
+    }
+
+    private static async Task Confirm(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        CommonDialog? dialog = null;
+        await Until(() => (dialog = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null);
+        dialog!.Close(true);
+    }
+
+    /// <summary>The user's choice in the folder dialog: a storage provider whose folder picker answers <see cref="Folder"/>.</summary>
+    public class FolderPick : DispatchProxy
+    {
+        public static string Folder = string.Empty;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            "get_CanPickFolder" => true,
+            "OpenFolderPickerAsync" => Task.FromResult<IReadOnlyList<IStorageFolder>>([Create<IStorageFolder, FolderPick>()]),
+            "get_Path" => new Uri(Folder + "/"),
+            _ => null,
+        };
+    }
+
+    [AvaloniaFact]
+    public async Task Health_check_reissues_a_sites_deleted_key()
+    {
+        StartDatabase();
+        var temp = Directory.CreateTempSubdirectory("velrano-heal-").FullName;
+        var hosts = Path.Combine(temp, "hosts");
+        File.WriteAllText(hosts, "127.0.0.1 localhost\n");
+        Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
+        try
+        {
+            await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "heal", Domains = ["heal.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp, Scheme = HostProtocolType.Https, SslMode = SSLMode.VelraNo_CA });
+            var site = Assert.Single(DatabaseHelper.GetAllWebsites(), w => w.Name == "heal");
+            File.Delete(site.SslKeyPath);
+
+            Assert.True(await CertificateHealthService.HealAsync(verbose: true));
+
+            var healed = Assert.Single(DatabaseHelper.GetAllWebsites(), w => w.Name == "heal");
+            Assert.NotEqual(site.SslId, healed.SslId);
+            using var pair = X509Certificate2.CreateFromPemFile(healed.SslCertPath, healed.SslKeyPath); // throws unless the key is the certificate's
+            Assert.Contains(": OK", Run("openssl", "verify", "-CAfile", PkiHelper.CaCertFile, healed.SslCertPath).Output);
+            var row = DatabaseHelper.GetCertificateById(long.Parse(healed.SslId))!;
+            Assert.Equal(new PkiHelper(string.Empty).GetCertificateInfo(healed.SslCertPath)!.SerialNumber, row.SerialNumber);
+            Assert.Equal(healed.Id.ToString(), row.HostIDs);
+            Assert.Null(DatabaseHelper.GetCertificateById(long.Parse(site.SslId)));
+        }
+        finally
+        {
+            await HostManager.DeleteWebsiteByNameAsync("heal");
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Directory.Delete(temp, true);
+        }
+    }
+
+    [AvaloniaFact]
+    public void An_expired_certificate_reads_as_expired()
+    {
+        using var key = ECDsa.Create();
+        var request = new CertificateRequest("CN=old.velrano.test", key, HashAlgorithmName.SHA256);
+        using var old = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-30), DateTimeOffset.UtcNow.AddDays(-1));
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, old.ExportCertificatePem());
+
+        var details = new PkiHelper(string.Empty).GetCertificateInfo(file)!;
+        File.Delete(file);
+        Assert.Equal(VelraNo.Utils.CertificationStatus.Expired, details.CertStatus);
+        Assert.True(details.ExpiresAt < DateTime.Now);
     }
 }
