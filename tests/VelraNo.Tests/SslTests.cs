@@ -13,6 +13,7 @@ using Avalonia.VisualTree;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
@@ -149,6 +150,7 @@ public class SslTests
         finally
         {
             await HostManager.DeleteWebsiteByNameAsync("heal");
+            await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
             Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
             Directory.Delete(temp, true);
         }
