@@ -37,9 +37,10 @@ namespace VelraNo
         public const string RSA_4096 = "4096";
         public const string RSA_8192 = "8192";
 
-        // acme.sh（服务包 "acme"）
+        // acme.sh（服务包 "acme"，安装在 PackageInstaller 解压它的位置 package/acme/<主版本>）
         public const string ServicePackageAcme = "acme";
-        public static string AcmeHome => Path.Combine(AppSettings.basePath, "acme");
+        public static string AcmeHome => VelraNo.PackageManager.PackageInstaller.GetExtractPath(ServicePackageAcme,
+            AppSettings.Instance.AllServices.FirstOrDefault(s => s.ServiceName == ServicePackageAcme)?.MajorVersion ?? string.Empty)[1];
         public static string AcmeScript => Path.Combine(AcmeHome, "acme.sh");
         public static string AcmeConfig => Path.Combine(AcmeHome, "config.json");
         public static string AcmeConfigTemplate => Path.Combine(AcmeHome, "config.template.json");
