@@ -9,12 +9,10 @@ using VelraNo.Data;
 using VelraNo.Utils;
 using VelraNo.Services;
 using VelraNo.ServiceProcessManager;
-using VelraNo.ServicesHelper;
 using VelraNo.ConfigHelper;
 using VelraNo.PackageManager;
 using VelraNo.Helpers.Wizard;
 using VelraNo.Exceptions;
-using App1.Migrations;
 
 namespace VelraNo.Helpers
 {

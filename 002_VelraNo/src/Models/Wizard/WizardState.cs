@@ -1,4 +1,3 @@
-using VelraNo.Services.ConfigurationWizard;
 
 namespace VelraNo.Models.Wizard;
 

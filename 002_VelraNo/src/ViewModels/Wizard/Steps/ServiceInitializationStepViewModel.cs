@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using VelraNo.Helpers;
 using VelraNo.Models.Wizard;
-using VelraNo.Services.Wizard;
 using VelraNo.Utils;
 
 namespace VelraNo.ViewModels.Wizard.Steps

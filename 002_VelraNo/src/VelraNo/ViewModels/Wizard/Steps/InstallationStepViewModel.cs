@@ -9,16 +9,12 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using VelraNo.ApiClient;
-using VelraNo.ApiClient.Endpoints;
 using VelraNo.Helpers;
 using VelraNo.Models.Wizard;
 using VelraNo.PackageManager;
 using VelraNo.ReferenceMessages;
 using VelraNo.Services;
 using VelraNo.Utils;
-using VelraNo.Views.Wizard;
-using VelraNo.Views.Wizard.Widget;
-using VelraNo.Views.Wizard.Window;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -394,17 +390,17 @@ namespace VelraNo.ViewModels.Wizard.Steps
                 var tempFilePath = Path.Combine(tempDir, $"{package.Name}-{package.Version}.tmp");
 
                 // Real download with progress tracking
-                downloadClient = new DownloadClient();
+                downloadClient = new DownloadClient(package.DownloadUrl, Path.GetFileName(tempFilePath), tempFilePath, 10);
                 var client = downloadClient;
                 
-                downloadClient.DownloadComplete += (sender, e) => 
+                downloadClient.DownloadCompleted += (sender, e) => 
                 {
                     downloadCompleted = true;
                     DebugLog.Log($"Download complete event received for {package.Name}");
                 };
                 
                 // Flag to track if download failed via events
-                downloadClient.DownloadFailure += (sender, e) => 
+                downloadClient.DownloadError += (sender, e) => 
                 {
                     downloadFailed = true;
                     downloadFailureError = e.GetException()?.Message ?? "Download failed";
@@ -428,15 +424,15 @@ namespace VelraNo.ViewModels.Wizard.Steps
                     });
                 });
 
-                downloadClient.ProgressChanged += progressHandler;
+                downloadClient.DownloadProgressChanged += progressHandler;
                 try
                 {
                     DebugLog.Log($"Download URL for package {package.Name}: {package.DownloadUrl}");
-                    await downloadClient.DownloadAsync(package.DownloadUrl, tempFilePath);
+                    await downloadClient.StartDownload();
                 }
                 finally
                 {
-                    downloadClient.ProgressChanged -= progressHandler;
+                    downloadClient.DownloadProgressChanged -= progressHandler;
                 }
 
                 // Check if download failed
@@ -455,7 +451,7 @@ namespace VelraNo.ViewModels.Wizard.Steps
                     installTask.DownloadSpeed = string.Empty;
                 });
                 
-                await PackageInstaller.InstallPackageWithProgressAsync(package, tempFilePath, (sender, e) =>
+                await new PackageInstaller(package.Name, package.MajorVersion, package.Version).InstallPackage(tempFilePath, (sender, e) =>
                 {
                     if (e != null)
                     {
