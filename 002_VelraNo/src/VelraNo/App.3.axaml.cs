@@ -46,14 +46,22 @@ public partial class App : Avalonia.Application
                 return;
             }
 
-            // Create main window with ViewModel
-            var mainViewModel = new MainWindowViewModel();
-            desktop.MainWindow = ServiceLocator.MainWindowView = new MainWindowView
+            if (!Helpers.DatabaseHelper.IsVelraNoInitialized())
             {
-                DataContext = mainViewModel
-            };
-            HandleShutdownOf(desktop);
-            _ = StartSessionAsync(desktop.Args);
+                // First start: the setup wizard; its last step opens the main window
+                desktop.MainWindow = StartWizard(desktop);
+            }
+            else
+            {
+                // Create main window with ViewModel
+                var mainViewModel = new MainWindowViewModel();
+                desktop.MainWindow = ServiceLocator.MainWindowView = new MainWindowView
+                {
+                    DataContext = mainViewModel
+                };
+                HandleShutdownOf(desktop);
+                _ = StartSessionAsync(desktop.Args);
+            }
         }
 
         base.OnFrameworkInitializationCompleted();

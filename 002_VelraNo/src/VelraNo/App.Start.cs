@@ -10,6 +10,10 @@ using VelraNo.ApiClient;
 using VelraNo.Helpers;
 using VelraNo.Services;
 using VelraNo.Utils;
+using VelraNo.ReferenceMessages;
+using VelraNo.ViewModels.Wizard;
+using VelraNo.Views.Wizard;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace VelraNo;
 
@@ -33,34 +37,14 @@ public partial class App
     }
 
     /// <summary>
-    /// Creates the app database on a fresh folder and seeds it, or brings an existing one up to date:
-    /// the database calls of AppInitializer.InitializeApplication().
+    /// AppInitializer.InitializeApplication(): folders, the app database on a fresh folder (schema, seed, default
+    /// settings, keys) or an existing one brought up to date (migrations), services, rewrite rules; then the language.
     /// </summary>
     internal bool StartAppDatabase()
     {
         try
         {
-            if (!DatabaseHelper.IsVelraNoInitialized())
-            {
-                DebugLog.Log("Fresh installation detected. Initializing database...", "App");
-                DatabaseHelper.InitializeDatabase();
-                DatabaseHelper.ImportService(ServiceData.AllServiceList);
-                DatabaseHelper.InsertDefaultSettings();
-            }
-            else if (DatabaseHelper.GetDatabaseSchemaVersion() > 0)
-            {
-                // a database of an older schema version: MigrationSystemV3 backs it up, migrates it, restores it on failure
-                MigrationSystemV3.Run();
-            }
-
-            DatabaseHelper.ImportService(ServiceData.AllServiceList);
-            DatabaseHelper.EnsureWebsiteRewriteRuleNameColumn();
-            DatabaseHelper.SyncBuiltinRewriteRules();
-            if (!DatabaseHelper.IsVelraNoDataUpdated())
-            {
-                DatabaseHelper.updatePack();
-                DatabaseHelper.MarkVelraNoDataUpdated();
-            }
+            AppInitializer.InitializeApplication();
 
             LanguageManager.LoadLanguage(LanguageManager.GetSystemPreferredSupportedLanguageCode());
             return true;
@@ -71,6 +55,24 @@ public partial class App
             _ = ShowInitializationFailureAndExit(ex);
             return false;
         }
+    }
+
+    /// <summary>
+    /// The setup wizard of a fresh folder. Its completion step opens the main window and sends CloseWizardWindowMessage:
+    /// that window becomes the app's main window, the wizard closes and the session starts.
+    /// </summary>
+    private Window StartWizard(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        var wizard = new InitializationWizardWindow { DataContext = new InitializationWizardViewModel() };
+        WeakReferenceMessenger.Default.Register<CloseWizardWindowMessage>(this, (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+        {
+            WeakReferenceMessenger.Default.Unregister<CloseWizardWindowMessage>(this);
+            desktop.MainWindow = ServiceLocator.MainWindowView;
+            HandleShutdownOf(desktop);
+            wizard.Close();
+            _ = StartSessionAsync(desktop.Args);
+        }));
+        return wizard;
     }
 
     /// <summary>Closing the window, the session's end and the tray's Exit all stop the services first.</summary>

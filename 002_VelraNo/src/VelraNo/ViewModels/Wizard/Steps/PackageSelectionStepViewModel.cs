@@ -429,13 +429,7 @@ namespace VelraNo.ViewModels.Wizard.Steps
                 return Task.FromResult(false);
             }
             
-            // Validate if at least one package selected
-            var selectedCount = Packages.Count(p => p.IsSelected);
-            if (selectedCount == 0)
-            {
-                ErrorMessage = LanguageManager.GetTranslatedText("wizard_error_min_package") ?? "Please select at least one package";
-                return Task.FromResult(false);
-            }
+            // Selecting no package is allowed: the installation step then installs nothing (e.g. offline)
             
             // Validation passes
             return Task.FromResult(true);

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views.Wizard;
+
+public partial class PackageSelectionStepView : UserControl
+{
+    public PackageSelectionStepView()
+    {
+        InitializeComponent();
+    }
+}
