@@ -22,9 +22,10 @@ namespace VelraNo.Utils
         public const string VELRANO_RUNTIME_PATH = VELRANO_DIRECTORY_SOFTWARE;
         public const string DATABASES_PATH = WWW_DATA_DBS_DIR;
         public const string REDIS_PATH = "redis";
-        public const string VELRANO_OPT_ETC_PATH = "etc";
-        public const string CERT_PATH = "ssl";
-        public const string NGINX_PATH = "nginx";
+        // the tooling certificate goes where the site certificates of the app's CA are (AppLayout.VelranoSysSslCaPath)
+        public const string VELRANO_OPT_ETC_PATH = "";
+        public static readonly string CERT_PATH = Path.Combine("ssl", "private");
+        public static readonly string NGINX_PATH = Path.Combine("etc", "nginx");
         public const string WWW_PATH = "www";
         public const string DEFAULT_ROOT_PATH = "default";
 

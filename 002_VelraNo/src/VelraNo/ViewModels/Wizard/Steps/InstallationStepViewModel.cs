@@ -139,6 +139,7 @@ namespace VelraNo.ViewModels.Wizard.Steps
             IsInstalling = true;
             IsCompleted = false;
             HasError = false;
+            ErrorMessage = string.Empty;
             
             lock (_failedTaskNames)
             {
