@@ -30,6 +30,13 @@ public class TestAppBuilder
             ApplicationLifetime ??= new ClassicDesktopStyleApplicationLifetime();
             base.RegisterServices();
         }
+
+        /// <summary>The tests start on an initialised app, whose start opens the main window (WizardTests runs the first start).</summary>
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (StartAppDatabase()) DatabaseHelper.MarkVelraNoInitialized();
+            base.OnFrameworkInitializationCompleted();
+        }
     }
 }
 

@@ -61,7 +61,7 @@ public partial class App
     /// The setup wizard of a fresh folder. Its completion step opens the main window and sends CloseWizardWindowMessage:
     /// that window becomes the app's main window, the wizard closes and the session starts.
     /// </summary>
-    private Window StartWizard(IClassicDesktopStyleApplicationLifetime desktop)
+    internal Window StartWizard(IClassicDesktopStyleApplicationLifetime desktop)
     {
         var wizard = new InitializationWizardWindow { DataContext = new InitializationWizardViewModel() };
         WeakReferenceMessenger.Default.Register<CloseWizardWindowMessage>(this, (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
