@@ -57,7 +57,8 @@ namespace VelraNo.Utils
         public const string SERVICE_KEY_VALKEY = "valkey";
         public const string SERVICE_KEY_VALKEY8 = "valkey8";
         public const string SERVICE_KEY_VALKEY9 = "valkey9";
-        public const string SERVICE_KEY_MSSQL = "mssql";
+        // the default SQL server that the "mysql-server" links point at (PackageInstaller.CreateDefaultSQLServerSymbolicLink)
+        public const string SERVICE_KEY_MSSQL = "mysql";
 
         // Legacy database update: UpdateDbWithUpdateApp.UpdateTo<version with '_' for '.'>()
         public const string DB_VERSION_UPGRADE_HELPER_CLASS_NAME = "VelraNo.Helpers.UpdateDbWithUpdateApp";
