@@ -29,10 +29,4 @@ namespace VelraNo.ServiceProcessManager
     {
         public const string DEFAULT_MYSQL_VERSION = "8.0";
     }
-
-    public static class PackageManagerBase
-    {
-        // Major version of the Redis row of the service list
-        public const string RedisPathVersion = "7";
-    }
 }
