@@ -23,6 +23,13 @@ namespace VelraNo.Utils
         {
             try
             {
+                // a link to nothing breaks whoever walks its folder (the Config backup's zip): it is made once the target is there
+                if (isDirectory ? !Directory.Exists(targetPath) : !File.Exists(targetPath))
+                {
+                    DebugLog.Log($"[LinkHelper] {targetPath} does not exist, no link at {linkPath}");
+                    return false;
+                }
+
                 FileSystemInfo existing = isDirectory ? new DirectoryInfo(linkPath) : new FileInfo(linkPath);
                 if (existing.Exists || existing.LinkTarget != null)
                 {
