@@ -19,13 +19,12 @@ public class PackageTests
     private static readonly string Folder = Path.Combine(Path.GetTempPath(), "velrano-packages-" + Environment.ProcessId);
     private static readonly string Installed = Path.Combine(new ServiceConfigData().VelraNoPackagePath, "mailpit", "1");
 
-    // mailpit 1 (the seed's row): a wrapper script under bin/, plus `size` random bytes
-    private static byte[] WriteArchive(int size = 0)
+    // mailpit 1 (the seed's row) unless named: a wrapper script under bin/, plus `size` random bytes (Cleanup removes the folder)
+    private static byte[] WriteArchive(int size = 0, string file = "mailpit-1-1.27.10.tar.gz")
     {
         Directory.CreateDirectory(Folder);
-        foreach (var old in Directory.GetFiles(Folder)) File.Delete(old);
         var data = RandomNumberGenerator.GetBytes(size);
-        using (var gz = new GZipStream(File.Create(Path.Combine(Folder, "mailpit-1-1.27.10.tar.gz")), CompressionLevel.Fastest))
+        using (var gz = new GZipStream(File.Create(Path.Combine(Folder, file)), CompressionLevel.Fastest))
         using (var tar = new TarWriter(gz))
         {
             tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "bin/mailpit")
@@ -146,6 +145,35 @@ public class PackageTests
         }
         finally
         {
+            await Cleanup(api);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Version_switch_points_current_at_the_chosen_installed_version_and_refuses_one_not_installed()
+    {
+        WriteArchive(0, "mariadb-10.11-10.11.6.tar.gz");
+        WriteArchive(0, "mariadb-11.4-11.4.5.tar.gz");
+        var api = await StartStandIn();
+        var packages = new ServiceConfigData().VelraNoPackagePath;
+        try
+        {
+            foreach (var version in new[] { "10.11", "11.4" })
+                Assert.Equal(PackageInstallStatus.Ok, (await PackageInstallService.InstallAsync("mariadb", version, new Progress<PackageProgress>())).Status);
+            AppSettings.Instance.RefreshServiceList();
+
+            foreach (var version in new[] { "10.11", "11.4" })
+            {
+                Assert.Equal(VersionSwitchStatus.Ok, (await VersionSwitchService.SwitchVersionAsync("mariadb", version)).Status);
+                Assert.Equal(Path.Combine(packages, "mariadb", version), new DirectoryInfo(Path.Combine(packages, "mariadb", "current")).LinkTarget);
+                Assert.True(File.Exists(Path.Combine(AppSettings.basePath, "etc", "mariadb", version, "my.ini")));
+            }
+            Assert.Equal(VersionSwitchStatus.NotInstalled, (await VersionSwitchService.SwitchVersionAsync("mariadb", "12.0")).Status);
+        }
+        finally
+        {
+            await PackageUninstallService.UninstallAsync("mariadb", "10.11");
+            await PackageUninstallService.UninstallAsync("mariadb", "11.4");
             await Cleanup(api);
         }
     }

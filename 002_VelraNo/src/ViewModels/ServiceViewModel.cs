@@ -298,7 +298,33 @@ public partial class ServiceViewModel : ViewModelBase
       row.StartDownloadCommand ??= new AsyncRelayCommand(() => InstallRowAsync(row));
       row.UnInstallServiceCommand ??= new AsyncRelayCommand<object>(_ => UninstallRowAsync(row));
       row.EnableToggleCommand ??= new AsyncRelayCommand<object>(_ => ToggleRowEnabledAsync(row));
+      row.HasSettingsPage = row.IsInstalled && _settingsPages.ContainsKey(row.ServiceName.ToLowerInvariant());
     }
+  }
+
+  // Settings pages that no menu page holds (the web servers' are on the Web Server page, PHP/Node.js on Language
+  // runtime): an installed row's Settings button shows its page in CurrentSubPage, over the list.
+  private static readonly Dictionary<string, Func<ServiceItemModel, ViewModelBase>> _settingsPages = new()
+  {
+    ["postgresql"] = row => new PostgreSQLConfigViewModel(row.DisplayName.Split(' ')[0], row.MajorVersion),
+    ["memcached"] = row => new MemcachedConfigViewModel(row.DisplayName, row.MajorVersion),
+    ["mongodb"] = row => new MongoDBConfigViewModel(row.ServiceName, row.MajorVersion),
+  };
+
+  [ObservableProperty]
+  private bool _isSettingsPageVisible;
+
+  [RelayCommand]
+  private void OpenSettingsPage(ServiceItemModel row)
+  {
+    CurrentSubPage = _settingsPages[row.ServiceName.ToLowerInvariant()](row);
+    IsSettingsPageVisible = true;
+  }
+
+  [RelayCommand]
+  private void CloseSettingsPage()
+  {
+    IsSettingsPageVisible = false;
   }
 
   // Install: catalogue → download (progress and speed in the row) → hash check → extract → config → PATH → database.
@@ -322,14 +348,14 @@ public partial class ServiceViewModel : ViewModelBase
 
   private async Task UninstallRowAsync(ServiceItemModel row)
   {
-    var result = await PackageUninstallService.UninstallAsync(row.ServiceName);
+    var result = await PackageUninstallService.UninstallAsync(row.ServiceName, row.MajorVersion);
     _ = GlobalMessageService.ShowAsync(row.DisplayName + ": " + (result.Status == PackageUninstallStatus.Ok ? "uninstalled" : result.Status + " " + result.Detail));
     OnServiceMenuItemChanged(this, new ServiceChangedMessage());
   }
 
   private async Task ToggleRowEnabledAsync(ServiceItemModel row)
   {
-    var result = row.IsEnabled ? await PackageEnableService.DisableAsync(row.ServiceName) : await PackageEnableService.EnableAsync(row.ServiceName);
+    var result = row.IsEnabled ? await PackageEnableService.DisableAsync(row.ServiceName, row.MajorVersion) : await PackageEnableService.EnableAsync(row.ServiceName, row.MajorVersion);
     if (result.Status != PackageEnableStatus.Ok)
     {
       _ = GlobalMessageService.ShowAsync(row.DisplayName + ": " + result.Status + " " + result.Detail);

@@ -29,10 +29,11 @@ namespace VelraNo.Services
 
     public static class PackageUninstallService
     {
-        public static async Task<PackageUninstallResult> UninstallAsync(string name)
+        public static async Task<PackageUninstallResult> UninstallAsync(string name, string? majorVersion = null)
         {
             var installed = (AppSettings.Instance.AllServices ?? new List<ServiceItemModel>())
-                .Where(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase) && s.IsInstalled)
+                .Where(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase) && s.IsInstalled
+                            && (majorVersion == null || s.MajorVersion == majorVersion))
                 .ToList();
 
             if (installed.Count == 0)

@@ -142,7 +142,7 @@ namespace VelraNo.ViewModels
                 }
 
                 // Stop the running service so that the new configuration applies.
-                var serviceKey = _name + "_" + _version;
+                var serviceKey = _name + " " + _version;
                 _ = Task.Run(async () =>
                 {
                     var status = ServiceManager.GetServiceStatus(serviceKey);
@@ -202,7 +202,7 @@ namespace VelraNo.ViewModels
             var dialogTitleText =
                 LanguageManager.GetTranslatedText(LocaleKeys.VelraNo_Skeleton_Postgres_Change_Password_Title);
 
-            var serviceKey = _name + "_" + _version;
+            var serviceKey = _name + " " + _version;
             if (ServiceManager.GetServiceStatus(serviceKey) != ServiceStatus.Running)
             {
                 var requireStartText = string.Format(

@@ -15,6 +15,8 @@ namespace VelraNo.Models
         [ObservableProperty] private int _sortId;
         [ObservableProperty] private string _state = string.Empty;
         [ObservableProperty] private bool _canUninstall;
+        // the Services page shows a Settings button (ServiceViewModel.OpenSettingsPage)
+        [ObservableProperty] private bool _hasSettingsPage;
 
         // Download information filled from the package catalogue.
         [ObservableProperty] private string _downloadUrl = string.Empty;

@@ -25,9 +25,9 @@ public sealed class PackageEnableResult
 
 public static class PackageEnableService
 {
-    public static async Task<PackageEnableResult> EnableAsync(string name)
+    public static async Task<PackageEnableResult> EnableAsync(string name, string? majorVersion = null)
     {
-        var svc = FindService(name);
+        var svc = FindService(name, majorVersion);
         if (svc == null) return PackageEnableResult.NotFound;
 
         if (svc.IsEnabled)
@@ -47,9 +47,9 @@ public static class PackageEnableService
         }
     }
 
-    public static async Task<PackageEnableResult> DisableAsync(string name)
+    public static async Task<PackageEnableResult> DisableAsync(string name, string? majorVersion = null)
     {
-        var svc = FindService(name);
+        var svc = FindService(name, majorVersion);
         if (svc == null) return PackageEnableResult.NotFound;
 
         if (!svc.IsEnabled)
@@ -72,10 +72,11 @@ public static class PackageEnableService
         }
     }
 
-    private static ServiceItemModel? FindService(string name)
+    private static ServiceItemModel? FindService(string name, string? majorVersion)
     {
         var candidates = (AppSettings.Instance.AllServices ?? new())
-            .Where(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase) && s.IsInstalled)
+            .Where(s => s.ServiceName.Equals(name, StringComparison.OrdinalIgnoreCase) && s.IsInstalled
+                        && (majorVersion == null || s.MajorVersion == majorVersion))
             .ToList();
 
         if (candidates.Count == 0) return null;
