@@ -5,6 +5,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using VelraNo.Configuration.Template;
 using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
@@ -87,5 +88,37 @@ public class SettingsRuntimeDatabaseTests
         Assert.Contains("  port: 27999", File.ReadAllLines(Etc("mongodb", "8.0", "mongodb.conf")));
         mongo.ConfigModel.Port = "27017";
         Assert.True(await mongo.ValidAndSaveConfFile());
+    }
+
+    [AvaloniaFact]
+    public async Task Memcached_row_opens_its_settings_and_a_save_restarts_the_running_server_with_them()
+    {
+        StartDatabase();
+        var row = AppSettings.Instance.AllServices!.First(s => s.ServiceName == "memcached");
+        var services = new ServiceViewModel();
+        services.OpenSettingsPageCommand.Execute(row);
+        var page = Assert.IsType<MemcachedConfigViewModel>(services.CurrentSubPage);
+        Assert.True(services.IsSettingsPageVisible);
+        string? Memory()
+        {
+            try { return File.ReadAllText($"/proc/{ServiceManager.GetProcessIdForService("Memcached")}/cmdline").Split('\0').SkipWhile(a => a != "-m").ElementAtOrDefault(1); }
+            catch (IOException) { return null; }
+        }
+        try
+        {
+            page.ConfigModel.Port = FreePort().ToString();
+            Assert.True(await page.ValidAndSaveConfFile());
+            Assert.True((await ServiceManager.ManageServiceAsync("Memcached", "start", false)).Success);
+
+            page.ConfigModel.Memory = "96";
+            Assert.True(await page.ValidAndSaveConfFile());
+            await Until(() => Memory() == "96");
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync("Memcached", "stop", false);
+            var defaults = new MemcachedConfigViewModel("Memcached", "", isReset: true);
+            Assert.True(await defaults.ValidAndSaveConfFile());
+        }
     }
 }

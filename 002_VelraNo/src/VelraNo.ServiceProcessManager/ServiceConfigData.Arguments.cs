@@ -53,7 +53,7 @@ namespace VelraNo.ServiceProcessManager
         }
 
         // memcached command line from the saved Memcached settings (MemcachedConfigModel), else its defaults.
-        private static string GetMemcachedArguments()
+        internal static string GetMemcachedArguments()
         {
             var model = new MemcachedConfigModel();
             try

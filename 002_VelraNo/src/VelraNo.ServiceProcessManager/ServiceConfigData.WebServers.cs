@@ -42,8 +42,11 @@ namespace VelraNo.ServiceProcessManager
             }
 
             var nginxConf = Path.Combine(AppSettings.basePath, "etc", "nginx", "nginx.conf");
-            var nginx = FindBinary(new[] { Path.Combine(VelraNoPackagePath, "nginx", "nginx"), Path.Combine(VelraNoPackagePath, "nginx", "sbin", "nginx") },
-                "/usr/sbin/nginx");
+            // the package installs into package/nginx/<major version>; "current" is the version switched to
+            var nginxPackage = Path.Combine(VelraNoPackagePath, "nginx");
+            var nginxVersions = Directory.Exists(nginxPackage) ? Directory.GetDirectories(nginxPackage).Order() : Enumerable.Empty<string>();
+            var nginx = FindBinary(nginxVersions.Prepend(Path.Combine(nginxPackage, VelraNo.Constants.CURRENT_FOLDER_NAME))
+                .Select(d => Path.Combine(d, "sbin", "nginx")).Append(Path.Combine(nginxPackage, "nginx")), "/usr/sbin/nginx");
             AddIfMissing(new ServiceConfig
             {
                 Name = VelraNo.Constants.NGINX,

@@ -643,6 +643,7 @@ namespace VelraNo.Helpers
             lines.AddRange(newBlock);
         }
 
+        Directory.CreateDirectory(Path.GetDirectoryName(profileScriptPath)!);
         File.WriteAllLines(profileScriptPath, lines);
         DebugLog.Log($"成功更新环境变量至: {profileScriptPath}", "PATH Update", "DEBUG");
     }

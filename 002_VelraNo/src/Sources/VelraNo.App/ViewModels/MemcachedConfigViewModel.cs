@@ -65,7 +65,8 @@ public partial class MemcachedConfigViewModel : ViewModelBase
             }
 
             // Memcached 启动参数
-            var argString = $"-m {ConfigModel.Memory} -p {ConfigModel.Port} -l {ConfigModel.Listen} -t {ConfigModel.Threads} -c {ConfigModel.Connections}";
+            // built from the settings just stored, as the service list builds it (with -u when running as root)
+            var argString = ServiceConfigData.GetMemcachedArguments();
             DebugLog.Log($"Memcached 启动参数: {argString}", "SETTINGS", "M.Configuration.Load");
             ServiceManager.EditServiceArguments("Memcached", argString);
 
