@@ -1,7 +1,13 @@
 // Stand-ins for the hosts VelraNo talks to that can't be had here. One subcommand each:
 //   api  — the account/package API (sign-in, user, subscription, licence signing, pings, version): AccountApi.cs;
 //          with --packages <folder>, the package catalogue and archive downloads of that folder: PackageApi.cs
+//   mongod — MongoDB's server, when this executable is named mongod: Mongod.cs
 using VelraNo.Stubs;
+
+if (Path.GetFileName(Environment.ProcessPath) == "mongod")
+{
+    return await Mongod.RunAsync(args);
+}
 
 if (args.Length == 0 || args[0] != "api")
 {
