@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Collections.ObjectModel;
 using VelraNo.Models;
-using VelraNo.Handlers;
 using VelraNo.ModelInterfaces;
 using VelraNo.ReferenceMessages;
 using VelraNo.Services;

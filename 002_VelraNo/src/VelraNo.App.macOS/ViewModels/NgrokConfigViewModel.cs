@@ -8,6 +8,7 @@ using VelraNo.ConfigHelper;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.ReferenceMessages;
+using VelraNo.ServiceProcessManager;
 using VelraNo.Utils;
 using VelraNo.Views;
 using System.Collections.ObjectModel;

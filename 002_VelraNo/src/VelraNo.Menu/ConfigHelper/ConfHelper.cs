@@ -805,6 +805,11 @@ namespace VelraNo.ConfigHelper
                 });
         }
 
+        // ngrok.yml as NgrokConfGenerate writes it (etc/ngrok/ngrok.yml) under the config folder, and ngrok's log file
+        public static string GetNgrokConfigPath(string configFolder) => Path.Combine(configFolder, "ngrok", "ngrok.yml");
+
+        public static string GetNgrokLogPath(string logFolder) => Path.Combine(logFolder, "ngrok.log");
+
         /// <summary>
         /// DnsMasq conf file generate, start stop, etc
         /// </summary>

@@ -3,6 +3,7 @@ using System.Text.Json;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 
@@ -21,6 +22,20 @@ public partial class DnsViewModel : BasePageViewModel
     [ObservableProperty]
     private DnsModel _configModel = new();
 
+    // domain of the entry being edited (its line is replaced when the domain changes)
+    private string? _selectedDomain;
+
+    public DnsViewModel()
+    {
+        LoadHosts();
+    }
+
+    // one menu item per entry of VelraNo's block of the hosts file
+    private void LoadHosts()
+    {
+        HostsfileMenus = new(HostsManager.GetHost().Select(d => new SubNavItemModel(d.Domain, d.Domain, d.IpAddress, d)));
+    }
+
     [RelayCommand]
     private void MenuItemSelected(object? item)
     {
@@ -31,14 +46,18 @@ public partial class DnsViewModel : BasePageViewModel
         {
             CurrentPage = this;
             ConfigModel = dnsModel;
+            _selectedDomain = dnsModel.Domain;
             IsCurrentService = false;
         }
     }
 
     [RelayCommand]
-    private void DeleteConfig()
+    private async Task DeleteConfig()
     {
-        _ = ConfigSaveResetService.Instance.DeleteDnsConfigAsync(ConfigModel);
+        await ConfigSaveResetService.Instance.DeleteDnsConfigAsync(ConfigModel);
+        LoadHosts();
+        ConfigModel = new DnsModel();
+        _selectedDomain = null;
     }
 
     [RelayCommand]
@@ -47,12 +66,27 @@ public partial class DnsViewModel : BasePageViewModel
         CurrentPage = this;
         IsCurrentService = false;
         ConfigModel = new DnsModel();
+        _selectedDomain = null;
         CanEdit = true;
     }
 
     [RelayCommand]
-    private void ConfigReseted() { }
+    private void ConfigReseted()
+    {
+        LoadHosts();
+        ConfigModel = HostsManager.GetHost().FirstOrDefault(d => d.Domain == _selectedDomain) ?? new DnsModel();
+    }
 
     [RelayCommand]
-    private void ConfigSaved() { }
+    private async Task ConfigSaved()
+    {
+        if (string.IsNullOrWhiteSpace(ConfigModel.Domain) || string.IsNullOrWhiteSpace(ConfigModel.IpAddress))
+            return;
+
+        if (!string.IsNullOrEmpty(_selectedDomain) && _selectedDomain != ConfigModel.Domain.Trim())
+            await HostsManager.RemoveHost(_selectedDomain);
+        await HostsManager.AddOrUpdateHost(ConfigModel.IpAddress.Trim(), ConfigModel.Domain.Trim(), ConfigModel.Comment);
+        _selectedDomain = ConfigModel.Domain.Trim();
+        LoadHosts();
+    }
 }
