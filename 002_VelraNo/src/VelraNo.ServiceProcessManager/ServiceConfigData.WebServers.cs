@@ -94,6 +94,8 @@ namespace VelraNo.ServiceProcessManager
                 DefaultPort = 80,
                 ConfigFilePath = caddyfile,
             });
+
+            AddTunnelServiceConfigs();
         }
 
         private static readonly (string Name, string[] Dirs)[] DebianBinaryDirs =

@@ -60,7 +60,7 @@ public partial class NgrokConfigViewModel : ViewModelBase
         var websites = DatabaseHelper.GetAllWebsites();
         foreach (var website in websites)
         {
-            LocalDomainList.Add(new ComboItemModel<string>(website.Domains, website.Name));
+            LocalDomainList.Add(new ComboItemModel<string>(website.Domains, website.Domains));
         }
     }
 
@@ -278,7 +278,9 @@ public partial class NgrokConfigViewModel : ViewModelBase
                         continue;
                     }
 
-                    var website = ConfigModel.NgrokDomainInfoList.Where(x => x.LocalDomain == localAddr).FirstOrDefault();
+                    // ngrok reports the address as a URL (http://<first domain>:80, as ngrok.yml names it)
+                    var localHost = Uri.TryCreate(localAddr, UriKind.Absolute, out var addrUri) ? addrUri.Host : localAddr;
+                    var website = ConfigModel.NgrokDomainInfoList.Where(x => x.LocalDomain.Split(',')[0].Trim() == localHost).FirstOrDefault();
                     if (website is not null)
                     {
                         await Dispatcher.UIThread.InvokeAsync(() => website.ExternalDomain = publicUrl);
