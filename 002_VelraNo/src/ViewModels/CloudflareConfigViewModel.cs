@@ -271,7 +271,7 @@ public partial class CloudflareConfigViewModel : ViewModelBase
 			GlobalMessageService.ShowAsync("Cloudflare Tunnel Confguration been Refreshed.");
 
 			// 获取 Cloudflared 安装目录
-			var cloudflaredPath = PathConvertor.CreateAndGetFullFilePath("bin", "cloudflared", "cloudflared.exe");
+			var cloudflaredPath = PathConvertor.CreateAndGetFullFilePath("bin", "cloudflared", OperatingSystem.IsWindows() ? "cloudflared.exe" : "cloudflared");
 			var configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cloudflared", "cert.pem");
 
 			if (File.Exists(cloudflaredPath))

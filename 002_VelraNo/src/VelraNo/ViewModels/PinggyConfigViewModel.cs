@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using VelraNo.ConfigHelper;
+using VelraNo.Configuration.Template;
 using VelraNo.ServiceProcessManager;
 
 namespace VelraNo.ViewModels;
@@ -26,6 +27,9 @@ public partial class PinggyConfigViewModel : ViewModelBase
     [ObservableProperty] private ObservableCollection<ComboItemModel<string>> _localDomainList = new();
     [ObservableProperty] private PinggyConfigModel _configModel;
     [ObservableProperty] private bool _isPasswordVisible = false;
+
+    // Linux: the Pinggy client started by the last save (stopped before the next start)
+    private static int? _pinggyClientPid;
 
     public PinggyConfigViewModel()
     {
@@ -110,23 +114,31 @@ public partial class PinggyConfigViewModel : ViewModelBase
             DatabaseHelper.UpsertSetting(CONFIG_KEY, JsonSerializer.Serialize(ConfigModel));
             ConfHelper.PinggyConfGenerate(KeyConstants.StorageTypePinggy, KeyConstants.OptionTypeConfig, ConfigModel);
 
-            var logFilePath = PathConvertor.CreateAndGetFullFilePath(@"pinggy\output.log");
+            var logFilePath = PathConvertor.CreateAndGetFullFilePath(PinggyConstants.BIN_PINGGY, "output.log");
             if (File.Exists(logFilePath))
             {
                 try
                 {
-                    var process = new Process
+                    if (OperatingSystem.IsWindows())
                     {
-                        StartInfo = new ProcessStartInfo
+                        var process = new Process
                         {
-                            FileName = "taskkill",
-                            Arguments = "/F /IM node.exe /T",
-                            CreateNoWindow = true,
-                            UseShellExecute = false
-                        }
-                    };
-                    process.Start();
-                    process.WaitForExit(2000);
+                            StartInfo = new ProcessStartInfo
+                            {
+                                FileName = "taskkill",
+                                Arguments = "/F /IM node.exe /T",
+                                CreateNoWindow = true,
+                                UseShellExecute = false
+                            }
+                        };
+                        process.Start();
+                        process.WaitForExit(2000);
+                    }
+                    else if (_pinggyClientPid is int pid)
+                    {
+                        // the client this page started, with its children (not every node process of the machine)
+                        try { Process.GetProcessById(pid).Kill(true); } catch (ArgumentException) { }
+                    }
                     // Clear the log file
                     File.WriteAllText(logFilePath, string.Empty);
                     ConfigModel.PinggyDomainInfoList[0].ExternalDomain = string.Empty;
@@ -140,7 +152,9 @@ public partial class PinggyConfigViewModel : ViewModelBase
             var processStartInfo = new ProcessStartInfo
             {
                 // The name of the application to run
-                FileName = PathConvertor.GetFullPath(@"_internal\node\npm.cmd"),
+                FileName = OperatingSystem.IsWindows() ? PathConvertor.GetFullPath(@"_internal\node\npm.cmd") : "npm",
+                // Linux: npm runs the client's package.json in its folder, beside .env and pinggy.conf
+                WorkingDirectory = OperatingSystem.IsWindows() ? "" : PathConvertor.GetFullPath(PinggyConstants.BIN_PINGGY),
                 Arguments = @"run start",
 
                 // Redirect standard output to capture the logs
@@ -159,6 +173,7 @@ public partial class PinggyConfigViewModel : ViewModelBase
             using (var process2Struct = process2)
             {
                 process2Struct.Start();
+                _pinggyClientPid = process2Struct.Id;
                 // Read the output and error streams asynchronously
                 process2Struct.BeginOutputReadLine();
                 process2Struct.BeginErrorReadLine();
@@ -224,7 +239,7 @@ public partial class PinggyConfigViewModel : ViewModelBase
         }
 
         var localDomain = ConfigModel.PinggyDomainInfoList[0].LocalDomain;
-        var filePath = PathConvertor.GetFullPath("config", "Caddyfile.d", $"{localDomain}.conf");
+        var filePath = PathConvertor.GetFullPath("etc", "caddy", "vhosts", $"{localDomain}.conf"); // where CaddyTemplate writes the site
 
         var replacementString =
             $"{localDomain} {{\n    reverse_proxy {urlHttp!.Replace(@"http://", string.Empty)}\n}}";
