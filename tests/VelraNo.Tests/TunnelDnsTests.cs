@@ -1,0 +1,203 @@
+using System.Diagnostics;
+using Avalonia.Headless.XUnit;
+using VelraNo.Helpers;
+using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
+using VelraNo.Services;
+using VelraNo.Utils;
+using VelraNo.ViewModels;
+using Xunit;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>The NAT page's tunnels against the fakes in stubs/ (ngrok, frpc, cloudflared), and the DNS page on a temp hosts file.</summary>
+[Collection("App")]
+public class TunnelDnsTests
+{
+    private static readonly string Stubs = FindStubs();
+
+    private static string FindStubs()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "ngrok"))) dir = dir.Parent!;
+        return Path.Combine(dir.FullName, "stubs");
+    }
+
+    private static string Etc(params string[] parts) => Path.Combine([AppSettings.basePath, "etc", .. parts]);
+
+    // a site (and its certificate) for the tunnel rows; removed after
+    private static async Task WithSite(string name, Func<SslModel, Task> test)
+    {
+        StartDatabase();
+        var siteId = DatabaseHelper.InsertWebsite(new WebsiteNavItemModel { Name = name, Domains = name, HttpPort = "80", IsEnabled = true })!.Value;
+        var cert = new SslModel { CommonName = name, CertFile = Path.Combine(Stubs, "frpc"), CertKeyFile = Path.Combine(Stubs, "frpc") };
+        cert.Id = DatabaseHelper.AddCertificates(cert);
+        try
+        {
+            await test(cert);
+        }
+        finally
+        {
+            DatabaseHelper.DeleteWebsite(siteId);
+            using var connection = DatabaseHelper.CreateConnection();
+            using var cmd = connection.CreateCommand();
+            cmd.CommandText = "DELETE FROM certificates WHERE ID = @id";
+            cmd.Parameters.AddWithValue("@id", cert.Id);
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Ngrok_save_starts_the_tunnels_and_shows_their_public_urls_until_stopped()
+    {
+        // the page starts `ngrok` from the PATH
+        Environment.SetEnvironmentVariable("PATH", Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+        await WithSite("ngrok.velrano.test", async _ =>
+        {
+            var vm = new NgrokConfigViewModel();
+            vm.ConfigModel.AuthToken = "tok";
+            vm.ConfigModel.NgrokDomainInfoList[0].LocalDomain = "ngrok.velrano.test";
+            try
+            {
+                await vm.ConfigSaved();
+
+                Assert.Contains("    addr: \"http://ngrok.velrano.test:80\"", File.ReadAllLines(Etc("ngrok", "ngrok.yml")));
+                var url = vm.ConfigModel.NgrokDomainInfoList[0].ExternalDomain;
+                Assert.Matches("^https://[0-9a-f]+\\.ngrok-free\\.app$", url);
+                Assert.Contains(url, DatabaseHelper.GetSettingValueByName(NgrokConfigViewModel.CONFIG_KEY));
+            }
+            finally
+            {
+                var pid = ProcessManager.GetProcessIdByPort(4040);
+                if (pid != null) using (var ngrok = Process.GetProcessById(pid.Value)) { ngrok.Kill(true); ngrok.WaitForExit(); }
+            }
+
+            // stopped: the random URL is not kept for the next start
+            vm.Stoped(true);
+            Assert.Equal("", vm.ConfigModel.NgrokDomainInfoList[0].ExternalDomain);
+            Assert.DoesNotContain("ngrok-free", DatabaseHelper.GetSettingValueByName(NgrokConfigViewModel.CONFIG_KEY));
+
+            // without a token ngrok refuses to start: no URL
+            vm.ConfigModel.AuthToken = "";
+            await vm.ConfigSaved();
+            Assert.Equal("", vm.ConfigModel.NgrokDomainInfoList[0].ExternalDomain);
+            Assert.Null(ProcessManager.GetProcessIdByPort(4040));
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task Frp_save_writes_frpc_ini_and_the_page_frame_starts_and_stops_frpc()
+    {
+        var frpc = Path.Combine(new ServiceConfigData().VelraNoPackagePath, "frp", "frpc");
+        Directory.CreateDirectory(Path.GetDirectoryName(frpc)!);
+        File.Copy(Path.Combine(Stubs, "frpc"), frpc, true);
+        await WithSite("frp.velrano.test", async cert =>
+        {
+            var vm = new FrpConfigViewModel();
+            Assert.Contains(vm.PublicCaCertList, c => c.Value == cert.CommonName);
+            vm.ConfigModel.ServerPort = "7000";
+            vm.ConfigModel.AuthToken = "secret";
+            vm.ConfigModel.FrpDomainInfoList[0].LocalDomain = "frp.velrano.test";
+            vm.ConfigModel.FrpDomainInfoList[0].ExternalDomain = "frp.example.com";
+            vm.ConfigModel.FrpDomainInfoList[0].CertFile = cert.CommonName;
+
+            // no server address: frpc refuses the file and the start fails with its message
+            vm.ConfigSaved();
+            await Until(() => File.Exists(Etc("frp", "frpc.ini")) && File.ReadAllText(Etc("frp", "frpc.ini")).Contains("frp.example.com"));
+            var refused = await ServiceManager.ManageServiceAsync("Frp", "start", autoRefresh: false);
+            Assert.False(refused.Success);
+            Assert.Contains("serverAddr is required", refused.ErrorMessage + refused.ServiceStandardError);
+
+            vm.ConfigModel.ServerAddress = "frps.example.com";
+            vm.ConfigSaved();
+            await Until(() => File.ReadAllText(Etc("frp", "frpc.ini")).Contains("serverAddr = \"frps.example.com\""));
+            Assert.Contains("frps.example.com", DatabaseHelper.GetSettingValueByName(FrpConfigViewModel.CONFIG_KEY));
+            try
+            {
+                var start = await ServiceManager.ManageServiceAsync("Frp", "start", autoRefresh: false);
+                Assert.True(start.Success, start.ErrorMessage);
+                Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus("frp"));
+            }
+            finally
+            {
+                var stop = await ServiceManager.ManageServiceAsync("Frp", "stop", autoRefresh: false);
+                Assert.True(stop.Success, stop.ErrorMessage);
+            }
+            Assert.Equal(ServiceStatus.Stopped, ServiceManager.GetServiceStatus("frp"));
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task Cloudflare_authorize_runs_the_login_and_keeps_the_account_certificate()
+    {
+        StartDatabase();
+        var home = Directory.CreateTempSubdirectory("velrano-cf-home").FullName;
+        var oldHome = Environment.GetEnvironmentVariable("HOME");
+        var cloudflared = PathConvertor.CreateAndGetFullFilePath("system", "Cloudflared");
+        File.Copy(Path.Combine(Stubs, "cloudflared"), cloudflared, true);
+        Environment.SetEnvironmentVariable("HOME", home);
+        try
+        {
+            var vm = new CloudflareConfigViewModel();
+            Assert.False(vm.ConfigModel.IsAuthorized);
+            await vm.GetAuthorizationFromCloudflared();
+            await Until(() => vm.ConfigModel.IsAuthorized);
+            Assert.StartsWith("-----BEGIN ARGO TUNNEL TOKEN-----", File.ReadAllText(Path.Combine(home, ".cloudflared", "cert.pem")));
+
+            // a new page sees the certificate
+            Assert.True(new CloudflareConfigViewModel().ConfigModel.IsAuthorized);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            Directory.Delete(home, true);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Dns_page_lists_adds_edits_and_deletes_entries_of_the_hosts_file_block()
+    {
+        StartDatabase();
+        var hosts = Path.Combine(Directory.CreateTempSubdirectory("velrano-dns-").FullName, "hosts");
+        File.WriteAllText(hosts, "127.0.0.1 localhost\n# === BEGIN Custom VelraNo Hosts ===\n# shop\n127.0.0.1 shop.test\n# === END Custom VelraNo Hosts ===\n");
+        Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
+        try
+        {
+            var vm = new DnsViewModel();
+            Assert.Equal(["shop.test"], vm.HostsfileMenus.Select(m => m.Title));
+
+            vm.AddConfigCommand.Execute(null);
+            vm.ConfigModel.Domain = "api.test";
+            vm.ConfigModel.IpAddress = "127.0.0.2";
+            vm.ConfigModel.Comment = "local api";
+            await vm.ConfigSavedCommand.ExecuteAsync(null);
+            Assert.Contains("127.0.0.2 api.test # local api", File.ReadAllLines(hosts));
+            Assert.Equal(["shop.test", "api.test"], vm.HostsfileMenus.Select(m => m.Title));
+
+            // edit: the selected entry's line is replaced, also when its domain changes
+            vm.MenuItemSelectedCommand.Execute(vm.HostsfileMenus[1].PageView);
+            vm.ConfigModel.Domain = "api2.test";
+            vm.ConfigModel.IpAddress = "127.0.0.3";
+            await vm.ConfigSavedCommand.ExecuteAsync(null);
+            var block = File.ReadAllLines(hosts).SkipWhile(l => !l.StartsWith("# === BEGIN")).ToList();
+            Assert.Contains("127.0.0.3 api2.test # local api", block);
+            Assert.DoesNotContain(block, l => l.Contains("api.test"));
+
+            // reset brings back what the file holds
+            vm.ConfigModel.IpAddress = "10.0.0.1";
+            vm.ConfigResetedCommand.Execute(null);
+            Assert.Equal("127.0.0.3", vm.ConfigModel.IpAddress);
+
+            await vm.DeleteConfigCommand.ExecuteAsync(null);
+            Assert.Equal(["127.0.0.1 localhost", "# === BEGIN Custom VelraNo Hosts ===", "# shop", "127.0.0.1 shop.test", "# === END Custom VelraNo Hosts ==="],
+                File.ReadAllLines(hosts).Where(l => l.Length > 0));
+            Assert.Equal(["shop.test"], vm.HostsfileMenus.Select(m => m.Title));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Directory.Delete(Path.GetDirectoryName(hosts)!, true);
+        }
+    }
+}
