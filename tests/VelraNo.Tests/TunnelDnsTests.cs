@@ -96,6 +96,7 @@ public class TunnelDnsTests
         {
             var vm = new FrpConfigViewModel();
             Assert.Contains(vm.PublicCaCertList, c => c.Value == cert.CommonName);
+            vm.ConfigModel.ServerAddress = "";
             vm.ConfigModel.ServerPort = "7000";
             vm.ConfigModel.AuthToken = "secret";
             vm.ConfigModel.FrpDomainInfoList[0].LocalDomain = "frp.velrano.test";
@@ -103,18 +104,19 @@ public class TunnelDnsTests
             vm.ConfigModel.FrpDomainInfoList[0].CertFile = cert.CommonName;
 
             // no server address: frpc refuses the file and the start fails with its message
+            File.Delete(Etc("frp", "frpc.ini"));
             vm.ConfigSaved();
             await Until(() => File.Exists(Etc("frp", "frpc.ini")) && File.ReadAllText(Etc("frp", "frpc.ini")).Contains("frp.example.com"));
-            var refused = await ServiceManager.ManageServiceAsync("Frp", "start", autoRefresh: false);
-            Assert.False(refused.Success);
-            Assert.Contains("serverAddr is required", refused.ErrorMessage + refused.ServiceStandardError);
-
-            vm.ConfigModel.ServerAddress = "frps.example.com";
-            vm.ConfigSaved();
-            await Until(() => File.ReadAllText(Etc("frp", "frpc.ini")).Contains("serverAddr = \"frps.example.com\""));
-            Assert.Contains("frps.example.com", DatabaseHelper.GetSettingValueByName(FrpConfigViewModel.CONFIG_KEY));
             try
             {
+                var refused = await ServiceManager.ManageServiceAsync("Frp", "start", autoRefresh: false);
+                Assert.False(refused.Success);
+                Assert.Contains("serverAddr is required", refused.ErrorMessage + refused.ServiceStandardError);
+
+                vm.ConfigModel.ServerAddress = "frps.example.com";
+                vm.ConfigSaved();
+                await Until(() => File.ReadAllText(Etc("frp", "frpc.ini")).Contains("serverAddr = \"frps.example.com\""));
+                Assert.Contains("frps.example.com", DatabaseHelper.GetSettingValueByName(FrpConfigViewModel.CONFIG_KEY));
                 var start = await ServiceManager.ManageServiceAsync("Frp", "start", autoRefresh: false);
                 Assert.True(start.Success, start.ErrorMessage);
                 Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus("frp"));
@@ -154,6 +156,52 @@ public class TunnelDnsTests
             Directory.Delete(home, true);
         }
     }
+
+    [AvaloniaFact]
+    public async Task Pinggy_save_runs_the_client_in_its_folder_and_points_the_caddy_site_at_the_free_tunnel()
+    {
+        if (!(Environment.GetEnvironmentVariable("PATH") ?? "").Split(':').Any(d => File.Exists(Path.Combine(d, "npm"))))
+            return; // the page runs the client with npm, which is not installed here
+
+        var folder = PathConvertor.CreateAndGetFullPath("pinggy");
+        foreach (var file in new[] { "package.json", "client.py" }) File.Copy(Path.Combine(Stubs, "pinggy", file), Path.Combine(folder, file), true);
+        File.WriteAllText(Path.Combine(folder, "output.log"), "");
+        await WithSite("pinggy.velrano.test", async _ =>
+        {
+            var site = DatabaseHelper.GetAllWebsites().Single(w => w.Name == "pinggy.velrano.test");
+            site.WebServerType = WebServerType.CADDY;
+            site.WebsiteType = WebsiteType.Static;
+            site.PublicRootPath = folder;
+            await HostManager.ProcessWebsiteConfigFileAsync(site);
+            var vm = new PinggyConfigViewModel();
+            vm.ConfigModel.PinggyDomainInfoList[0].LocalDomain = "pinggy.velrano.test";
+            try
+            {
+                vm.ConfigSaved();
+                await Until(() => vm.ConfigModel.PinggyDomainInfoList[0].ExternalDomain.EndsWith(".a.free.pinggy.link"), 400);
+                var url = vm.ConfigModel.PinggyDomainInfoList[0].ExternalDomain;
+                Assert.Contains("LOCAL_DOMAIN=pinggy.velrano.test", File.ReadAllLines(Path.Combine(folder, ".env")));
+                Assert.Contains($"    reverse_proxy {url.Replace("https://", "")}", File.ReadAllLines(Etc("caddy", "vhosts", "pinggy.velrano.test.conf")));
+
+                // a second save stops the first client before starting the next
+                vm.ConfigSaved();
+                await Until(() => vm.ConfigModel.PinggyDomainInfoList[0].ExternalDomain.EndsWith(".a.free.pinggy.link")
+                                  && vm.ConfigModel.PinggyDomainInfoList[0].ExternalDomain != url, 400);
+                Assert.Single(ClientPids(folder), p => File.ReadAllText($"/proc/{p}/cmdline").Contains("client.py") && !File.ReadAllText($"/proc/{p}/cmdline").StartsWith("sh"));
+            }
+            finally
+            {
+                foreach (var pid in ClientPids(folder)) try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
+                await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
+                File.Delete(Etc("caddy", "vhosts", "pinggy.velrano.test.conf"));
+            }
+        });
+    }
+
+    private static List<int> ClientPids(string folder) =>
+        new DirectoryInfo("/proc").GetDirectories().Where(d => d.Name.All(char.IsDigit))
+            .Where(d => { try { return new DirectoryInfo(Path.Combine(d.FullName, "cwd")).LinkTarget == folder; } catch (Exception) { return false; } })
+            .Select(d => int.Parse(d.Name)).ToList();
 
     [AvaloniaFact]
     public async Task Dns_page_lists_adds_edits_and_deletes_entries_of_the_hosts_file_block()

@@ -28,9 +28,6 @@ public partial class PinggyConfigViewModel : ViewModelBase
     [ObservableProperty] private PinggyConfigModel _configModel;
     [ObservableProperty] private bool _isPasswordVisible = false;
 
-    // Linux: the Pinggy client started by the last save (stopped before the next start)
-    private static int? _pinggyClientPid;
-
     public PinggyConfigViewModel()
     {
         InitConfig();
@@ -134,10 +131,15 @@ public partial class PinggyConfigViewModel : ViewModelBase
                         process.Start();
                         process.WaitForExit(2000);
                     }
-                    else if (_pinggyClientPid is int pid)
+                    else
                     {
-                        // the client this page started, with its children (not every node process of the machine)
-                        try { Process.GetProcessById(pid).Kill(true); } catch (ArgumentException) { }
+                        // the processes running in the client's folder (not every node process of the machine)
+                        var folder = PathConvertor.GetFullPath(PinggyConstants.BIN_PINGGY);
+                        foreach (var proc in new DirectoryInfo("/proc").GetDirectories().Where(d => d.Name.All(char.IsDigit)))
+                        {
+                            try { if (new DirectoryInfo(Path.Combine(proc.FullName, "cwd")).LinkTarget == folder) Process.GetProcessById(int.Parse(proc.Name)).Kill(); }
+                            catch (Exception) { }
+                        }
                     }
                     // Clear the log file
                     File.WriteAllText(logFilePath, string.Empty);
@@ -173,7 +175,6 @@ public partial class PinggyConfigViewModel : ViewModelBase
             using (var process2Struct = process2)
             {
                 process2Struct.Start();
-                _pinggyClientPid = process2Struct.Id;
                 // Read the output and error streams asynchronously
                 process2Struct.BeginOutputReadLine();
                 process2Struct.BeginErrorReadLine();
