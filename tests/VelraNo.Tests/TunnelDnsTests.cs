@@ -194,6 +194,7 @@ public class TunnelDnsTests
                 foreach (var pid in ClientPids(folder)) try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
                 await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
                 File.Delete(Etc("caddy", "vhosts", "pinggy.velrano.test.conf"));
+                DatabaseHelper.UpsertSetting(PinggyConfigViewModel.CONFIG_KEY, ""); // its site goes: a page reading it would not load
             }
         });
     }

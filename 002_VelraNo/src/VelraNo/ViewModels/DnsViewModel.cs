@@ -3,8 +3,10 @@ using System.Text.Json;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using VelraNo.Helpers;
 using VelraNo.Models;
+using VelraNo.ReferenceMessages;
 using VelraNo.Services;
 
 namespace VelraNo.ViewModels;
@@ -28,6 +30,8 @@ public partial class DnsViewModel : BasePageViewModel
     public DnsViewModel()
     {
         LoadHosts();
+        // a site's save rewrites the block (its domains)
+        WeakReferenceMessenger.Default.Register<WebsiteChangedMessage>(this, (_, _) => Dispatcher.UIThread.Post(LoadHosts));
     }
 
     // one menu item per entry of VelraNo's block of the hosts file
