@@ -52,7 +52,20 @@ public class TunnelDnsTests
     public async Task Ngrok_save_starts_the_tunnels_and_shows_their_public_urls_until_stopped()
     {
         // the page starts `ngrok` from the PATH
-        Environment.SetEnvironmentVariable("PATH", Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", Stubs + ":" + path);
+        try
+        {
+            await NgrokTunnel();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
+    private static async Task NgrokTunnel()
+    {
         await WithSite("ngrok.velrano.test", async _ =>
         {
             var vm = new NgrokConfigViewModel();
