@@ -14,7 +14,19 @@ public enum McpInstallState
 
     OutdatedBinary,
 
-    Error
+    Error,
+
+    Installed,
+
+    UpgradeAvailable,
+
+    InvalidBinary,
+
+    PermissionError,
+
+    VelranoNotRunning,
+
+    UnknownError
 }
 
 /// <summary>

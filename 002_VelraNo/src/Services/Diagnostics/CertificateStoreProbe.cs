@@ -7,9 +7,9 @@ public sealed class CertificateStoreProbe : ICertificateStoreProbe
 {
     public bool IsInstalled(string thumbprint)
     {
-        // Non-Windows has no LocalMachine/Root trust store to enumerate, so
-        // report not-installed rather than attempt an unsupported store open.
-        if (!OperatingSystem.IsWindows()) return false;
+        // On Linux LocalMachine/Root is the system trust store (OpenSSL's CA bundle, which
+        // update-ca-certificates writes); it is read-only there, which is all this needs.
+        if (string.IsNullOrEmpty(thumbprint)) return false;
 
         try
         {

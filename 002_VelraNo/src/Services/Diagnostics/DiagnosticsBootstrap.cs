@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VelraNo.Helpers;
-using VelraNo.Interface;
 using VelraNo.Models;
 using VelraNo.Models.Diagnostics;
 using VelraNo.ServiceProcessManager;
@@ -189,13 +188,8 @@ public static class DiagnosticsBootstrap
                 {
                     continue;
                 }
-                var httpUrl = PathConvertor.GetFullPath(new[]
-                {
-                    AppSettings.basePath,
-                    Constants.DirName_WWW,
-                    Constants.DirName_Default,
-                    domain + Constants.DEMO_PAGE,
-                });
+                // WebsiteCheck checks that this file exists: the demo page in the site's document root
+                var httpUrl = System.IO.Path.Combine(site.PublicRootPath ?? string.Empty, Constants.DEMO_PAGE);
                 list.Add((
                     domain,
                     string.IsNullOrEmpty(site.SslCertPath) ? null : site.SslCertPath,

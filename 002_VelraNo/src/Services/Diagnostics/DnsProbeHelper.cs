@@ -8,7 +8,7 @@ namespace VelraNo.Services.Diagnostics;
 
 public sealed class DnsProbeHelper : IDnsProbe
 {
-    public async Task<(IPAddress[] Addresses, long ElapsedMilliseconds)> ResolveAsync(string host, CancellationToken ct)
+    public async Task<(IPAddress[] Addresses, long ElapsedMs)> ResolveAsync(string host, CancellationToken ct)
     {
         var sw = Stopwatch.StartNew();
         try

@@ -2,6 +2,6 @@ namespace VelraNo.Services.Diagnostics
 {
     public interface IPortProbe
     {
-        (int? Pid, string? ProcessName) GetForeignOccupant(int port);
+        (int? Pid, string Path) GetForeignOccupant(int port);
     }
 }

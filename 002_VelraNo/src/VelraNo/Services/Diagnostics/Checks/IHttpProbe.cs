@@ -5,6 +5,6 @@ namespace VelraNo.Services.Diagnostics.Checks
 {
     public interface IHttpProbe
     {
-        Task<(int StatusCode, string? Body)?> GetAsync(string url, CancellationToken ct);
+        Task<(int Status, string Body)?> GetAsync(string url, CancellationToken ct);
     }
 }

@@ -135,6 +135,16 @@ namespace VelraNo.Services
             }
         }
 
+        // Lines of VelraNo's block (between the markers); none when the file or the block is missing
+        public static List<string> ReadCustomLines()
+        {
+            var path = GetHostsPath();
+            var lines = File.Exists(path) ? File.ReadAllLines(path, new UTF8Encoding(false)) : Array.Empty<string>();
+            int startIndex = Array.FindIndex(lines, line => line.Trim() == daa.eqy.Cyc());
+            int endIndex = Array.FindIndex(lines, line => line.Trim() == daa.eqy.CyD());
+            return startIndex == -1 || endIndex <= startIndex ? new List<string>() : lines[(startIndex + 1)..endIndex].ToList();
+        }
+
         private static async Task<bool> VerifyHostsFileAsync(string filePath, string[] expectedLines)
         {
              try

@@ -25,7 +25,7 @@ namespace VelraNo.Services.Diagnostics.Checks
                     "诊断.详情.AiGateway.Health",
                     ok ? LanguageManager.GetTranslatedText("诊断.详情.AiGateway.健康")
                        : LanguageManager.GetTranslatedText("诊断.详情.AiGateway.异常"),
-                    isFixable: !ok)
+                    IsWarning: !ok)
             };
             return new DiagnosticResult(Name, details,
                 ok ? DiagnosticLevel.Pass : DiagnosticLevel.Fail);

@@ -1,12 +1,11 @@
 using System.Threading;
-using VelraNo.Services.AI.Gateway.Admin;
 
 namespace VelraNo.Services.Diagnostics.Checks;
 
 /// <summary>
 /// Asks the AI Gateway admin client for its health; cancellation ends the wait.
 /// </summary>
-public sealed class AiGatewayAdminProbe : VelraNo.Services.Diagnostics.IAiGatewayProbe
+public sealed class AiGatewayAdminProbe : IAiGatewayProbe
 {
     public async System.Threading.Tasks.Task<bool> IsHealthyAsync(System.Threading.CancellationToken ct)
     {

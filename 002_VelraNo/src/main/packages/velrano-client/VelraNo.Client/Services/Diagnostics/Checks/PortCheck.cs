@@ -38,7 +38,7 @@ public sealed class PortCheck : IDiagnosticCheck
             if (occupantPid.HasValue)
             {
                 hasConflict = true;
-                details.Add(new DiagnosticDetail($"{service}{daa.eqy.cdG()}{port}", $"{LanguageManager.GetTranslatedText(daa.eqy.cdg())}{daa.eqy.cdH()}{occupantPid}{daa.eqy.pO()}{occupantName}", isError: true));
+                details.Add(new DiagnosticDetail($"{service}{daa.eqy.cdG()}{port}", $"{LanguageManager.GetTranslatedText(daa.eqy.cdg())}{daa.eqy.cdH()}{occupantPid}{daa.eqy.pO()}{occupantName}", IsWarning: true));
             }
             else
             {

@@ -46,7 +46,7 @@ public sealed class RootCertificateCheck : IDiagnosticCheck
             }
             hasProblem = true;
             string problems = ((!fileOk) ? (LanguageManager.GetTranslatedText(daa.eqy.cdI()) + daa.eqy.pO()) : daa.eqy.Px()) + (!isInstalled ? LanguageManager.GetTranslatedText(daa.eqy.cdi()) : daa.eqy.Px());
-            details.Add(new DiagnosticDetail(certName, problems.Trim(), isError: true));
+            details.Add(new DiagnosticDetail(certName, problems.Trim(), IsWarning: true));
         }
         DiagnosticLevel level = hasProblem ? DiagnosticLevel.Warning : DiagnosticLevel.Ok;
         return Task.FromResult(new DiagnosticResult(Name, details, level));
