@@ -110,4 +110,30 @@ public class DiagnosticsTests
         Assert.False(probe.IsInstalled(own.Thumbprint));
         Assert.False(probe.IsInstalled(string.Empty));
     }
+
+    [Fact]
+    public void The_mcp_check_finds_the_binary_but_no_bridge_and_asks_for_an_upgrade_of_an_old_one()
+    {
+        var dir = Directory.CreateTempSubdirectory("velrano-mcp").FullName;
+        var binary = Path.Combine(dir, "velrano-mcp");
+        McpInstallStatus Detect(string version)
+        {
+            File.WriteAllText(binary, $"#!/bin/sh\n[ \"$1\" = --version ] && echo 'velrano-mcp {version}' && exit 0\nexit 1\n");
+            File.SetUnixFileMode(binary, (UnixFileMode)0x1ED);
+            return new McpBinaryStatusService(binary, Path.Combine(dir, "token"), "velrano-test-" + Guid.NewGuid().ToString("N"), "1.34.4",
+                new ProcessVersionProbe(), new NamedPipeBridgeProbe(), new ProcessSelfStatusProbe()).Detect();
+        }
+        try
+        {
+            var notRunning = Detect("1.34.4");
+            Assert.Equal(McpInstallState.VelranoNotRunning, notRunning.State);
+            Assert.Equal("1.34.4", notRunning.CurrentVersion);
+            Assert.False(notRunning.BridgeReachable);
+            Assert.Equal(McpInstallState.UpgradeAvailable, Detect("1.20.0").State);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
