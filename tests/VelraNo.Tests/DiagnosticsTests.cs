@@ -46,9 +46,10 @@ public class DiagnosticsTests
             await WebsiteTests.WithSetup(async (temp, _) =>
             {
                 File.WriteAllText(Path.Combine(temp, "index.html"), "hello");
-                var created = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest
+                // (the web server's reload may fail when another program holds port 80: the site is saved all the same)
+                await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest
                     { Name = "diag", Domains = ["diag.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp });
-                Assert.Equal(WebsiteSaveStatus.Ok, created.Status);
+                Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "diag" && w.IsEnabled);
                 await Until(() => ProcessManager.GetProcessIdByPort(port) == foreign.Id);
 
                 var page = new DiagnosticsViewModel();

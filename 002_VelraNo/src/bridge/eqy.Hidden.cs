@@ -1,9 +1,12 @@
 namespace daa
 {
-    // Stand-in returning a fixed placeholder for strings that the code hides (the table's data is not in the tree):
-    // the accessors that the diagnostics checks, their sources and DnsModel call.
+    // Stand-in returning a fixed placeholder for strings that the code hides (the string table's data is not in the tree).
     internal partial class eqy
     {
+        // WizardState.SelectedWebServer's default (the package step sets the chosen web server)
+        public static string pF() => "?";
+
+        // the diagnostics checks, their sources and DnsModel
         public static string BAh() => "?";
         public static string BPR() => "?";
         public static string Bbo() => "?";
@@ -92,7 +95,6 @@ namespace daa
         public static string cdn() => "?";
         public static string cdo() => "?";
         public static string cdp() => "?";
-        public static string pF() => "?";
         public static string pG() => "?";
         public static string pf() => "?";
         public static string qL() => "?";

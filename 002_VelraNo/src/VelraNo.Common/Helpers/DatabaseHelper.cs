@@ -1093,7 +1093,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT * FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion ORDER BY display_name ASC";
+            cmd.CommandText = @"SELECT * FROM services WHERE category = 'PHP' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion ORDER BY display_name ASC";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             using (var reader = cmd.ExecuteReader())
@@ -1216,7 +1216,7 @@ namespace VelraNo.Helpers
             using var connection = CreateConnection();
             connection.Open();
             var       cmd        = connection.CreateCommand();
-            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'Service' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion AND is_installed = 1;";
+            cmd.CommandText = @"SELECT COUNT(*) FROM services WHERE category = 'PHP' AND service_name != 'Webserver' AND service_name='php' AND display_name=@PhpVersion AND is_installed = 1;";
             cmd.Parameters.AddWithValue("@PhpVersion", phpVersion);
             
             var result = cmd.ExecuteScalar();
@@ -1883,7 +1883,7 @@ namespace VelraNo.Helpers
         /// <summary>
         /// Gets a single website by its ID.
         /// </summary>
-        public static WebsiteNavItemModel? GetWebsiteById(long? Id, WebsiteViewModel websiteView)
+        public static WebsiteNavItemModel? GetWebsiteById(long? Id, WebsiteViewModel websiteView = null)
         {
             string defaultPHPVersion = GetSettingValueByName(GlobalConfig.DefaultPHPVersion) ?? PHPType.PHP;
             using var connection = CreateConnection();
@@ -3040,6 +3040,27 @@ namespace VelraNo.Helpers
             transaction.Commit();
         }
         
+        /// <summary>
+        /// Updates what a re-issue changes: serial number, dates, key, status and files.
+        /// </summary>
+        public static void UpdateCertification(SslModel model)
+        {
+            using var connection = CreateConnection();
+            connection.Open();
+
+            var cmd = connection.CreateCommand();
+            cmd.CommandText = @"UPDATE certificates SET serial_number = @SerialNumber, issued_at = @IssuedAt, expires_at = @ExpiresAt, key_length = @KeyLength, cert_status = @CertStatus, cert_file = @CertFile, certkey_file = @CertKeyFile WHERE ID = @Id";
+            cmd.Parameters.AddWithValue("@SerialNumber", model.SerialNumber);
+            cmd.Parameters.AddWithValue("@IssuedAt", model.IssuedAt);
+            cmd.Parameters.AddWithValue("@ExpiresAt", model.ExpiresAt);
+            cmd.Parameters.AddWithValue("@KeyLength", model.KeyLength);
+            cmd.Parameters.AddWithValue("@CertStatus", model.CertStatus);
+            cmd.Parameters.AddWithValue("@CertFile", model.CertFile);
+            cmd.Parameters.AddWithValue("@CertKeyFile", model.CertKeyFile);
+            cmd.Parameters.AddWithValue("@Id", model.Id);
+            cmd.ExecuteNonQuery();
+        }
+
         public static void AlterCertificatesTable()
         {
             ExecuteSql(CertificatesTable.AlterTableSql);

@@ -137,7 +137,7 @@ namespace VelraNo.ServiceProcessManager
             if (CertificateHealthService.IsWebServerService(config.ServiceType) ||
                 CertificateHealthService.IsWebServerService(config.Name))
             {
-                await CertificateHealthService.HealAsync(regenerateWebServerConfig: true);
+                await CertificateHealthService.HealAsync(verbose: true);
             }
 
             if (!skipPortConflictCheck)
@@ -1024,7 +1024,7 @@ namespace VelraNo.ServiceProcessManager
             // Map service type to service key for registered config processors
             if (serviceType == "caddy" || serviceType == "frankenphp" ||
                 serviceType == "httpd" || serviceType == "nginx" || serviceType == "mysql" ||
-                serviceType == "mariadb" || serviceType == "postgresql")
+                serviceType == "mariadb" || serviceType == "postgresql" || serviceType == "php")
             {
                 serviceKey = serviceType == "httpd" ? VelraNo.Constants.APACHE : serviceType;
                 return !string.IsNullOrEmpty(serviceVersion);
