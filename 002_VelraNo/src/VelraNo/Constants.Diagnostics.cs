@@ -12,7 +12,7 @@ public static partial class Constants
     public const string DirName_Ssl = "ssl";
     public const string DIsplayName_HttpdPrivateRootCaCert = "VelraNo Private CA ECC Root";
 
-    // Demo page of a site (in its document root) and the demo site's domain.
+    // Demo page of a site (in its document root) and the domain of the demo website that the setup wizard makes.
     public const string DEMO_PAGE = "index.html";
-    public const string CategoryBrowserDomain = "velrano.demo";
+    public const string CategoryBrowserDomain = VelraNo.Utils.Constant.TLD_DOMAIN;
 }
