@@ -37,7 +37,7 @@ public partial class DiagnosticsViewModel : ViewModelBase
     {
     }
 
-    internal DiagnosticsViewModel(Func<DiagnosticsOrchestrator> buildOrchestrator)
+    private DiagnosticsViewModel(Func<DiagnosticsOrchestrator> buildOrchestrator)
     {
         _currentStep = string.Empty;
         _elapsed = FormatElapsed(TimeSpan.Zero);
