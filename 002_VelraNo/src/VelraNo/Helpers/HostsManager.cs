@@ -38,6 +38,9 @@ namespace VelraNo.Helpers
             return HostsFileService.UpdateAsync(new StringBuilder(string.Join("\n", WithoutDomain(domain))));
         }
 
+        // Writing the system's hosts file needs root (Administrator on Windows)
+        public static bool IsAdministrator() => VelraNo.ServiceProcessManager.ProcessPrivilegeHelper.IsElevated;
+
         private static List<string> WithoutDomain(string domain)
         {
             return HostsFileService.ReadCustomLines()
