@@ -48,7 +48,7 @@ public partial class AiViewModel : ViewModelBase
     /// </summary>
     public AiViewModel()
     {
-        var item = new SubscriptionModel();
+        var item = SubscriptionModel.Instance;
 
         Subscription = item;
 
@@ -74,5 +74,7 @@ public partial class AiViewModel : ViewModelBase
     private async Task RefreshOllamaModels()
     {
         await this.RefreshService.RefreshAsync();
+
+        this.LoadVersionList();
     }
 }

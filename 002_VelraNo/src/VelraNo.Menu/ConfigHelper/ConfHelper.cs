@@ -724,7 +724,7 @@ namespace VelraNo.ConfigHelper
         /// </summary>
         public static async Task OllamaConfGenerate(string serviceName, string majorVersion, OllamaConfigDataModel? model = null)
         {
-            model ??= new OllamaConfigDataModel();
+            model ??= OllamaConfigDataModel.ReadSettings() ?? new OllamaConfigDataModel();
 
             var modelFile = await OllamaTemplateEngine.RenderAsync(serviceName, model);
             var ollamaServerFile = await OllamaTemplateEngine.RenderServerAsync(serviceName, model);

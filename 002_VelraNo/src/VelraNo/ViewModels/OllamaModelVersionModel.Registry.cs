@@ -12,4 +12,11 @@ public partial class OllamaModelVersionModel
         Environment.GetEnvironmentVariable("OLLAMA_REGISTRY_URL") is { Length: > 0 } url
             ? url.TrimEnd('/')
             : "https://registry.ollama.ai/v2/library";
+
+    //  安装状态改变时，安装/卸载按钮随之切换。
+    partial void OnInstalledChanged(bool value)
+    {
+        OnPropertyChanged(nameof(IsInstallButtonVisible));
+        OnPropertyChanged(nameof(IsUninstallButtonVisible));
+    }
 }
