@@ -16,9 +16,10 @@ public partial class AiViewModel : IEditConfigViewModel
     public bool CanReset => false;
     public bool CanSave => true;
 
+    //  配置框架的 OnSavedCommand 是 RelayCommand（同步）：在后台写文件。
     [RelayCommand]
-    private async Task ConfigSaved()
+    private void ConfigSaved()
     {
-        await ConfHelper.OllamaConfGenerate(Constants.OLLAMA, null, this.OllamaConfig);
+        Task.Run(() => ConfHelper.OllamaConfGenerate(Constants.OLLAMA, null, this.OllamaConfig));
     }
 }
