@@ -14,6 +14,10 @@ namespace VelraNo.Models
     /// </summary>
     public class AiGatewayProvider
     {
+        // the subscription providers' ids as the gateway names them (SubscriptionAccount.Provider)
+        public const string OpenAi = "openai";
+        public const string Anthropic = "anthropic";
+
         private readonly string _id;
         private readonly string _displayNameZh;
         private readonly string _displayNameEn;

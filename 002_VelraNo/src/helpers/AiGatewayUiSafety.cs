@@ -9,6 +9,9 @@ namespace VelraNo.Helpers;
 // Unknown values fall back to a default entry instead of failing.
 public static class AiGatewayUiSafety
 {
+    // a subscription account's safety state before the gateway reports one
+    public const string SafetyNormal = Common.AiGatewaySubscriptionSafetyStateActive;
+
     public static bool IsLoginRequired =>
         !UserDetailsModel.Instance.IsUserLogin ||
         string.IsNullOrEmpty(AppSettings.Instance.ApiToken);

@@ -76,38 +76,3 @@ public static partial class AiGatewayAdminClient
         }, writeLease: writeLease) ?? new AiRequestRetentionSettings();
     }
 }
-
-public static class AiGatewayAllowanceUnitFormatter
-{
-    public const string RequestsUnit = "requests";
-
-    public static string? SuffixFor(string? unit, string? windowKind, string? requestsLabel)
-    {
-        if (!string.Equals(unit, AiGatewayAllowanceCatalog.RequestsUnit, StringComparison.Ordinal))
-        {
-            return null;
-        }
-        if (string.Equals(windowKind, AiGatewayAllowanceCatalog.RequestsUnit, StringComparison.Ordinal))
-        {
-            return null;
-        }
-        return string.IsNullOrWhiteSpace(requestsLabel) ? null : requestsLabel;
-    }
-
-    public static string? Append(string? value, string? suffix)
-    {
-        if (value == null)
-        {
-            return null;
-        }
-        if (string.IsNullOrWhiteSpace(suffix))
-        {
-            return value;
-        }
-        if (value == AiGatewayAllowanceCatalog.NotConfigured)
-        {
-            return value;
-        }
-        return value + AiGatewayAllowanceCatalog.MiddleDot + suffix;
-    }
-}

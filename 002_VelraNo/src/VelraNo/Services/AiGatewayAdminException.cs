@@ -53,6 +53,42 @@ namespace VelraNo.Services
         }
 
         /// <summary>
+        /// An admin call that failed with <paramref name="statusCode"/>: the kind follows from the status and the
+        /// body's <c>reason</c> (409 conflict, 400/422 refused input, 403 plan limits), the message from its <c>error</c>.
+        /// </summary>
+        public AiGatewayAdminException(int statusCode, string body)
+            : this(KindFor(statusCode, ErrorCodeFromBody(body)), ErrorTextFromBody(body) ?? $"HTTP {statusCode}: {body}",
+                  statusCode, body, errorCode: ErrorCodeFromBody(body))
+        {
+        }
+
+        private static AiGatewayAdminErrorKind KindFor(int statusCode, string code) => statusCode switch
+        {
+            409 => AiGatewayAdminErrorKind.Conflict,
+            400 or 422 => AiGatewayAdminErrorKind.ValidationFailed,
+            403 when code == "channel_limit_reached" => AiGatewayAdminErrorKind.ChannelLimitReached,
+            403 when code == "key_limit_reached" => AiGatewayAdminErrorKind.KeyLimitReached,
+            403 when code == "feature_requires_upgrade" => AiGatewayAdminErrorKind.FeatureRequiresUpgrade,
+            _ => AiGatewayAdminErrorKind.Http,
+        };
+
+        private static string ErrorTextFromBody(string body)
+        {
+            try
+            {
+                using var doc = JsonDocument.Parse(body);
+                if (doc.RootElement.ValueKind == JsonValueKind.Object &&
+                    doc.RootElement.TryGetProperty("error", out var p) && p.ValueKind == JsonValueKind.String)
+                    return p.GetString();
+            }
+            catch (Exception)
+            {
+                // not JSON: the caller shows the status and the raw body
+            }
+            return null;
+        }
+
+        /// <summary>
         /// 写操作被 GUI 门禁拦截：reason 记录具体阻断原因，调用方无需再查一次状态。
         /// </summary>
         public static AiGatewayAdminException WriteGateBlocked(AiGatewayWriteBlockReason reason)

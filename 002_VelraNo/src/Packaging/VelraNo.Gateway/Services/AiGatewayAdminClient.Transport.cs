@@ -1,6 +1,8 @@
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
+using Velrano.CliKey;
 
 namespace VelraNo.Services;
 
@@ -116,5 +118,121 @@ public static partial class AiGatewayAdminClient
         {
             throw AiGatewayAdminException.Decoding(ex);
         }
+    }
+
+    // ---- helpers the service piece calls ----
+
+    /// <summary>Decodes a successful answer; an empty body reads as null.</summary>
+    private static async Task<T?> ReadJsonAsync<T>(HttpResponseMessage response)
+    {
+        string text = await response.Content.ReadAsStringAsync();
+        if (string.IsNullOrWhiteSpace(text)) return default;
+        try { return JsonSerializer.Deserialize<T>(text, JsonOpts); }
+        catch (JsonException ex) { throw AiGatewayAdminException.Decoding(ex); }
+    }
+
+    /// <summary>The error body of a failed answer, for <see cref="AiGatewayAdminException"/>(status, body).</summary>
+    private static async Task<string> ReadAdminError(HttpResponseMessage response)
+    {
+        try { return await response.Content.ReadAsStringAsync(); }
+        catch (Exception ex) { return ex.Message; }
+    }
+
+    /// <summary>
+    /// A key-management write: an expansion under the caller's lease. The credential says how the change is
+    /// authorised: by the signed-in account (Cloud, its token goes along in the body) or by the admin token alone.
+    /// </summary>
+    private static async Task<(HttpRequestMessage, PersistedCliKeyCredential)> BuildTokenManagementMessageAsync(
+        HttpMethod method, string path, AiGatewayWriteGate.Lease lease)
+    {
+        var message = await CreateRequestAsync(method, path, AiGatewayRequestDirection.Expand, lease);
+        var token = lease.Credential.Token;
+        var credential = string.IsNullOrEmpty(token)
+            ? new PersistedCliKeyCredential(PersistedCliKeySource.Local, null)
+            : new PersistedCliKeyCredential(PersistedCliKeySource.Cloud, token);
+        return (message, credential);
+    }
+
+    // ---- helpers the Packaging piece calls ----
+
+    private static async Task<List<T>> GetListAsync<T>(string path)
+        => await GetRequiredAsync<List<T>>(path);
+
+    /// <summary>GET that may find nothing: 404/204 read as null.</summary>
+    private static async Task<T?> GetOptionalAsync<T>(string path) where T : class
+    {
+        using var request = await CreateRequestAsync(HttpMethod.Get, path);
+        HttpResponseMessage response;
+        try { response = await SendAsync(request); }
+        catch (Exception ex) { throw AiGatewayAdminException.Network(ex); }
+        using (response)
+        {
+            if (response.StatusCode is System.Net.HttpStatusCode.NotFound or System.Net.HttpStatusCode.NoContent) return null;
+            if (!response.IsSuccessStatusCode)
+                throw AiGatewayAdminException.ForHttp((int)response.StatusCode, path, await ReadAdminError(response));
+            return await ReadJsonAsync<T>(response);
+        }
+    }
+
+    private static async Task<string> GetTextAsync(string path)
+    {
+        using var request = await CreateRequestAsync(HttpMethod.Get, path);
+        using var response = await SendCheckedAsync(request, path, licenseErrors: false);
+        return await response.Content.ReadAsStringAsync();
+    }
+
+    private static Task<T> PutJsonAsync<T>(string path, object? body, AiGatewayWriteGate.Lease? lease)
+        => SendBodyAsync<T>(HttpMethod.Put, path, body, lease);
+
+    private static Task<T> PatchJsonAsync<T>(string path, object? body, AiGatewayWriteGate.Lease? lease)
+        => SendBodyAsync<T>(HttpMethod.Patch, path, body, lease);
+
+    /// <summary>POST of an already serialized JSON body (always under a lease).</summary>
+    private static Task<T> PostBodyAsync<T>(string path, string body, AiGatewayWriteGate.Lease? lease)
+        => PostJsonAsync<T>(path, body, lease);
+
+    private static async Task DeleteAsync(string path)
+    {
+        using var request = await CreateRequestAsync(HttpMethod.Delete, path);
+        using var _ = await SendCheckedAsync(request, path, licenseErrors: false);
+    }
+
+    /// <summary>PUT/PATCH: the write gate derives the direction from the method and path.</summary>
+    private static async Task<T> SendBodyAsync<T>(HttpMethod method, string path, object? body, AiGatewayWriteGate.Lease? lease)
+    {
+        using var request = await CreateRequestAsync(method, path, null, lease);
+        request.Content = new StringContent(body as string ?? JsonSerializer.Serialize(body ?? new { }, JsonOpts), Encoding.UTF8, JsonMediaType);
+        using var response = await SendCheckedAsync(request, path, licenseErrors: false);
+        return await ReadRequiredAsync<T>(response);
+    }
+
+    private static void AppendIfNotBlank(ref string query, string key, string? value)
+    {
+        if (string.IsNullOrWhiteSpace(value)) return;
+        query += (query.Length == 0 ? "" : "&") + key + "=" + Uri.EscapeDataString(value.Trim());
+    }
+
+    private static void AppendIfNotBlank(List<string> values, string key, string? value)
+    {
+        if (!string.IsNullOrWhiteSpace(value)) values.Add(key + "=" + Uri.EscapeDataString(value.Trim()));
+    }
+
+    // ---- helpers the OP piece calls ----
+
+    /// <summary>Sends a request with an optional JSON body and reads the answer (null when empty).</summary>
+    private static async Task<T?> SendJsonAsync<T>(HttpMethod method, string path, object? body,
+        AiGatewayRequestDirection? direction, AiGatewayWriteGate.Lease? lease)
+    {
+        using var response = await SendAsync(method, path, body, direction, lease);
+        return await ReadJsonAsync<T>(response);
+    }
+
+    private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, object? body,
+        AiGatewayRequestDirection? direction, AiGatewayWriteGate.Lease? lease = null)
+    {
+        using var request = await CreateRequestAsync(method, path, direction, lease);
+        if (body is not null)
+            request.Content = new StringContent(JsonSerializer.Serialize(body, JsonOpts), Encoding.UTF8, JsonMediaType);
+        return await SendCheckedAsync(request, path, licenseErrors: false);
     }
 }

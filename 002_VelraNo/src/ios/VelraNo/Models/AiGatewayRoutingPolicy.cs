@@ -13,6 +13,12 @@ public sealed class AiRoutingPolicy
 	[JsonPropertyName("lowAllowanceThreshold")]
 	[JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
 	public double? LowAllowanceThreshold { get; set; }
+
+	// the channels a request falls back to (the admin client fills it from the priority order)
+	public List<string>? DefaultChannels { get; set; }
+
+	[JsonIgnore]
+	public List<string> ChannelPriority => ChannelIds;
 }
 
 public sealed class AiGatewayRouteChannelState

@@ -63,8 +63,14 @@ public static partial class AiGatewayAdminClient
     private static async Task<HttpRequestMessage> CreateRequestAsync(HttpMethod method, string path,
         AiGatewayRequestDirection? direction = null, AiGatewayWriteGate.Lease? lease = null)
     {
+        // Stamp checks the gateway version: an expansion first makes sure it has been read.
+        if ((direction ?? AiGatewayWriteGate.DirectionFor(method, path)) == AiGatewayRequestDirection.Expand)
+            await AiGatewayWriteGate.EnsureRuntimeFactAsync();
         var request = new HttpRequestMessage(method, BaseUrl + path);
         Stamp(method, path, direction, lease);
+        var token = ReadAdminToken();
+        if (!string.IsNullOrEmpty(token))
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
         return request;
     }
 
@@ -573,7 +579,7 @@ public static partial class AiGatewayAdminClient
     {
         try
         {
-            var request = await CreateRequestAsync(HttpMethod.Get, "/admin/mirror");
+            var request = await CreateRequestAsync(HttpMethod.Get, "/admin/model-mappings");
             using var resp = await SendAsync(request);
             resp.EnsureSuccessStatusCode();
             return await ReadJsonAsync<List<AiModelMapping>>(resp) ?? [];
@@ -584,7 +590,7 @@ public static partial class AiGatewayAdminClient
     public static async Task<List<AiModelMapping>> GetModelMappingsAsync(
         string tokenId, string clientKind, string? scopeType = null)
     {
-        var path = "/admin/mirror?tokenId=" + Uri.EscapeDataString(tokenId)
+        var path = "/admin/model-mappings?tokenId=" + Uri.EscapeDataString(tokenId)
             + "&clientKind=" + Uri.EscapeDataString(clientKind);
         if (!string.IsNullOrWhiteSpace(scopeType))
             path += "&scopeType=" + Uri.EscapeDataString(scopeType);
@@ -600,7 +606,7 @@ public static partial class AiGatewayAdminClient
 
     public static async Task<AiModelMapping?> GetModelMappingAsync(string id)
     {
-        var request = await CreateRequestAsync(HttpMethod.Get, $"/admin/mirror/{Uri.EscapeDataString(id)}");
+        var request = await CreateRequestAsync(HttpMethod.Get, $"/admin/model-mappings/{Uri.EscapeDataString(id)}");
         using var resp = await SendAsync(request);
         if (resp.StatusCode == System.Net.HttpStatusCode.NoContent) return null;
         resp.EnsureSuccessStatusCode();
@@ -610,7 +616,7 @@ public static partial class AiGatewayAdminClient
     public static async Task<AiModelMappingPreviewResponse> PreviewModelMappingAsync(
         ModelMappingPreviewRequest request, AiGatewayWriteGate.Lease lease)
     {
-        var message = await CreateRequestAsync(HttpMethod.Post, "/admin/mirror/preview", null, lease);
+        var message = await CreateRequestAsync(HttpMethod.Post, "/admin/model-mappings/preview", null, lease);
         message.Content = JsonContent.Create(request, options: JsonOpts);
         using var resp = await SendAsync(message);
         if (!resp.IsSuccessStatusCode)
@@ -622,7 +628,7 @@ public static partial class AiGatewayAdminClient
         CreateModelMappingRequest request, AiGatewayWriteGate.Lease lease)
     {
         var message = await CreateRequestAsync(
-            HttpMethod.Post, "/admin/mirror", AiGatewayRequestDirection.Expand, lease);
+            HttpMethod.Post, "/admin/model-mappings", AiGatewayRequestDirection.Expand, lease);
         message.Content = JsonContent.Create(request, options: JsonOpts);
         using var resp = await SendAsync(message);
         resp.EnsureSuccessStatusCode();

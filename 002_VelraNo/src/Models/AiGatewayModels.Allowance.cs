@@ -1,0 +1,13 @@
+namespace VelraNo.Models;
+
+public partial class AiAllowance
+{
+    /// <summary>Whether the summary row has a remaining figure to show: the provider's own, or one derived from the figures.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public bool HasDisplayableRemaining => Remaining != null || RemainingFraction != null;
+
+    /// <summary>The allowance's total as a number (channel route rows order by it); unknown totals sort last.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public double Capacity => double.TryParse(Total, System.Globalization.NumberStyles.Float,
+        System.Globalization.CultureInfo.InvariantCulture, out var total) ? total : double.MaxValue;
+}

@@ -1,0 +1,252 @@
+using System.Collections.Generic;
+
+namespace VelraNo.Models;
+
+// Admin-API types that the admin client (service/…/AiGatewayAdminClient.cs, Packaging/VelraNo.Gateway/…)
+// and the AI-gateway pages use and no file of the tree holds. Members are the ones their callers set or
+// read; the client's JSON options write them in snake_case.
+
+/// <summary>A gateway API key (token) as <c>/admin/tokens</c> lists it; the plaintext key is never in it.</summary>
+public class TokenInfo
+{
+    public string Id { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string? Description { get; set; }
+    public string? KeyPrefix { get; set; }
+    public string? ClientKind { get; set; }
+    public string? ManagedBy { get; set; }
+    public string Status { get; set; } = "active";
+    public bool Enabled { get; set; } = true;
+    public List<string>? AllowedModels { get; set; }
+    public List<string>? AllowedChannels { get; set; }
+    public AiRoutingPolicy? RoutingPolicy { get; set; }
+    public string? SubscriptionAccountId { get; set; }
+    public int? RequestsPerMinute { get; set; }
+    public int? TokensPerMinute { get; set; }
+    public int? RequestsPerDay { get; set; }
+    public int? TokensPerDay { get; set; }
+    public long? MaxRequests { get; set; }
+    public long? MaxTokens { get; set; }
+    public double? MaxCostUsd { get; set; }
+    public string? ExpiresAt { get; set; }
+    public string? CreatedAt { get; set; }
+    public string? LastUsedAt { get; set; }
+}
+
+/// <summary>Body of <c>POST /admin/tokens</c>.</summary>
+public class CreateTokenRequest
+{
+    public string Name { get; set; } = "";
+    public string? Description { get; set; }
+    public string? ClientKind { get; set; }
+    public string? ManagedBy { get; set; }
+    public List<string>? AllowedModels { get; set; }
+    public List<string>? AllowedChannels { get; set; }
+    public AiRoutingPolicy? RoutingPolicy { get; set; }
+    public string? ExpiresAt { get; set; }
+    public string? SubscriptionAccountId { get; set; }
+    public int? RequestsPerMinute { get; set; }
+    public int? TokensPerMinute { get; set; }
+    public int? RequestsPerDay { get; set; }
+    public int? TokensPerDay { get; set; }
+    public long? MaxRequests { get; set; }
+    public long? MaxTokens { get; set; }
+    public double? MaxCostUsd { get; set; }
+}
+
+/// <summary>Body of <c>PATCH /admin/tokens/{id}</c>: only the fields that are set change.</summary>
+public class UpdateTokenRequest
+{
+    public string? Name { get; set; }
+    public string? Description { get; set; }
+    public List<string>? AllowedModels { get; set; }
+    public List<string>? AllowedChannels { get; set; }
+    public AiRoutingPolicy? RoutingPolicy { get; set; }
+    public string? ExpiresAt { get; set; }
+    public string? SubscriptionAccountId { get; set; }
+    public int? RequestsPerMinute { get; set; }
+    public int? TokensPerMinute { get; set; }
+    public int? RequestsPerDay { get; set; }
+    public int? TokensPerDay { get; set; }
+    public long? MaxRequests { get; set; }
+    public long? MaxTokens { get; set; }
+    public double? MaxCostUsd { get; set; }
+}
+
+/// <summary>Answer of a key creation, rotation or plaintext read: the key's record and its plaintext.</summary>
+public class TokenCreationResponse
+{
+    public string Id { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string? KeyPrefix { get; set; }
+    public string Token { get; set; } = "";
+}
+
+/// <summary>Which models a restricted key can reach (<c>/admin/tokens/{id}/key-model-reachability</c>).</summary>
+public class KeyModelReachability
+{
+    public bool Restricted { get; set; }
+    public bool Truncated { get; set; }
+    public List<KeyModelReachabilityEntry> Models { get; set; } = new();
+}
+
+public class KeyModelReachabilityEntry
+{
+    public string Model { get; set; } = "";
+    public bool Evaluated { get; set; }
+    public bool? Reachable { get; set; }
+    public string? UnevaluatedReason { get; set; }
+    public KeyModelReachabilityReasons? Reasons { get; set; }
+}
+
+public class KeyModelReachabilityReasons
+{
+    public List<string> Configuration { get; set; } = new();
+}
+
+/// <summary>A model mapping: requests for a source model (pattern) go to a target model/channel.</summary>
+public class AiModelMapping
+{
+    public string Id { get; set; } = "";
+    public string? Name { get; set; }
+    public bool Enabled { get; set; } = true;
+    public int Priority { get; set; }
+    public string ScopeType { get; set; } = "global";
+    public string? TokenId { get; set; }
+    public string? ClientKind { get; set; }
+    public string? ChannelId { get; set; }
+    public string SourceProtocol { get; set; } = "openai";
+    public string SourceModelPattern { get; set; } = "";
+    public string? TargetProtocol { get; set; }
+    public string TargetModel { get; set; } = "";
+    public string? ManagedBy { get; set; }
+    public string? CreatedAt { get; set; }
+    public string? UpdatedAt { get; set; }
+}
+
+public class CreateModelMappingRequest
+{
+    public string? Name { get; set; }
+    public bool Enabled { get; set; } = true;
+    public int Priority { get; set; }
+    public string ScopeType { get; set; } = "global";
+    public string? TokenId { get; set; }
+    public string? ClientKind { get; set; }
+    public string? ChannelId { get; set; }
+    public string SourceProtocol { get; set; } = "openai";
+    public string SourceModelPattern { get; set; } = "";
+    public string? TargetProtocol { get; set; }
+    public string TargetModel { get; set; } = "";
+}
+
+public class UpdateModelMappingRequest
+{
+    public string? Name { get; set; }
+    public bool? Enabled { get; set; }
+    public int? Priority { get; set; }
+    public string? ChannelId { get; set; }
+    public string? SourceModelPattern { get; set; }
+    public string? TargetProtocol { get; set; }
+    public string? TargetModel { get; set; }
+}
+
+/// <summary>Which mapping a request of this key/client for this model would take.</summary>
+public class ModelMappingPreviewRequest
+{
+    public string? TokenId { get; set; }
+    public string? ClientKind { get; set; }
+    public string SourceProtocol { get; set; } = "openai";
+    public string SourceModel { get; set; } = "";
+}
+
+public class AiModelMappingPreviewResponse
+{
+    public AiModelMapping? Mapping { get; set; }
+    public string? ResolvedTargetModel { get; set; }
+}
+
+/// <summary>One wanted mapping of a reconcile or batch: source pattern → target model (and channel).</summary>
+public class ModelMappingSelection
+{
+    public string? Id { get; set; }
+    public string SourceModelPattern { get; set; } = "";
+    public string TargetModel { get; set; } = "";
+    public string? ChannelId { get; set; }
+    public bool Enabled { get; set; } = true;
+}
+
+public class ModelMappingBatchRequest
+{
+    public List<ModelMappingBatchItem> Items { get; set; } = new();
+}
+
+public class ModelMappingBatchItem
+{
+    public string Id { get; set; } = "";
+    public UpdateModelMappingRequest Patch { get; set; } = new();
+}
+
+public class ModelMappingBatchResponse
+{
+    public bool ConfigChanged { get; set; }
+    public List<ModelMappingBatchResult> Results { get; set; } = new();
+}
+
+public class ModelMappingBatchResult
+{
+    public string Id { get; set; } = "";
+    public string Status { get; set; } = "";
+    public string? Error { get; set; }
+}
+
+/// <summary>A routing rule (sorted by RuleOrder): when a request on ChannelId meets the condition, the action applies.</summary>
+public class AiRoutingRule
+{
+    public string Id { get; set; } = "";
+    public string? Name { get; set; }
+    public bool Enabled { get; set; } = true;
+    public int Priority { get; set; }
+    public int RuleOrder { get; set; }
+    public string? ChannelId { get; set; }
+    public string ConditionType { get; set; } = "";
+    public double? CostThresholdUsd { get; set; }
+    public string ActionType { get; set; } = "";
+    public string? TargetChannelId { get; set; }
+    public string? TargetModel { get; set; }
+}
+
+public class RoutingRuleRequest
+{
+    public string? ChannelId { get; set; }
+    public string? Name { get; set; }
+    public bool Enabled { get; set; } = true;
+    public int Priority { get; set; }
+    public string ConditionType { get; set; } = "";
+    public double? CostThresholdUsd { get; set; }
+    public string ActionType { get; set; } = "";
+    public string? TargetChannelId { get; set; }
+    public string? TargetModel { get; set; }
+}
+
+/// <summary>Body of <c>PATCH /admin/budgets/{id}</c>: only the fields that are set change.</summary>
+public class UpdateBudgetRequest
+{
+    public string? Name { get; set; }
+    public string? Description { get; set; }
+    public double? BudgetLimitUsd { get; set; }
+    public string? Period { get; set; }
+    public double? AlertThreshold1 { get; set; }
+    public double? AlertThreshold2 { get; set; }
+    public double? AlertThreshold3 { get; set; }
+}
+
+/// <summary>The filters of <see cref="VelraNo.Services.AiGatewayAdminClient.GetUsageAsync(AiUsageQuery)"/>.</summary>
+public class AiUsageQuery
+{
+    public string GroupBy { get; set; } = "model";
+    public string? Start { get; set; }
+    public string? End { get; set; }
+    public string? TokenId { get; set; }
+    public string? ClientKind { get; set; }
+    public string? ChannelId { get; set; }
+}
