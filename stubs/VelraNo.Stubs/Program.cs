@@ -2,11 +2,17 @@
 //   api  — the account/package API (sign-in, user, subscription, licence signing, pings, version): AccountApi.cs;
 //          with --packages <folder>, the package catalogue and archive downloads of that folder: PackageApi.cs
 //   mongod — MongoDB's server, when this executable is named mongod: Mongod.cs
+//   gateway — the AI gateway (admin API and /v1 proxy), also when named velrano-ai-gateway: Gateway*.cs
 using VelraNo.Stubs;
 
 if (Path.GetFileName(Environment.ProcessPath) == "mongod")
 {
     return await Mongod.RunAsync(args);
+}
+
+if (Path.GetFileName(Environment.ProcessPath) == "velrano-ai-gateway" || args.FirstOrDefault() == "gateway")
+{
+    return await Gateway.RunAsync(args);
 }
 
 if (args.Length == 0 || args[0] != "api")

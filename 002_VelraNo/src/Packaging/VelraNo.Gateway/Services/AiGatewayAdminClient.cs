@@ -460,7 +460,7 @@ public static partial class AiGatewayAdminClient
     /// </summary>
     public static Task<AiGatewayOnboardingVerifyResponse> VerifyOnboardingAsync(
         AiGatewayOnboardingVerifyRequest request, AiGatewayWriteGate.Lease lease)
-        => PostJsonAsync<AiGatewayOnboardingVerifyResponse>("/ai/admin/onboarding/verify", request, lease);
+        => PostJsonAsync<AiGatewayOnboardingVerifyResponse>("/admin/onboarding/verify", request, lease);
 
     // ---- Phase C4: OAuth channels (E3) ----------------------------------
     // loopback admin API
