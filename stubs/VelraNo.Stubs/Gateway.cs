@@ -330,6 +330,10 @@ public static partial class Gateway
 
     private static JsonObject Create(Store store, string collection, string prefix, JsonObject body)
     {
+        foreach (var (name, _) in body.Where(p => p.Value is null).ToList())
+        {
+            body.Remove(name); // unset: the record keeps its defaults
+        }
         body["id"] = NewId(prefix);
         body["created_at"] = Now();
         body["updated_at"] = Now();

@@ -1,0 +1,160 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Avalonia.Headless.XUnit;
+using VelraNo.Models;
+using VelraNo.Services;
+using VelraNo.Stubs;
+using Xunit;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>The AI gateway admin client against the gateway stand-in (in-process), its write gate and its errors.</summary>
+[Collection("App")]
+public class AiGatewayTests
+{
+    /// <summary>
+    /// Starts the stand-in on free ports with its admin token where the client reads it, and points the client
+    /// (whose address is fixed at 127.0.0.1:11581) at it; an OpenAI-compatible upstream answers "echo: …".
+    /// </summary>
+    private static async Task WithGateway(string version, Func<int, string, Task> job)
+    {
+        StartDatabase();
+        int admin = FreePort(), proxy = FreePort(), up = FreePort();
+        var upstream = WebApplication.CreateSlimBuilder();
+        upstream.WebHost.UseUrls($"http://127.0.0.1:{up}");
+        var echo = upstream.Build();
+        echo.MapGet("/v1/models", () => Results.Json(new { data = new[] { new { id = "echo-1" } } }));
+        echo.MapPost("/v1/chat/completions", async (HttpRequest r) =>
+        {
+            var body = JsonNode.Parse(await new StreamReader(r.Body).ReadToEndAsync())!;
+            return Results.Json(new
+            {
+                model = (string?)body["model"],
+                choices = new[] { new { message = new { role = "assistant", content = "echo: " + (string?)body["messages"]![0]!["content"] } } },
+                usage = new { prompt_tokens = 3, completion_tokens = 4 },
+            });
+        });
+        var gateway = Gateway.Build(new Gateway.Options(proxy, admin, AppSettings.basePath,
+            Path.Combine(Directory.CreateTempSubdirectory("velrano-gw").FullName, "gateway.json"), version));
+        var client = new HttpClient();
+        AiGatewayAdminClient.TestSendOverride = request =>
+        {
+            request.RequestUri = new UriBuilder(request.RequestUri!) { Port = admin }.Uri;
+            return client.SendAsync(request);
+        };
+        AiGatewayWriteGate.ForgetRuntimeVersion();
+        await echo.StartAsync();
+        await gateway.StartAsync();
+        try
+        {
+            await job(proxy, $"http://127.0.0.1:{up}/v1");
+        }
+        finally
+        {
+            AiGatewayAdminClient.TestSendOverride = null;
+            AiGatewayWriteGate.ForgetRuntimeVersion();
+            SignIn(false);
+            await gateway.StopAsync();
+            await echo.StopAsync();
+        }
+    }
+
+    private static void SignIn(bool signedIn)
+    {
+        UserDetailsModel.Instance.IsUserLogin = signedIn;
+        AppSettings.Instance.ApiToken = signedIn ? "session-token" : "";
+    }
+
+    private static CreateChannelRequest Channel(string baseUrl)
+        => new() { Name = "local", ChannelType = "openai", ApiKey = "upstream-key", BaseUrl = baseUrl, Models = ["echo-1"] };
+
+    [AvaloniaFact]
+    public async Task A_channel_created_through_the_client_serves_a_proxied_request_that_shows_in_usage()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            SignIn(true);
+            var lease = AiGatewayWriteGate.CaptureLease();
+
+            Assert.True(await AiGatewayAdminClient.HealthCheckAsync());
+            Assert.Equal("1.5.0", (await AiGatewayAdminClient.GetDiagnosticsAsync()).Version);
+            var channel = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), lease);
+            var listed = Assert.Single(await AiGatewayAdminClient.GetChannelsAsync());
+            Assert.Equal(channel.Id, listed.Id);
+            Assert.True(listed.HasApiKey);
+            var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, lease);
+
+            var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{proxy}/v1/chat/completions")
+            {
+                Content = new StringContent("""{"model":"echo-1","messages":[{"role":"user","content":"hi"}]}""", Encoding.UTF8, "application/json"),
+            };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", key.Token);
+            var answer = await new HttpClient().SendAsync(request);
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.Contains("echo: hi", await answer.Content.ReadAsStringAsync());
+
+            var usage = Assert.Single(await AiGatewayAdminClient.GetUsageAsync(new AiUsageQuery { ChannelId = channel.Id }));
+            Assert.Equal("echo-1", usage.Group);
+            Assert.Equal(1, usage.RequestCount);
+            Assert.Equal(7, usage.TotalTokens);
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task The_write_gate_needs_a_signed_in_user_and_a_current_gateway()
+    {
+        await WithGateway("1.4.0", async (_, upstream) =>
+        {
+            SignIn(false);
+            Assert.Equal(AiGatewayWriteBlockReason.LoginRequired, AiGatewayWriteGate.EvaluateExpansion());
+
+            // signed in, but the gateway is older than 1.5.0: the client reads its version first and refuses the write
+            SignIn(true);
+            var blocked = await Assert.ThrowsAsync<AiGatewayAdminException>(
+                () => AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease()));
+            Assert.Equal(AiGatewayAdminErrorKind.WriteGateBlocked, blocked.Kind);
+            Assert.Equal(AiGatewayWriteBlockReason.GatewayTooOld, blocked.WriteBlockReason);
+            Assert.Equal(AiGatewayWriteBlockReason.GatewayTooOld, AiGatewayWriteGate.EvaluateExpansion());
+            Assert.Empty(await AiGatewayAdminClient.GetChannelsAsync());
+
+            AiGatewayWriteGate.ObserveRuntimeVersion("1.5.0");
+            Assert.Equal(AiGatewayWriteBlockReason.None, AiGatewayWriteGate.EvaluateExpansion());
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task Admin_errors_come_back_as_their_kind()
+    {
+        await WithGateway("1.5.0", async (_, _) =>
+        {
+            SignIn(true);
+            var missing = await Assert.ThrowsAsync<AiGatewayAdminException>(
+                () => AiGatewayAdminClient.TestSavedChannelAsync("ch_missing", AiGatewayWriteGate.CaptureLease()));
+            Assert.Equal(AiGatewayAdminErrorKind.Http, missing.Kind);
+            Assert.Equal(404, missing.StatusCode);
+            Assert.Equal("channel not found", missing.Message);
+        });
+
+        // the gateway no longer answers
+        AiGatewayAdminClient.TestSendOverride = _ => throw new HttpRequestException("refused", new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.ConnectionRefused));
+        try
+        {
+            var down = await Assert.ThrowsAsync<AiGatewayAdminException>(AiGatewayAdminClient.GetRoutingRulesAsync);
+            Assert.Equal(AiGatewayAdminErrorKind.GatewayNotRunning, down.Kind);
+        }
+        finally
+        {
+            AiGatewayAdminClient.TestSendOverride = null;
+        }
+
+        Assert.Equal(AiGatewayAdminErrorKind.Conflict, new AiGatewayAdminException(409, """{"error":"exists"}""").Kind);
+        Assert.Equal(AiGatewayAdminErrorKind.ValidationFailed, new AiGatewayAdminException(422, "bad").Kind);
+        Assert.Equal(AiGatewayAdminErrorKind.ChannelLimitReached, new AiGatewayAdminException(403, """{"reason":"channel_limit_reached"}""").Kind);
+    }
+}
