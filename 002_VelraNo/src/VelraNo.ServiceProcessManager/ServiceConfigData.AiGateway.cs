@@ -30,6 +30,7 @@ namespace VelraNo.ServiceProcessManager
                     DefaultPort = AiGatewayConfHelper.DefaultProxyPort,
                     PortResolver = AiGatewayConfHelper.ReadProxyPort,
                     AdditionalPortsResolver = () => new[] { AiGatewayConfHelper.ReadAdminPort() },
+                    ConfigFilePath = AiGatewayConfHelper.ConfigFilePath,
                 });
             }
         }

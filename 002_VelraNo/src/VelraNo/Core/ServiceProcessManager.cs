@@ -1030,6 +1030,13 @@ namespace VelraNo.ServiceProcessManager
                 return !string.IsNullOrEmpty(serviceVersion);
             }
 
+            // the AI gateway's conf file (its ports), written by AiGatewayConfHelper
+            if (serviceType == VelraNo.Constants.AIGATEWAY)
+            {
+                serviceKey = serviceType;
+                return true;
+            }
+
             // Fallback: try to detect by service name
             var serviceName = config.Name.Trim().ToLowerInvariant();
             switch (serviceName)
