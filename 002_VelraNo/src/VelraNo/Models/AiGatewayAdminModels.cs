@@ -6,52 +6,22 @@ namespace VelraNo.Models;
 // and the AI-gateway pages use and no file of the tree holds. Members are the ones their callers set or
 // read; the client's JSON options write them in snake_case.
 
-/// <summary>A gateway API key (token) as <c>/admin/tokens</c> lists it; the plaintext key is never in it.</summary>
-public class TokenInfo
+/// <summary>A gateway API key (token) as <c>/admin/tokens</c> lists it (its creation fields and state); the plaintext key is never in it.</summary>
+public class TokenInfo : CreateTokenRequest
 {
     public string Id { get; set; } = "";
-    public string Name { get; set; } = "";
-    public string? Description { get; set; }
     public string? KeyPrefix { get; set; }
-    public string? ClientKind { get; set; }
-    public string? ManagedBy { get; set; }
     public string Status { get; set; } = "active";
     public bool Enabled { get; set; } = true;
-    public List<string>? AllowedModels { get; set; }
-    public List<string>? AllowedChannels { get; set; }
-    public AiRoutingPolicy? RoutingPolicy { get; set; }
-    public string? SubscriptionAccountId { get; set; }
-    public int? RequestsPerMinute { get; set; }
-    public int? TokensPerMinute { get; set; }
-    public int? RequestsPerDay { get; set; }
-    public int? TokensPerDay { get; set; }
-    public long? MaxRequests { get; set; }
-    public long? MaxTokens { get; set; }
-    public double? MaxCostUsd { get; set; }
-    public string? ExpiresAt { get; set; }
     public string? CreatedAt { get; set; }
     public string? LastUsedAt { get; set; }
 }
 
-/// <summary>Body of <c>POST /admin/tokens</c>.</summary>
-public class CreateTokenRequest
+/// <summary>Body of <c>POST /admin/tokens</c>: a key's fields (a name at least) and the client it is made for.</summary>
+public class CreateTokenRequest : UpdateTokenRequest
 {
-    public string Name { get; set; } = "";
-    public string? Description { get; set; }
     public string? ClientKind { get; set; }
     public string? ManagedBy { get; set; }
-    public List<string>? AllowedModels { get; set; }
-    public List<string>? AllowedChannels { get; set; }
-    public AiRoutingPolicy? RoutingPolicy { get; set; }
-    public string? ExpiresAt { get; set; }
-    public string? SubscriptionAccountId { get; set; }
-    public int? RequestsPerMinute { get; set; }
-    public int? TokensPerMinute { get; set; }
-    public int? RequestsPerDay { get; set; }
-    public int? TokensPerDay { get; set; }
-    public long? MaxRequests { get; set; }
-    public long? MaxTokens { get; set; }
-    public double? MaxCostUsd { get; set; }
 }
 
 /// <summary>Body of <c>PATCH /admin/tokens/{id}</c>: only the fields that are set change.</summary>
@@ -105,20 +75,9 @@ public class KeyModelReachabilityReasons
 }
 
 /// <summary>A model mapping: requests for a source model (pattern) go to a target model/channel.</summary>
-public class AiModelMapping
+public class AiModelMapping : CreateModelMappingRequest
 {
     public string Id { get; set; } = "";
-    public string? Name { get; set; }
-    public bool Enabled { get; set; } = true;
-    public int Priority { get; set; }
-    public string ScopeType { get; set; } = "global";
-    public string? TokenId { get; set; }
-    public string? ClientKind { get; set; }
-    public string? ChannelId { get; set; }
-    public string SourceProtocol { get; set; } = "openai";
-    public string SourceModelPattern { get; set; } = "";
-    public string? TargetProtocol { get; set; }
-    public string TargetModel { get; set; } = "";
     public string? ManagedBy { get; set; }
     public string? CreatedAt { get; set; }
     public string? UpdatedAt { get; set; }
@@ -200,19 +159,10 @@ public class ModelMappingBatchResult
 }
 
 /// <summary>A routing rule (sorted by RuleOrder): when a request on ChannelId meets the condition, the action applies.</summary>
-public class AiRoutingRule
+public class AiRoutingRule : RoutingRuleRequest
 {
     public string Id { get; set; } = "";
-    public string? Name { get; set; }
-    public bool Enabled { get; set; } = true;
-    public int Priority { get; set; }
     public int RuleOrder { get; set; }
-    public string? ChannelId { get; set; }
-    public string ConditionType { get; set; } = "";
-    public double? CostThresholdUsd { get; set; }
-    public string ActionType { get; set; } = "";
-    public string? TargetChannelId { get; set; }
-    public string? TargetModel { get; set; }
 }
 
 public class RoutingRuleRequest
