@@ -25,6 +25,9 @@ public class AiGatewayTests
     private static async Task WithGateway(string version, Func<int, string, Task> job)
     {
         StartDatabase();
+        // the app's own session start (keys, stored session, validation) is over before the test signs in
+        await Until(() => !string.IsNullOrEmpty(AppSettings.Instance.PublicKey), 400);
+        await ((App)Avalonia.Application.Current!).StartSessionAsync(null);
         int admin = FreePort(), proxy = FreePort(), up = FreePort();
         var upstream = WebApplication.CreateSlimBuilder();
         upstream.WebHost.UseUrls($"http://127.0.0.1:{up}");
@@ -80,15 +83,13 @@ public class AiGatewayTests
         await WithGateway("1.5.0", async (proxy, upstream) =>
         {
             SignIn(true);
-            var lease = AiGatewayWriteGate.CaptureLease();
-
             Assert.True(await AiGatewayAdminClient.HealthCheckAsync());
             Assert.Equal("1.5.0", (await AiGatewayAdminClient.GetDiagnosticsAsync()).Version);
-            var channel = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), lease);
+            var channel = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
             var listed = Assert.Single(await AiGatewayAdminClient.GetChannelsAsync());
             Assert.Equal(channel.Id, listed.Id);
             Assert.True(listed.HasApiKey);
-            var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, lease);
+            var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
 
             var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{proxy}/v1/chat/completions")
             {
