@@ -134,11 +134,12 @@ public static partial class Gateway
         string body = await reader.ReadToEndAsync();
         JsonObject? json = body.Length > 0 ? JsonNode.Parse(body) as JsonObject : null;
         string model = json?["model"]?.GetValue<string>() ?? "";
-        var route = store.Read(_ => Resolve(store, Str(token, "id"), Str(token, "client_kind"), "openai", model));
+        string protocol = rest.StartsWith("messages") ? "anthropic" : "openai";
+        var route = store.Read(_ => Resolve(store, Str(token, "id"), Str(token, "client_kind"), protocol, model));
         var record = new JsonObject
         {
             ["request_id"] = NewId("req"), ["token_id"] = Str(token, "id"), ["token_name"] = Str(token, "name"),
-            ["client_kind"] = Str(token, "client_kind"), ["ingress_protocol"] = "openai", ["request_type"] = rest,
+            ["client_kind"] = Str(token, "client_kind"), ["ingress_protocol"] = protocol, ["request_type"] = rest,
             ["requested_model"] = model, ["resolved_model"] = route.Model, ["streaming"] = json?["stream"]?.GetValue<bool>() == true,
             ["started_at"] = Now(),
         };
@@ -164,7 +165,13 @@ public static partial class Gateway
         {
             request.Content = new StringContent(json?.ToJsonString() ?? body, Encoding.UTF8, "application/json");
         }
-        if (!string.IsNullOrEmpty(Str(channel, "api_key")))
+        if (Str(channel, "channel_type") == "anthropic")
+        {
+            // Anthropic's API takes its key as x-api-key and names its version
+            request.Headers.Add("x-api-key", Str(channel, "api_key"));
+            request.Headers.Add("anthropic-version", context.Request.Headers["anthropic-version"].ToString() is { Length: > 0 } v ? v : "2023-06-01");
+        }
+        else if (!string.IsNullOrEmpty(Str(channel, "api_key")))
         {
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Str(channel, "api_key"));
         }
@@ -209,7 +216,7 @@ public static partial class Gateway
         return (baseUrl.EndsWith("/v1") ? baseUrl : baseUrl + "/v1") + "/" + rest;
     }
 
-    /// <summary>Token counts of an OpenAI answer (a JSON body, or the last usage of an SSE stream).</summary>
+    /// <summary>Token counts of an OpenAI or Anthropic answer (a JSON body, or the last usage of an SSE stream).</summary>
     private static (long Input, long Output)? UsageOf(string text)
     {
         foreach (string part in text.Split('\n').Select(l => l.StartsWith("data:") ? l[5..].Trim() : l).Reverse().Prepend(text))
@@ -218,7 +225,8 @@ public static partial class Gateway
             {
                 if (JsonNode.Parse(part)?["usage"] is JsonObject usage)
                 {
-                    return ((long?)usage["prompt_tokens"] ?? 0, (long?)usage["completion_tokens"] ?? 0);
+                    return ((long?)usage["prompt_tokens"] ?? (long?)usage["input_tokens"] ?? 0,
+                        (long?)usage["completion_tokens"] ?? (long?)usage["output_tokens"] ?? 0);
                 }
             }
             catch (JsonException)
