@@ -6,7 +6,9 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Avalonia.Headless.XUnit;
+using VelraNo.ConfigHelper;
 using VelraNo.Models;
+using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.Stubs;
 using Xunit;
@@ -45,12 +47,7 @@ public class AiGatewayTests
         });
         var gateway = Gateway.Build(new Gateway.Options(proxy, admin, AppSettings.basePath,
             Path.Combine(Directory.CreateTempSubdirectory("velrano-gw").FullName, "gateway.json"), version));
-        var client = new HttpClient();
-        AiGatewayAdminClient.TestSendOverride = request =>
-        {
-            request.RequestUri = new UriBuilder(request.RequestUri!) { Port = admin }.Uri;
-            return client.SendAsync(request);
-        };
+        PointClientAt(admin);
         AiGatewayWriteGate.ForgetRuntimeVersion();
         await echo.StartAsync();
         await gateway.StartAsync();
@@ -66,6 +63,16 @@ public class AiGatewayTests
             await gateway.StopAsync();
             await echo.StopAsync();
         }
+    }
+
+    private static void PointClientAt(int adminPort)
+    {
+        var client = new HttpClient();
+        AiGatewayAdminClient.TestSendOverride = request =>
+        {
+            request.RequestUri = new UriBuilder(request.RequestUri!) { Port = adminPort }.Uri;
+            return client.SendAsync(request);
+        };
     }
 
     private static void SignIn(bool signedIn)
@@ -157,5 +164,40 @@ public class AiGatewayTests
         Assert.Equal(AiGatewayAdminErrorKind.Conflict, new AiGatewayAdminException(409, """{"error":"exists"}""").Kind);
         Assert.Equal(AiGatewayAdminErrorKind.ValidationFailed, new AiGatewayAdminException(422, "bad").Kind);
         Assert.Equal(AiGatewayAdminErrorKind.ChannelLimitReached, new AiGatewayAdminException(403, """{"reason":"channel_limit_reached"}""").Kind);
+    }
+
+    [AvaloniaFact]
+    public async Task The_gateway_row_runs_the_package_binary_on_the_ports_of_its_conf_file()
+    {
+        StartDatabase();
+        int proxy = FreePort(), admin = FreePort();
+        var package = Path.Combine(new ServiceConfigData().VelraNoPackagePath, "aigateway", "1");
+        Directory.CreateDirectory(package);
+        foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "VelraNo.Stubs*").Append(Path.Combine(AppContext.BaseDirectory, "BouncyCastle.Cryptography.dll")))
+        {
+            File.Copy(file, Path.Combine(package, Path.GetFileName(file) == "VelraNo.Stubs" ? "velrano-ai-gateway" : Path.GetFileName(file)), true);
+        }
+        Directory.CreateDirectory(AiGatewayConfHelper.EtcDirectory);
+        File.WriteAllText(AiGatewayConfHelper.ConfigFilePath, $"proxy_port = {proxy}\nadmin_port = {admin}\n");
+        PointClientAt(admin);
+        try
+        {
+            var start = await ServiceManager.ManageServiceAsync("AI Gateway", "start", autoRefresh: false);
+            Assert.True(start.Success, start.ErrorMessage);
+            Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus("AI Gateway"));
+            for (int i = 0; i < 100 && !await AiGatewayAdminClient.HealthCheckAsync(); i++) await Task.Delay(100);
+            Assert.Equal("1.5.0", (await AiGatewayAdminClient.GetDiagnosticsAsync()).Version);
+
+            var stop = await ServiceManager.ManageServiceAsync("AI Gateway", "stop", autoRefresh: false);
+            Assert.True(stop.Success, stop.ErrorMessage);
+            Assert.Equal(ServiceStatus.Stopped, ServiceManager.GetServiceStatus("AI Gateway"));
+            Assert.False(await AiGatewayAdminClient.HealthCheckAsync());
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync("AI Gateway", "fka", autoRefresh: false);
+            AiGatewayAdminClient.TestSendOverride = null;
+            File.Delete(AiGatewayConfHelper.ConfigFilePath);
+        }
     }
 }
