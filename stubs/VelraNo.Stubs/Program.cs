@@ -3,6 +3,7 @@
 //          with --packages <folder>, the package catalogue and archive downloads of that folder: PackageApi.cs
 //   mongod — MongoDB's server, when this executable is named mongod: Mongod.cs
 //   ollama — the local Ollama server's model list and the Ollama model registry, from folders: Ollama.cs
+//   gateway — the AI gateway (admin API and /v1 proxy), also when named velrano-ai-gateway: Gateway*.cs
 using VelraNo.Stubs;
 
 if (Path.GetFileName(Environment.ProcessPath) == "mongod")
@@ -16,6 +17,11 @@ if (args.Length > 0 && args[0] == "ollama")
     Console.WriteLine($"Ollama stand-in on http://127.0.0.1:{ollama.Port} (registry: http://127.0.0.1:{ollama.Port}/v2/library)");
     await Ollama.Build(ollama, $"http://127.0.0.1:{ollama.Port}").RunAsync();
     return 0;
+}
+
+if (Path.GetFileName(Environment.ProcessPath) == "velrano-ai-gateway" || args.FirstOrDefault() == "gateway")
+{
+    return await Gateway.RunAsync(args);
 }
 
 if (args.Length == 0 || args[0] != "api")
