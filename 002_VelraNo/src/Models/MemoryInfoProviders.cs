@@ -74,12 +74,15 @@ namespace VelraNo.Models
     // Linux 实现
     internal class LinuxMemoryInfoProvider : IMemoryInfoProvider
     {
+        private const double GB = 1024.0 * 1024 * 1024;
+        internal string MemInfoPath = "/proc/meminfo";
+
         public async Task<MemoryModel> GetMemoryInfoAsync()
         {
             return await Task.Run(() =>
             {
                 var memoryInfo = new MemoryModel();
-                string[] memInfo = File.ReadAllText("/proc/meminfo")
+                string[] memInfo = File.ReadAllText(MemInfoPath)
                     .Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
                 var memValues = new System.Collections.Generic.Dictionary<string, ulong>();
@@ -97,7 +100,7 @@ namespace VelraNo.Models
                 // 计算内存使用情况
                 if (memValues.TryGetValue("MemTotal", out ulong totalMem))
                 {
-                    memoryInfo.TotalMemory = totalMem;
+                    memoryInfo.TotalMemory = totalMem / GB;
                 }
 
                 if (memValues.TryGetValue("MemAvailable", out ulong availMem) &&
@@ -105,28 +108,29 @@ namespace VelraNo.Models
                     memValues.TryGetValue("Buffers", out ulong buffers) &&
                     memValues.TryGetValue("SReclaimable", out ulong sReclaimable))
                 {
-                    memoryInfo.UsedMemory = totalMem - availMem - cached - buffers - sReclaimable;
-                    memoryInfo.AvailableMemory = availMem + cached + buffers + sReclaimable;
+                    // MemAvailable already counts the reclaimable cache: used = total - available (GB, as Windows reports)
+                    memoryInfo.UsedMemory = (totalMem - availMem) / GB;
+                    memoryInfo.AvailableMemory = availMem / GB;
                     
                     // 计算内存压力（实际使用率）
                     memoryInfo.MemoryPressure = Math.Round((memoryInfo.UsedMemory / memoryInfo.TotalMemory) * 100, 2);
                     
                     // 应用程序内存 = 总内存 - 可用内存 - 缓存 - 缓冲区
-                    memoryInfo.ApplicationMemory = totalMem - availMem - cached - buffers;
+                    memoryInfo.ApplicationMemory = Math.Max(0, (double)totalMem - availMem - cached - buffers) / GB;
                 }
 
                 // 获取压缩内存信息（如果可用）
                 if (memValues.TryGetValue("Compressed", out ulong compressed))
                 {
-                    memoryInfo.CompressedMemory = compressed;
+                    memoryInfo.CompressedMemory = compressed / GB;
                 }
 
                 // 获取交换空间信息
                 if (memValues.TryGetValue("SwapTotal", out ulong swapTotal) &&
                     memValues.TryGetValue("SwapFree", out ulong swapFree))
                 {
-                    memoryInfo.SwapTotal = swapTotal;
-                    memoryInfo.SwapUsed = swapTotal - swapFree;
+                    memoryInfo.SwapTotal = swapTotal / GB;
+                    memoryInfo.SwapUsed = (swapTotal - swapFree) / GB;
                 }
 
                 memoryInfo.Timestamp = DateTime.Now;

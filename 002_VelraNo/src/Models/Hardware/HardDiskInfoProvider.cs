@@ -71,35 +71,7 @@ namespace VelraNo.Models.Hardware
 
                 try
                 {
-                    var result = ExecuteCommand("df -BG");
-                    var lines = result.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-
-                    for (int i = 1; i < lines.Length; i++) // 跳过标题行
-                    {
-                        var line = lines[i].Trim();
-                        if (string.IsNullOrEmpty(line)) continue;
-
-                        var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                        if (parts.Length >= 6)
-                        {
-                            var fileSystem = parts[1];
-                            
-                            // 过滤掉特殊文件系统类型
-                            if (IsSpecialFileSystem(fileSystem))
-                                continue;
-                                
-                            var disk = new HardDiskModel
-                            {
-                                Name = parts[0],
-                                FileSystem = fileSystem,
-                                TotalSize = ParseSize(parts[2]),
-                                UsedSize = ParseSize(parts[3]),
-                                FreeSize = ParseSize(parts[4]),
-                                UsagePercentage = ParsePercentage(parts[5])
-                            };
-                            disks.Add(disk);
-                        }
-                    }
+                    disks = ParseDf(ExecuteCommand("df -BG -T"));
                 }
                 catch (Exception ex)
                 {
@@ -110,7 +82,42 @@ namespace VelraNo.Models.Hardware
             });
         }
 
-        private double ParseSize(string sizeStr)
+        // 解析 df -BG -T 的输出: Filesystem Type Size Used Avail Use% Mounted-on
+        internal static List<HardDiskModel> ParseDf(string result)
+        {
+            var disks = new List<HardDiskModel>();
+            var lines = result.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+
+            for (int i = 1; i < lines.Length; i++) // 跳过标题行
+            {
+                var line = lines[i].Trim();
+                if (string.IsNullOrEmpty(line)) continue;
+
+                var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 6)
+                {
+                    var fileSystem = parts[1];
+                    
+                    // 过滤掉特殊文件系统类型
+                    if (IsSpecialFileSystem(fileSystem))
+                        continue;
+                        
+                    var disk = new HardDiskModel
+                    {
+                        Name = parts[0],
+                        FileSystem = fileSystem,
+                        TotalSize = ParseSize(parts[2]),
+                        UsedSize = ParseSize(parts[3]),
+                        FreeSize = ParseSize(parts[4]),
+                        UsagePercentage = ParsePercentage(parts[5])
+                    };
+                    disks.Add(disk);
+                }
+            }
+            return disks;
+        }
+
+        private static double ParseSize(string sizeStr)
         {
             try
             {
@@ -122,7 +129,7 @@ namespace VelraNo.Models.Hardware
             }
         }
 
-        private double ParsePercentage(string percentStr)
+        private static double ParsePercentage(string percentStr)
         {
             try
             {
@@ -135,7 +142,7 @@ namespace VelraNo.Models.Hardware
         }
 
         // 判断是否为特殊文件系统类型
-        private bool IsSpecialFileSystem(string fileSystem)
+        private static bool IsSpecialFileSystem(string fileSystem)
         {
             // 过滤掉常见的特殊文件系统类型
             var specialFileSystems = new[] { "devtmpfs", "tmpfs", "sysfs", "proc", "devpts" };

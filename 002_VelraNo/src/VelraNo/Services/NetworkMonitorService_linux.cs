@@ -75,17 +75,17 @@ namespace VelraNo.Services
             try
             {
                 // Get default route interface
-                var match = Regex.Match(ExecuteCommand("<default route command>"), "<default route interface pattern>");
+                var match = Regex.Match(ExecuteCommand("ip route show default"), @"\bdev\s+(\S+)");
                 if (match.Success)
                 {
                     return match.Groups[1].Value;
                 }
 
                 // Otherwise take the first interface that is up
-                foreach (var name in Directory.GetDirectories("<network interfaces directory>").Select(d => Path.GetFileName(d)).ToList())
+                foreach (var name in Directory.GetDirectories("/sys/class/net").Select(d => Path.GetFileName(d)).ToList())
                 {
-                    var statePath = Path.Combine("<network interfaces directory>", name, "<state file>");
-                    if (File.Exists(statePath) && File.ReadAllText(statePath).Trim() == "<up state>")
+                    var statePath = Path.Combine("/sys/class/net", name, "operstate");
+                    if (File.Exists(statePath) && File.ReadAllText(statePath).Trim() == "up")
                     {
                         return name;
                     }
@@ -106,7 +106,7 @@ namespace VelraNo.Services
                 if (!IsValidInterfaceName(interfaceName))
                     return "N/A";
 
-                var match = Regex.Match(ExecuteCommand("<address command prefix>" + interfaceName), @"(\d+\.\d+\.\d+\.\d+)");
+                var match = Regex.Match(ExecuteCommand("ip -4 addr show " + interfaceName), @"(\d+\.\d+\.\d+\.\d+)");
                 return match.Success ? match.Groups[1].Value : "N/A";
             }
             catch
@@ -119,9 +119,9 @@ namespace VelraNo.Services
         {
             try
             {
-                var statisticsPath = Path.Combine("<network interfaces directory>", interfaceName, "<statistics directory>");
-                var received = ulong.Parse(File.ReadAllText(Path.Combine(statisticsPath, "<received bytes file>")).Trim());
-                var sent = ulong.Parse(File.ReadAllText(Path.Combine(statisticsPath, "<sent bytes file>")).Trim());
+                var statisticsPath = Path.Combine("/sys/class/net", interfaceName, "statistics");
+                var received = ulong.Parse(File.ReadAllText(Path.Combine(statisticsPath, "rx_bytes")).Trim());
+                var sent = ulong.Parse(File.ReadAllText(Path.Combine(statisticsPath, "tx_bytes")).Trim());
                 return new NetworkStats { BytesReceived = received, BytesSent = sent };
             }
             catch
@@ -141,8 +141,8 @@ namespace VelraNo.Services
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = "<shell>",
-                    Arguments = "<shell arguments prefix>" + command + "<shell arguments suffix>",
+                    FileName = "/bin/sh",
+                    Arguments = "-c \"" + command + "\"",
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
                     CreateNoWindow = true

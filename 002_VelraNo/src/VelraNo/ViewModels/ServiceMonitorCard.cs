@@ -113,7 +113,7 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
         }
         else
         {
-            majorVersion = DatabaseHelper.GetSettingItemByName(databaseName).Value;
+            majorVersion = DatabaseHelper.GetSettingItemByName(databaseName)?.Value ?? newCollection.First(v => v.ServiceName == serviceName).MajorVersion;
             relatedItem = newCollection.Where(v => v.ServiceName == serviceName && v.MajorVersion == majorVersion).FirstOrDefault();
         }
 

@@ -23,16 +23,16 @@ public class NetworkModel : ObservableObject
 /// </summary>
 public class NetworkInfoService : IDisposable
 {
-    private readonly IPlatformNetworkProvider _platformProvider;
+    private readonly INetworkMonitorService _platformProvider;
 
     public NetworkInfoService()
     {
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-            _platformProvider = new WindowsNetworkProvider();
+            _platformProvider = new NetworkMonitorService();
         else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
-            _platformProvider = new LinuxNetworkProvider();
+            _platformProvider = new NetworkMonitorService_Linux();
         else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
-            _platformProvider = new MacOSNetworkProvider();
+            _platformProvider = new NetworkMonitorService_macOS();
         else
             throw new NotSupportedException("不支持的操作系统");
     }
@@ -40,13 +40,13 @@ public class NetworkInfoService : IDisposable
     public async Task<NetworkModel> GetNetworkUsageAsync(
         CancellationToken cancellationToken = default)
     {
-        return await _platformProvider.GetNetworkUsageAsync(cancellationToken);
+        return await _platformProvider.GetNetworkInfoAsync(cancellationToken);
     }
 
     public void Refresh()
     {
         // 刷新缓存，强制下次获取最新数据
-        if (_platformProvider is IRefreshableProvider refreshable)
+        if (_platformProvider is IRefreshable refreshable)
         {
             refreshable.Refresh();
         }

@@ -1,13 +1,12 @@
-using A;
 using VelraNo.Models;
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace VelraNo.Cpu
+namespace VelraNo.Services.CpuInfoProvider
 {
-	internal class LinuxCpuProvider : Q
+	internal class LinuxCpuInfoProvider : ICpuInfoProvider
 	{
 		private CpuTimes ReadCpuTimes()
 		{
@@ -29,7 +28,7 @@ namespace VelraNo.Cpu
 			return cpuTimes;
 		}
 	
-		public async Task<CpuModel> A()
+		public async Task<CpuModel> GetCpuUsageAsync()
 		{
 			CpuTimes cpuTime2 = ReadCpuTimes();
 			await Task.Delay(500);

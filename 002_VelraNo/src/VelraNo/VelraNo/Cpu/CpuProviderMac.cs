@@ -2,13 +2,12 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using A;
 using VelraNo.Models;
 using VelraNo.Utils;
 
-namespace VelraNo.Cpu;
+namespace VelraNo.Services.CpuInfoProvider;
 
-internal class MacCpuProvider : Q
+internal class MacCpuInfoProvider : ICpuInfoProvider
 {
 	[StructLayout(LayoutKind.Sequential)]
 	private struct HostCpuLoadInfo
@@ -42,7 +41,7 @@ internal class MacCpuProvider : Q
 	[DllImport("libc", EntryPoint = "host_statistics", SetLastError = true)]
 	private static extern int HostStatistics(nint host, int flavor, nint hostInfo, ref uint count);
 
-	public async Task<CpuModel> A()
+	public async Task<CpuModel> GetCpuUsageAsync()
 	{
 		try
 		{

@@ -1,14 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using A;
 using VelraNo.Models;
 using VelraNo.Utils;
 
 
-namespace VelraNo.Cpu
+namespace VelraNo.Services.CpuInfoProvider
 {
-	internal class WindowsCpuProvider : Q, IDisposable
+	internal class WindowsCpuInfoProvider : ICpuInfoProvider, IDisposable
 	{
 		[DllImport("kernel32.dll", EntryPoint = "GetSystemTimes")]
 		private static extern bool GetSystemTimes(out long idleTime, out long kernelTime, out long userTime);
@@ -23,12 +22,12 @@ namespace VelraNo.Cpu
 	
 		private bool _disposed;
 	
-		public WindowsCpuProvider()
+		public WindowsCpuInfoProvider()
 		{
 			GetSystemTimes(out _idleTime, out _kernelTime, out _userTime);
 		}
 	
-		public async Task<CpuModel> A()
+		public async Task<CpuModel> GetCpuUsageAsync()
 		{
 			try
 			{
@@ -39,7 +38,7 @@ namespace VelraNo.Cpu
 				if (_isFirstCall)
 				{
 					_isFirstCall = false;
-					return await A();
+					return await GetCpuUsageAsync();
 				}
 				await Task.Delay(200);
 				long idleDelta = _idleTime - previousIdle;

@@ -25,7 +25,7 @@ namespace VelraNo.Data
             var models = new List<MainNavItemModel>();
 
             var menus = new (string, string, string, Func<ViewModelBase>)[] {
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Projects, () => new WebsiteViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DNS, () => new DnsViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SSL, () => new SslViewModel()),

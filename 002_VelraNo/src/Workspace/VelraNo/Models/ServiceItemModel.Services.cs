@@ -25,6 +25,9 @@ namespace VelraNo.Models
         {
         }
 
+        // The Dashboard's cards read the run state as ServiceStatus.
+        partial void OnStateChanged(string value) => ServiceStatus = value;
+
         // Argument order follows the columns of the services INSERT (… is_enabled, is_installed,
         // is_show_on_list, is_service, pid, sort_id, state, can_uninstall).
         public ServiceItemModel(string serviceName, string displayName, string category, string version,
@@ -43,7 +46,7 @@ namespace VelraNo.Models
             _isService = isService;
             Pid = pid;
             _sortId = sortId;
-            _state = state;
+            State = state;
             _canUninstall = canUninstall;
         }
     }

@@ -1,0 +1,56 @@
+using Avalonia.Headless.XUnit;
+using VelraNo.Models;
+using VelraNo.Models.Hardware;
+using VelraNo.ViewModels;
+using Xunit;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>The shell pages through their view models: Dashboard (the Linux readers), Settings, Search, COS, Email.</summary>
+[Collection("App")]
+public class ShellPagesTests
+{
+    [AvaloniaFact]
+    public async Task Dashboard_shows_this_machines_memory_disk_and_network()
+    {
+        StartDatabase();
+        var vm = new DashboardViewModel();
+        await Until(() => vm.EquipmentMonitor.MemoryUsageInfo.TotalMemory > 0 && vm.EquipmentMonitor.HardDiskInfo.TotalSize > 0
+                          && !string.IsNullOrEmpty(vm.EquipmentMonitor.NetworkInfo.InterfaceName), 400);
+        var memTotalKb = double.Parse(File.ReadLines("/proc/meminfo").First().Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]);
+        Assert.Equal(memTotalKb / 1024 / 1024, vm.EquipmentMonitor.MemoryUsageInfo.TotalMemory, 3);
+        var route = Run("ip", "route", "show", "default").Output;
+        Assert.Contains("dev " + vm.EquipmentMonitor.NetworkInfo.InterfaceName, route);
+        Assert.NotNull(vm.ServiceMonitor.MonitorModelList);
+    }
+
+    [Fact]
+    public async Task Linux_memory_is_in_GB_and_used_is_total_minus_available()
+    {
+        var meminfo = Path.Combine(Directory.CreateTempSubdirectory("velrano-meminfo").FullName, "meminfo");
+        // cache and buffers larger than total - available: the old sum wrapped around
+        File.WriteAllText(meminfo, "MemTotal:        8388608 kB\nMemFree:          524288 kB\nMemAvailable:    6291456 kB\n" +
+                                   "Buffers:          1048576 kB\nCached:          2097152 kB\nSReclaimable:     524288 kB\n" +
+                                   "SwapTotal:       2097152 kB\nSwapFree:        1048576 kB\n");
+        var memory = await new LinuxMemoryInfoProvider { MemInfoPath = meminfo }.GetMemoryInfoAsync();
+        Assert.Equal(8, memory.TotalMemory);
+        Assert.Equal(2, memory.UsedMemory);
+        Assert.Equal(6, memory.AvailableMemory);
+        Assert.Equal(25, memory.MemoryPressure);
+        Assert.Equal(0, memory.ApplicationMemory);
+        Assert.Equal(1, memory.SwapUsed);
+    }
+
+    [Fact]
+    public void Linux_disks_are_read_from_df_columns_without_pseudo_filesystems()
+    {
+        var disks = LinuxHardDiskProvider.ParseDf(
+            "Filesystem     Type     1G-blocks  Used Available Use% Mounted on\n" +
+            "/dev/sda1      ext4          251G   18G      221G   8% /\n" +
+            "tmpfs          tmpfs           4G    0G        4G   0% /dev/shm\n" +
+            "/dev/sdb1      xfs           100G   40G       60G  40% /srv\n");
+        Assert.Equal(new[] { "/dev/sda1", "/dev/sdb1" }, disks.Select(d => d.Name));
+        Assert.Equal(("ext4", 251d, 18d, 221d, 8d), (disks[0].FileSystem, disks[0].TotalSize, disks[0].UsedSize, disks[0].FreeSize, disks[0].UsagePercentage));
+    }
+}
