@@ -1,7 +1,13 @@
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Models.Hardware;
 using VelraNo.ViewModels;
+using VelraNo.Views;
 using Xunit;
 using static VelraNo.Tests.TestSupport;
 
@@ -52,5 +58,36 @@ public class ShellPagesTests
             "/dev/sdb1      xfs           100G   40G       60G  40% /srv\n");
         Assert.Equal(new[] { "/dev/sda1", "/dev/sdb1" }, disks.Select(d => d.Name));
         Assert.Equal(("ext4", 251d, 18d, 221d, 8d), (disks[0].FileSystem, disks[0].TotalSize, disks[0].UsedSize, disks[0].FreeSize, disks[0].UsagePercentage));
+    }
+
+    [AvaloniaFact]
+    public void Settings_are_saved_in_global_configs_and_read_back_and_the_language_switch_applies()
+    {
+        StartDatabase();
+        var vm = new SettingViewModel();
+        vm.LoadData();
+        var beta = vm.AllowBetaUpgrade;
+        vm.AllowBetaUpgrade = !beta;
+        vm.DevelopmentPath = "/srv/velrano-dev";
+        var again = new SettingViewModel();
+        again.LoadData();
+        Assert.Equal(!beta, again.AllowBetaUpgrade);
+        Assert.Equal("/srv/velrano-dev", again.DevelopmentPath);
+        Assert.Equal(beta ? GlobalConfig.TurnOff : "1", DatabaseHelper.GetSettingValueByName(GlobalConfig.GlobalAllowBetaUpgrade));
+        vm.AllowBetaUpgrade = beta;
+
+        // no language applied: the label has no text; choosing English applies it and stores it
+        var window = new Window { Content = new SettingView { DataContext = again } };
+        window.Show();
+        var dictionary = Application.Current!.Resources.MergedDictionaries.First(d => d.TryGetResource("Settings.Language", null, out _));
+        Application.Current.Resources.MergedDictionaries.Remove(dictionary);
+        Dispatcher.UIThread.RunJobs();
+        Assert.DoesNotContain(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Language");
+        again.SelectedLanguage = null;
+        again.SelectedLanguage = again.LanguageList.Single(l => l.VersionNumber == "en");
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Language");
+        Assert.Equal("en", DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey));
+        window.Close();
     }
 }

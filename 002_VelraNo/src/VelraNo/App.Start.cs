@@ -62,7 +62,9 @@ public partial class App
                 DatabaseHelper.MarkVelraNoDataUpdated();
             }
 
-            LanguageManager.LoadLanguage(LanguageManager.GetSystemPreferredSupportedLanguageCode());
+            // the language chosen on the Settings page (global_configs), else the system's
+            LanguageManager.LoadLanguage(DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey) is { Length: > 0 } language
+                ? language : LanguageManager.GetSystemPreferredSupportedLanguageCode());
             return true;
         }
         catch (Exception ex)

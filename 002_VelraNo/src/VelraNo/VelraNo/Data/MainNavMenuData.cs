@@ -42,7 +42,7 @@ namespace VelraNo.Data
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Backup, () => new BackupViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Services, () => new ServiceViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Diag, () => new DiagnosticsViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Settings, () => new SettingViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Settings, () => new SettingViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_About, () => new AboutViewModel()),
             };
 

@@ -3,25 +3,15 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using VelraNo.Services;
-using VelraNo.Configs.Settings;
 using VelraNo.Helpers;
-using VelraNo.Resources.Languages;
 using VelraNo.Views;
-using VelraNo.Contracts;
-using VelraNo.Enums.Version;
 
 namespace VelraNo.ViewModels
 {
-    public partial class VersionItem : ObservableObject
-    {
-        // 数据
-        [ObservableProperty] private string _displayName = string.Empty;
-    }
-
     public partial class SettingViewModel : ViewModelBase
     {
         // 界面属性
-        [ObservableProperty] private string _pageTitle = MainLang.SettingsPageTitle;
+        [ObservableProperty] private string _pageTitle = LanguageManager.GetTranslatedText("SettingsPageTitle");
 
         public ObservableCollection<VersionItem> LanguageList { get; } = [];
 
@@ -29,7 +19,7 @@ namespace VelraNo.ViewModels
 
         public ObservableCollection<VersionItem> PhpVersions { get; set; } = [];
 
-        [ObservableProperty] private string? _pleaseSelectText = MainLang.PleaseSelect;
+        [ObservableProperty] private string? _pleaseSelectText = LanguageManager.GetTranslatedText("PleaseSelect");
 
         [ObservableProperty] private VersionItem? _selectedPHPVersion;
 
