@@ -90,4 +90,22 @@ public class ShellPagesTests
         Assert.Equal("en", DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey));
         window.Close();
     }
+
+    [AvaloniaFact]
+    public void Cos_lists_its_buckets_and_Cos_Search_Email_act_on_their_service()
+    {
+        StartDatabase();
+        var cos = new CosViewModel();
+        var bucket = Path.Combine(cos.Config.DataPath, "velrano-test-bucket");
+        Directory.CreateDirectory(bucket);
+        Directory.CreateDirectory(Path.Combine(cos.Config.DataPath, ".minio.sys"));
+        cos.RefreshCommand.Execute(null);
+        Assert.Contains("velrano-test-bucket", cos.Buckets);
+        Assert.DoesNotContain(".minio.sys", cos.Buckets);
+        Directory.Delete(bucket);
+        // each page acts on its row of the services
+        Assert.Equal("MinIO", cos.Service!.DisplayName);
+        Assert.Equal("Meilisearch", new SearchViewModel().Service!.DisplayName);
+        Assert.Equal("Mailpit", new MailViewModel().Service!.DisplayName);
+    }
 }
