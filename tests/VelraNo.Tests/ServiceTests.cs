@@ -23,7 +23,7 @@ public class ServiceTests
     }
 
     // nginx.conf where the nginx entry of ServiceConfigData reads it, listening on a free port.
-    private static int WriteNginxConf()
+    internal static int WriteNginxConf()
     {
         var port = FreePort();
         var dir = Path.Combine(AppSettings.basePath, "etc", "nginx");

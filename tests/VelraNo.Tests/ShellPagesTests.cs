@@ -6,6 +6,8 @@ using Avalonia.VisualTree;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Models.Hardware;
+using VelraNo.ServiceProcessManager;
+using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
@@ -29,6 +31,40 @@ public class ShellPagesTests
         var route = Run("ip", "route", "show", "default").Output;
         Assert.Contains("dev " + vm.EquipmentMonitor.NetworkInfo.InterfaceName, route);
         Assert.NotNull(vm.ServiceMonitor.MonitorModelList);
+    }
+
+    [AvaloniaFact]
+    public async Task A_dashboard_card_starts_and_stops_its_service_and_shows_its_state()
+    {
+        StartDatabase();
+        ServiceTests.WriteNginxConf();
+        var row = AppSettings.Instance.AllServices.First(s => s.DisplayName == "Nginx");
+        var (installed, enabled) = (row.IsInstalled, row.IsEnabled);
+        (row.IsInstalled, row.IsEnabled) = (true, true);
+        try
+        {
+            var cards = new ServiceMonitorCardViewModel();
+            cards.InitData();
+            await Until(() => cards.MonitorModelList?.Any(c => c.Name == "Nginx") == true);
+            ServiceMonitorCardModel Card() => cards.MonitorModelList!.Single(c => c.Name == "Nginx");
+            // the state follows the service manager's refreshes (each command starts one; they run unordered): refresh now and then
+            var tries = 0;
+            bool Shows(ServiceStatus status)
+            {
+                if (tries++ % 40 == 39) ServiceManager.RefreshAllServiceStatus();
+                return ServiceManager.GetServiceStatus("Nginx") == status && Card().IsStarted == (status == ServiceStatus.Running);
+            }
+            cards.StartServiceCommand.Execute(Card());
+            await Until(() => Shows(ServiceStatus.Running), 600);
+            await Task.Delay(500);   // the start command's tail
+            cards.StopServiceCommand.Execute(Card());
+            await Until(() => Shows(ServiceStatus.Stopped), 600);
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync("Nginx", "stop", autoRefresh: false);
+            (row.IsInstalled, row.IsEnabled) = (installed, enabled);
+        }
     }
 
     [Fact]

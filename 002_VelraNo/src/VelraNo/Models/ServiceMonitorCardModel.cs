@@ -14,7 +14,7 @@ namespace VelraNo.Models
         /// <summary>
         /// 服务版本列表集合
         /// </summary>
-        public ObservableCollection<ServiceVersionInfo> VersionInfos { get; set; }
+        public ObservableCollection<ServiceVersionInfo> VersionInfos { get; set; } = new();
         /// <summary>
         /// 服务描述
         /// </summary>

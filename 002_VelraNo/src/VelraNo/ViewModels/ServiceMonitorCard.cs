@@ -234,7 +234,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
             }
             else
             {
-                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
+                // a card named as its services row (e.g. "Nginx") is that row; else name-version
+                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) || AppSettings.Instance.AllServices.Any(v => v.DisplayName == monitorCardModel.Name) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
             }
         }
         else if (obj is ServiceVersionInfo info)
@@ -289,7 +290,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
             }
             else
             {
-                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
+                // a card named as its services row (e.g. "Nginx") is that row; else name-version
+                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) || AppSettings.Instance.AllServices.Any(v => v.DisplayName == monitorCardModel.Name) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
             }
         }
         else if (obj is ServiceVersionInfo info)
