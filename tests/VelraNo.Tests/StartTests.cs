@@ -20,7 +20,8 @@ namespace VelraNo.Tests;
 public class TestAppBuilder
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<DesktopApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // drawn with Skia, as on the desktop (the Dashboard's chart draws through Skia)
+        AppBuilder.Configure<DesktopApp>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 
     /// <summary>The real App, started as on the desktop: its start runs with a desktop lifetime.</summary>
     public class DesktopApp : App
@@ -29,6 +30,13 @@ public class TestAppBuilder
         {
             ApplicationLifetime ??= new ClassicDesktopStyleApplicationLifetime();
             base.RegisterServices();
+        }
+
+        /// <summary>The tests start on an initialised app, whose start opens the main window (WizardTests runs the first start).</summary>
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (StartAppDatabase()) DatabaseHelper.MarkVelraNoInitialized();
+            base.OnFrameworkInitializationCompleted();
         }
     }
 }

@@ -198,7 +198,7 @@ namespace VelraNo.ConfigHelper
 
             // 自动模式下证书不存在 → 尝试按需重新生成（仅当对应的 web server 正在运行）
             DebugLog.Log($"网站 '{website.Name}' 自动证书文件缺失，尝试重新生成自签名证书...");
-            return Helpers.CertificateHealthService.HealWebsite(website);
+            return Helpers.CertificateHealthService.HealWebsite(website, requestRestart: false);
         }
 
         /// <summary>
@@ -804,6 +804,11 @@ namespace VelraNo.ConfigHelper
                     ConfFileWriter.SaveConfFile(ngrokFile, false)
                 });
         }
+
+        // ngrok.yml as NgrokConfGenerate writes it (etc/ngrok/ngrok.yml) under the config folder, and ngrok's log file
+        public static string GetNgrokConfigPath(string configFolder) => Path.Combine(configFolder, "ngrok", "ngrok.yml");
+
+        public static string GetNgrokLogPath(string logFolder) => Path.Combine(logFolder, "ngrok.log");
 
         /// <summary>
         /// DnsMasq conf file generate, start stop, etc

@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using VelraNo.ConfigHelper;
+using VelraNo.Configuration.Template;
 using VelraNo.ServiceProcessManager;
 
 namespace VelraNo.ViewModels;
@@ -110,23 +111,36 @@ public partial class PinggyConfigViewModel : ViewModelBase
             DatabaseHelper.UpsertSetting(CONFIG_KEY, JsonSerializer.Serialize(ConfigModel));
             ConfHelper.PinggyConfGenerate(KeyConstants.StorageTypePinggy, KeyConstants.OptionTypeConfig, ConfigModel);
 
-            var logFilePath = PathConvertor.CreateAndGetFullFilePath(@"pinggy\output.log");
+            var logFilePath = PathConvertor.CreateAndGetFullFilePath(PinggyConstants.BIN_PINGGY, "output.log");
             if (File.Exists(logFilePath))
             {
                 try
                 {
-                    var process = new Process
+                    if (OperatingSystem.IsWindows())
                     {
-                        StartInfo = new ProcessStartInfo
+                        var process = new Process
                         {
-                            FileName = "taskkill",
-                            Arguments = "/F /IM node.exe /T",
-                            CreateNoWindow = true,
-                            UseShellExecute = false
+                            StartInfo = new ProcessStartInfo
+                            {
+                                FileName = "taskkill",
+                                Arguments = "/F /IM node.exe /T",
+                                CreateNoWindow = true,
+                                UseShellExecute = false
+                            }
+                        };
+                        process.Start();
+                        process.WaitForExit(2000);
+                    }
+                    else
+                    {
+                        // the processes running in the client's folder (not every node process of the machine)
+                        var folder = PathConvertor.GetFullPath(PinggyConstants.BIN_PINGGY);
+                        foreach (var proc in new DirectoryInfo("/proc").GetDirectories().Where(d => d.Name.All(char.IsDigit)))
+                        {
+                            try { if (new DirectoryInfo(Path.Combine(proc.FullName, "cwd")).LinkTarget == folder) Process.GetProcessById(int.Parse(proc.Name)).Kill(); }
+                            catch (Exception) { }
                         }
-                    };
-                    process.Start();
-                    process.WaitForExit(2000);
+                    }
                     // Clear the log file
                     File.WriteAllText(logFilePath, string.Empty);
                     ConfigModel.PinggyDomainInfoList[0].ExternalDomain = string.Empty;
@@ -140,7 +154,9 @@ public partial class PinggyConfigViewModel : ViewModelBase
             var processStartInfo = new ProcessStartInfo
             {
                 // The name of the application to run
-                FileName = PathConvertor.GetFullPath(@"_internal\node\npm.cmd"),
+                FileName = OperatingSystem.IsWindows() ? PathConvertor.GetFullPath(@"_internal\node\npm.cmd") : "npm",
+                // Linux: npm runs the client's package.json in its folder, beside .env and pinggy.conf
+                WorkingDirectory = OperatingSystem.IsWindows() ? "" : PathConvertor.GetFullPath(PinggyConstants.BIN_PINGGY),
                 Arguments = @"run start",
 
                 // Redirect standard output to capture the logs
@@ -224,7 +240,7 @@ public partial class PinggyConfigViewModel : ViewModelBase
         }
 
         var localDomain = ConfigModel.PinggyDomainInfoList[0].LocalDomain;
-        var filePath = PathConvertor.GetFullPath("config", "Caddyfile.d", $"{localDomain}.conf");
+        var filePath = PathConvertor.GetFullPath("etc", "caddy", "vhosts", $"{localDomain}.conf"); // where CaddyTemplate writes the site
 
         var replacementString =
             $"{localDomain} {{\n    reverse_proxy {urlHttp!.Replace(@"http://", string.Empty)}\n}}";
