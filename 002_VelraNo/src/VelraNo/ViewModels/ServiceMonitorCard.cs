@@ -32,7 +32,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
 
     private void HandleServiceRefreshChangedMessage(object recipient, ServiceRefreshChangedMessage message)
     {
-        InitData();
+        // the refresh sends from a worker thread: read the database on the UI thread, as the page's other reads
+        Dispatcher.UIThread.Post(InitData);
     }
 
     private void HandleWebsiteChangedMessage(object recipient, WebsiteChangedMessage message)
