@@ -20,7 +20,8 @@ namespace VelraNo.Tests;
 public class TestAppBuilder
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<DesktopApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // drawn with Skia, as on the desktop (the Dashboard's chart draws through Skia)
+        AppBuilder.Configure<DesktopApp>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 
     /// <summary>The real App, started as on the desktop: its start runs with a desktop lifetime.</summary>
     public class DesktopApp : App

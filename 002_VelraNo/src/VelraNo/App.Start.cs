@@ -46,7 +46,9 @@ public partial class App
         {
             AppInitializer.InitializeApplication();
 
-            LanguageManager.LoadLanguage(LanguageManager.GetSystemPreferredSupportedLanguageCode());
+            // the language chosen on the Settings page (global_configs), else the system's
+            LanguageManager.LoadLanguage(DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey) is { Length: > 0 } language
+                ? language : LanguageManager.GetSystemPreferredSupportedLanguageCode());
             return true;
         }
         catch (Exception ex)

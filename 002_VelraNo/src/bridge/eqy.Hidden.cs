@@ -124,5 +124,24 @@ namespace daa
         public static string qL() => "?";
         public static string rL() => "?";
         public static string uM() => "?";
+
+        // the Dashboard: the CPU providers (VelraNo/VelraNo/Cpu), CpuModel, CpuInfoService, HardDiskModel
+        public static string aNw() => "?";
+        public static string bqa() => "?";
+        public static string bqA() => "?";
+        public static string bqb() => "?";
+        public static string bqB() => "?";
+        public static string bqH() => "?";
+        public static string bQz() => "?";
+        public static string bQZ() => "?";
+        public static string Cj() => "?";
+        public static string cPk() => "?";
+        public static string cPl() => "?";
+        public static string cPL() => "?";
+        public static string Dfv() => "?";
+        public static string Dfw() => "?";
+        public static string DfW() => "?";
+        public static string Dfx() => "?";
+        public static string DfX() => "?";
     }
 }

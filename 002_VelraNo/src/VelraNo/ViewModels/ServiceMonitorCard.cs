@@ -32,7 +32,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
 
     private void HandleServiceRefreshChangedMessage(object recipient, ServiceRefreshChangedMessage message)
     {
-        InitData();
+        // the refresh sends from a worker thread: read the database on the UI thread, as the page's other reads
+        Dispatcher.UIThread.Post(InitData);
     }
 
     private void HandleWebsiteChangedMessage(object recipient, WebsiteChangedMessage message)
@@ -113,7 +114,7 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
         }
         else
         {
-            majorVersion = DatabaseHelper.GetSettingItemByName(databaseName).Value;
+            majorVersion = DatabaseHelper.GetSettingItemByName(databaseName)?.Value ?? newCollection.First(v => v.ServiceName == serviceName).MajorVersion;
             relatedItem = newCollection.Where(v => v.ServiceName == serviceName && v.MajorVersion == majorVersion).FirstOrDefault();
         }
 
@@ -234,7 +235,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
             }
             else
             {
-                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
+                // a card named as its services row (e.g. "Nginx") is that row; else name-version
+                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) || AppSettings.Instance.AllServices.Any(v => v.DisplayName == monitorCardModel.Name) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
             }
         }
         else if (obj is ServiceVersionInfo info)
@@ -289,7 +291,8 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
             }
             else
             {
-                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
+                // a card named as its services row (e.g. "Nginx") is that row; else name-version
+                serviceName = string.IsNullOrEmpty(monitorCardModel.MajorVersion) || AppSettings.Instance.AllServices.Any(v => v.DisplayName == monitorCardModel.Name) ? monitorCardModel.Name : monitorCardModel.Name + "-" + monitorCardModel.MajorVersion;
             }
         }
         else if (obj is ServiceVersionInfo info)

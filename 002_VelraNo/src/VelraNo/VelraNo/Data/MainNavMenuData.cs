@@ -25,24 +25,24 @@ namespace VelraNo.Data
             var models = new List<MainNavItemModel>();
 
             var menus = new (string, string, string, Func<ViewModelBase>)[] {
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DASHBOARD, () => new DashboardViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Projects, () => new WebsiteViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_DNS, () => new DnsViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SSL, () => new SslViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Databases, () => new DatabaseViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Language_Runtime, () => new LanguageViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Email_Delivery, () => new MailViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Email_Delivery, () => new MailViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Web_Server, () => new WebServiceViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_NAT, () => new NatViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_MODELS, () => new AiViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_Gateway, () => new AiGatewayViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", "<<BASKERVILLE_TOC_LIST_EXAMPLE>>", Translations.L2_MCP, () => new McpViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SEARCH, () => new SearchViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_COS, () => new CosViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SEARCH, () => new SearchViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_COS, () => new CosViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Backup, () => new BackupViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Services, () => new ServiceViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Diag, () => new DiagnosticsViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Settings, () => new SettingViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Settings, () => new SettingViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_About, () => new AboutViewModel()),
             };
 
