@@ -1,9 +1,10 @@
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Resources.Languages;
 
 namespace VelraNo.Services
 {
+    public enum HostOpStatus { Ok, InvalidArgs, NotElevated, NotFound, Failed }
+
     /// <summary>
     /// host 写操作结果。Status: Ok | InvalidArgs | NotElevated | NotFound | Failed。
     /// ip/domain/enabled 仅 Ok 有意义；Detail 用于失败说明。

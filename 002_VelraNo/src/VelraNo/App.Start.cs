@@ -9,6 +9,7 @@ using VelraNo.Dialog;
 using VelraNo.ApiClient;
 using VelraNo.Helpers;
 using VelraNo.Services;
+using VelraNo.Services.Bridge;
 using VelraNo.Utils;
 using VelraNo.ReferenceMessages;
 using VelraNo.ViewModels.Wizard;
@@ -111,6 +112,7 @@ public partial class App
     /// </summary>
     internal async Task StartSessionAsync(string[]? args)
     {
+        StartBridge();
         AppSettings.Instance.Uid = DatabaseHelper.GetUid();
         try
         {
@@ -126,6 +128,15 @@ public partial class App
         LoginController.SetSubscriptionInfoFromDb();
         HandleStartupArguments(args);
         await LoginController.ValidateLoginAndSubscription();
+    }
+
+    private BridgeServer? _bridge;
+
+    /// <summary>The bridge for the velrano-mcp binary: JSON-RPC on the pipe its status check probes, guarded by a token file.</summary>
+    private void StartBridge()
+    {
+        _bridge ??= new BridgeServer(BridgeServer.McpPipeName, BridgeServer.DefaultTokenFilePath, new BridgeDataGateway());
+        _bridge.Start();
     }
 
     /// <summary>A velrano:// link the app was started with (e.g. from the browser's sign-in).</summary>

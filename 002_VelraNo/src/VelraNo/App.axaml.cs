@@ -32,6 +32,7 @@ namespace VelraNo
         private async Task StopAllServicesAndShutdownAsync(IClassicDesktopStyleApplicationLifetime desktop)
         {
             GlobalMessageService.ShowAsync("Stopping all services...", null);
+            _bridge?.Dispose();
             var results = await ServiceManager.ManageAllServicesAsync("stop");
 
             int succeededCount = results.Count(r => r.Success);

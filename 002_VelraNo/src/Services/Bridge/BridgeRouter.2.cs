@@ -7,13 +7,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using VelraNo.App;
-using VelraNo.Services.Database;
-using VelraNo.Services.Dns;
-using VelraNo.Services.Backup;
-using VelraNo.Services.Bridge.Handlers;
-using VelraNo.Services.Tunnel;
-using VelraNo.Services.Website;
 
 namespace VelraNo.Services.Bridge;
 
@@ -24,14 +17,14 @@ public sealed partial class BridgeRouter
 {
     static BridgeRouter()
     {
-        pit = TimeSpan.FromSeconds(60);
-        pjb = new[]
+        DefaultOperationTimeout = TimeSpan.FromSeconds(60);
+        KnownNames = new[]
         {
             BridgeMethods.DomainLogData,
             BridgeMethods.DomainLogOpen,
             BridgeMethods.DomainLogStatus,
         };
-        pjc = new[]
+        KnownAliases = new[]
         {
             BridgeMethods.LogTerminal,
             BridgeMethods.LogDataRead,
@@ -49,11 +42,11 @@ public sealed partial class BridgeRouter
             BridgeMethods.LogViewData,
             BridgeMethods.LogContent,
         };
-        pjd = new Regex(@"^([01][0-9]|2[0-3]):[0-5][0-9]$",
+        NamePattern = new Regex(@"^([01][0-9]|2[0-3]):[0-5][0-9]$",
             RegexOptions.Compiled);
 
         // Install order of the gateway tools; the tunnel list is sorted by it.
-        pje = new[]
+        ExtraNames = new[]
         {
             BridgeMethodSchemas.ServicesCategoryFrp,
             BridgeMethodSchemas.ServicesCategoryNgrok,
@@ -62,7 +55,7 @@ public sealed partial class BridgeRouter
         };
 
         // Flat credential keys each tool accepts on a tunnel update.
-        pjf = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        NameGroups = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
         {
             [BridgeMethodSchemas.ServicesCategoryFrp] = new[]
             {
@@ -82,7 +75,7 @@ public sealed partial class BridgeRouter
         };
 
         // Keys a websites-array entry may carry, per tool.
-        pjg = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        AliasGroups = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
         {
             [BridgeMethodSchemas.ServicesCategoryFrp] = new[]
             {
@@ -151,7 +144,7 @@ public sealed partial class BridgeRouter
                     return false;
                 case BridgeMethodSchemas.ParamKeyTime:
                     time = kv.Value.GetValue<string>();
-                    if (!pjd.IsMatch(time))
+                    if (!NamePattern.IsMatch(time))
                     {
                         error = BridgeMethodSchemas.TimeParamFormatError;
                         return false;
@@ -402,7 +395,7 @@ public sealed partial class BridgeRouter
         SystemInfoResult info;
         try
         {
-            info = piv.GetSystemInfo();
+            info = data.GetSystemInfo();
         }
         catch (Exception ex)
         {
@@ -429,7 +422,7 @@ public sealed partial class BridgeRouter
     private JsonRpcResponse HandleTunnelList(JsonRpcRequest request)
     {
         var arr = new JsonArray();
-        foreach (var record in OrderForWire(piv.ListTunnels()))
+        foreach (var record in OrderForWire(data.ListTunnels()))
         {
             arr.Add(ToWire(record));
         }
@@ -447,7 +440,7 @@ public sealed partial class BridgeRouter
             return Error(request, -32004, BridgeMethodSchemas.TunnelToolRequired);
         }
 
-        var record = OrderForWire(piv.ListTunnels())
+        var record = OrderForWire(data.ListTunnels())
             .FirstOrDefault(r => string.Equals(r.Tool, tool, StringComparison.OrdinalIgnoreCase));
         if (record is null)
         {
@@ -507,8 +500,8 @@ public sealed partial class BridgeRouter
             return false;
         }
 
-        var allowedKeys = pjf[tool!];
-        var websiteKeys = pjg[tool!];
+        var allowedKeys = NameGroups[tool!];
+        var websiteKeys = AliasGroups[tool!];
         string? serverAddr = null;
         string? serverPort = null;
         string? authToken = null;
@@ -711,7 +704,7 @@ public sealed partial class BridgeRouter
     private static IEnumerable<TunnelRecord> OrderForWire(IEnumerable<TunnelRecord> records)
     {
         return records
-            .OrderBy(r => Array.IndexOf(pje, r.Tool) is var idx && idx >= 0 ? idx : pje.Length);
+            .OrderBy(r => Array.IndexOf(ExtraNames, r.Tool) is var idx && idx >= 0 ? idx : ExtraNames.Length);
     }
 
     /// <summary>
@@ -778,7 +771,7 @@ public sealed partial class BridgeRouter
         if (!string.IsNullOrEmpty(client) &&
             CryptographicOperations.FixedTimeEquals(
                 Encoding.UTF8.GetBytes(client),
-                piu))
+                authTokenBytes))
         {
             state.Authenticated = true;
             return JsonRpcResponse.Success(request.Id, new JsonObject

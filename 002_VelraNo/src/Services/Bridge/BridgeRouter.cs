@@ -83,7 +83,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse ListServices(JsonRpcRequest request)
     {
-        var categoryFilter = ReadOptionalString(request, daa.eqy.aVv());
+        var categoryFilter = ReadNullableOptionalString(request, daa.eqy.aVv());
         var array = new JsonArray();
         foreach (var item in data.ListServices().Where(s => MatchesCategory(s.Category, categoryFilter)))
         {
@@ -108,12 +108,12 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse GetServiceStatus(JsonRpcRequest request)
     {
-        var name = ReadOptionalString(request, daa.eqy.aQX());
+        var name = ReadNullableOptionalString(request, daa.eqy.aQX());
         if (string.IsNullOrEmpty(name))
         {
             return Error(request, -32004, daa.eqy.aVY(), null);
         }
-        var version = ReadOptionalString(request, daa.eqy.amw());
+        var version = ReadNullableOptionalString(request, daa.eqy.amw());
         var defaultMajorVersion = data.GetDefaultMajorVersion(name);
         var (outcome, record) = BridgeServiceMapper.ResolveForAction(data.ListServices(), name, version, defaultMajorVersion);
         switch (outcome)
@@ -145,7 +145,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse ReadLog(JsonRpcRequest request)
     {
-        var service = ReadOptionalString(request, daa.eqy.avB());
+        var service = ReadNullableOptionalString(request, daa.eqy.avB());
         if (string.IsNullOrEmpty(service))
         {
             return Error(request, -32004, daa.eqy.avb(), null);
@@ -156,7 +156,7 @@ public sealed partial class BridgeRouter
             return Error(request, -32004, daa.eqy.avC() + service,
                 new JsonObject { [daa.eqy.avc()] = ToJsonArray(kinds) });
         }
-        var kind = ReadOptionalString(request, daa.eqy.aSB());
+        var kind = ReadNullableOptionalString(request, daa.eqy.aSB());
         if (string.IsNullOrEmpty(kind))
         {
             kind = kinds[0];
@@ -166,8 +166,8 @@ public sealed partial class BridgeRouter
             return Error(request, -32004, daa.eqy.avD() + kind + daa.eqy.avd() + service,
                 new JsonObject { [daa.eqy.avc()] = ToJsonArray(kinds) });
         }
-        var lines = Math.Clamp(ReadOptionalInt(request, daa.eqy.avE()) ?? LogDefaultLines, 1, LogMaxLines);
-        var version = ReadOptionalString(request, daa.eqy.amw());
+        var lines = Math.Clamp(ReadNullableOptionalInt(request, daa.eqy.avE()) ?? LogDefaultLines, 1, LogMaxLines);
+        var version = ReadNullableOptionalString(request, daa.eqy.amw());
         var result = data.ReadLog(service, kind, lines, version);
         return JsonRpcResponse.Success(request.Id, new JsonObject
         {
@@ -178,7 +178,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse CheckPort(JsonRpcRequest request)
     {
-        var port = ReadOptionalInt(request, daa.eqy.aVa());
+        var port = ReadNullableOptionalInt(request, daa.eqy.aVa());
         if (!port.HasValue || port.Value < 1 || port.Value > 65535)
         {
             return Error(request, -32004, daa.eqy.avF(), null);
@@ -299,7 +299,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse ListInstalledPackages(JsonRpcRequest request)
     {
-        var categoryFilter = ReadOptionalString(request, daa.eqy.aVv());
+        var categoryFilter = ReadNullableOptionalString(request, daa.eqy.aVv());
         var packages = data.ListInstalledPackages()
             .Where(p => MatchesCategory(p.Category, categoryFilter));
         var array = new JsonArray();
@@ -339,7 +339,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse GetWebsite(JsonRpcRequest request)
     {
-        var name = ReadOptionalString(request, daa.eqy.aQX());
+        var name = ReadNullableOptionalString(request, daa.eqy.aQX());
         if (string.IsNullOrEmpty(name))
         {
             return Error(request, -32004, daa.eqy.aVY(), null);

@@ -17,6 +17,12 @@ public sealed class BridgeServer : IDisposable
 {
     private const string DefaultPipeBaseName = "velrano.bridge";
 
+    /// <summary>The pipe the velrano-mcp binary connects to (McpBinaryStatusService probes it).</summary>
+    public const string McpPipeName = "velrano-mcp-bridge";
+
+    /// <summary>Where the app's start writes the token (readable by the user's MCP clients, deleted at exit).</summary>
+    public static string DefaultTokenFilePath => Path.Combine(AppSettings.basePath, "bridge.token");
+
     private readonly string _pipeName;
     private readonly string _tokenFilePath;
     private readonly BridgeRouter _router;

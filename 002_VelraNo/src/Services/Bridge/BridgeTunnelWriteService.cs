@@ -51,7 +51,7 @@ public static class BridgeTunnelWriteService
             try
             {
                 DatabaseHelper.DeleteSettingByKeyName(SettingKeyForTool(tool));
-                string[] array = BridgeTunnelMerge.ConfigFilesFor(AppSettings.basePath, tool);
+                var array = BridgeTunnelMerge.ConfigFilesFor(AppSettings.basePath, tool);
                 foreach (string path in array)
                 {
                     if (File.Exists(path))
@@ -113,7 +113,7 @@ public static class BridgeTunnelWriteService
         TunnelMergedConfig tunnelMergedConfig = BridgeTunnelMerge.Merge("frp", existing, request);
         BridgeTunnelMerge.ApplyToFrpModel(frpConfigModel, tunnelMergedConfig);
         DatabaseHelper.UpsertSettingByKeyName(FrpConfigViewModel.CONFIG_KEY, JsonSerializer.Serialize(frpConfigModel));
-        await ConfHelper.FrpConfGenerate(AppSettings.frpTomlPath, AppSettings.tunnelConfDir, frpConfigModel);
+        await ConfHelper.FrpConfGenerate("frp", "frp", frpConfigModel);
     }
     private static async Task UpdateCloudflaredAsync(TunnelUpdateRequest request)
     {
@@ -151,7 +151,7 @@ public static class BridgeTunnelWriteService
             }
         }
         DatabaseHelper.UpsertSettingByKeyName(CloudflareConfigViewModel.CONFIG_KEY, JsonSerializer.Serialize(cloudflaredConfigModel));
-        await ConfHelper.CloudflareConfGenerate(AppSettings.cloudflaredYamlPath, AppSettings.tunnelConfDir, cloudflaredConfigModel);
+        await ConfHelper.CloudflareConfGenerate("cloudflared", "cloudflared", cloudflaredConfigModel);
     }
     private static async Task UpdateNgrokAsync(TunnelUpdateRequest request)
     {
@@ -168,7 +168,7 @@ public static class BridgeTunnelWriteService
         TunnelMergedConfig tunnelMergedConfig = BridgeTunnelMerge.Merge("ngrok", existing, request);
         BridgeTunnelMerge.ApplyToNgrokModel(ngrokConfigModel, tunnelMergedConfig);
         DatabaseHelper.UpsertSettingByKeyName(NgrokConfigViewModel.CONFIG_KEY, JsonSerializer.Serialize(ngrokConfigModel));
-        await ConfHelper.NgrokConfGenerate(AppSettings.ngrokYamlPath, AppSettings.tunnelConfDir, ngrokConfigModel);
+        await ConfHelper.NgrokConfGenerate("ngrok", "ngrok", ngrokConfigModel);
     }
     private static async Task UpdatePinggyAsync(TunnelUpdateRequest request)
     {
@@ -185,6 +185,6 @@ public static class BridgeTunnelWriteService
         TunnelMergedConfig tunnelMergedConfig = BridgeTunnelMerge.Merge("pinggy", existing, request);
         BridgeTunnelMerge.ApplyToPinggyModel(pinggyConfigModel, tunnelMergedConfig);
         DatabaseHelper.UpsertSettingByKeyName(PinggyConfigViewModel.CONFIG_KEY, JsonSerializer.Serialize(pinggyConfigModel));
-        await ConfHelper.PinggyConfGenerate(AppSettings.pinggyTomlPath, AppSettings.tunnelConfDir, pinggyConfigModel);
+        await ConfHelper.PinggyConfGenerate("pinggy", "pinggy", pinggyConfigModel);
     }
 }

@@ -57,6 +57,7 @@ public sealed class WebsiteRecord
     public string Type { get; init; } = BridgeOptionNames.TypeValues.Php;
     public string RootPath { get; init; } = "";
     public string? PhpVersion { get; init; }
+    public string? Rewrite { get; init; }
     public string Server { get; init; } = BridgeOptionNames.ServerValues.Nginx;
     public bool Ssl { get; init; }
     public string SslMode { get; init; } = BridgeOptionNames.SslModeValues.Velrano;

@@ -56,6 +56,7 @@ public sealed class McpBinaryStatusService
     /// </summary>
     private static string ResolveDefaultTokenPath()
     {
+        if (!OperatingSystem.IsMacOS()) return VelraNo.Services.Bridge.BridgeServer.DefaultTokenFilePath;
         return System.IO.Path.Combine(
             System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory, "../Resources")),
             "mcp", "VelraNoMCP.app/Contents/MacOS/velrano-mcp");

@@ -30,7 +30,7 @@ namespace VelraNo.Services.Bridge
                     var merged = BridgeBackupScheduleMerge.Merge(current, request);
                     DatabaseHelper.UpsertSetting(SettingName, JsonSerializer.Serialize(merged));
 
-                    return BackupScheduleUpdateResult.Ok(BridgeBackupReadService.SnapshotSchedule(merged));
+                    return BackupScheduleUpdateResult.Ok(BridgeBackupReadService.ProjectSchedule(merged));
                 }
                 catch (Exception ex)
                 {

@@ -17,85 +17,85 @@ public sealed partial class BridgeRouter
     private async Task<JsonRpcResponse> HandleWebsiteCreate(
         JsonRpcRequest request)
     {
-        string name = StringParam(request, daa.eqy.aQX());
+        string name = ReadNullableOptionalString(request, daa.eqy.aQX());
         var domains = StringListParam(request, daa.eqy.avg());
         if (string.IsNullOrEmpty(name) || domains == null || domains.Count == 0)
-            return RpcError(request, -32004, daa.eqy.cFy(), null);
+            return Error(request, -32004, daa.eqy.cFy(), null);
 
         foreach (string domain in domains)
             if (!Validator.IsValidDomainWildcard(domain))
-                return RpcError(request, -32004,
+                return Error(request, -32004,
                     daa.eqy.cew() + domain + daa.eqy.aFB(), null);
 
         // An absent type defaults to PHP; an unknown one is refused.
-        string type = StringParam(request, daa.eqy.aoh());
+        string type = ReadNullableOptionalString(request, daa.eqy.aoh());
         var websiteType = WebsiteType.Php;
         if (type != null)
         {
             var parsedType = BridgeWebsiteMapper.WebsiteTypeFromWire(type);
             if (parsedType is null)
-                return RpcError(request, -32004,
+                return Error(request, -32004,
                     daa.eqy.cFZ() + type, null);
             websiteType = parsedType.Value;
         }
 
         // Type-aware requireds.
-        string rootPath = StringParam(request, daa.eqy.avh());
-        string proxyHost = StringParam(request, daa.eqy.avM());
-        int? proxyPort = IntParam(request, daa.eqy.avm());
-        string redirectUrl = StringParam(request, daa.eqy.avN());
+        string rootPath = ReadNullableOptionalString(request, daa.eqy.avh());
+        string proxyHost = ReadNullableOptionalString(request, daa.eqy.avM());
+        int? proxyPort = ReadNullableOptionalInt(request, daa.eqy.avm());
+        string redirectUrl = ReadNullableOptionalString(request, daa.eqy.avN());
         switch (websiteType)
         {
             case WebsiteType.Php or WebsiteType.Static:
                 if (string.IsNullOrEmpty(rootPath))
-                    return RpcError(request, -32004,
+                    return Error(request, -32004,
                         daa.eqy.aFB() + (type ?? daa.eqy.nB()) +
                         daa.eqy.cFz(), null);
                 break;
             case WebsiteType.Rproxy:
                 if (string.IsNullOrEmpty(proxyHost) || proxyPort == null)
-                    return RpcError(request, -32004,
+                    return Error(request, -32004,
                         daa.eqy.cfA(), null);
                 if (proxyPort.Value is < 1 or > 65535)
-                    return RpcError(request, -32004,
+                    return Error(request, -32004,
                         daa.eqy.cfa() + proxyPort.Value, null);
                 break;
             case WebsiteType.Redirect:
                 if (string.IsNullOrEmpty(redirectUrl))
-                    return RpcError(request, -32004,
+                    return Error(request, -32004,
                         daa.eqy.cfB(), null);
                 break;
         }
 
-        bool ssl = BoolParam(request, daa.eqy.aJM()) == true;
+        bool ssl = ReadNullableOptionalBoolean(request, daa.eqy.aJM()) == true;
         var createRequest = new CreateWebsiteRequest
         {
             Name = name,
             Domains = domains,
             Type = websiteType,
             RootPath = rootPath ?? string.Empty,
-            Server = StringParam(request, daa.eqy.avI()) ?? string.Empty,
-            PhpVersion = StringParam(request, daa.eqy.avl()),
-            Rewrite = StringParam(request, daa.eqy.avZ()),
+            Server = ReadNullableOptionalString(request, daa.eqy.avI()) ?? string.Empty,
+            PhpVersion = ReadNullableOptionalString(request, daa.eqy.avl()),
+            Rewrite = ReadNullableOptionalString(request, daa.eqy.avZ()),
             ProxyHost = proxyHost,
             ProxyPort = proxyPort,
             RedirectUrl = redirectUrl,
-            RedirectCode = IntParam(request, daa.eqy.avn()),
-            Scheme = BridgeWebsiteMapper.SchemeFromWire(StringParam(request, daa.eqy.avH())),
+            RedirectCode = ReadNullableOptionalInt(request, daa.eqy.avn()),
+            Scheme = BridgeWebsiteMapper.SchemeFromWire(ReadNullableOptionalString(request, daa.eqy.avH())),
             Ssl = ssl,
-            SslMode = BridgeWebsiteMapper.SslModeFromWire(StringParam(request, daa.eqy.avi())),
-            SslEmail = StringParam(request, daa.eqy.avz()),
-            SslCertId = StringParam(request, daa.eqy.aWA()),
-            SslCertPath = StringParam(request, daa.eqy.aWa()),
-            SslKeyPath = StringParam(request, daa.eqy.aWB()),
-            HttpPort = IntParam(request, daa.eqy.avj()),
-            HttpsPort = IntParam(request, daa.eqy.avK()),
+            SslMode = BridgeWebsiteMapper.SslModeFromWire(ReadNullableOptionalString(request, daa.eqy.avi())),
+            SslEmail = ReadNullableOptionalString(request, daa.eqy.avz()),
+            SslCertId = ReadNullableOptionalString(request, daa.eqy.aWA()),
+            SslCertPath = ReadNullableOptionalString(request, daa.eqy.aWa()),
+            SslKeyPath = ReadNullableOptionalString(request, daa.eqy.aWB()),
+            HttpPort = ReadNullableOptionalInt(request, daa.eqy.avj()),
+            HttpsPort = ReadNullableOptionalInt(request, daa.eqy.avK()),
             Cors = CorsParam(request),
-            FullyCustomMode = BoolParam(request, daa.eqy.avk()),
-            FullyCustomCode = StringParam(request, daa.eqy.aWb()),
+            FullyCustomMode = ReadNullableOptionalBoolean(request, daa.eqy.avk()),
+            FullyCustomCode = ReadNullableOptionalString(request, daa.eqy.aWb()),
             // Explicit false means disabled; absent means enabled.
-            Enabled = BoolParam(request, daa.eqy.aoJ()) != false,
-            Starred = BoolParam(request, daa.eqy.avJ()) == true,
+            Enabled = ReadNullableOptionalBoolean(request, daa.eqy.aoJ()) != false,
+            Starred = ReadNullableOptionalBoolean(request, daa.eqy.avJ()) == true,
         };
 
         if (createRequest.FullyCustomMode == true
@@ -105,11 +105,11 @@ public sealed partial class BridgeRouter
                 && createRequest.SslMode != SSLMode.ACME))
         {
             if (!_isManaged())
-                return RpcError(request, -32005,
+                return Error(request, -32005,
                     daa.eqy.cfb(), null);
         }
 
-        var result = await _websites.CreateWebsiteAsync(createRequest);
+        var result = await data.CreateWebsiteAsync(createRequest);
         return result.Status switch
         {
             VelraNo.Ok => JsonRpcResponse.Success(request.Id, new JsonObject
@@ -117,27 +117,27 @@ public sealed partial class BridgeRouter
                 [daa.eqy.aWO()] = true,
                 [daa.eqy.aQX()] = createRequest.Name,
             }),
-            VelraNo.VipRequired => RpcError(request,
+            VelraNo.VipRequired => Error(request,
                 -32005, daa.eqy.cfC(), null),
-            VelraNo.AcmeCertNotSelected => RpcError(request,
+            VelraNo.AcmeCertNotSelected => Error(request,
                 -32004, daa.eqy.cfc(), null),
             // The duplicate case carries the service's existing-name reason
             // into the message.
-            VelraNo.AlreadyExists => RpcError(request,
+            VelraNo.AlreadyExists => Error(request,
                 -32003, result.Detail ??
                     daa.eqy.cfD(), null),
-            VelraNo.ReloadFailed => RpcError(request,
+            VelraNo.ReloadFailed => Error(request,
                 -32003, daa.eqy.cfd(), null),
-            _ => RpcError(request, -32003, daa.eqy.cfE(), null),
+            _ => Error(request, -32003, daa.eqy.cfE(), null),
         };
     }
 
     private async Task<JsonRpcResponse> HandleWebsiteUpdate(
         JsonRpcRequest request)
     {
-        string name = StringParam(request, daa.eqy.aQX());
+        string name = ReadNullableOptionalString(request, daa.eqy.aQX());
         if (string.IsNullOrEmpty(name))
-            return RpcError(request, -32004,
+            return Error(request, -32004,
                 daa.eqy.aVY(), null);
 
         // Optional domains: absent leaves the list unchanged; an explicit
@@ -146,29 +146,29 @@ public sealed partial class BridgeRouter
         if (domains != null)
         {
             if (domains.Count == 0)
-                return RpcError(request, -32004,
+                return Error(request, -32004,
                     daa.eqy.cff(), null);
             foreach (string domain in domains)
                 if (!Validator.IsValidDomainWildcard(domain))
-                    return RpcError(request, -32004,
+                    return Error(request, -32004,
                         daa.eqy.cew() + domain + daa.eqy.aFB(), null);
         }
 
         // Optional type: present-but-unknown is refused.
-        string type = StringParam(request, daa.eqy.aoh());
+        string type = ReadNullableOptionalString(request, daa.eqy.aoh());
         WebsiteType? websiteType = null;
         if (type != null)
         {
             var parsedType = BridgeWebsiteMapper.WebsiteTypeFromWire(type);
             if (parsedType is null)
-                return RpcError(request, -32004,
+                return Error(request, -32004,
                     daa.eqy.cFZ() + type, null);
             websiteType = parsedType.Value;
         }
 
-        var website = _websites.GetWebsite(name);
+        var website = data.GetWebsite(name);
         if (website == null)
-            return RpcError(request, -32002,
+            return Error(request, -32002,
                 daa.eqy.auJ() + name, null);
 
         // Type-aware requireds for a changed type, checked against the
@@ -178,28 +178,28 @@ public sealed partial class BridgeRouter
             switch (websiteType.Value)
             {
                 case WebsiteType.Php or WebsiteType.Static:
-                    if (string.IsNullOrEmpty(StringParam(request, daa.eqy.avh())
+                    if (string.IsNullOrEmpty(ReadNullableOptionalString(request, daa.eqy.avh())
                             ?? website.RootPath))
-                        return RpcError(request, -32004,
+                        return Error(request, -32004,
                             daa.eqy.cfG() + type +
                             daa.eqy.cfg(), null);
                     break;
                 case WebsiteType.Rproxy:
-                    string proxyHost = StringParam(request, daa.eqy.avM())
+                    string proxyHost = ReadNullableOptionalString(request, daa.eqy.avM())
                         ?? website.ProxyHost;
-                    int? proxyPort = IntParam(request, daa.eqy.avm())
+                    int? proxyPort = ReadNullableOptionalInt(request, daa.eqy.avm())
                         ?? website.ProxyPort;
                     if (string.IsNullOrEmpty(proxyHost) || proxyPort == null)
-                        return RpcError(request, -32004,
+                        return Error(request, -32004,
                             daa.eqy.cfH(), null);
                     if (proxyPort is < 1 or > 65535)
-                        return RpcError(request, -32004,
+                        return Error(request, -32004,
                             daa.eqy.cfh(), null);
                     break;
                 case WebsiteType.Redirect:
-                    if (string.IsNullOrEmpty(StringParam(request, daa.eqy.avN())
+                    if (string.IsNullOrEmpty(ReadNullableOptionalString(request, daa.eqy.avN())
                             ?? website.RedirectUrl))
-                        return RpcError(request, -32004,
+                        return Error(request, -32004,
                             daa.eqy.cfI(), null);
                     break;
             }
@@ -209,7 +209,7 @@ public sealed partial class BridgeRouter
             return gateResponse;
 
         SSLMode? sslMode = null;
-        string sslModeWire = StringParam(request, daa.eqy.avi());
+        string sslModeWire = ReadNullableOptionalString(request, daa.eqy.avi());
         if (sslModeWire != null)
             sslMode = BridgeWebsiteMapper.SslModeFromWire(sslModeWire);
 
@@ -218,28 +218,28 @@ public sealed partial class BridgeRouter
             Name = name,
             Domains = domains,
             Type = websiteType,
-            RootPath = StringParam(request, daa.eqy.avh()),
-            Server = StringParam(request, daa.eqy.avI()),
-            PhpVersion = StringParam(request, daa.eqy.avl()),
-            Rewrite = StringParam(request, daa.eqy.avZ()),
-            ProxyHost = StringParam(request, daa.eqy.avM()),
-            ProxyPort = IntParam(request, daa.eqy.avm()),
-            RedirectUrl = StringParam(request, daa.eqy.avN()),
-            RedirectCode = IntParam(request, daa.eqy.avn()),
-            Scheme = BridgeWebsiteMapper.SchemeFromWire(StringParam(request, daa.eqy.avH())),
-            Ssl = BoolParam(request, daa.eqy.aJM()),
+            RootPath = ReadNullableOptionalString(request, daa.eqy.avh()),
+            Server = ReadNullableOptionalString(request, daa.eqy.avI()),
+            PhpVersion = ReadNullableOptionalString(request, daa.eqy.avl()),
+            Rewrite = ReadNullableOptionalString(request, daa.eqy.avZ()),
+            ProxyHost = ReadNullableOptionalString(request, daa.eqy.avM()),
+            ProxyPort = ReadNullableOptionalInt(request, daa.eqy.avm()),
+            RedirectUrl = ReadNullableOptionalString(request, daa.eqy.avN()),
+            RedirectCode = ReadNullableOptionalInt(request, daa.eqy.avn()),
+            Scheme = BridgeWebsiteMapper.SchemeFromWire(ReadNullableOptionalString(request, daa.eqy.avH())),
+            Ssl = ReadNullableOptionalBoolean(request, daa.eqy.aJM()),
             SslMode = sslMode,
-            SslEmail = StringParam(request, daa.eqy.avz()),
-            SslCertId = StringParam(request, daa.eqy.aWA()),
-            SslCertPath = StringParam(request, daa.eqy.aWa()),
-            SslKeyPath = StringParam(request, daa.eqy.aWB()),
-            HttpPort = IntParam(request, daa.eqy.avj()),
-            HttpsPort = IntParam(request, daa.eqy.avK()),
+            SslEmail = ReadNullableOptionalString(request, daa.eqy.avz()),
+            SslCertId = ReadNullableOptionalString(request, daa.eqy.aWA()),
+            SslCertPath = ReadNullableOptionalString(request, daa.eqy.aWa()),
+            SslKeyPath = ReadNullableOptionalString(request, daa.eqy.aWB()),
+            HttpPort = ReadNullableOptionalInt(request, daa.eqy.avj()),
+            HttpsPort = ReadNullableOptionalInt(request, daa.eqy.avK()),
             Cors = CorsParam(request),
-            FullyCustomMode = BoolParam(request, daa.eqy.avk()),
-            FullyCustomCode = StringParam(request, daa.eqy.aWb()),
-            Enabled = BoolParam(request, daa.eqy.aoJ()),
-            Starred = BoolParam(request, daa.eqy.avJ()),
+            FullyCustomMode = ReadNullableOptionalBoolean(request, daa.eqy.avk()),
+            FullyCustomCode = ReadNullableOptionalString(request, daa.eqy.aWb()),
+            Enabled = ReadNullableOptionalBoolean(request, daa.eqy.aoJ()),
+            Starred = ReadNullableOptionalBoolean(request, daa.eqy.avJ()),
         };
         if (updateRequest.FullyCustomMode == true
             || !((domains?.Count ?? 1) <= 1
@@ -248,13 +248,13 @@ public sealed partial class BridgeRouter
                 && updateRequest.SslMode.GetValueOrDefault() != SSLMode.ACME))
         {
             if (!_isManaged())
-                return RpcError(request, -32005,
+                return Error(request, -32005,
                     daa.eqy.cfb(), null);
         }
 
-        var result = await _websites.UpdateWebsiteAsync(updateRequest);
+        var result = await data.UpdateWebsiteAsync(updateRequest);
         if (result == null)
-            return RpcError(request, -32002,
+            return Error(request, -32002,
                 daa.eqy.auJ() + name, null);
         return result.Status switch
         {
@@ -263,27 +263,27 @@ public sealed partial class BridgeRouter
                 [daa.eqy.aWO()] = true,
                 [daa.eqy.aQX()] = name,
             }),
-            VelraNo.VipRequired => RpcError(request,
+            VelraNo.VipRequired => Error(request,
                 -32005, daa.eqy.cfC(), null),
-            VelraNo.AcmeCertNotSelected => RpcError(request,
+            VelraNo.AcmeCertNotSelected => Error(request,
                 -32004, daa.eqy.cfc(), null),
-            VelraNo.ReloadFailed => RpcError(request,
+            VelraNo.ReloadFailed => Error(request,
                 -32003, daa.eqy.cfi(), null),
-            _ => RpcError(request, -32003, daa.eqy.cfJ(), null),
+            _ => Error(request, -32003, daa.eqy.cfJ(), null),
         };
     }
 
     private async Task<JsonRpcResponse> HandleWebsiteDelete(
         JsonRpcRequest request)
     {
-        string name = StringParam(request, daa.eqy.aQX());
+        string name = ReadNullableOptionalString(request, daa.eqy.aQX());
         if (string.IsNullOrEmpty(name))
-            return RpcError(request, -32004,
+            return Error(request, -32004,
                 daa.eqy.aVY(), null);
 
-        bool deleteFiles = BoolParam(request, daa.eqy.cfe()) ?? true;
-        if (!await _websites.DeleteWebsiteByNameAsync(name, deleteFiles))
-            return RpcError(request, -32002,
+        bool deleteFiles = ReadNullableOptionalBoolean(request, daa.eqy.cfe()) ?? true;
+        if (!await data.DeleteWebsiteByNameAsync(name, deleteFiles))
+            return Error(request, -32002,
                 daa.eqy.auJ() + name, null);
         return JsonRpcResponse.Success(request.Id, new JsonObject
         {
@@ -294,14 +294,14 @@ public sealed partial class BridgeRouter
     private async Task<JsonRpcResponse> HandleWebsiteEnable(
         JsonRpcRequest request)
     {
-        string name = StringParam(request, daa.eqy.aQX());
-        bool? enabled = BoolParam(request, daa.eqy.aoJ());
+        string name = ReadNullableOptionalString(request, daa.eqy.aQX());
+        bool? enabled = ReadNullableOptionalBoolean(request, daa.eqy.aoJ());
         if (string.IsNullOrEmpty(name) || enabled == null)
-            return RpcError(request, -32004,
+            return Error(request, -32004,
                 daa.eqy.cfF(), null);
 
-        if (!await _websites.SetWebsiteEnabledByNameAsync(name, enabled.Value))
-            return RpcError(request, -32002,
+        if (!await data.SetWebsiteEnabledByNameAsync(name, enabled.Value))
+            return Error(request, -32002,
                 daa.eqy.auJ() + name, null);
         return JsonRpcResponse.Success(request.Id, new JsonObject
         {

@@ -107,8 +107,8 @@ public partial class DatabaseViewModel : ViewModelBase
         {
             if (IsPostgres)
             {
-                var cfg = Load(raw, () => new PostgreSQLConfigModel(server.MajorVersion));
-                using var conn = new NpgsqlConnection($"Host=127.0.0.1;Port={port ?? 5432};Username={Or(cfg.RootUser, "postgres")};Password={cfg.RootPassword};Database=postgres");
+                var cfg = DatabaseService.Load(raw, () => new PostgreSQLConfigModel(server.MajorVersion));
+                using var conn = new NpgsqlConnection($"Host=127.0.0.1;Port={port ?? 5432};Username={DatabaseService.Or(cfg.RootUser, "postgres")};Password={cfg.RootPassword};Database=postgres");
                 conn.Open();
                 using var cmd = new NpgsqlCommand(sql, conn);
                 using var reader = cmd.ExecuteReader();
@@ -116,8 +116,8 @@ public partial class DatabaseViewModel : ViewModelBase
             }
             else
             {
-                var cfg = Load(raw, () => new MySQLConfigModel(server.ServiceName, server.MajorVersion));
-                using var conn = new MySqlConnection($"Server=127.0.0.1;Port={port ?? 3306};User ID={Or(cfg.RootUser, "root")};Password={Or(cfg.RootPassword, "CHANGE_ME")}");
+                var cfg = DatabaseService.Load(raw, () => new MySQLConfigModel(server.ServiceName, server.MajorVersion));
+                using var conn = new MySqlConnection($"Server=127.0.0.1;Port={port ?? 3306};User ID={DatabaseService.Or(cfg.RootUser, "root")};Password={DatabaseService.Or(cfg.RootPassword, "CHANGE_ME")}");
                 conn.Open();
                 using var cmd = new MySqlCommand(sql, conn);
                 using var reader = cmd.ExecuteReader();
@@ -132,16 +132,4 @@ public partial class DatabaseViewModel : ViewModelBase
         }
         return rows;
     }
-
-    private static T Load<T>(string? json, Func<T> fallback) where T : class
-    {
-        if (!string.IsNullOrEmpty(json))
-        {
-            try { return JsonSerializer.Deserialize<T>(json) ?? fallback(); }
-            catch (JsonException) { }
-        }
-        return fallback();
-    }
-
-    private static string Or(string? value, string fallback) => string.IsNullOrEmpty(value) ? fallback : value;
 }

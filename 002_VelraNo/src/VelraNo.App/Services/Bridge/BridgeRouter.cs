@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using VelraNo.Infrastructure;
-using VelraNo.Services.Licensing;
 
 namespace VelraNo.Services.Bridge;
 
@@ -17,7 +15,7 @@ public sealed partial class BridgeRouter
     private JsonRpcResponse HandleCertList(JsonRpcRequest req)
     {
         JsonArray arr = [];
-        foreach (CertificateRecord cert in piv.ListCertificates())
+        foreach (CertificateRecord cert in data.ListCertificates())
         {
             arr.Add(new JsonObject
             {
@@ -42,7 +40,7 @@ public sealed partial class BridgeRouter
     private JsonRpcResponse HandleHostList(JsonRpcRequest req)
     {
         JsonArray arr = [];
-        foreach (HostRecord host in piv.ListHosts())
+        foreach (HostRecord host in data.ListHosts())
         {
             JsonObject entry = new()
             {
@@ -61,12 +59,12 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleRuntimeDiagnostics(JsonRpcRequest req)
     {
-        string? scope = Str(req.Params, "scope");
+        string? scope = ReadOptionalString(req.Params, "scope");
         IReadOnlyList<DiagnosticCheck> checks;
-        try { checks = piv.RunDiagnostics(); }
+        try { checks = data.RunDiagnostics(); }
         catch (OperationCanceledException)
         {
-            return Err(req, -32006, "diagnostic probe was cancelled", null);
+            return Error(req, -32006, "diagnostic probe was cancelled", null);
         }
 
         JsonArray arr = [];
@@ -93,10 +91,10 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleOllamaModelList(JsonRpcRequest req)
     {
-        IReadOnlyList<OllamaModelRecord>? models = piv.ListOllamaModels();
+        IReadOnlyList<OllamaModelRecord>? models = data.ListOllamaModels();
         if (models == null)
         {
-            return Err(req, -32002, "Ollama is not running", null);
+            return Error(req, -32002, "Ollama is not running", null);
         }
 
         JsonArray arr = [];
@@ -120,9 +118,9 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleBackupList(JsonRpcRequest req)
     {
-        string? category = Str(req.Params, "category");
+        string? category = ReadOptionalString(req.Params, "category");
         JsonArray arr = [];
-        foreach (BackupRecord backup in piv.ListBackups().Where(b => category == null || b.Category == category))
+        foreach (BackupRecord backup in data.ListBackups().Where(b => category == null || b.Category == category))
         {
             arr.Add(new JsonObject
             {
@@ -138,7 +136,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleBackupScheduleGet(JsonRpcRequest req)
     {
-        BackupSchedule schedule = piv.GetBackupSchedule();
+        BackupSchedule schedule = data.GetBackupSchedule();
         return JsonRpcResponse.Success(req.Id, ScheduleToJson(schedule));
     }
 
@@ -175,17 +173,17 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleRuntimeConfigRead(JsonRpcRequest req)
     {
-        string? serviceType = Str(req.Params, "serviceType");
+        string? serviceType = ReadOptionalString(req.Params, "serviceType");
         if (string.IsNullOrEmpty(serviceType))
         {
-            return Err(req, -32004, "missing serviceType", null);
+            return Error(req, -32004, "missing serviceType", null);
         }
 
-        string? version = Str(req.Params, "version");
-        ServiceConfigResult read = piv.ReadServiceConfig(serviceType, version);
+        string? version = ReadOptionalString(req.Params, "version");
+        ServiceConfigResult read = data.ReadServiceConfig(serviceType, version);
         if (!read.Found)
         {
-            return Err(req, -32002, "unknown service: " + serviceType, null);
+            return Error(req, -32002, "unknown service: " + serviceType, null);
         }
 
         JsonObject result = new() { ["serviceType"] = read.Service! };
@@ -199,10 +197,10 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleSubscriptionGet(JsonRpcRequest req)
     {
-        SubscriptionInfo sub = piv.GetSubscription();
+        SubscriptionInfo sub = data.GetSubscription();
         if (!sub.LoggedIn)
         {
-            return Err(req, -32001, "not logged in", null);
+            return Error(req, -32001, "not logged in", null);
         }
 
         JsonObject result = new() { ["plan"] = sub.Plan, ["isTrial"] = sub.IsTrial };
@@ -264,7 +262,7 @@ public sealed partial class BridgeRouter
 
         if (string.IsNullOrEmpty(token))
         {
-            BridgeConfirmationStore.IssuedConfirmation issued = pix.Issue(method, forMac);
+            BridgeConfirmationStore.IssuedConfirmation issued = confirmations.Issue(method, forMac);
             int expiresIn = (int)Math.Max(0, Math.Round((issued.ExpiresAt - DateTime.UtcNow).TotalSeconds));
             response = JsonRpcResponse.Success(req.Id, new JsonObject
             {
@@ -277,39 +275,39 @@ public sealed partial class BridgeRouter
             return Gate.Issued;
         }
 
-        switch (pix.Validate(token, method, forMac))
+        switch (confirmations.Validate(token, method, forMac))
         {
             case BridgeConfirmationStore.ValidationResult.Valid:
                 response = null;
                 return Gate.Proceed;
             case BridgeConfirmationStore.ValidationResult.Expired:
-                response = Err(req, -32004, "confirmToken expired", null);
+                response = Error(req, -32004, "confirmToken expired", null);
                 return Gate.Rejected;
             case BridgeConfirmationStore.ValidationResult.Mismatch:
-                response = Err(req, -32004,
+                response = Error(req, -32004,
                     "confirmToken does not match the method and parameters", null);
                 return Gate.Rejected;
             case BridgeConfirmationStore.ValidationResult.Replayed:
-                response = Err(req, -32004, "confirmToken already used", null);
+                response = Error(req, -32004, "confirmToken already used", null);
                 return Gate.Rejected;
             default: // Unknown
-                response = Err(req, -32004, "confirmToken is unknown or has expired", null);
+                response = Error(req, -32004, "confirmToken is unknown or has expired", null);
                 return Gate.Rejected;
         }
     }
 
     private async Task<JsonRpcResponse> ServiceControl(JsonRpcRequest req, bool start)
     {
-        string? serviceType = Str(req.Params, "serviceType");
+        string? serviceType = ReadOptionalString(req.Params, "serviceType");
         if (string.IsNullOrEmpty(serviceType))
         {
-            return Err(req, Methods.ErrBadParams, "missing serviceType", null);
+            return Error(req, Methods.ErrBadParams, "missing serviceType", null);
         }
 
-        string? version = Str(req.Params, "version");
+        string? version = ReadOptionalString(req.Params, "version");
         ServiceLifecycleResult result = await (start
-            ? piv.StartRuntimeAsync(serviceType, version)
-            : piv.StopRuntimeAsync(serviceType, version));
+            ? data.StartRuntimeAsync(serviceType, version)
+            : data.StopRuntimeAsync(serviceType, version));
 
         return result.Status == ServiceLifecycleStatus.Ok
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true })
@@ -318,11 +316,11 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleHostUpsert(JsonRpcRequest req)
     {
-        string? ip = Str(req.Params, "ip");
-        string? domain = Str(req.Params, "domain");
+        string? ip = ReadOptionalString(req.Params, "ip");
+        string? domain = ReadOptionalString(req.Params, "domain");
         if (string.IsNullOrEmpty(ip) || string.IsNullOrEmpty(domain))
         {
-            return Err(req, -32004, "host.upsert requires ip and domain", null);
+            return Error(req, -32004, "host.upsert requires ip and domain", null);
         }
 
         if (TryConfirm(req, Methods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
@@ -330,8 +328,8 @@ public sealed partial class BridgeRouter
             return confirmResponse!;
         }
 
-        string? comment = Str(req.Params, "comment");
-        HostOpResult result = piv.UpsertHost(ip, domain, comment);
+        string? comment = ReadOptionalString(req.Params, "comment");
+        HostOpResult result = data.UpsertHost(ip, domain, comment);
         if (result.Status == HostOpStatus.Ok)
         {
             JsonObject ok = new();
@@ -349,25 +347,25 @@ public sealed partial class BridgeRouter
 
         return result.Status switch
         {
-            HostOpStatus.NotElevated => Err(req, -32003,
+            HostOpStatus.NotElevated => Error(req, -32003,
                 "modifying /etc/hosts requires admin privileges", null),
-            HostOpStatus.InvalidArgs => Err(req, -32004,
+            HostOpStatus.InvalidArgs => Error(req, -32004,
                 result.Detail ?? "invalid host", null),
-            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+            _ => Error(req, -32003, "failed to update the hosts file", result.Detail)
         };
     }
 
     private JsonRpcResponse HandleHostDelete(JsonRpcRequest req)
     {
-        string? domain = Str(req.Params, "domain");
+        string? domain = ReadOptionalString(req.Params, "domain");
         if (string.IsNullOrEmpty(domain))
         {
-            return Err(req, -32004, "host.delete requires domain", null);
+            return Error(req, -32004, "host.delete requires domain", null);
         }
 
-        if (!piv.ListHosts().Any(h => string.Equals(h.Domain, domain, StringComparison.OrdinalIgnoreCase)))
+        if (!data.ListHosts().Any(h => string.Equals(h.Domain, domain, StringComparison.OrdinalIgnoreCase)))
         {
-            return Err(req, -32002, "no local mapping for " + domain, null);
+            return Error(req, -32002, "no local mapping for " + domain, null);
         }
 
         if (TryConfirm(req, Methods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
@@ -375,7 +373,7 @@ public sealed partial class BridgeRouter
             return confirmResponse!;
         }
 
-        HostOpResult result = piv.DeleteHost(domain);
+        HostOpResult result = data.DeleteHost(domain);
         if (result.Status == HostOpStatus.Ok)
         {
             JsonObject ok = new();
@@ -389,10 +387,10 @@ public sealed partial class BridgeRouter
 
         return result.Status switch
         {
-            HostOpStatus.NotElevated => Err(req, -32003,
+            HostOpStatus.NotElevated => Error(req, -32003,
                 "modifying /etc/hosts requires admin privileges", null),
-            HostOpStatus.NotFound => Err(req, -32002, "no local mapping for " + domain, null),
-            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+            HostOpStatus.NotFound => Error(req, -32002, "no local mapping for " + domain, null),
+            _ => Error(req, -32003, "failed to update the hosts file", result.Detail)
         };
     }
 
@@ -400,17 +398,17 @@ public sealed partial class BridgeRouter
     {
         JsonObject request = new()
         {
-            ["Domain"] = Str(req.Params, "domain") ?? string.Empty,
-            ["Issuer"] = Str(req.Params, "issuer") ?? string.Empty,
-            ["KeyType"] = Str(req.Params, "keyType") ?? string.Empty,
-            ["KeySize"] = Int(req.Params, "keySize") ?? 0,
-            ["Days"] = Int(req.Params, "days") ?? 0,
-            ["San"] = Str(req.Params, "san") ?? string.Empty,
-            ["EncryptMethod"] = Str(req.Params, "encryptMethod") ?? string.Empty,
-            ["NoAutoRenew"] = Bool(req.Params, "noAutoRenew") ?? false
+            ["Domain"] = ReadOptionalString(req.Params, "domain") ?? string.Empty,
+            ["Issuer"] = ReadOptionalString(req.Params, "issuer") ?? string.Empty,
+            ["KeyType"] = ReadOptionalString(req.Params, "keyType") ?? string.Empty,
+            ["KeySize"] = ReadOptionalInt(req.Params, "keySize") ?? 0,
+            ["Days"] = ReadOptionalInt(req.Params, "days") ?? 0,
+            ["San"] = ReadOptionalString(req.Params, "san") ?? string.Empty,
+            ["EncryptMethod"] = ReadOptionalString(req.Params, "encryptMethod") ?? string.Empty,
+            ["NoAutoRenew"] = ReadOptionalBool(req.Params, "noAutoRenew") ?? false
         };
 
-        CertOpResult result = await piv.IssueCertificateAsync(request);
+        CertOpResult result = await data.IssueCertificateAsync(request);
         if (result.Status == CertOpStatus.Ok)
         {
             JsonObject ok = [];
@@ -434,6 +432,6 @@ public sealed partial class BridgeRouter
 
         return result.Status == CertOpStatus.MissingCa
             ? JsonRpcResponse.Failure(req.Id, Methods.ErrCertMissingCa, "no usable root CA", result.NeededDomains)
-            : Err(req, Methods.ErrCertFailed, result.Error ?? "certificate issuance failed", null);
+            : Error(req, Methods.ErrCertFailed, result.Error ?? "certificate issuance failed", null);
     }
 }

@@ -3,11 +3,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using VelraNo.Services.Bridge.Stats;
-using VelraNo.Services.IPC.Watchdog;
-using VelraNo.Services.Packages;
-using VelraNo.Services.RustCore;
-using VelraNo.Services.Sslip;
 
 namespace VelraNo.Services.Bridge;
 
@@ -15,16 +10,16 @@ public sealed partial class BridgeRouter
 {
     private async Task<JsonRpcResponse> HandleUninstallPackageAsync(JsonRpcRequest req)
     {
-        var key = GetStringParam(req, "key");
+        var key = ReadNullableOptionalString(req, "key");
         if (string.IsNullOrEmpty(key))
-            return ErrorResponse(req, -32004, BridgeMessages.KeyRequired(), null);
-        var catalog = _facade.ListInstalledPackages();
+            return Error(req, -32004, BridgeMessages.KeyRequired(), null);
+        var catalog = data.ListInstalledPackages();
         if (!catalog.Any(r => string.Equals(r.Key, key, StringComparison.OrdinalIgnoreCase)))
-            return ErrorResponse(req, -32002, BridgeMessages.PackageNotInstalled() + key, null);
+            return Error(req, -32002, BridgeMessages.PackageNotInstalled() + key, null);
         var writeCheck = AuthorizeWrite(req, BridgeMessages.PackageUninstallPurpose(), out var writeDenied);
         if (writeCheck != AccessCheckResult.Allowed) return writeDenied!;
 
-        var result = await _facade.UninstallPackageAsync(key);
+        var result = await data.UninstallPackageAsync(key);
         switch (result.Status)
         {
             case PackageUninstallStatus.Ok:
@@ -34,34 +29,34 @@ public sealed partial class BridgeRouter
                     ["removed"] = result.Removed,
                 });
             case PackageUninstallStatus.NotFound:
-                return ErrorResponse(req, -32002, BridgeMessages.PackageNotInstalled() + key, null);
+                return Error(req, -32002, BridgeMessages.PackageNotInstalled() + key, null);
             case PackageUninstallStatus.Running:
-                return ErrorResponse(req, -32003, BridgeMessages.PackageRequiresStoppedPrefix() + key, null);
+                return Error(req, -32003, BridgeMessages.PackageRequiresStoppedPrefix() + key, null);
             default:
-                return ErrorResponse(req, -32003, BridgeMessages.PackageUninstallFailed(), result.Detail);
+                return Error(req, -32003, BridgeMessages.PackageUninstallFailed(), result.Detail);
         }
     }
 
     private async Task<JsonRpcResponse> HandleServiceActionAsync(JsonRpcRequest req, string action)
     {
-        var name = GetStringParam(req, "key");
+        var name = ReadNullableOptionalString(req, "key");
         if (string.IsNullOrEmpty(name))
-            return ErrorResponse(req, -32004, BridgeMessages.KeyRequired(), null);
-        var version = GetStringParam(req, "version");
+            return Error(req, -32004, BridgeMessages.KeyRequired(), null);
+        var version = ReadNullableOptionalString(req, "version");
 
-        var defaultVersion = _facade.GetDefaultMajorVersion(name);
+        var defaultVersion = data.GetDefaultMajorVersion(name);
         BridgeServiceMapper.ServiceResolveOutcome outcome;
         ServiceRecord? match;
         (outcome, match) = BridgeServiceMapper.ResolveForAction(
-            _facade.ListServices(), name, version, defaultVersion);
+            data.ListServices(), name, version, defaultVersion);
         switch (outcome)
         {
             case BridgeServiceMapper.ServiceResolveOutcome.NotFound:
-                return ErrorResponse(req, -32002, BridgeMessages.ServiceNotFound() + name, null);
+                return Error(req, -32002, BridgeMessages.ServiceNotFound() + name, null);
             case BridgeServiceMapper.ServiceResolveOutcome.VersionNotFound:
-                return ErrorResponse(req, -32004, BridgeMessages.VersionNotFound() + name + BridgeMessages.VersionSeparator() + version, null);
+                return Error(req, -32004, BridgeMessages.VersionNotFound() + name + BridgeMessages.VersionSeparator() + version, null);
             case BridgeServiceMapper.ServiceResolveOutcome.VersionRequired:
-                return ErrorResponse(req, -32004, BridgeMessages.VersionRequiredForServicePrefix() + name + BridgeMessages.VersionRequiredForServiceSuffix(), null);
+                return Error(req, -32004, BridgeMessages.VersionRequiredForServicePrefix() + name + BridgeMessages.VersionRequiredForServiceSuffix(), null);
             default:
                 break;
         }
@@ -69,12 +64,12 @@ public sealed partial class BridgeRouter
         ServiceActionResult actionResult;
         try
         {
-            var start = _facade.RunServiceActionAsync(match!.DisplayName, action);
+            var start = data.RunServiceActionAsync(match!.DisplayName, action);
             var timeout = _serviceActionTimeout;
             var finished = await Task.WhenAny(start, Task.Delay(timeout));
             if (!ReferenceEquals(finished, start))
             {
-                return ErrorResponse(req, -32006, BridgeMessages.ServiceActionTimedOutPrefix()
+                return Error(req, -32006, BridgeMessages.ServiceActionTimedOutPrefix()
                     + timeout.TotalSeconds.ToString(JsonInvariant.NumberFormat)
                     + BridgeMessages.ServiceActionTimedOutSuffix(), null);
             }
@@ -82,14 +77,14 @@ public sealed partial class BridgeRouter
         }
         catch (Exception ex)
         {
-            return ErrorResponse(req, -32003, BridgeMessages.ServiceActionFailed(), ex.Message);
+            return Error(req, -32003, BridgeMessages.ServiceActionFailed(), ex.Message);
         }
 
         if (!actionResult.Ok)
         {
-            return ErrorResponse(req, -32003, BridgeMessages.ServiceActionFailed(), actionResult.Detail);
+            return Error(req, -32003, BridgeMessages.ServiceActionFailed(), actionResult.Detail);
         }
-        var live = _facade.GetServiceLiveStatus(match);
+        var live = data.GetServiceLiveStatus(match);
         var okResponse = new JsonObject
         {
             ["ok"] = true,
@@ -106,76 +101,76 @@ public sealed partial class BridgeRouter
         int? intervalMs = null;
         if (req.Params?["samples"] is not null)
         {
-            samples = GetIntParam(req, "samples");
+            samples = ReadNullableOptionalInt(req, "samples");
             if (!samples.HasValue)
-                return ErrorResponse(req, -32004, BridgeMessages.MetricsSamplesMustBeInt(), null);
+                return Error(req, -32004, BridgeMessages.MetricsSamplesMustBeInt(), null);
         }
         if (req.Params?["intervalMs"] is not null)
         {
-            intervalMs = GetIntParam(req, "intervalMs");
+            intervalMs = ReadNullableOptionalInt(req, "intervalMs");
             if (!intervalMs.HasValue)
-                return ErrorResponse(req, -32004, BridgeMessages.MetricsIntervalMustBeInt(), null);
+                return Error(req, -32004, BridgeMessages.MetricsIntervalMustBeInt(), null);
         }
 
         try
         {
-            var payload = await _facade.GetSystemMetricsAsync(
+            var payload = await data.GetSystemMetricsAsync(
                 samples: samples ?? 0,
                 intervalMs: intervalMs ?? 0);
             return JsonRpcResponse.Success(req.Id, payload);
         }
         catch (Exception ex)
         {
-            return ErrorResponse(req, -32003, BridgeMessages.MetricsFetchFailed(), ex.Message);
+            return Error(req, -32003, BridgeMessages.MetricsFetchFailed(), ex.Message);
         }
     }
 
     private async Task<JsonRpcResponse> HandleDeleteTunnelAsync(JsonRpcRequest req)
     {
         if (!TryReadTunnelId(req, out var routeTunnelId, out var invalidReason))
-            return ErrorResponse(req, -32004, invalidReason!, null);
+            return Error(req, -32004, invalidReason!, null);
         foreach (var kv in req.Params ?? new JsonObject())
         {
             if (kv.Key == "id" || kv.Key == "tunnelId") continue;
-            return ErrorResponse(req, -32004, BridgeMessages.TunnelUnknownParamPrefix() + kv.Key, null);
+            return Error(req, -32004, BridgeMessages.TunnelUnknownParamPrefix() + kv.Key, null);
         }
         var writeCheck = AuthorizeWrite(req, BridgeMessages.TunnelDeletePurpose(), out var writeDenied);
         if (writeCheck != AccessCheckResult.Allowed) return writeDenied!;
-        var deleteResult = await _facade.DeleteTunnelAsync(routeTunnelId);
+        var deleteResult = await data.DeleteTunnelAsync(routeTunnelId);
         return deleteResult.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["id"] = routeTunnelId, ["deleted"] = true })
-            : ErrorResponse(req, -32003, BridgeMessages.TunnelDeleteFailed(), deleteResult.Detail);
+            : Error(req, -32003, BridgeMessages.TunnelDeleteFailed(), deleteResult.Detail);
     }
 
     private async Task<JsonRpcResponse> HandleUpdateTunnelAsync(JsonRpcRequest req)
     {
         if (!TryReadTunnelUpdate(req, out var updateRequest, out var invalidReason))
-            return ErrorResponse(req, -32004, invalidReason!, null);
+            return Error(req, -32004, invalidReason!, null);
         var updateCheck = AuthorizeWrite(req, BridgeMessages.TunnelUpdatePurpose(), out var updateDenied);
         if (updateCheck != AccessCheckResult.Allowed) return updateDenied!;
-        var updateResult = await _facade.UpdateTunnelAsync(updateRequest);
+        var updateResult = await data.UpdateTunnelAsync(updateRequest);
         return updateResult.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true, ["restarting"] = true })
-            : ErrorResponse(req, -32003, BridgeMessages.TunnelUpdateFailed(), updateResult.Detail);
+            : Error(req, -32003, BridgeMessages.TunnelUpdateFailed(), updateResult.Detail);
     }
 
     private async Task<JsonRpcResponse> HandleSwitchVersionAsync(JsonRpcRequest req)
     {
-        var serviceKey = GetStringParam(req, "service");
-        var version = GetStringParam(req, "version");
+        var serviceKey = ReadNullableOptionalString(req, "service");
+        var version = ReadNullableOptionalString(req, "version");
         if (string.IsNullOrEmpty(serviceKey) || !VersionSwitchServiceKeys.Contains(serviceKey, StringComparer.OrdinalIgnoreCase))
-            return ErrorResponse(req, -32004, BridgeMessages.ServiceKeyInvalid(), null);
+            return Error(req, -32004, BridgeMessages.ServiceKeyInvalid(), null);
         if (string.IsNullOrEmpty(version))
-            return ErrorResponse(req, -32004, BridgeMessages.VersionRequired(), null);
-        var result = await _facade.SwitchVersionAsync(serviceKey.ToLowerInvariant(), version);
+            return Error(req, -32004, BridgeMessages.VersionRequired(), null);
+        var result = await data.SwitchVersionAsync(serviceKey.ToLowerInvariant(), version);
         switch (result.Status)
         {
             case VersionSwitchStatus.Ok:
                 return JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true });
             case VersionSwitchStatus.NotInstalled:
-                return ErrorResponse(req, -32003, BridgeMessages.VersionSwitchInvalidKeyPrefix() + serviceKey + BridgeMessages.VersionSwitchInvalidKeySuffix() + version, null);
+                return Error(req, -32003, BridgeMessages.VersionSwitchInvalidKeyPrefix() + serviceKey + BridgeMessages.VersionSwitchInvalidKeySuffix() + version, null);
             default:
-                return ErrorResponse(req, -32003, BridgeMessages.VersionSwitchFailed(), result.Detail);
+                return Error(req, -32003, BridgeMessages.VersionSwitchFailed(), result.Detail);
         }
     }
 }

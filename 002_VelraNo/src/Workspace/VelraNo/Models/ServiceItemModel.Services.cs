@@ -13,6 +13,8 @@ namespace VelraNo.Models
         [ObservableProperty] private bool _isShowOnList;
         [ObservableProperty] private bool _isService;
         [ObservableProperty] private int _sortId;
+        // VIP-only package row (the bridge lists it; the catalogue sets none here)
+        [ObservableProperty] private bool _isVip;
         [ObservableProperty] private string _state = string.Empty;
         [ObservableProperty] private bool _canUninstall;
         // the Services page shows a Settings button (ServiceViewModel.OpenSettingsPage)

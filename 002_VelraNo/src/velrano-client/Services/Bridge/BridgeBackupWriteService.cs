@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Resources.Languages;
 using VelraNo.Utils;
 using VelraNo.ViewModels.BackupItems;
 
@@ -31,27 +30,27 @@ public static class BridgeBackupWriteService
             try
             {
                 if (!Cats.Contains(category, StringComparer.OrdinalIgnoreCase))
-                    return BackupCreateResult.Fail(Rain.cdq + category + Rain.cdR
-                        + string.Join(Rain.aHA, Cats));
+                    return BackupCreateResult.Fail(daa.eqy.cdq() + category + daa.eqy.cdR()
+                        + string.Join(daa.eqy.aHA(), Cats));
 
                 var outputDir = Path.Combine(BackupBaseDir(), category.ToLowerInvariant());
                 Directory.CreateDirectory(outputDir);
 
                 switch (category.ToLowerInvariant())
                 {
-                    case Rain.aJL:
+                    case var c when c == daa.eqy.aJL():
                         return BackupCreateResult.Ok(CreateWebsitesBackup(outputDir));
-                    case Rain.aJl:
+                    case var c when c == daa.eqy.aJl():
                         return BackupCreateResult.Ok(CreateRuntimeBackup(outputDir, ids));
-                    case Rain.aJM:
+                    case var c when c == daa.eqy.aJM():
                         return BackupCreateResult.Ok(CreateCustomServicesBackup(outputDir, ids));
-                    case Rain.tZ or Rain.tY:
+                    case var c when c == daa.eqy.tZ() || c == daa.eqy.tY():
                         return BackupCreateResult.Ok(CreateMySqlClusterBackup(
                             category.ToLowerInvariant(), outputDir, ids));
-                    case Rain.tz:
+                    case var c when c == daa.eqy.tz():
                         return BackupCreateResult.Ok(CreatePostgreSqlBackup(outputDir, ids));
                     default:
-                        return BackupCreateResult.Fail(Rain.cdr + category);
+                        return BackupCreateResult.Fail(daa.eqy.cdr() + category);
                 }
             }
             catch (Exception ex)
@@ -63,13 +62,13 @@ public static class BridgeBackupWriteService
 
     private static string CreateWebsitesBackup(string outputDir)
     {
-        var root = PathConvertor.GetFullPath(AppSettings.basePath, Rain.ajW)!;
-        var sourceDir = PathConvertor.GetFullPath(AppSettings.basePath, Rain.auG, Rain.Mm)!;
-        var copyDir = PathConvertor.GetFullPath(AppSettings.basePath, Rain.auG, Rain.aug)!;
+        var root = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.ajW())!;
+        var sourceDir = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.auG(), daa.eqy.Mm())!;
+        var copyDir = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.auG(), daa.eqy.aug())!;
         FolderHelper.CopyFolder(sourceDir, copyDir, true, false);
         var ticks = DateTime.Now.Ticks;
-        var outputZip = Path.Combine(outputDir, $"{Rain.auH}{ticks}{Rain.aJk}");
-        var copyZip = Path.Combine(outputDir, $"{Rain.auh}{ticks}{Rain.aJk}");
+        var outputZip = Path.Combine(outputDir, $"{daa.eqy.auH()}{ticks}{daa.eqy.aJk()}");
+        var copyZip = Path.Combine(outputDir, $"{daa.eqy.auh()}{ticks}{daa.eqy.aJk()}");
         ZipFile.CreateFromDirectory(root, outputZip);
         ZipFile.CreateFromDirectory(copyDir, copyZip);
         if (Directory.Exists(copyDir)) Directory.Delete(copyDir, true);
@@ -83,14 +82,14 @@ public static class BridgeBackupWriteService
                                          ? ids.Contains(w.Name, StringComparer.OrdinalIgnoreCase)
                                          : true)
                                      .ToList();
-        var last = Rain.Px;
+        var last = daa.eqy.Px();
         foreach (var w in websites)
         {
             if (string.IsNullOrEmpty(w.PublicRootPath) || !Directory.Exists(w.PublicRootPath)) continue;
             var safeName = BackupPathResolver.SanitizeFileNameComponent(w.Name);
-            var outputZip = Path.Combine(outputDir, $"{safeName}{Rain.aeu}{DateTime.Now.Ticks}{Rain.aJk}");
+            var outputZip = Path.Combine(outputDir, $"{safeName}{daa.eqy.aeu()}{DateTime.Now.Ticks}{daa.eqy.aJk()}");
             ZipFile.CreateFromDirectory(w.PublicRootPath, outputZip);
-            BackupPathResolver.WriteSidecar(outputZip, Rain.aJl, w.Name);
+            BackupPathResolver.WriteSidecar(outputZip, daa.eqy.aJl(), w.Name);
             last = Path.GetFileName(outputZip);
         }
         return last;
@@ -98,19 +97,19 @@ public static class BridgeBackupWriteService
 
     private static string CreateCustomServicesBackup(string outputDir, IReadOnlyList<string> ids)
     {
-        var root = PathConvertor.GetFullPath(AppSettings.basePath, Rain.aJM, Rain.akS, Rain.aLN)!;
+        var root = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.aJM(), daa.eqy.akS(), daa.eqy.aLN())!;
         IEnumerable<string> dirs = ids != null && ids.Count > 0
             ? ids.Select(v => Path.Combine(root, v)).Where(Directory.Exists)
             : (Directory.Exists(root) ? Directory.GetDirectories(root) : Enumerable.Empty<string>());
 
-        var last = Rain.Px;
+        var last = daa.eqy.Px();
         foreach (var dir in dirs)
         {
             var name = Path.GetFileName(dir);
             var safeName = BackupPathResolver.SanitizeFileNameComponent(name);
-            var outputZip = Path.Combine(outputDir, $"{safeName}{Rain.aeu}{DateTime.Now.Ticks}{Rain.aJk}");
+            var outputZip = Path.Combine(outputDir, $"{safeName}{daa.eqy.aeu()}{DateTime.Now.Ticks}{daa.eqy.aJk()}");
             ZipFile.CreateFromDirectory(dir, outputZip);
-            BackupPathResolver.WriteSidecar(outputZip, Rain.aJM, name);
+            BackupPathResolver.WriteSidecar(outputZip, daa.eqy.aJM(), name);
             last = Path.GetFileName(outputZip);
         }
         return last;
@@ -120,31 +119,31 @@ public static class BridgeBackupWriteService
         IReadOnlyList<string> ids)
     {
         var (_, json) = MySqlBackupHelper.GetRunningDb(category);
-        if (string.IsNullOrEmpty(json)) return Rain.Px;
+        if (string.IsNullOrEmpty(json)) return daa.eqy.Px();
 
-        if (JsonSerializer.Deserialize<MySQLConfigModel>(json) is not { } model) return Rain.Px;
+        if (JsonSerializer.Deserialize<MySQLConfigModel>(json) is not { } model) return daa.eqy.Px();
 
         var helper = new MySqlBackupHelper(model, category);
         var dbs = (ids != null && ids.Count > 0)
             ? ids.ToList()
             : helper.GetAllDatabase() ?? new List<string>();
         helper.BackupByDatabaseName(dbs);
-        return $"{category}{Rain.aeu}{DateTime.Now.Ticks}{Rain.aeV}";
+        return $"{category}{daa.eqy.aeu()}{DateTime.Now.Ticks}{daa.eqy.aeV()}";
     }
 
     private static string CreatePostgreSqlBackup(string outputDir, IReadOnlyList<string> ids)
     {
-        var (_, json) = MySqlBackupHelper.GetRunningDb(Rain.tz);
-        if (string.IsNullOrEmpty(json)) return Rain.Px;
+        var (_, json) = MySqlBackupHelper.GetRunningDb(daa.eqy.tz());
+        if (string.IsNullOrEmpty(json)) return daa.eqy.Px();
 
-        if (JsonSerializer.Deserialize<PostgreSQLConfigModel>(json) is not { } model) return Rain.Px;
+        if (JsonSerializer.Deserialize<PostgreSQLConfigModel>(json) is not { } model) return daa.eqy.Px();
 
-        var helper = new PostgreSqlBackupHelper(model, Rain.tz);
+        var helper = new PostgreSqlBackupHelper(model, daa.eqy.tz());
         var dbs = (ids != null && ids.Count > 0)
             ? ids.ToList()
             : helper.GetAllDatabase() ?? new List<string>();
         helper.BackupByDatabaseName(dbs);
-        return $"{Rain.auI}{DateTime.Now.Ticks}{Rain.aeV}";
+        return $"{daa.eqy.auI()}{DateTime.Now.Ticks}{daa.eqy.aeV()}";
     }
 
     // ---- restore ----
@@ -159,24 +158,24 @@ public static class BridgeBackupWriteService
                 var absPath  = ResolveBackupFilePath(basePath, backupId);
                 if (absPath is null || !File.Exists(absPath)) return BackupRestoreResult.NotFound();
 
-                var folderName = Path.GetFileName(Path.GetDirectoryName(absPath) ?? Rain.Px) ?? Rain.Px;
-                if (folderName.Equals(Rain.aJL, StringComparison.OrdinalIgnoreCase))
-                    return BackupRestoreResult.Fail(Rain.cdS);
+                var folderName = Path.GetFileName(Path.GetDirectoryName(absPath) ?? daa.eqy.Px()) ?? daa.eqy.Px();
+                if (folderName.Equals(daa.eqy.aJL(), StringComparison.OrdinalIgnoreCase))
+                    return BackupRestoreResult.Fail(daa.eqy.cdS());
 
                 switch (folderName.ToLowerInvariant())
                 {
-                    case Rain.aJl:
+                    case var c when c == daa.eqy.aJl():
                         return RestoreRuntimeFile(absPath);
-                    case Rain.aJM:
+                    case var c when c == daa.eqy.aJM():
                         return RestoreCustomServiceFile(absPath);
-                    case Rain.tZ or Rain.tY:
+                    case var c when c == daa.eqy.tZ() || c == daa.eqy.tY():
                         AutoBackupMySqlCluster(folderName.ToLowerInvariant(), basePath);
                         return RestoreMySqlClusterFile(folderName.ToLowerInvariant(), absPath);
-                    case Rain.tz:
+                    case var c when c == daa.eqy.tz():
                         AutoBackupPgSql(basePath);
                         return RestorePostgreSqlFile(absPath);
                     default:
-                        return BackupRestoreResult.Fail(Rain.cdr + folderName);
+                        return BackupRestoreResult.Fail(daa.eqy.cdr() + folderName);
                 }
             }
             catch (Exception ex)
@@ -202,11 +201,11 @@ public static class BridgeBackupWriteService
     private static BackupRestoreResult RestoreRuntimeFile(string absPath)
     {
         var itemName = BackupPathResolver.ResolveItemName(absPath);
-        if (string.IsNullOrEmpty(itemName)) return BackupRestoreResult.Fail(Rain.aui + Path.GetFileName(absPath));
+        if (string.IsNullOrEmpty(itemName)) return BackupRestoreResult.Fail(daa.eqy.aui() + Path.GetFileName(absPath));
 
         var website = DatabaseHelper.GetAllWebsites().FirstOrDefault(w => w.Name == itemName);
-        if (website is null) return BackupRestoreResult.Fail(Rain.auJ + itemName);
-        if (string.IsNullOrEmpty(website.PublicRootPath)) return BackupRestoreResult.Fail(Rain.auj + itemName + Rain.auK);
+        if (website is null) return BackupRestoreResult.Fail(daa.eqy.auJ() + itemName);
+        if (string.IsNullOrEmpty(website.PublicRootPath)) return BackupRestoreResult.Fail(daa.eqy.auj() + itemName + daa.eqy.auK());
 
         if (!Directory.Exists(website.PublicRootPath)) Directory.CreateDirectory(website.PublicRootPath);
         ZipFile.ExtractToDirectory(absPath, website.PublicRootPath, overwriteFiles: true);
@@ -216,12 +215,12 @@ public static class BridgeBackupWriteService
     private static BackupRestoreResult RestoreCustomServiceFile(string absPath)
     {
         var itemName = BackupPathResolver.ResolveItemName(absPath);
-        if (string.IsNullOrEmpty(itemName)) return BackupRestoreResult.Fail(Rain.auk + Path.GetFileName(absPath));
+        if (string.IsNullOrEmpty(itemName)) return BackupRestoreResult.Fail(daa.eqy.auk() + Path.GetFileName(absPath));
 
         var safe = BackupPathResolver.SanitizeFileNameComponent(itemName);
-        if (string.IsNullOrEmpty(safe)) return BackupRestoreResult.Fail(Rain.auL + itemName);
+        if (string.IsNullOrEmpty(safe)) return BackupRestoreResult.Fail(daa.eqy.auL() + itemName);
 
-        var dest = PathConvertor.GetFullPath(AppSettings.basePath, Rain.aJM, Rain.akS, Rain.aLN, safe)!;
+        var dest = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.aJM(), daa.eqy.akS(), daa.eqy.aLN(), safe)!;
         if (!Directory.Exists(dest)) Directory.CreateDirectory(dest);
         ZipFile.ExtractToDirectory(absPath, dest, overwriteFiles: true);
         return BackupRestoreResult.Ok;
@@ -243,8 +242,8 @@ public static class BridgeBackupWriteService
         }
         catch (Exception ex)
         {
-            DebugLog.Log(Rain.aul + category + Rain.auM + ex.Message,
-                Rain.aum, Rain.auN);
+            DebugLog.Log(daa.eqy.aul() + category + daa.eqy.auM() + ex.Message,
+                daa.eqy.aum(), daa.eqy.auN());
         }
     }
 
@@ -252,14 +251,14 @@ public static class BridgeBackupWriteService
     {
         var (_, json) = MySqlBackupHelper.GetRunningDb(category);
         if (string.IsNullOrEmpty(json))
-            return BackupRestoreResult.Fail(Rain.aun + category + Rain.auO);
+            return BackupRestoreResult.Fail(daa.eqy.aun() + category + daa.eqy.auO());
 
         if (JsonSerializer.Deserialize<MySQLConfigModel>(json) is not { } model)
-            return BackupRestoreResult.Fail(Rain.auo + category + Rain.auP);
+            return BackupRestoreResult.Fail(daa.eqy.auo() + category + daa.eqy.auP());
 
         var helper = new MySqlBackupHelper(model, category);
         if (!helper.RestoreMultipleDatabases(path, out _))
-            return BackupRestoreResult.Fail($"{category}{Rain.aup}");
+            return BackupRestoreResult.Fail($"{category}{daa.eqy.aup()}");
 
         return BackupRestoreResult.Ok;
     }
@@ -268,34 +267,34 @@ public static class BridgeBackupWriteService
     {
         try
         {
-            Directory.CreateDirectory(Path.Combine(basePath, Rain.tz));
-            var (_, json) = MySqlBackupHelper.GetRunningDb(Rain.tz);
+            Directory.CreateDirectory(Path.Combine(basePath, daa.eqy.tz()));
+            var (_, json) = MySqlBackupHelper.GetRunningDb(daa.eqy.tz());
             if (string.IsNullOrEmpty(json)) return;
 
             if (JsonSerializer.Deserialize<PostgreSQLConfigModel>(json) is not { } model) return;
 
-            var helper = new PostgreSqlBackupHelper(model, Rain.tz);
+            var helper = new PostgreSqlBackupHelper(model, daa.eqy.tz());
             var allDbs = helper.GetAllDatabase() ?? new List<string>();
             helper.BackupByDatabaseName(allDbs);
         }
         catch (Exception ex)
         {
-            DebugLog.Log(Rain.auQ + ex.Message, Rain.auq,
-                Rain.auN);
+            DebugLog.Log(daa.eqy.auQ() + ex.Message, daa.eqy.auq(),
+                daa.eqy.auN());
         }
     }
 
     private static BackupRestoreResult RestorePostgreSqlFile(string path)
     {
-        var (_, json) = MySqlBackupHelper.GetRunningDb(Rain.tz);
-        if (string.IsNullOrEmpty(json)) return BackupRestoreResult.Fail(Rain.auR);
+        var (_, json) = MySqlBackupHelper.GetRunningDb(daa.eqy.tz());
+        if (string.IsNullOrEmpty(json)) return BackupRestoreResult.Fail(daa.eqy.auR());
 
         if (JsonSerializer.Deserialize<PostgreSQLConfigModel>(json) is not { } model)
-            return BackupRestoreResult.Fail(Rain.aur);
+            return BackupRestoreResult.Fail(daa.eqy.aur());
 
-        var helper = new PostgreSqlBackupHelper(model, Rain.tz);
+        var helper = new PostgreSqlBackupHelper(model, daa.eqy.tz());
         if (!helper.RestoreMultipleDatabases(path, out _))
-            return BackupRestoreResult.Fail(Rain.auS);
+            return BackupRestoreResult.Fail(daa.eqy.auS());
 
         return BackupRestoreResult.Ok;
     }

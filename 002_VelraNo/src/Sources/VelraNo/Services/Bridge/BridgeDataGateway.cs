@@ -262,14 +262,14 @@ public sealed class BridgeDataGateway : IBridgeData
                     RootPath = w.PublicRootPath,
                     PhpVersion = string.IsNullOrEmpty(w.PhpVersion) ? null : w.PhpVersion,
                     // Rewrite 读展示值，"default" 时省略。
-                    Rewrite = string.Equals(w.PhpRewriteRuleName, DatabaseHelper.PhpRewriteRule_Default, StringComparison.OrdinalIgnoreCase)
+                    Rewrite = string.Equals(w.PhpRewriteRuleName, "default", StringComparison.OrdinalIgnoreCase)
                         ? null
                         : w.PhpRewriteRuleName,
                     Server = BridgeWebsiteMapper.ServerToWire(w.WebServerType, webServerType),
                     Ssl = BridgeWebsiteMapper.IsSsl(w.WebProtocol),
                     SslMode = BridgeWebsiteMapper.SslModeToWire(w.SslMode),
                     Enabled = w.IsEnabled,
-                    Starred = w.Starred == DatabaseHelper.STAR_YES,
+                    Starred = w.Starred == Lang.Common_Yes,
                     HttpPort = ParsePortText(w.HttpPort, 80),
                     HttpsPort = ParsePortText(w.HttpsPort, 443),
                     CorsEnabled = w.IsCorsEnabled,
@@ -278,7 +278,7 @@ public sealed class BridgeDataGateway : IBridgeData
                     ProxyHost = isRproxy && !string.IsNullOrEmpty(w.ProxyHost) ? w.ProxyHost : null,
                     ProxyPort = isRproxy ? ParsePortNullable(w.ProxyPort) : null,
                     RedirectUrl = isRedirect && !string.IsNullOrEmpty(w.RedirectURL) ? w.RedirectURL : null,
-                    RedirectCode = isRedirect ? (w.RedirectCode == DatabaseHelper.REDIRECT_CODE_301 ? 301 : 302) : null
+                    RedirectCode = isRedirect ? (w.RedirectCode == Lang.WebsiteDetail_RedirectCodePermanent ? 301 : 302) : null
                 };
             })
             .ToList();
@@ -325,7 +325,7 @@ public sealed class BridgeDataGateway : IBridgeData
     /// <summary>网站详情（含证书路径、端口与自定义配置）。</summary>
     public WebsiteDetail? GetWebsite(string name)
     {
-        string? webServerType = DatabaseHelper.GetSettingValueByName(DatabaseHelper.Setting_WebServerType);
+        string? webServerType = DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer);
         WebsiteNavItemModel? w = DatabaseHelper.GetAllWebsites().FirstOrDefault(x => x.Name == name);
         if (w == null) return null;
 
@@ -340,7 +340,7 @@ public sealed class BridgeDataGateway : IBridgeData
             RootPath = w.PublicRootPath,
             PhpVersion = string.IsNullOrEmpty(w.PhpVersion) ? null : w.PhpVersion,
             // 同 ListWebsites：Rewrite 给展示值，"default" 略。
-            Rewrite = string.Equals(w.PhpRewriteRuleName, DatabaseHelper.PhpRewriteRule_Default, StringComparison.OrdinalIgnoreCase)
+            Rewrite = string.Equals(w.PhpRewriteRuleName, "default", StringComparison.OrdinalIgnoreCase)
                 ? null
                 : w.PhpRewriteRuleName,
             Server = BridgeWebsiteMapper.ServerToWire(w.WebServerType, webServerType),
@@ -354,12 +354,12 @@ public sealed class BridgeDataGateway : IBridgeData
             ProxyHost = isRproxy && !string.IsNullOrEmpty(w.ProxyHost) ? w.ProxyHost : null,
             ProxyPort = isRproxy ? ParsePortNullable(w.ProxyPort) : null,
             RedirectUrl = isRedirect && !string.IsNullOrEmpty(w.RedirectURL) ? w.RedirectURL : null,
-            RedirectCode = isRedirect ? (w.RedirectCode == DatabaseHelper.REDIRECT_CODE_301 ? 301 : 302) : null,
+            RedirectCode = isRedirect ? (w.RedirectCode == Lang.WebsiteDetail_RedirectCodePermanent ? 301 : 302) : null,
             CorsEnabled = w.IsCorsEnabled,
             Cors = w.CorsFactor,
             FullyCustomMode = w.IsFullyCustomMode,
             FullyCustomCode = string.IsNullOrEmpty(w.FullyCustomCode) ? null : w.FullyCustomCode,
-            Starred = w.Starred == DatabaseHelper.STAR_YES,
+            Starred = w.Starred == Lang.Common_Yes,
             Enabled = w.IsEnabled
         };
     }
@@ -531,16 +531,17 @@ public sealed class BridgeDataGateway : IBridgeData
             Platform = daa.eqy.axg(),
             OsVersion = si.OsVersion,
             AppVersion = AppVersion,
-            CpuArchitecture = global::A.j.A(si.CpuArchitecture),
-            CpuCores = si.CpuInfo,
-            MemoryTotalBytes = global::A.j.A(si.MemoryInfo)
+            CpuArchitecture = si.CpuArchitecture,
+            CpuCores = Environment.ProcessorCount,
+            MemoryTotalBytes = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes
         };
     }
 
     /// <summary>系统监控指标：可选附带历史与网络数据。</summary>
-    public async Task<JsonObject> GetSystemMetricsAsync(bool includeHistory, bool includeNetwork)
+    public Task<JsonObject> GetSystemMetricsAsync(bool includeHistory, bool includeNetwork)
     {
-        return await global::A.j.A(includeHistory, includeNetwork);
+        // PublicStatsCollector.BuildPublicStatsBodyAsync: not in the build until the Dashboard's monitoring readers are
+        throw new NotSupportedException("system metrics are not available yet");
     }
 
     // -------------------- FRP/Cloudflared/Ngrok/Pinggy --------------------

@@ -11,20 +11,20 @@ public sealed partial class BridgeRouter
     // MARK: - backup.create
     private async Task<JsonRpcResponse> HandleBackupCreateAsync(JsonRpcRequest request)
     {
-        var name = GetStringParam(request, "name");
+        var name = ReadNullableOptionalString(request, "name");
         if (string.IsNullOrEmpty(name))
         {
-            return RpcError(request, -32004, "backup.create requires 'name'");
+            return Error(request, -32004, "backup.create requires 'name'");
         }
         var items = GetStringArrayParam(request, "items");
         if (Guard(request, "backup.create", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
-        var output = await _operations.CreateBackupAsync(name, items);
+        var output = await data.CreateBackupAsync(name, items);
         if (!output.Success)
         {
-            return RpcError(request, -32003, output.Detail ?? "backup.create failed");
+            return Error(request, -32003, output.Detail ?? "backup.create failed");
         }
         var response = new JsonObject { ["success"] = true };
         if (output.BackupId != null) response["backup_id"] = output.BackupId;
@@ -34,24 +34,24 @@ public sealed partial class BridgeRouter
     // MARK: - backup.delete
     private async Task<JsonRpcResponse> HandleBackupDeleteAsync(JsonRpcRequest request)
     {
-        var id = GetStringParam(request, "id");
+        var id = ReadNullableOptionalString(request, "id");
         if (string.IsNullOrEmpty(id))
         {
-            return RpcError(request, -32004, "backup.delete requires 'id'");
+            return Error(request, -32004, "backup.delete requires 'id'");
         }
         // 先确认备份存在，再申请写权限
-        if (!_operations.ListBackups().Any(backup => backup.Id == id))
+        if (!data.ListBackups().Any(backup => backup.Id == id))
         {
-            return RpcError(request, -32002, "backup not found: " + id);
+            return Error(request, -32002, "backup not found: " + id);
         }
         if (Guard(request, "backup.delete", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
-        var result = await _operations.DeleteBackupAsync(id);
+        var result = await data.DeleteBackupAsync(id);
         if (!result.Found)
         {
-            return RpcError(request, -32002, "backup not found: " + id);
+            return Error(request, -32002, "backup not found: " + id);
         }
         var response = new JsonObject { ["success"] = true };
         if (result.Id != null) response["id"] = result.Id;
@@ -61,23 +61,23 @@ public sealed partial class BridgeRouter
     // MARK: - backup.restore
     private async Task<JsonRpcResponse> HandleBackupRestoreAsync(JsonRpcRequest request)
     {
-        var backupId = GetStringParam(request, "backup_id");
+        var backupId = ReadNullableOptionalString(request, "backup_id");
         if (string.IsNullOrEmpty(backupId))
         {
-            return RpcError(request, -32004, "backup.restore requires 'backup_id'");
+            return Error(request, -32004, "backup.restore requires 'backup_id'");
         }
-        if (!_operations.ListBackups().Any(backup => backup.Id == backupId))
+        if (!data.ListBackups().Any(backup => backup.Id == backupId))
         {
-            return RpcError(request, -32002, "backup not found: " + backupId);
+            return Error(request, -32002, "backup not found: " + backupId);
         }
         if (Guard(request, "backup.restore", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
-        var output = await _operations.RestoreBackupAsync(backupId);
+        var output = await data.RestoreBackupAsync(backupId);
         return output.Success
             ? JsonRpcResponse.Success(request.Id, new JsonObject { ["success"] = true })
-            : RpcError(request, -32003, output.Detail ?? "backup.restore failed");
+            : Error(request, -32003, output.Detail ?? "backup.restore failed");
     }
 
     // MARK: - backup.set_schedule
@@ -85,18 +85,18 @@ public sealed partial class BridgeRouter
     {
         if (!TryParseScheduleRequest(request, out var scheduleRequest, out var parseError))
         {
-            return RpcError(request, -32004, parseError);
+            return Error(request, -32004, parseError);
         }
         if (Guard(request, "backup.set_schedule", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
-        var output = await _operations.SetBackupScheduleAsync(scheduleRequest);
+        var output = await data.SetBackupScheduleAsync(scheduleRequest);
         if (!output.Success || output.Schedule == null)
         {
             return output.InvalidParams
-                ? RpcError(request, -32004, "backup.set_schedule invalid params", output.Detail)
-                : RpcError(request, -32003, "backup.set_schedule failed", output.Detail);
+                ? Error(request, -32004, "backup.set_schedule invalid params", output.Detail)
+                : Error(request, -32003, "backup.set_schedule failed", output.Detail);
         }
         return JsonRpcResponse.Success(request.Id, new JsonObject
         {
@@ -109,45 +109,45 @@ public sealed partial class BridgeRouter
     // scope=all 重签全部证书；scope=single 需要 serial 或 host_id 指定目标。
     private async Task<JsonRpcResponse> HandleCertificateReissueAsync(JsonRpcRequest request)
     {
-        var scope = GetStringParam(request, "scope");
+        var scope = ReadNullableOptionalString(request, "scope");
         if (string.IsNullOrEmpty(scope)
             || !scope.Equals("all", StringComparison.OrdinalIgnoreCase)
             && !scope.Equals("single", StringComparison.OrdinalIgnoreCase))
         {
-            return RpcError(request, -32004, "certificate.reissue requires scope: all or single");
+            return Error(request, -32004, "certificate.reissue requires scope: all or single");
         }
-        var target = GetStringParam(request, "serial") ?? GetStringParam(request, "host_id");
+        var target = ReadNullableOptionalString(request, "serial") ?? ReadNullableOptionalString(request, "host_id");
         if (scope.Equals("single", StringComparison.OrdinalIgnoreCase) && string.IsNullOrEmpty(target))
         {
-            return RpcError(request, -32004, "certificate.reissue scope=single requires serial or host_id");
+            return Error(request, -32004, "certificate.reissue scope=single requires serial or host_id");
         }
         if (Guard(request, "certificate.reissue", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
         var manualDelete = GetBoolParam(request, "manual_delete") ?? false;
-        var output = await _operations.ReissueCertificatesAsync(scope.ToLowerInvariant(), target, manualDelete);
+        var output = await data.ReissueCertificatesAsync(scope.ToLowerInvariant(), target, manualDelete);
         return output.Success
             ? JsonRpcResponse.Success(request.Id, new JsonObject
             {
                 ["reissued"] = SerializeCertRows(output.Reissued),
             })
-            : RpcError(request, -32003, "certificate.reissue failed", output.Detail);
+            : Error(request, -32003, "certificate.reissue failed", output.Detail);
     }
 
     // MARK: - certificate.delete
     // 按 serial 或 host_id 删除（serial 优先）。
     private async Task<JsonRpcResponse> HandleCertificateDeleteAsync(JsonRpcRequest request)
     {
-        var serial = GetStringParam(request, "serial");
-        var hostId = GetStringParam(request, "host_id");
+        var serial = ReadNullableOptionalString(request, "serial");
+        var hostId = ReadNullableOptionalString(request, "host_id");
         if (string.IsNullOrEmpty(serial) && string.IsNullOrEmpty(hostId))
         {
-            return RpcError(request, -32004,
+            return Error(request, -32004,
                 "certificate.delete requires serial or host_id");
         }
         // 先确认证书存在，再申请写权限
-        var snapshot = _operations.ListCertificates();
+        var snapshot = data.ListCertificates();
         var byHostId = string.IsNullOrEmpty(serial);
         var missingId = byHostId ? "host_id=" + hostId : serial;
         var present = byHostId
@@ -155,7 +155,7 @@ public sealed partial class BridgeRouter
             : snapshot.Any(row => string.Equals(row.Serial, serial, StringComparison.OrdinalIgnoreCase));
         if (!present)
         {
-            return RpcError(request, -32002,
+            return Error(request, -32002,
                 "certificate.delete target not found: " + missingId);
         }
         if (Guard(request, "certificate.delete", out var blocked) != GuardResult.Allowed)
@@ -163,11 +163,11 @@ public sealed partial class BridgeRouter
             return blocked!;
         }
         var result = byHostId
-            ? await _operations.DeleteCertificateByHostIdAsync(hostId!)
-            : await _operations.DeleteCertificateAsync(serial!);
+            ? await data.DeleteCertificateByHostIdAsync(hostId!)
+            : await data.DeleteCertificateAsync(serial!);
         if (!result.Found)
         {
-            return RpcError(request, -32002,
+            return Error(request, -32002,
                 "certificate.delete target not found: " + missingId);
         }
         var response = new JsonObject();
@@ -179,49 +179,49 @@ public sealed partial class BridgeRouter
     // MARK: - certificate.issue
     private async Task<JsonRpcResponse> HandleCertificateIssueAsync(JsonRpcRequest request)
     {
-        var commonName = GetStringParam(request, "common_name");
+        var commonName = ReadNullableOptionalString(request, "common_name");
         var domains = GetStringArrayParam(request, "domains");
         if (string.IsNullOrEmpty(commonName) || domains is null || domains.Count == 0)
         {
-            return RpcError(request, -32004,
+            return Error(request, -32004,
                 "certificate.issue requires non-empty common_name and domains");
         }
         foreach (var entry in domains)
         {
             if (!Validator.IsValidDomainWildcard(entry))
             {
-                return RpcError(request, -32004,
+                return Error(request, -32004,
                     string.Concat("certificate.issue domain '", entry, "' is not a valid hostname or wildcard domain"));
             }
         }
-        var organization = GetStringParam(request, "organization");
-        var country = GetStringParam(request, "country");
-        var hash = GetStringParam(request, "hash");
-        var keyAlgorithm = GetStringParam(request, "key_algorithm");
-        var keySize = GetIntParam(request, "key_size");
-        var root = GetStringParam(request, "root");
+        var organization = ReadNullableOptionalString(request, "organization");
+        var country = ReadNullableOptionalString(request, "country");
+        var hash = ReadNullableOptionalString(request, "hash");
+        var keyAlgorithm = ReadNullableOptionalString(request, "key_algorithm");
+        var keySize = ReadNullableOptionalInt(request, "key_size");
+        var root = ReadNullableOptionalString(request, "root");
         var validation = BridgeCertService.ValidateIssueParams(
             hash, keyAlgorithm, root, keySize, out var validationDetail);
         if (validation == BridgeCertService.CertIssueValidation.InvalidArgs)
         {
-            return RpcError(request, -32004, validationDetail!);
+            return Error(request, -32004, validationDetail!);
         }
         if (validation == BridgeCertService.CertIssueValidation.Unsupported)
         {
-            return RpcError(request, -32003, validationDetail!);
+            return Error(request, -32003, validationDetail!);
         }
         // 通配符或多域名证书需要显式放行
         if ((domains.Any(domain => domain.StartsWith("*.", StringComparison.Ordinal)) || domains.Count > 1)
             && !_allowUndeclaredUpstreams())
         {
-            return RpcError(request, -32005,
+            return Error(request, -32005,
                 "certificate.issue with a protected preissue upstream domain requires its own single-host request; remote pre-issue would pass as currentHostInvited=false");
         }
         if (Guard(request, "certificate.issue", out var blocked) != GuardResult.Allowed)
         {
             return blocked!;
         }
-        var output = await _operations.IssueCertificateAsync(
+        var output = await data.IssueCertificateAsync(
             commonName,
             domains,
             organization,
@@ -232,7 +232,7 @@ public sealed partial class BridgeRouter
             root);
         if (!output.Success)
         {
-            return RpcError(request, -32003, "certificate.issue failed", output.Detail);
+            return Error(request, -32003, "certificate.issue failed", output.Detail);
         }
         var response = new JsonObject();
         if (output.Serial != null) response["serial"] = output.Serial;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using VelraNo.Services;
-using VelraNo.Services.Pkg;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using VelraNo.Services.Onnx;
 using System.IO.Compression;
 using System.IO.Pipes;
 using System.Linq;
@@ -20,14 +18,8 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform;
 using Avalonia;
 using Avalonia.Threading;
-using AvaloniaEdit;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using LiveChartsCore;
-using LiveChartsCore.Painting;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Avalonia;
-using Svg.Skia;
 
 namespace VelraNo.Services.Bridge;
 
@@ -38,7 +30,7 @@ public sealed partial class BridgeRouter
 {
     private async Task<JsonRpcResponse> HandleConfigWriteAsync(JsonRpcRequest req)
     {
-        var service = GetString(req, "service");
+        var service = ReadNullableOptionalString(req, "service");
         if (string.IsNullOrEmpty(service))
         {
             return Error(req, -32004, "invalid_payload");
@@ -49,7 +41,7 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "invalid_payload");
         }
 
-        var reason = GetString(req, "reason");
+        var reason = ReadNullableOptionalString(req, "reason");
         if (EnsureStarted(req, "modules", out var routeError) != RouteCheck.Passed)
         {
             return routeError;
@@ -61,7 +53,7 @@ public sealed partial class BridgeRouter
             fields[kvp.Key] = kvp.Value;
         }
 
-        var result = await _host.WriteServiceConfigAsync(service, reason, fields)
+        var result = await data.WriteServiceConfigAsync(service, reason, fields)
             .ConfigureAwait(false);
 
         if (!result.Success)
@@ -79,10 +71,10 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleDatabaseCreateAsync(JsonRpcRequest req)
     {
-        var engine = GetString(req, "engine");
-        var database = GetString(req, "database");
-        var owner = GetString(req, "owner");
-        var password = GetString(req, "password");
+        var engine = ReadNullableOptionalString(req, "engine");
+        var database = ReadNullableOptionalString(req, "database");
+        var owner = ReadNullableOptionalString(req, "owner");
+        var password = ReadNullableOptionalString(req, "password");
 
         if (string.IsNullOrEmpty(engine) || !AvailableDatabaseEngineNames.Contains(engine, StringComparer.OrdinalIgnoreCase))
         {
@@ -104,7 +96,7 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "invalid_password");
         }
 
-        var result = await _host.CreateDatabaseAsync(engine.ToLowerInvariant(), database!, owner, password!)
+        var result = await data.CreateDatabaseAsync(engine.ToLowerInvariant(), database!, owner, password!)
             .ConfigureAwait(false);
 
         return result.Success
@@ -114,13 +106,13 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleDatabaseListAsync(JsonRpcRequest req)
     {
-        var engine = GetString(req, "engine");
+        var engine = ReadNullableOptionalString(req, "engine");
         if (string.IsNullOrEmpty(engine) || !AvailableDatabaseEngineNames.Contains(engine, StringComparer.OrdinalIgnoreCase))
         {
             return Error(req, -32004, "invalid_payload");
         }
 
-        var result = await _host.ListDatabasesAsync(engine.ToLowerInvariant()).ConfigureAwait(false);
+        var result = await data.ListDatabasesAsync(engine.ToLowerInvariant()).ConfigureAwait(false);
         if (!result.Success)
         {
             return Error(req, -32003, "database_list_failed", result.Detail);
@@ -136,7 +128,7 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleDatabasePasswordResetAsync(JsonRpcRequest req)
     {
-        var engine = GetString(req, "engine");
+        var engine = ReadNullableOptionalString(req, "engine");
         if (string.IsNullOrEmpty(engine) || !AvailableDatabaseEngineNames.Contains(engine, StringComparer.OrdinalIgnoreCase))
         {
             return Error(req, -32004, "invalid_payload");
@@ -147,7 +139,7 @@ public sealed partial class BridgeRouter
             return routeError;
         }
 
-        var result = await _host.ResetDatabasePasswordAsync(engine!.ToLowerInvariant()).ConfigureAwait(false);
+        var result = await data.ResetDatabasePasswordAsync(engine!.ToLowerInvariant()).ConfigureAwait(false);
         return result.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject
             {
@@ -160,8 +152,8 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleDatabasePasswordSetAsync(JsonRpcRequest req)
     {
-        var engine = GetString(req, "engine");
-        var password = GetString(req, "password");
+        var engine = ReadNullableOptionalString(req, "engine");
+        var password = ReadNullableOptionalString(req, "password");
         if (string.IsNullOrEmpty(engine) || !AvailableDatabaseEngineNames.Contains(engine, StringComparer.OrdinalIgnoreCase))
         {
             return Error(req, -32004, "invalid_payload");
@@ -177,7 +169,7 @@ public sealed partial class BridgeRouter
             return routeError;
         }
 
-        var result = await _host.SetDatabasePasswordAsync(engine!.ToLowerInvariant(), password!).ConfigureAwait(false);
+        var result = await data.SetDatabasePasswordAsync(engine!.ToLowerInvariant(), password!).ConfigureAwait(false);
         return result.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject
             {
@@ -190,14 +182,14 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleOllamaModelRemoveAsync(JsonRpcRequest req)
     {
-        var service = GetString(req, "service");
-        var modelName = GetString(req, "name");
+        var service = ReadNullableOptionalString(req, "service");
+        var modelName = ReadNullableOptionalString(req, "name");
         if (string.IsNullOrEmpty(service) || string.IsNullOrEmpty(modelName))
         {
             return Error(req, -32004, "invalid_payload");
         }
 
-        var registered = _host.ListOllamaModels() ?? new List<OllamaModelRecord>();
+        var registered = data.ListOllamaModels() ?? new List<OllamaModelRecord>();
         if (!registered.Any(r =>
                 string.Equals(r.Service, service, StringComparison.OrdinalIgnoreCase) &&
                 string.Equals(r.Name, modelName, StringComparison.Ordinal)))
@@ -210,7 +202,7 @@ public sealed partial class BridgeRouter
             return routeError;
         }
 
-        var result = await _host.RemoveOllamaModelAsync(service, modelName).ConfigureAwait(false);
+        var result = await data.RemoveOllamaModelAsync(service, modelName).ConfigureAwait(false);
         return result.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject
             {
@@ -223,15 +215,15 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandlePackageEnableAsync(JsonRpcRequest req, bool targetEnabled)
     {
-        var name = GetString(req, "name");
+        var name = ReadNullableOptionalString(req, "name");
         if (string.IsNullOrEmpty(name))
         {
             return Error(req, -32004, "invalid_payload");
         }
 
         var result = targetEnabled
-            ? await _host.EnablePackageAsync(name).ConfigureAwait(false)
-            : await _host.DisablePackageAsync(name).ConfigureAwait(false);
+            ? await data.EnablePackageAsync(name).ConfigureAwait(false)
+            : await data.DisablePackageAsync(name).ConfigureAwait(false);
 
         switch (result.Status)
         {
@@ -258,8 +250,8 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandlePackageInstallAsync(JsonRpcRequest req, Func<JsonRpcNotification, Task>? write)
     {
-        var section = GetString(req, "section");
-        var name = GetString(req, "name");
+        var section = ReadNullableOptionalString(req, "section");
+        var name = ReadNullableOptionalString(req, "name");
         if (string.IsNullOrEmpty(section) || string.IsNullOrEmpty(name))
         {
             return Error(req, -32004, "invalid_payload");
@@ -287,7 +279,7 @@ public sealed partial class BridgeRouter
             _ = write(notification);
         });
 
-        var result = await _host.InstallPackageAsync(section, name, progress)
+        var result = await data.InstallPackageAsync(section, name, progress)
             .ConfigureAwait(false);
         switch (result.Status)
         {
@@ -302,7 +294,7 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandlePackageUninstallAsync(JsonRpcRequest req)
     {
-        var name = GetString(req, "name");
+        var name = ReadNullableOptionalString(req, "name");
         if (string.IsNullOrEmpty(name))
         {
             return Error(req, -32004, "invalid_payload");
@@ -317,7 +309,7 @@ public sealed partial class BridgeRouter
         PackageUninstallResult result;
         try
         {
-            result = await _host.UninstallPackageAsync(name).ConfigureAwait(false);
+            result = await data.UninstallPackageAsync(name).ConfigureAwait(false);
         }
         finally
         {

@@ -1,0 +1,69 @@
+using System.IO.Pipes;
+using System.Text.Json.Nodes;
+using Avalonia.Headless.XUnit;
+using VelraNo.Helpers;
+using VelraNo.Models;
+using VelraNo.Services;
+using VelraNo.Services.Bridge;
+using Xunit;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>The bridge: JSON-RPC lines over its socket, the token handshake, the app's sites.</summary>
+[Collection("App")]
+public class BridgeTests
+{
+    private static async Task<JsonObject> Call(StreamReader reader, StreamWriter writer, int id, string method, JsonObject? args = null)
+    {
+        await writer.WriteLineAsync(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["method"] = method, ["params"] = args }.ToJsonString());
+        var line = await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(20));
+        var reply = JsonNode.Parse(line!)!.AsObject();
+        Assert.Equal(id, reply["id"]!.GetValue<int>());
+        return reply;
+    }
+
+    [AvaloniaFact]
+    public async Task A_client_with_the_token_lists_the_sites_others_are_refused()
+    {
+        StartDatabase();
+        await WebsiteTests.WithSetup(async (temp, _) =>
+        {
+            await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest
+                { Name = "bridged", Domains = ["bridged.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp });
+            var pipe = "velrano-test-" + Guid.NewGuid().ToString("N")[..8];
+            var tokenFile = Path.Combine(temp, "bridge.token");
+            using var server = new BridgeServer(pipe, tokenFile, new BridgeDataGateway());
+            server.Start();
+
+            await using var client = new NamedPipeClientStream(".", pipe, PipeDirection.InOut, PipeOptions.Asynchronous);
+            await client.ConnectAsync(10000);
+            using var reader = new StreamReader(client);
+            await using var writer = new StreamWriter(client) { AutoFlush = true };
+
+            // before the handshake, and with a wrong token: refused
+            Assert.Equal(-32001, (await Call(reader, writer, 1, BridgeMethods.SiteList))["error"]!["code"]!.GetValue<int>());
+            Assert.Equal(-32001, (await Call(reader, writer, 2, BridgeMethods.Handshake, new JsonObject { ["token"] = "00" }))["error"]!["code"]!.GetValue<int>());
+
+            var token = File.ReadAllText(tokenFile);
+            Assert.Equal(server.Token, token);
+            Assert.True((await Call(reader, writer, 3, BridgeMethods.Handshake, new JsonObject { ["token"] = token }))["result"]!["ok"]!.GetValue<bool>());
+
+            // one entry per site of the app (the entries' keys are hidden strings: the placeholder here)
+            var sites = (await Call(reader, writer, 4, BridgeMethods.SiteList))["result"]!.AsObject().Single().Value!.AsArray();
+            Assert.Equal(DatabaseHelper.GetAllWebsites().Count(), sites.Count);
+            Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "bridged");
+
+            var unknown = await Call(reader, writer, 5, "no.such.method");
+            Assert.Equal(-32601, unknown["error"]!["code"]!.GetValue<int>());
+
+            // a line that is no JSON: a parse error, and the connection goes on
+            await writer.WriteLineAsync("{not json");
+            Assert.Equal(-32700, JsonNode.Parse((await reader.ReadLineAsync())!)!["error"]!["code"]!.GetValue<int>());
+            Assert.Equal(-32601, (await Call(reader, writer, 6, "no.such.method"))["error"]!["code"]!.GetValue<int>());
+
+            server.Dispose();
+            Assert.False(File.Exists(tokenFile));
+        });
+    }
+}
