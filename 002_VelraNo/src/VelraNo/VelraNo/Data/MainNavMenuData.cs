@@ -36,7 +36,7 @@ namespace VelraNo.Data
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_NAT, () => new NatViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_MODELS, () => new AiViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_Gateway, () => new AiGatewayViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", "<<BASKERVILLE_TOC_LIST_EXAMPLE>>", Translations.L2_MCP, () => new McpViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", "<<BASKERVILLE_TOC_LIST_EXAMPLE>>", Translations.L2_MCP, () => new McpViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SEARCH, () => new SearchViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_COS, () => new CosViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Backup, () => new BackupViewModel()),
