@@ -53,6 +53,8 @@ public class BridgeTests
             var sites = (await Call(reader, writer, 4, BridgeMethods.SiteList))["result"]!.AsObject().Single().Value!.AsArray();
             Assert.Equal(DatabaseHelper.GetAllWebsites().Count(), sites.Count);
             Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "bridged");
+            var hosts = (await Call(reader, writer, 7, BridgeMethods.HostList))["result"]!["hosts"]!.AsArray();
+            Assert.Contains(hosts, h => h!["domain"]!.GetValue<string>() == "bridged.velrano.test");
 
             var unknown = await Call(reader, writer, 5, "no.such.method");
             Assert.Equal(-32601, unknown["error"]!["code"]!.GetValue<int>());

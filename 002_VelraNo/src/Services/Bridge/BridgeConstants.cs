@@ -23,6 +23,23 @@ public static class BridgeMethods
     public const string SystemInfo = "system.info";
     public const string TunnelList = "tunnel.list";
     public const string TunnelDetail = "tunnel.get";
+    public const string CertList = "cert.list";
+    public const string CertIssue = "cert.issue";
+    public const string HostList = "host.list";
+    public const string HostUpsert = "host.upsert";
+    public const string HostDelete = "host.delete";
+    public const string Diagnostics = "runtime.diagnostics";
+    public const string OllamaModelList = "ollama.list";
+    public const string BackupList = "backup.list";
+    public const string BackupScheduleGet = "backup.get_schedule";
+    public const string ConfigRead = "runtime.config_read";
+    public const string SubscriptionGet = "subscription.get";
+    public const string ServiceStart = "service.start";
+    public const string ServiceStop = "service.stop";
+    // the parameter carrying a destructive call's confirmation, and the error codes of bad parameters / failed actions
+    public const string ConfirmTokenKey = "confirmToken";
+    public const int ErrBadParams = -32004;
+    public const int ErrCertFailed = -32003;
     // log viewer methods (the router's known log names)
     public const string LogTerminal = "log.terminal";
     public const string LogDataRead = "log.data_read";

@@ -18,7 +18,6 @@ public sealed partial class BridgeRouter
         if (!state.Authenticated)
             return Error(request, -32001, BridgeMethodSchemas.AuthErrorMessage);
 
-        await Task.Yield();
         return request.Method switch
         {
             BridgeMethods.Ping => Ping(request),
@@ -34,8 +33,31 @@ public sealed partial class BridgeRouter
             BridgeMethods.SystemInfo => HandleSystemInfo(request),
             BridgeMethods.TunnelList => HandleTunnelList(request),
             BridgeMethods.TunnelDetail => HandleTunnelDetail(request),
+            BridgeMethods.CertList => HandleCertList(request),
+            BridgeMethods.CertIssue => await HandleCertIssue(request),
+            BridgeMethods.HostList => HandleHostList(request),
+            BridgeMethods.HostUpsert => HandleHostUpsert(request),
+            BridgeMethods.HostDelete => HandleHostDelete(request),
+            BridgeMethods.Diagnostics => HandleRuntimeDiagnostics(request),
+            BridgeMethods.OllamaModelList => HandleOllamaModelList(request),
+            BridgeMethods.BackupList => HandleBackupList(request),
+            BridgeMethods.BackupScheduleGet => HandleBackupScheduleGet(request),
+            BridgeMethods.ConfigRead => HandleRuntimeConfigRead(request),
+            BridgeMethods.SubscriptionGet => HandleSubscriptionGet(request),
+            BridgeMethods.ServiceStart => await ServiceControl(request, true),
+            BridgeMethods.ServiceStop => await ServiceControl(request, false),
             _ => Error(request, -32601, "method not found: " + request.Method)
         };
+    }
+
+    // timestamps on the wire: ISO 8601, UTC
+    private static string Iso(DateTime value) => value.ToUniversalTime().ToString("o");
+
+    private static JsonObject StrMap(IReadOnlyDictionary<string, object> values)
+    {
+        var map = new JsonObject();
+        foreach (var (key, value) in values) map[key] = ToJsonNode(value);
+        return map;
     }
 
     // an empty filter matches every category

@@ -21,7 +21,7 @@ public sealed partial class BridgeRouter
             {
                 ["serial"] = cert.Serial,
                 ["commonName"] = cert.CommonName,
-                ["domains"] = StringArr(cert.Domains),
+                ["domains"] = ToJsonArray(cert.Domains),
                 ["type"] = cert.Type,
                 ["managedBy"] = cert.ManagedBy,
                 ["notAfter"] = Iso(cert.NotAfter),
@@ -30,7 +30,7 @@ public sealed partial class BridgeRouter
                 ["status"] = cert.CertStatus,
                 ["keyLength"] = cert.KeyLength,
                 ["usagePurpose"] = cert.UsagePurpose,
-                ["hosts"] = StringArr(cert.HostIds),
+                ["hosts"] = ToJsonArray(cert.HostIds),
                 ["issuedAt"] = Iso(cert.IssuedAt)
             });
         }
@@ -252,9 +252,9 @@ public sealed partial class BridgeRouter
     private Gate TryConfirm(JsonRpcRequest req, string method, out JsonRpcResponse? response)
     {
         JsonObject forMac = req.Params?.DeepClone().AsObject() ?? [];
-        if (forMac.TryGetPropertyValue(Methods.ConfirmTokenKey, out JsonNode? tokenNode))
+        if (forMac.TryGetPropertyValue(BridgeMethods.ConfirmTokenKey, out JsonNode? tokenNode))
         {
-            forMac.Remove(Methods.ConfirmTokenKey);
+            forMac.Remove(BridgeMethods.ConfirmTokenKey);
         }
 
         string? token = null;
@@ -267,7 +267,7 @@ public sealed partial class BridgeRouter
             response = JsonRpcResponse.Success(req.Id, new JsonObject
             {
                 ["confirmationRequired"] = true,
-                [Methods.ConfirmTokenKey] = issued.Token,
+                [BridgeMethods.ConfirmTokenKey] = issued.Token,
                 ["expiresIn"] = expiresIn,
                 ["method"] = method,
                 ["description"] = "Re-send the same request with this confirmToken to proceed."
@@ -301,17 +301,14 @@ public sealed partial class BridgeRouter
         string? serviceType = ReadOptionalString(req.Params, "serviceType");
         if (string.IsNullOrEmpty(serviceType))
         {
-            return Error(req, Methods.ErrBadParams, "missing serviceType", null);
+            return Error(req, BridgeMethods.ErrBadParams, "missing serviceType", null);
         }
 
-        string? version = ReadOptionalString(req.Params, "version");
-        ServiceLifecycleResult result = await (start
-            ? data.StartRuntimeAsync(serviceType, version)
-            : data.StopRuntimeAsync(serviceType, version));
+        ServiceActionResult result = await data.RunServiceActionAsync(serviceType, start ? "start" : "stop");
 
-        return result.Status == ServiceLifecycleStatus.Ok
+        return result.Ok
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true })
-            : MapLifecycleError(req, result);
+            : Error(req, -32003, result.Detail ?? "service action failed", null);
     }
 
     private JsonRpcResponse HandleHostUpsert(JsonRpcRequest req)
@@ -323,7 +320,7 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "host.upsert requires ip and domain", null);
         }
 
-        if (TryConfirm(req, Methods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        if (TryConfirm(req, BridgeMethods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
         {
             return confirmResponse!;
         }
@@ -368,7 +365,7 @@ public sealed partial class BridgeRouter
             return Error(req, -32002, "no local mapping for " + domain, null);
         }
 
-        if (TryConfirm(req, Methods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        if (TryConfirm(req, BridgeMethods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
         {
             return confirmResponse!;
         }
@@ -396,42 +393,26 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleCertIssue(JsonRpcRequest req)
     {
-        JsonObject request = new()
-        {
-            ["Domain"] = ReadOptionalString(req.Params, "domain") ?? string.Empty,
-            ["Issuer"] = ReadOptionalString(req.Params, "issuer") ?? string.Empty,
-            ["KeyType"] = ReadOptionalString(req.Params, "keyType") ?? string.Empty,
-            ["KeySize"] = ReadOptionalInt(req.Params, "keySize") ?? 0,
-            ["Days"] = ReadOptionalInt(req.Params, "days") ?? 0,
-            ["San"] = ReadOptionalString(req.Params, "san") ?? string.Empty,
-            ["EncryptMethod"] = ReadOptionalString(req.Params, "encryptMethod") ?? string.Empty,
-            ["NoAutoRenew"] = ReadOptionalBool(req.Params, "noAutoRenew") ?? false
-        };
-
-        CertOpResult result = await data.IssueCertificateAsync(request);
-        if (result.Status == CertOpStatus.Ok)
+        string domain = ReadOptionalString(req.Params, "domain") ?? string.Empty;
+        List<string> domains = [domain, .. (ReadOptionalString(req.Params, "san") ?? string.Empty)
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)];
+        CertIssueResult result = await data.IssueCertificateAsync(domain, domains,
+            ReadOptionalString(req.Params, "keyType") ?? string.Empty,
+            (ReadOptionalInt(req.Params, "keySize") ?? 0).ToString(),
+            ReadOptionalString(req.Params, "encryptMethod") ?? string.Empty,
+            null, ReadOptionalInt(req.Params, "days"), ReadOptionalString(req.Params, "issuer"));
+        if (result.Success)
         {
             JsonObject ok = [];
-            if (result.Cert != null)
+            ok["cert"] = new JsonObject
             {
-                JsonArray domains = [];
-                foreach (string d in result.Cert.Domains)
-                {
-                    domains.Add(JsonValue.Create(d));
-                }
-
-                ok["cert"] = new JsonObject
-                {
-                    ["serial"] = result.Cert.Serial,
-                    ["commonName"] = result.Cert.CommonName,
-                    ["domains"] = domains
-                };
-            }
+                ["serial"] = result.Serial,
+                ["commonName"] = result.CommonName,
+                ["domains"] = ToJsonArray(result.Domains ?? [])
+            };
             return JsonRpcResponse.Success(req.Id, ok);
         }
 
-        return result.Status == CertOpStatus.MissingCa
-            ? JsonRpcResponse.Failure(req.Id, Methods.ErrCertMissingCa, "no usable root CA", result.NeededDomains)
-            : Error(req, Methods.ErrCertFailed, result.Error ?? "certificate issuance failed", null);
+        return Error(req, BridgeMethods.ErrCertFailed, result.Detail ?? "certificate issuance failed", null);
     }
 }
