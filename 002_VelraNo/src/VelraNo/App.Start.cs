@@ -135,7 +135,8 @@ public partial class App
     /// <summary>The bridge for the velrano-mcp binary: JSON-RPC on the pipe its status check probes, guarded by a token file.</summary>
     private void StartBridge()
     {
-        _bridge ??= new BridgeServer(BridgeServer.McpPipeName, BridgeServer.DefaultTokenFilePath, new BridgeDataGateway());
+        if (_bridge != null) return;
+        _bridge = new BridgeServer(BridgeServer.McpPipeName, BridgeServer.DefaultTokenFilePath, new BridgeDataGateway());
         _bridge.Start();
     }
 
