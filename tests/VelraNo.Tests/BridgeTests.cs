@@ -16,7 +16,7 @@ public class BridgeTests
 {
     private static async Task<JsonObject> Call(StreamReader reader, StreamWriter writer, int id, string method, JsonObject? args = null)
     {
-        await writer.WriteLineAsync(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["method"] = method, ["params"] = args }.ToJsonString());
+        await writer.WriteLineAsync(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["method"] = method, ["params"] = args?.DeepClone() }.ToJsonString());
         var line = await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(20));
         var reply = JsonNode.Parse(line!)!.AsObject();
         Assert.Equal(id, reply["id"]!.GetValue<int>());
@@ -27,7 +27,7 @@ public class BridgeTests
     public async Task A_client_with_the_token_lists_the_sites_others_are_refused()
     {
         StartDatabase();
-        await WebsiteTests.WithSetup(async (temp, _) =>
+        await WebsiteTests.WithSetup(async (temp, hostsFile) =>
         {
             await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest
                 { Name = "bridged", Domains = ["bridged.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp });
@@ -53,8 +53,18 @@ public class BridgeTests
             var sites = (await Call(reader, writer, 4, BridgeMethods.SiteList))["result"]!.AsObject().Single().Value!.AsArray();
             Assert.Equal(DatabaseHelper.GetAllWebsites().Count(), sites.Count);
             Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "bridged");
+            await Until(() => File.ReadAllText(hostsFile).Contains("bridged.velrano.test"));
             var hosts = (await Call(reader, writer, 7, BridgeMethods.HostList))["result"]!["hosts"]!.AsArray();
             Assert.Contains(hosts, h => h!["domain"]!.GetValue<string>() == "bridged.velrano.test");
+
+            // a write first gets a confirmation token, then runs when the same call comes back with it
+            var args = new JsonObject { ["ip"] = "127.0.0.1", ["domain"] = "api.velrano.test" };
+            var asked = (await Call(reader, writer, 8, BridgeMethods.HostUpsert, args))["result"]!;
+            Assert.True(asked["confirmationRequired"]!.GetValue<bool>());
+            Assert.DoesNotContain("api.velrano.test", File.ReadAllText(hostsFile));
+            args["confirmToken"] = asked["confirmToken"]!.GetValue<string>();
+            Assert.Equal("api.velrano.test", (await Call(reader, writer, 9, BridgeMethods.HostUpsert, args))["result"]!["domain"]!.GetValue<string>());
+            Assert.Contains("127.0.0.1 api.velrano.test", File.ReadAllText(hostsFile));
 
             var unknown = await Call(reader, writer, 5, "no.such.method");
             Assert.Equal(-32601, unknown["error"]!["code"]!.GetValue<int>());

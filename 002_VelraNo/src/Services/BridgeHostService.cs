@@ -45,7 +45,7 @@ namespace VelraNo.Services
 
             try
             {
-                HostsManager.AddOrUpdateHost(ip, domain, comment);
+                HostsManager.AddOrUpdateHost(ip, domain, comment).GetAwaiter().GetResult();
                 // 写入即生效：enabled 一律为 true
                 return HostOpResult.Ok(ip, domain, true);
             }
@@ -72,7 +72,7 @@ namespace VelraNo.Services
 
             try
             {
-                HostsManager.RemoveHost(domain);
+                HostsManager.RemoveHost(domain).GetAwaiter().GetResult();
                 return HostOpResult.Ok(string.Empty, domain, false);
             }
             catch (Exception ex)

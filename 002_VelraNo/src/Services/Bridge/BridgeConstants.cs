@@ -36,6 +36,14 @@ public static class BridgeMethods
     public const string SubscriptionGet = "subscription.get";
     public const string ServiceStart = "service.start";
     public const string ServiceStop = "service.stop";
+    public const string ServerStart = "server.start";
+    public const string ServerStop = "server.stop";
+    public const string ServerRestart = "server.restart";
+    public const string PkgUninstall = "pkg.uninstall";
+    public const string SystemMetrics = "system.metrics";
+    public const string TunnelUpdate = "tunnel.update";
+    public const string TunnelDelete = "tunnel.delete";
+    public const string VersionSwitch = "version.switch";
     // the parameter carrying a destructive call's confirmation, and the error codes of bad parameters / failed actions
     public const string ConfirmTokenKey = "confirmToken";
     public const int ErrBadParams = -32004;
@@ -198,4 +206,38 @@ public static class DOCTOR
 public static class PersistedString
 {
     public const string DesktopBackupNotFoundDetail = "backup not found";
+}
+
+/// <summary>Error texts of the router's service, package, tunnel and version-switch handlers (prefix + value + suffix).</summary>
+public static class BridgeMessages
+{
+    public static string KeyRequired() => "key is required";
+    public static string MetricsFetchFailed() => "metrics fetch failed";
+    public static string MetricsIntervalMustBeInt() => "intervalMs must be an integer";
+    public static string MetricsSamplesMustBeInt() => "samples must be an integer";
+    public static string PackageNotInstalled() => "package not installed: ";
+    public static string PackageRequiresStoppedPrefix() => "stop the service before uninstalling ";
+    public static string PackageUninstallFailed() => "package uninstall failed";
+    public static string ServiceActionFailed() => "service action failed";
+    public static string ServiceActionTimedOutPrefix() => "the service action timed out after ";
+    public static string ServiceActionTimedOutSuffix() => " s";
+    public static string ServiceKeyInvalid() => "service must be one of php, nodejs, python, ruby, java";
+    public static string ServiceNotFound() => "unknown service: ";
+    public static string TunnelDeleteFailed() => "tunnel delete failed";
+    public static string TunnelUnknownParamPrefix() => "unknown parameter: ";
+    public static string TunnelUpdateFailed() => "tunnel update failed";
+    public static string VersionNotFound() => "version not found: ";
+    public static string VersionRequired() => "version required";
+    public static string VersionRequiredForServicePrefix() => "";
+    public static string VersionRequiredForServiceSuffix() => " has several versions: give version";
+    public static string VersionSeparator() => " ";
+    public static string VersionSwitchFailed() => "version switch failed";
+    public static string VersionSwitchInvalidKeyPrefix() => "";
+    public static string VersionSwitchInvalidKeySuffix() => " is not installed in version ";
+}
+
+/// <summary>Number format of values written into messages.</summary>
+public static class JsonInvariant
+{
+    public static readonly System.Globalization.NumberFormatInfo NumberFormat = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
 }

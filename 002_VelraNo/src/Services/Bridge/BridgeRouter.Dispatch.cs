@@ -1,10 +1,11 @@
 using System.Text.Json.Nodes;
+using VelraNo.Services.Entitlement;
 
 namespace VelraNo.Services.Bridge;
 
 /// <summary>
 /// The method switch: a connection must first send <see cref="BridgeMethods.Handshake"/> with the token
-/// from the token file; every other call before that is refused.
+/// from the token file; every other call before that is refused, and so are the VIP methods without entitlement.
 /// </summary>
 public sealed partial class BridgeRouter
 {
@@ -17,6 +18,9 @@ public sealed partial class BridgeRouter
             return HandleHandshake(request, state);
         if (!state.Authenticated)
             return Error(request, -32001, BridgeMethodSchemas.AuthErrorMessage);
+        // methods listed by the entitlement gate are refused before any handler runs
+        if (BridgeVIPGate.ShouldBlock(request.Method, vipEntitled()))
+            return Error(request, -32005, "entitlement.required");
 
         return request.Method switch
         {
@@ -46,6 +50,14 @@ public sealed partial class BridgeRouter
             BridgeMethods.SubscriptionGet => HandleSubscriptionGet(request),
             BridgeMethods.ServiceStart => await ServiceControl(request, true),
             BridgeMethods.ServiceStop => await ServiceControl(request, false),
+            BridgeMethods.ServerStart => await HandleServiceActionAsync(request, "start"),
+            BridgeMethods.ServerStop => await HandleServiceActionAsync(request, "stop"),
+            BridgeMethods.ServerRestart => await HandleServiceActionAsync(request, "restart"),
+            BridgeMethods.PkgUninstall => await HandleUninstallPackageAsync(request),
+            BridgeMethods.SystemMetrics => await HandleSystemMetricsAsync(request),
+            BridgeMethods.TunnelUpdate => await HandleUpdateTunnelAsync(request),
+            BridgeMethods.TunnelDelete => await HandleDeleteTunnelAsync(request),
+            BridgeMethods.VersionSwitch => await HandleSwitchVersionAsync(request),
             _ => Error(request, -32601, "method not found: " + request.Method)
         };
     }
@@ -58,6 +70,18 @@ public sealed partial class BridgeRouter
         var map = new JsonObject();
         foreach (var (key, value) in values) map[key] = ToJsonNode(value);
         return map;
+    }
+
+    // the runtimes whose current version version.switch sets (VersionSwitchService's settings keys)
+    private static readonly string[] VersionSwitchServiceKeys =
+        [PackageConstants.PHP, PackageConstants.NodeJS, PackageConstants.Python, PackageConstants.Ruby, PackageConstants.Java];
+
+    // tunnel.delete names its tool as "id" (or "tunnelId")
+    private static bool TryReadTunnelId(JsonRpcRequest request, out string id, out string? error)
+    {
+        id = ReadNullableOptionalString(request, "id") ?? ReadNullableOptionalString(request, "tunnelId") ?? string.Empty;
+        error = BridgeTunnelMerge.IsKnownTool(id) ? null : BridgeMethodSchemas.TunnelUnknownToolPrefix + id;
+        return error == null;
     }
 
     // an empty filter matches every category

@@ -14,10 +14,10 @@ public sealed partial class BridgeRouter
         if (string.IsNullOrEmpty(key))
             return Error(req, -32004, BridgeMessages.KeyRequired(), null);
         var catalog = data.ListInstalledPackages();
-        if (!catalog.Any(r => string.Equals(r.Key, key, StringComparison.OrdinalIgnoreCase)))
+        if (!catalog.Any(r => string.Equals(r.Name, key, StringComparison.OrdinalIgnoreCase)))
             return Error(req, -32002, BridgeMessages.PackageNotInstalled() + key, null);
-        var writeCheck = AuthorizeWrite(req, BridgeMessages.PackageUninstallPurpose(), out var writeDenied);
-        if (writeCheck != AccessCheckResult.Allowed) return writeDenied!;
+        var writeCheck = TryConfirm(req, req.Method, out var writeDenied);
+        if (writeCheck != Gate.Proceed) return writeDenied!;
 
         var result = await data.UninstallPackageAsync(key);
         switch (result.Status)
@@ -65,7 +65,7 @@ public sealed partial class BridgeRouter
         try
         {
             var start = data.RunServiceActionAsync(match!.DisplayName, action);
-            var timeout = _serviceActionTimeout;
+            var timeout = operationTimeout;
             var finished = await Task.WhenAny(start, Task.Delay(timeout));
             if (!ReferenceEquals(finished, start))
             {
@@ -115,8 +115,8 @@ public sealed partial class BridgeRouter
         try
         {
             var payload = await data.GetSystemMetricsAsync(
-                samples: samples ?? 0,
-                intervalMs: intervalMs ?? 0);
+                includeHistory: (samples ?? 0) > 0,
+                includeNetwork: (intervalMs ?? 0) > 0);
             return JsonRpcResponse.Success(req.Id, payload);
         }
         catch (Exception ex)
@@ -134,8 +134,8 @@ public sealed partial class BridgeRouter
             if (kv.Key == "id" || kv.Key == "tunnelId") continue;
             return Error(req, -32004, BridgeMessages.TunnelUnknownParamPrefix() + kv.Key, null);
         }
-        var writeCheck = AuthorizeWrite(req, BridgeMessages.TunnelDeletePurpose(), out var writeDenied);
-        if (writeCheck != AccessCheckResult.Allowed) return writeDenied!;
+        var writeCheck = TryConfirm(req, req.Method, out var writeDenied);
+        if (writeCheck != Gate.Proceed) return writeDenied!;
         var deleteResult = await data.DeleteTunnelAsync(routeTunnelId);
         return deleteResult.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["id"] = routeTunnelId, ["deleted"] = true })
@@ -144,10 +144,10 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleUpdateTunnelAsync(JsonRpcRequest req)
     {
-        if (!TryReadTunnelUpdate(req, out var updateRequest, out var invalidReason))
+        if (!TryParseTunnelUpdate(req, out var updateRequest, out var invalidReason))
             return Error(req, -32004, invalidReason!, null);
-        var updateCheck = AuthorizeWrite(req, BridgeMessages.TunnelUpdatePurpose(), out var updateDenied);
-        if (updateCheck != AccessCheckResult.Allowed) return updateDenied!;
+        var updateCheck = TryConfirm(req, req.Method, out var updateDenied);
+        if (updateCheck != Gate.Proceed) return updateDenied!;
         var updateResult = await data.UpdateTunnelAsync(updateRequest);
         return updateResult.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true, ["restarting"] = true })
