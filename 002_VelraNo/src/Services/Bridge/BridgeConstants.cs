@@ -23,8 +23,14 @@ public static class BridgeMethods
     public const string SystemInfo = "system.info";
     public const string TunnelList = "tunnel.list";
     public const string TunnelDetail = "tunnel.get";
-    public const string CertList = "cert.list";
-    public const string CertIssue = "cert.issue";
+    public const string CertList = "certificate.list";
+    public const string CertIssue = "certificate.issue";
+    public const string CertReissue = "certificate.reissue";
+    public const string CertDelete = "certificate.delete";
+    public const string BackupCreate = "backup.create";
+    public const string BackupRestore = "backup.restore";
+    public const string BackupDelete = "backup.delete";
+    public const string BackupSetSchedule = "backup.set_schedule";
     public const string HostList = "host.list";
     public const string HostUpsert = "host.upsert";
     public const string HostDelete = "host.delete";
@@ -90,7 +96,8 @@ public static class BridgeMethodSchemas
     public const string ParamKeyAllowOrigin = "allowOrigin";
     public const string ParamKeyAuthToken = "authToken";
     public const string ParamKeyBackupFolder = "backupFolder";
-    public const string ParamKeyClientRequestId = "clientRequestId";
+    // the confirmation token a write comes back with (BridgeRouter.TryConfirm), the one extra key the write parsers accept
+    public const string ParamKeyClientRequestId = BridgeMethods.ConfirmTokenKey;
     public const string ParamKeyCors = "cors";
     public const string ParamKeyCustomDomain = "customDomain";
     public const string ParamKeyEnabled = "enabled";

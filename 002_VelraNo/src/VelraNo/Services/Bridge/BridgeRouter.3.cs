@@ -131,7 +131,7 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, invalidReason!, null);
         foreach (var kv in req.Params ?? new JsonObject())
         {
-            if (kv.Key == "id" || kv.Key == "tunnelId") continue;
+            if (kv.Key == "id" || kv.Key == "tunnelId" || kv.Key == BridgeMethods.ConfirmTokenKey) continue;
             return Error(req, -32004, BridgeMessages.TunnelUnknownParamPrefix() + kv.Key, null);
         }
         var writeCheck = TryConfirm(req, req.Method, out var writeDenied);

@@ -16,8 +16,8 @@ public sealed partial class BridgeRouter
         {
             return Error(request, -32004, "backup.create requires 'name'");
         }
-        var items = GetStringArrayParam(request, "items");
-        if (Guard(request, "backup.create", out var blocked) != GuardResult.Allowed)
+        var items = ReadStringArray(request, "items");
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
@@ -44,7 +44,7 @@ public sealed partial class BridgeRouter
         {
             return Error(request, -32002, "backup not found: " + id);
         }
-        if (Guard(request, "backup.delete", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
@@ -70,7 +70,7 @@ public sealed partial class BridgeRouter
         {
             return Error(request, -32002, "backup not found: " + backupId);
         }
-        if (Guard(request, "backup.restore", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
@@ -83,11 +83,11 @@ public sealed partial class BridgeRouter
     // MARK: - backup.set_schedule
     private async Task<JsonRpcResponse> HandleBackupSetScheduleAsync(JsonRpcRequest request)
     {
-        if (!TryParseScheduleRequest(request, out var scheduleRequest, out var parseError))
+        if (!TryParseBackupUpdate(request, out var scheduleRequest, out var parseError))
         {
             return Error(request, -32004, parseError);
         }
-        if (Guard(request, "backup.set_schedule", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
@@ -121,16 +121,16 @@ public sealed partial class BridgeRouter
         {
             return Error(request, -32004, "certificate.reissue scope=single requires serial or host_id");
         }
-        if (Guard(request, "certificate.reissue", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
-        var manualDelete = GetBoolParam(request, "manual_delete") ?? false;
+        var manualDelete = ReadNullableOptionalBoolean(request, "manual_delete") ?? false;
         var output = await data.ReissueCertificatesAsync(scope.ToLowerInvariant(), target, manualDelete);
         return output.Success
             ? JsonRpcResponse.Success(request.Id, new JsonObject
             {
-                ["reissued"] = SerializeCertRows(output.Reissued),
+                ["reissued"] = ToJsonArray(output.Reissued ?? []),
             })
             : Error(request, -32003, "certificate.reissue failed", output.Detail);
     }
@@ -151,14 +151,14 @@ public sealed partial class BridgeRouter
         var byHostId = string.IsNullOrEmpty(serial);
         var missingId = byHostId ? "host_id=" + hostId : serial;
         var present = byHostId
-            ? snapshot.Any(row => string.Equals(row.HostId, hostId, StringComparison.OrdinalIgnoreCase))
+            ? snapshot.Any(row => row.HostIds.Contains(hostId!, StringComparer.OrdinalIgnoreCase))
             : snapshot.Any(row => string.Equals(row.Serial, serial, StringComparison.OrdinalIgnoreCase));
         if (!present)
         {
             return Error(request, -32002,
                 "certificate.delete target not found: " + missingId);
         }
-        if (Guard(request, "certificate.delete", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
@@ -180,7 +180,7 @@ public sealed partial class BridgeRouter
     private async Task<JsonRpcResponse> HandleCertificateIssueAsync(JsonRpcRequest request)
     {
         var commonName = ReadNullableOptionalString(request, "common_name");
-        var domains = GetStringArrayParam(request, "domains");
+        var domains = ReadStringArray(request, "domains");
         if (string.IsNullOrEmpty(commonName) || domains is null || domains.Count == 0)
         {
             return Error(request, -32004,
@@ -212,12 +212,12 @@ public sealed partial class BridgeRouter
         }
         // 通配符或多域名证书需要显式放行
         if ((domains.Any(domain => domain.StartsWith("*.", StringComparison.Ordinal)) || domains.Count > 1)
-            && !_allowUndeclaredUpstreams())
+            && !vipEntitled())
         {
             return Error(request, -32005,
                 "certificate.issue with a protected preissue upstream domain requires its own single-host request; remote pre-issue would pass as currentHostInvited=false");
         }
-        if (Guard(request, "certificate.issue", out var blocked) != GuardResult.Allowed)
+        if (TryConfirm(request, request.Method, out var blocked) != Gate.Proceed)
         {
             return blocked!;
         }
