@@ -17,6 +17,10 @@ public static class BridgeMethods
     public const string ServerPortCheck = "server.portcheck";
     public const string SiteList = "site.list";
     public const string SiteGet = "site.get";
+    public const string SiteCreate = "site.create";
+    public const string SiteUpdate = "site.update";
+    public const string SiteDelete = "site.delete";
+    public const string SiteEnable = "site.enable";
     public const string Env = "env.get";
     public const string PkgList = "pkg.list";
     public const string PkgAvailable = "pkg.available";

@@ -18,7 +18,7 @@ public sealed partial class BridgeRouter
         JsonRpcRequest request)
     {
         string name = ReadNullableOptionalString(request, daa.eqy.aQX());
-        var domains = StringListParam(request, daa.eqy.avg());
+        var domains = ReadStringArray(request, daa.eqy.avg());
         if (string.IsNullOrEmpty(name) || domains == null || domains.Count == 0)
             return Error(request, -32004, daa.eqy.cFy(), null);
 
@@ -90,7 +90,7 @@ public sealed partial class BridgeRouter
             SslKeyPath = ReadNullableOptionalString(request, daa.eqy.aWB()),
             HttpPort = ReadNullableOptionalInt(request, daa.eqy.avj()),
             HttpsPort = ReadNullableOptionalInt(request, daa.eqy.avK()),
-            Cors = CorsParam(request),
+            Cors = ExtractCors(request),
             FullyCustomMode = ReadNullableOptionalBoolean(request, daa.eqy.avk()),
             FullyCustomCode = ReadNullableOptionalString(request, daa.eqy.aWb()),
             // Explicit false means disabled; absent means enabled.
@@ -104,7 +104,7 @@ public sealed partial class BridgeRouter
                 && createRequest.HttpsPort is null or 443
                 && createRequest.SslMode != SSLMode.ACME))
         {
-            if (!_isManaged())
+            if (!vipEntitled())
                 return Error(request, -32005,
                     daa.eqy.cfb(), null);
         }
@@ -112,21 +112,21 @@ public sealed partial class BridgeRouter
         var result = await data.CreateWebsiteAsync(createRequest);
         return result.Status switch
         {
-            VelraNo.Ok => JsonRpcResponse.Success(request.Id, new JsonObject
+            WebsiteSaveStatus.Ok => JsonRpcResponse.Success(request.Id, new JsonObject
             {
                 [daa.eqy.aWO()] = true,
                 [daa.eqy.aQX()] = createRequest.Name,
             }),
-            VelraNo.VipRequired => Error(request,
+            WebsiteSaveStatus.VipRequired => Error(request,
                 -32005, daa.eqy.cfC(), null),
-            VelraNo.AcmeCertNotSelected => Error(request,
+            WebsiteSaveStatus.AcmeCertNotSelected => Error(request,
                 -32004, daa.eqy.cfc(), null),
             // The duplicate case carries the service's existing-name reason
             // into the message.
-            VelraNo.AlreadyExists => Error(request,
+            WebsiteSaveStatus.AlreadyExists => Error(request,
                 -32003, result.Detail ??
                     daa.eqy.cfD(), null),
-            VelraNo.ReloadFailed => Error(request,
+            WebsiteSaveStatus.ReloadFailed => Error(request,
                 -32003, daa.eqy.cfd(), null),
             _ => Error(request, -32003, daa.eqy.cfE(), null),
         };
@@ -142,7 +142,7 @@ public sealed partial class BridgeRouter
 
         // Optional domains: absent leaves the list unchanged; an explicit
         // empty list is rejected.
-        var domains = StringListParam(request, daa.eqy.avg());
+        var domains = ReadStringArray(request, daa.eqy.avg());
         if (domains != null)
         {
             if (domains.Count == 0)
@@ -205,7 +205,7 @@ public sealed partial class BridgeRouter
             }
         }
 
-        if (CheckGate(request, daa.eqy.cEZ(), out var gateResponse) != GateResult.Allowed)
+        if (TryConfirm(request, request.Method, out var gateResponse) != Gate.Proceed)
             return gateResponse;
 
         SSLMode? sslMode = null;
@@ -235,7 +235,7 @@ public sealed partial class BridgeRouter
             SslKeyPath = ReadNullableOptionalString(request, daa.eqy.aWB()),
             HttpPort = ReadNullableOptionalInt(request, daa.eqy.avj()),
             HttpsPort = ReadNullableOptionalInt(request, daa.eqy.avK()),
-            Cors = CorsParam(request),
+            Cors = ExtractCors(request),
             FullyCustomMode = ReadNullableOptionalBoolean(request, daa.eqy.avk()),
             FullyCustomCode = ReadNullableOptionalString(request, daa.eqy.aWb()),
             Enabled = ReadNullableOptionalBoolean(request, daa.eqy.aoJ()),
@@ -247,7 +247,7 @@ public sealed partial class BridgeRouter
                 && updateRequest.HttpsPort is null or 443
                 && updateRequest.SslMode.GetValueOrDefault() != SSLMode.ACME))
         {
-            if (!_isManaged())
+            if (!vipEntitled())
                 return Error(request, -32005,
                     daa.eqy.cfb(), null);
         }
@@ -258,16 +258,16 @@ public sealed partial class BridgeRouter
                 daa.eqy.auJ() + name, null);
         return result.Status switch
         {
-            VelraNo.Ok => JsonRpcResponse.Success(request.Id, new JsonObject
+            WebsiteSaveStatus.Ok => JsonRpcResponse.Success(request.Id, new JsonObject
             {
                 [daa.eqy.aWO()] = true,
                 [daa.eqy.aQX()] = name,
             }),
-            VelraNo.VipRequired => Error(request,
+            WebsiteSaveStatus.VipRequired => Error(request,
                 -32005, daa.eqy.cfC(), null),
-            VelraNo.AcmeCertNotSelected => Error(request,
+            WebsiteSaveStatus.AcmeCertNotSelected => Error(request,
                 -32004, daa.eqy.cfc(), null),
-            VelraNo.ReloadFailed => Error(request,
+            WebsiteSaveStatus.ReloadFailed => Error(request,
                 -32003, daa.eqy.cfi(), null),
             _ => Error(request, -32003, daa.eqy.cfJ(), null),
         };
