@@ -140,7 +140,6 @@ namespace daa
         public static string CSn() => "?";
         public static string CsG() => "?";
         public static string Pt() => "?";
-        public static string Wh() => "?";
         public static string aEa() => "?";
         public static string aJM() => "?";
         public static string aJd() => "?";
@@ -234,10 +233,7 @@ namespace daa
         public static string aWe() => "?";
         public static string aWf() => "?";
         public static string aXG() => "?";
-        public static string afl() => "?";
-        public static string agQ() => "?";
         public static string ahg() => "?";
-        public static string aid() => "?";
         public static string ajM() => "?";
         public static string amw() => "?";
         public static string aoJ() => "?";
