@@ -1,9 +1,10 @@
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Resources.Languages;
 
 namespace VelraNo.Services
 {
+    public enum HostOpStatus { Ok, InvalidArgs, NotElevated, NotFound, Failed }
+
     /// <summary>
     /// host 写操作结果。Status: Ok | InvalidArgs | NotElevated | NotFound | Failed。
     /// ip/domain/enabled 仅 Ok 有意义；Detail 用于失败说明。
@@ -44,7 +45,7 @@ namespace VelraNo.Services
 
             try
             {
-                HostsManager.AddOrUpdateHost(ip, domain, comment);
+                HostsManager.AddOrUpdateHost(ip, domain, comment).GetAwaiter().GetResult();
                 // 写入即生效：enabled 一律为 true
                 return HostOpResult.Ok(ip, domain, true);
             }
@@ -71,7 +72,7 @@ namespace VelraNo.Services
 
             try
             {
-                HostsManager.RemoveHost(domain);
+                HostsManager.RemoveHost(domain).GetAwaiter().GetResult();
                 return HostOpResult.Ok(string.Empty, domain, false);
             }
             catch (Exception ex)

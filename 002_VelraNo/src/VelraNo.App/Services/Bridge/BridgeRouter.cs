@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using VelraNo.Infrastructure;
-using VelraNo.Services.Licensing;
 
 namespace VelraNo.Services.Bridge;
 
@@ -17,13 +15,13 @@ public sealed partial class BridgeRouter
     private JsonRpcResponse HandleCertList(JsonRpcRequest req)
     {
         JsonArray arr = [];
-        foreach (CertificateRecord cert in piv.ListCertificates())
+        foreach (CertificateRecord cert in data.ListCertificates())
         {
             arr.Add(new JsonObject
             {
                 ["serial"] = cert.Serial,
                 ["commonName"] = cert.CommonName,
-                ["domains"] = StringArr(cert.Domains),
+                ["domains"] = ToJsonArray(cert.Domains),
                 ["type"] = cert.Type,
                 ["managedBy"] = cert.ManagedBy,
                 ["notAfter"] = Iso(cert.NotAfter),
@@ -32,7 +30,7 @@ public sealed partial class BridgeRouter
                 ["status"] = cert.CertStatus,
                 ["keyLength"] = cert.KeyLength,
                 ["usagePurpose"] = cert.UsagePurpose,
-                ["hosts"] = StringArr(cert.HostIds),
+                ["hosts"] = ToJsonArray(cert.HostIds),
                 ["issuedAt"] = Iso(cert.IssuedAt)
             });
         }
@@ -42,7 +40,7 @@ public sealed partial class BridgeRouter
     private JsonRpcResponse HandleHostList(JsonRpcRequest req)
     {
         JsonArray arr = [];
-        foreach (HostRecord host in piv.ListHosts())
+        foreach (HostRecord host in data.ListHosts())
         {
             JsonObject entry = new()
             {
@@ -61,12 +59,12 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleRuntimeDiagnostics(JsonRpcRequest req)
     {
-        string? scope = Str(req.Params, "scope");
+        string? scope = ReadOptionalString(req.Params, "scope");
         IReadOnlyList<DiagnosticCheck> checks;
-        try { checks = piv.RunDiagnostics(); }
+        try { checks = data.RunDiagnostics(); }
         catch (OperationCanceledException)
         {
-            return Err(req, -32006, "diagnostic probe was cancelled", null);
+            return Error(req, -32006, "diagnostic probe was cancelled", null);
         }
 
         JsonArray arr = [];
@@ -93,10 +91,10 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleOllamaModelList(JsonRpcRequest req)
     {
-        IReadOnlyList<OllamaModelRecord>? models = piv.ListOllamaModels();
+        IReadOnlyList<OllamaModelRecord>? models = data.ListOllamaModels();
         if (models == null)
         {
-            return Err(req, -32002, "Ollama is not running", null);
+            return Error(req, -32002, "Ollama is not running", null);
         }
 
         JsonArray arr = [];
@@ -120,9 +118,9 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleBackupList(JsonRpcRequest req)
     {
-        string? category = Str(req.Params, "category");
+        string? category = ReadOptionalString(req.Params, "category");
         JsonArray arr = [];
-        foreach (BackupRecord backup in piv.ListBackups().Where(b => category == null || b.Category == category))
+        foreach (BackupRecord backup in data.ListBackups().Where(b => category == null || b.Category == category))
         {
             arr.Add(new JsonObject
             {
@@ -138,7 +136,7 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleBackupScheduleGet(JsonRpcRequest req)
     {
-        BackupSchedule schedule = piv.GetBackupSchedule();
+        BackupSchedule schedule = data.GetBackupSchedule();
         return JsonRpcResponse.Success(req.Id, ScheduleToJson(schedule));
     }
 
@@ -175,17 +173,17 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleRuntimeConfigRead(JsonRpcRequest req)
     {
-        string? serviceType = Str(req.Params, "serviceType");
+        string? serviceType = ReadOptionalString(req.Params, "serviceType");
         if (string.IsNullOrEmpty(serviceType))
         {
-            return Err(req, -32004, "missing serviceType", null);
+            return Error(req, -32004, "missing serviceType", null);
         }
 
-        string? version = Str(req.Params, "version");
-        ServiceConfigResult read = piv.ReadServiceConfig(serviceType, version);
+        string? version = ReadOptionalString(req.Params, "version");
+        ServiceConfigResult read = data.ReadServiceConfig(serviceType, version);
         if (!read.Found)
         {
-            return Err(req, -32002, "unknown service: " + serviceType, null);
+            return Error(req, -32002, "unknown service: " + serviceType, null);
         }
 
         JsonObject result = new() { ["serviceType"] = read.Service! };
@@ -199,10 +197,10 @@ public sealed partial class BridgeRouter
 
     private JsonRpcResponse HandleSubscriptionGet(JsonRpcRequest req)
     {
-        SubscriptionInfo sub = piv.GetSubscription();
+        SubscriptionInfo sub = data.GetSubscription();
         if (!sub.LoggedIn)
         {
-            return Err(req, -32001, "not logged in", null);
+            return Error(req, -32001, "not logged in", null);
         }
 
         JsonObject result = new() { ["plan"] = sub.Plan, ["isTrial"] = sub.IsTrial };
@@ -254,9 +252,9 @@ public sealed partial class BridgeRouter
     private Gate TryConfirm(JsonRpcRequest req, string method, out JsonRpcResponse? response)
     {
         JsonObject forMac = req.Params?.DeepClone().AsObject() ?? [];
-        if (forMac.TryGetPropertyValue(Methods.ConfirmTokenKey, out JsonNode? tokenNode))
+        if (forMac.TryGetPropertyValue(BridgeMethods.ConfirmTokenKey, out JsonNode? tokenNode))
         {
-            forMac.Remove(Methods.ConfirmTokenKey);
+            forMac.Remove(BridgeMethods.ConfirmTokenKey);
         }
 
         string? token = null;
@@ -264,12 +262,12 @@ public sealed partial class BridgeRouter
 
         if (string.IsNullOrEmpty(token))
         {
-            BridgeConfirmationStore.IssuedConfirmation issued = pix.Issue(method, forMac);
+            BridgeConfirmationStore.IssuedConfirmation issued = confirmations.Issue(method, forMac);
             int expiresIn = (int)Math.Max(0, Math.Round((issued.ExpiresAt - DateTime.UtcNow).TotalSeconds));
             response = JsonRpcResponse.Success(req.Id, new JsonObject
             {
                 ["confirmationRequired"] = true,
-                [Methods.ConfirmTokenKey] = issued.Token,
+                [BridgeMethods.ConfirmTokenKey] = issued.Token,
                 ["expiresIn"] = expiresIn,
                 ["method"] = method,
                 ["description"] = "Re-send the same request with this confirmToken to proceed."
@@ -277,61 +275,58 @@ public sealed partial class BridgeRouter
             return Gate.Issued;
         }
 
-        switch (pix.Validate(token, method, forMac))
+        switch (confirmations.Validate(token, method, forMac))
         {
             case BridgeConfirmationStore.ValidationResult.Valid:
                 response = null;
                 return Gate.Proceed;
             case BridgeConfirmationStore.ValidationResult.Expired:
-                response = Err(req, -32004, "confirmToken expired", null);
+                response = Error(req, -32004, "confirmToken expired", null);
                 return Gate.Rejected;
             case BridgeConfirmationStore.ValidationResult.Mismatch:
-                response = Err(req, -32004,
+                response = Error(req, -32004,
                     "confirmToken does not match the method and parameters", null);
                 return Gate.Rejected;
             case BridgeConfirmationStore.ValidationResult.Replayed:
-                response = Err(req, -32004, "confirmToken already used", null);
+                response = Error(req, -32004, "confirmToken already used", null);
                 return Gate.Rejected;
             default: // Unknown
-                response = Err(req, -32004, "confirmToken is unknown or has expired", null);
+                response = Error(req, -32004, "confirmToken is unknown or has expired", null);
                 return Gate.Rejected;
         }
     }
 
     private async Task<JsonRpcResponse> ServiceControl(JsonRpcRequest req, bool start)
     {
-        string? serviceType = Str(req.Params, "serviceType");
+        string? serviceType = ReadOptionalString(req.Params, "serviceType");
         if (string.IsNullOrEmpty(serviceType))
         {
-            return Err(req, Methods.ErrBadParams, "missing serviceType", null);
+            return Error(req, BridgeMethods.ErrBadParams, "missing serviceType", null);
         }
 
-        string? version = Str(req.Params, "version");
-        ServiceLifecycleResult result = await (start
-            ? piv.StartRuntimeAsync(serviceType, version)
-            : piv.StopRuntimeAsync(serviceType, version));
+        ServiceActionResult result = await data.RunServiceActionAsync(serviceType, start ? "start" : "stop");
 
-        return result.Status == ServiceLifecycleStatus.Ok
+        return result.Ok
             ? JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true })
-            : MapLifecycleError(req, result);
+            : Error(req, -32003, result.Detail ?? "service action failed", null);
     }
 
     private JsonRpcResponse HandleHostUpsert(JsonRpcRequest req)
     {
-        string? ip = Str(req.Params, "ip");
-        string? domain = Str(req.Params, "domain");
+        string? ip = ReadOptionalString(req.Params, "ip");
+        string? domain = ReadOptionalString(req.Params, "domain");
         if (string.IsNullOrEmpty(ip) || string.IsNullOrEmpty(domain))
         {
-            return Err(req, -32004, "host.upsert requires ip and domain", null);
+            return Error(req, -32004, "host.upsert requires ip and domain", null);
         }
 
-        if (TryConfirm(req, Methods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        if (TryConfirm(req, BridgeMethods.HostUpsert, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
         {
             return confirmResponse!;
         }
 
-        string? comment = Str(req.Params, "comment");
-        HostOpResult result = piv.UpsertHost(ip, domain, comment);
+        string? comment = ReadOptionalString(req.Params, "comment");
+        HostOpResult result = data.UpsertHost(ip, domain, comment);
         if (result.Status == HostOpStatus.Ok)
         {
             JsonObject ok = new();
@@ -349,33 +344,33 @@ public sealed partial class BridgeRouter
 
         return result.Status switch
         {
-            HostOpStatus.NotElevated => Err(req, -32003,
+            HostOpStatus.NotElevated => Error(req, -32003,
                 "modifying /etc/hosts requires admin privileges", null),
-            HostOpStatus.InvalidArgs => Err(req, -32004,
+            HostOpStatus.InvalidArgs => Error(req, -32004,
                 result.Detail ?? "invalid host", null),
-            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+            _ => Error(req, -32003, "failed to update the hosts file", result.Detail)
         };
     }
 
     private JsonRpcResponse HandleHostDelete(JsonRpcRequest req)
     {
-        string? domain = Str(req.Params, "domain");
+        string? domain = ReadOptionalString(req.Params, "domain");
         if (string.IsNullOrEmpty(domain))
         {
-            return Err(req, -32004, "host.delete requires domain", null);
+            return Error(req, -32004, "host.delete requires domain", null);
         }
 
-        if (!piv.ListHosts().Any(h => string.Equals(h.Domain, domain, StringComparison.OrdinalIgnoreCase)))
+        if (!data.ListHosts().Any(h => string.Equals(h.Domain, domain, StringComparison.OrdinalIgnoreCase)))
         {
-            return Err(req, -32002, "no local mapping for " + domain, null);
+            return Error(req, -32002, "no local mapping for " + domain, null);
         }
 
-        if (TryConfirm(req, Methods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
+        if (TryConfirm(req, BridgeMethods.HostDelete, out JsonRpcResponse? confirmResponse) != Gate.Proceed)
         {
             return confirmResponse!;
         }
 
-        HostOpResult result = piv.DeleteHost(domain);
+        HostOpResult result = data.DeleteHost(domain);
         if (result.Status == HostOpStatus.Ok)
         {
             JsonObject ok = new();
@@ -389,51 +384,35 @@ public sealed partial class BridgeRouter
 
         return result.Status switch
         {
-            HostOpStatus.NotElevated => Err(req, -32003,
+            HostOpStatus.NotElevated => Error(req, -32003,
                 "modifying /etc/hosts requires admin privileges", null),
-            HostOpStatus.NotFound => Err(req, -32002, "no local mapping for " + domain, null),
-            _ => Err(req, -32003, "failed to update the hosts file", result.Detail)
+            HostOpStatus.NotFound => Error(req, -32002, "no local mapping for " + domain, null),
+            _ => Error(req, -32003, "failed to update the hosts file", result.Detail)
         };
     }
 
     private async Task<JsonRpcResponse> HandleCertIssue(JsonRpcRequest req)
     {
-        JsonObject request = new()
-        {
-            ["Domain"] = Str(req.Params, "domain") ?? string.Empty,
-            ["Issuer"] = Str(req.Params, "issuer") ?? string.Empty,
-            ["KeyType"] = Str(req.Params, "keyType") ?? string.Empty,
-            ["KeySize"] = Int(req.Params, "keySize") ?? 0,
-            ["Days"] = Int(req.Params, "days") ?? 0,
-            ["San"] = Str(req.Params, "san") ?? string.Empty,
-            ["EncryptMethod"] = Str(req.Params, "encryptMethod") ?? string.Empty,
-            ["NoAutoRenew"] = Bool(req.Params, "noAutoRenew") ?? false
-        };
-
-        CertOpResult result = await piv.IssueCertificateAsync(request);
-        if (result.Status == CertOpStatus.Ok)
+        string domain = ReadOptionalString(req.Params, "domain") ?? string.Empty;
+        List<string> domains = [domain, .. (ReadOptionalString(req.Params, "san") ?? string.Empty)
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)];
+        CertIssueResult result = await data.IssueCertificateAsync(domain, domains,
+            ReadOptionalString(req.Params, "keyType") ?? string.Empty,
+            (ReadOptionalInt(req.Params, "keySize") ?? 0).ToString(),
+            ReadOptionalString(req.Params, "encryptMethod") ?? string.Empty,
+            null, ReadOptionalInt(req.Params, "days"), ReadOptionalString(req.Params, "issuer"));
+        if (result.Success)
         {
             JsonObject ok = [];
-            if (result.Cert != null)
+            ok["cert"] = new JsonObject
             {
-                JsonArray domains = [];
-                foreach (string d in result.Cert.Domains)
-                {
-                    domains.Add(JsonValue.Create(d));
-                }
-
-                ok["cert"] = new JsonObject
-                {
-                    ["serial"] = result.Cert.Serial,
-                    ["commonName"] = result.Cert.CommonName,
-                    ["domains"] = domains
-                };
-            }
+                ["serial"] = result.Serial,
+                ["commonName"] = result.CommonName,
+                ["domains"] = ToJsonArray(result.Domains ?? [])
+            };
             return JsonRpcResponse.Success(req.Id, ok);
         }
 
-        return result.Status == CertOpStatus.MissingCa
-            ? JsonRpcResponse.Failure(req.Id, Methods.ErrCertMissingCa, "no usable root CA", result.NeededDomains)
-            : Err(req, Methods.ErrCertFailed, result.Error ?? "certificate issuance failed", null);
+        return Error(req, BridgeMethods.ErrCertFailed, result.Detail ?? "certificate issuance failed", null);
     }
 }
