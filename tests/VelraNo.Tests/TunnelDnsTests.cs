@@ -117,7 +117,7 @@ public class TunnelDnsTests
             vm.ConfigModel.FrpDomainInfoList[0].CertFile = cert.CommonName;
 
             // no server address: frpc refuses the file and the start fails with its message
-            File.Delete(Etc("frp", "frpc.ini"));
+            if (File.Exists(Etc("frp", "frpc.ini"))) File.Delete(Etc("frp", "frpc.ini"));
             vm.ConfigSaved();
             await Until(() => File.Exists(Etc("frp", "frpc.ini")) && File.ReadAllText(Etc("frp", "frpc.ini")).Contains("frp.example.com"));
             try

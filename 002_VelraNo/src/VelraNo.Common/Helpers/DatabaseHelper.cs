@@ -71,6 +71,8 @@ namespace VelraNo.Helpers
                 Mode       = SqliteOpenMode.ReadWriteCreate
             }.ToString());
             connection.Open();
+            // readers don't hold off the pages' and services' writes (they run on several threads at once)
+            using (var wal = connection.CreateCommand()) { wal.CommandText = "PRAGMA journal_mode=WAL;"; wal.ExecuteNonQuery(); }
             
             return connection;
         }
