@@ -35,7 +35,7 @@ namespace VelraNo.Data
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_Web_Server, () => new WebServiceViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_NAT, () => new NatViewModel()),
                 ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_MODELS, () => new AiViewModel()),
-                // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_Gateway, () => new AiGatewayViewModel()),
+                ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_AI_Gateway, () => new AiGatewayViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", "<<BASKERVILLE_TOC_LIST_EXAMPLE>>", Translations.L2_MCP, () => new McpViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_SEARCH, () => new SearchViewModel()),
                 // not in the build yet: ("<<BASKERVILLE_TOC_LIST_EXAMPLE>>", null, Translations.L2_COS, () => new CosViewModel()),

@@ -1,0 +1,65 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using CommunityToolkit.Mvvm.ComponentModel;
+using VelraNo.ConfigHelper;
+using VelraNo.ViewModels.AiGatewayItems;
+
+namespace VelraNo.ViewModels;
+
+// AI Gateway page (menu L2_AI_Gateway): one nav item per AiGatewaySubPage in the build, each with its view model
+// (ViewLocator finds its view); the pages' navigation requests switch the page, activation goes to the shown page.
+public partial class AiGatewayViewModel : ViewModelBase
+{
+    private bool _isPageActive;
+
+    public ObservableCollection<AiGatewayNavItem> NavItems { get; } = new();
+
+    public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
+
+    [ObservableProperty]
+    private AiGatewayNavItem? _selectedNavItem;
+
+    public AiGatewayViewModel()
+    {
+        EndpointsVM.ProxyPort = AiGatewayConfHelper.ReadProxyPort();
+        EndpointsVM.AdminPort = AiGatewayConfHelper.ReadAdminPort();
+        EndpointsVM.NavigateRequest = NavigateTo;
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
+        SelectedNavItem = NavItems[0];
+    }
+
+    public void NavigateTo(AiGatewaySubPage page)
+    {
+        var item = NavItems.FirstOrDefault(i => i.Page == page);
+        if (item != null)
+            SelectedNavItem = item;
+    }
+
+    partial void OnSelectedNavItemChanged(AiGatewayNavItem? oldValue, AiGatewayNavItem? newValue)
+    {
+        if (oldValue != null)
+        {
+            oldValue.IsActive = false;
+            if (_isPageActive) oldValue.ViewModel.OnPageDeactivated();
+        }
+        if (newValue != null)
+        {
+            newValue.IsActive = true;
+            if (_isPageActive) newValue.ViewModel.OnPageActivated();
+        }
+    }
+
+    public override void OnPageActivated()
+    {
+        base.OnPageActivated();
+        _isPageActive = true;
+        SelectedNavItem?.ViewModel.OnPageActivated();
+    }
+
+    public override void OnPageDeactivated()
+    {
+        SelectedNavItem?.ViewModel.OnPageDeactivated();
+        _isPageActive = false;
+        base.OnPageDeactivated();
+    }
+}
