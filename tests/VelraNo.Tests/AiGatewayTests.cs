@@ -11,6 +11,7 @@ using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.Stubs;
+using VelraNo.ViewModels;
 using Xunit;
 using static VelraNo.Tests.TestSupport;
 
@@ -111,6 +112,49 @@ public class AiGatewayTests
             Assert.Equal("echo-1", usage.Group);
             Assert.Equal(1, usage.RequestCount);
             Assert.Equal(7, usage.TotalTokens);
+        });
+    }
+
+    /// <summary>The AI Gateway page from its menu entry: Endpoints shows the proxy of the conf file's port, Requests
+    /// lists the requests sent there with their totals, opens one and saves the retention.</summary>
+    [AvaloniaFact]
+    public async Task The_gateway_page_shows_the_proxy_urls_and_the_requests_sent_there()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            Directory.CreateDirectory(AiGatewayConfHelper.EtcDirectory);
+            File.WriteAllText(AiGatewayConfHelper.ConfigFilePath, $"proxy_port = {proxy}\n");
+            SignIn(true);
+            await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
+            var page = new AiGatewayViewModel();
+            File.Delete(AiGatewayConfHelper.ConfigFilePath);
+            var chatUrl = page.EndpointsVM.EndpointRows.Single(r => r.Path == "/v1/chat/completions").FullUrl;
+            Assert.Equal($"http://127.0.0.1:{proxy}/v1/chat/completions", chatUrl);
+            foreach (var text in new[] { "hi", "again" })
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, chatUrl)
+                {
+                    Content = new StringContent($$"""{"model":"echo-1","messages":[{"role":"user","content":"{{text}}"}]}""", Encoding.UTF8, "application/json"),
+                };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", key.Token);
+                Assert.Equal(HttpStatusCode.OK, (await new HttpClient().SendAsync(request)).StatusCode);
+            }
+
+            page.NavigateTo(AiGatewaySubPage.Requests);
+            page.OnPageActivated();
+            var requests = page.RequestsVM;
+            await Until(() => requests.VisibleRequests.Count == 2 && !requests.IsLoading);
+            Assert.Equal(2, requests.TotalRequests);
+            Assert.Equal(2, requests.SucceededRequests);
+            await requests.OpenRequestCommand.ExecuteAsync(requests.VisibleRequests[0]);
+            Assert.True(requests.IsShowingDetail);
+            Assert.Equal("echo-1", requests.SelectedRequest!.ModelDisplay);
+            Assert.NotEmpty(requests.Attempts);
+
+            requests.RetentionDays = 12;
+            await requests.SaveRetentionCommand.ExecuteAsync(null);
+            Assert.Equal(12, (await AiGatewayAdminClient.GetRequestRetentionAsync()).RetentionDays);
         });
     }
 

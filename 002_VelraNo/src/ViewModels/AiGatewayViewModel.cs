@@ -15,6 +15,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public ObservableCollection<AiGatewayNavItem> NavItems { get; } = new();
 
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
+    public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -25,6 +26,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         EndpointsVM.AdminPort = AiGatewayConfHelper.ReadAdminPort();
         EndpointsVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
         SelectedNavItem = NavItems[0];
     }
 

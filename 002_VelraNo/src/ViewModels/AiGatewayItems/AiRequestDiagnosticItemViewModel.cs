@@ -184,6 +184,11 @@ public sealed class AiRequestDiagnosticItemViewModel
             _ => "aigw.diag.mode.unknown"
         };
 
+    // the Requests page's route filter: auto/manual/fallback as they are, any other key route mode is "custom"
+    internal static string NormalizeRouteMode(string mode) =>
+        string.IsNullOrWhiteSpace(mode) ? string.Empty
+        : mode is "auto" or "manual" or "fallback" ? mode : "custom";
+
     internal static string UpstreamStatusBrushKey(long? status) =>
         status switch
         {
