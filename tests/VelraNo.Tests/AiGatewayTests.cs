@@ -116,7 +116,7 @@ public class AiGatewayTests
     }
 
     /// <summary>The AI Gateway page from its menu entry: Endpoints shows the proxy of the conf file's port, Requests
-    /// lists the requests sent there with their totals, opens one and saves the retention.</summary>
+    /// lists the requests sent there with their totals, filters the failed one, opens one and saves the retention.</summary>
     [AvaloniaFact]
     public async Task The_gateway_page_shows_the_proxy_urls_and_the_requests_sent_there()
     {
@@ -131,25 +131,31 @@ public class AiGatewayTests
             File.Delete(AiGatewayConfHelper.ConfigFilePath);
             var chatUrl = page.EndpointsVM.EndpointRows.Single(r => r.Path == "/v1/chat/completions").FullUrl;
             Assert.Equal($"http://127.0.0.1:{proxy}/v1/chat/completions", chatUrl);
-            foreach (var text in new[] { "hi", "again" })
+            // two answered, one that no channel serves
+            foreach (var model in new[] { "echo-1", "echo-1", "nope" })
             {
                 var request = new HttpRequestMessage(HttpMethod.Post, chatUrl)
                 {
-                    Content = new StringContent($$"""{"model":"echo-1","messages":[{"role":"user","content":"{{text}}"}]}""", Encoding.UTF8, "application/json"),
+                    Content = new StringContent($$"""{"model":"{{model}}","messages":[{"role":"user","content":"hi"}]}""", Encoding.UTF8, "application/json"),
                 };
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", key.Token);
-                Assert.Equal(HttpStatusCode.OK, (await new HttpClient().SendAsync(request)).StatusCode);
+                Assert.Equal(model == "nope", !(await new HttpClient().SendAsync(request)).IsSuccessStatusCode);
             }
 
             page.NavigateTo(AiGatewaySubPage.Requests);
             page.OnPageActivated();
             var requests = page.RequestsVM;
-            await Until(() => requests.VisibleRequests.Count == 2 && !requests.IsLoading);
-            Assert.Equal(2, requests.TotalRequests);
-            Assert.Equal(2, requests.SucceededRequests);
-            await requests.OpenRequestCommand.ExecuteAsync(requests.VisibleRequests[0]);
+            await Until(() => requests.VisibleRequests.Count == 3 && !requests.IsLoading);
+            Assert.Equal((3, 2, 1), (requests.TotalRequests, requests.SucceededRequests, requests.FailedRequests));
+            requests.OutcomeFailed = true;
+            await Until(() => requests.VisibleRequests.Count == 1 && !requests.IsLoading);
+            Assert.Equal("nope", requests.VisibleRequests[0].ModelDisplay);
+            requests.OutcomeAll = true;
+            await Until(() => requests.VisibleRequests.Count == 3 && !requests.IsLoading);
+            var answered = requests.VisibleRequests.First(r => r.ModelDisplay == "echo-1");
+            await requests.OpenRequestCommand.ExecuteAsync(answered);
             Assert.True(requests.IsShowingDetail);
-            Assert.Equal("echo-1", requests.SelectedRequest!.ModelDisplay);
+            Assert.Equal(answered.RequestId, requests.SelectedRequest!.RequestId);
             Assert.NotEmpty(requests.Attempts);
 
             requests.RetentionDays = 12;
