@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using VelraNo.ConfigHelper;
+using VelraNo.Services;
 using VelraNo.ViewModels.AiGatewayItems;
 
 namespace VelraNo.ViewModels;
@@ -19,6 +21,10 @@ public partial class AiGatewayViewModel : ViewModelBase
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
+
+    // the intro shows until the gateway answers its health check
+    [ObservableProperty]
+    private bool _isGatewayAvailable = true;
 
     public AiGatewayViewModel()
     {
@@ -56,7 +62,10 @@ public partial class AiGatewayViewModel : ViewModelBase
         base.OnPageActivated();
         _isPageActive = true;
         SelectedNavItem?.ViewModel.OnPageActivated();
+        _ = CheckGatewayAsync();
     }
+
+    private async Task CheckGatewayAsync() => IsGatewayAvailable = await AiGatewayAdminClient.HealthCheckAsync();
 
     public override void OnPageDeactivated()
     {
