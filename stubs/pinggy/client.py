@@ -4,7 +4,19 @@
 # authenticated), and runs until it is stopped.
 import hashlib, os, signal, sys, time
 
-env = dict(l.strip().split("=", 1) for l in open(".env") if "=" in l and not l.startswith("#"))
+def read_env():
+    try:
+        return dict(l.strip().split("=", 1) for l in open(".env") if "=" in l and not l.startswith("#"))
+    except FileNotFoundError:
+        return {}
+
+# VelraNo writes .env beside the start without waiting for it: wait for it a little
+env = read_env()
+for _ in range(50):
+    if env.get("LOCAL_DOMAIN") and env.get("LOCAL_PORT"):
+        break
+    time.sleep(0.2)
+    env = read_env()
 if not env.get("LOCAL_DOMAIN") or not env.get("LOCAL_PORT"):
     print("error: LOCAL_DOMAIN and LOCAL_PORT are required", file=sys.stderr)
     sys.exit(1)
