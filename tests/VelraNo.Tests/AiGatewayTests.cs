@@ -25,7 +25,7 @@ public class AiGatewayTests
     /// Starts the stand-in on free ports with its admin token where the client reads it, and points the client
     /// (whose address is fixed at 127.0.0.1:11581) at it; an OpenAI-compatible upstream answers "echo: …".
     /// </summary>
-    private static async Task WithGateway(string version, Func<int, string, Task> job)
+    internal static async Task WithGateway(string version, Func<int, string, Task> job)
     {
         StartDatabase();
         // the app's own session start (keys, stored session, validation) is over before the test signs in
@@ -66,7 +66,7 @@ public class AiGatewayTests
         }
     }
 
-    private static void PointClientAt(int adminPort)
+    internal static void PointClientAt(int adminPort)
     {
         var client = new HttpClient();
         AiGatewayAdminClient.TestSendOverride = request =>
@@ -76,13 +76,13 @@ public class AiGatewayTests
         };
     }
 
-    private static void SignIn(bool signedIn)
+    internal static void SignIn(bool signedIn)
     {
         UserDetailsModel.Instance.IsUserLogin = signedIn;
         AppSettings.Instance.ApiToken = signedIn ? "session-token" : "";
     }
 
-    private static CreateChannelRequest Channel(string baseUrl)
+    internal static CreateChannelRequest Channel(string baseUrl)
         => new() { Name = "local", ChannelType = "openai", ApiKey = "upstream-key", BaseUrl = baseUrl, Models = ["echo-1"] };
 
     [AvaloniaFact]
