@@ -44,10 +44,10 @@ namespace VelraNo.Services
                     return AiClientActionResult.Fail("No API key is available to connect with — paste one minted from the portal.");
                 }
 
-                var snap = SettingsRollbackHelper.Capture(new[] { _claudeSettings.SettingsPath });
+                var snap = SettingsRollbackHelper.Capture(new[] { _store.SettingsPath });
                 try
                 {
-                    _claudeSettings.UpsertEnv("ANTHROPIC_AUTH_TOKEN", apiKey, null);
+                    _store.UpsertEnv("ANTHROPIC_AUTH_TOKEN", apiKey, null);
                 }
                 catch
                 {
@@ -115,11 +115,11 @@ namespace VelraNo.Services
                 }
 
                 var chosenModel = model is SetupModelChoice.Primary primary ? primary.Model : null;
-                var snap = SettingsRollbackHelper.Capture(new[] { _codexConfig.ConfigPath });
+                var snap = SettingsRollbackHelper.Capture(new[] { _codexStore.ConfigPath });
                 bool ok;
                 try
                 {
-                    ok = _codexConfig.UpsertModel("openai_api_key", apiKey, chosenModel, null);
+                    ok = _codexStore.UpsertModel("openai_api_key", apiKey, chosenModel, null);
                 }
                 catch
                 {

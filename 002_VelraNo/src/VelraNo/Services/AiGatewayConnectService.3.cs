@@ -30,13 +30,13 @@ public sealed partial class AiGatewayConnectService
                 return AiClientActionResult.Fail(daa.eqy.cas());
             }
 
-            var transaction = ConfigSnapshots.Capture(new[] { _qwenEnv.EnvPath, _qwenSettings.SettingsPath });
+            var transaction = ConfigSnapshots.Capture(new[] { _qwenStore.EnvPath, _qwenSettingsStore.SettingsPath });
             try
             {
-                _qwenEnv.Upsert(daa.eqy.aqy(), clientKey);
-                _qwenSettings.UpsertSelectedAuthType(daa.eqy.aqy());
+                _qwenStore.Upsert(daa.eqy.aqy(), clientKey);
+                _qwenSettingsStore.UpsertSelectedAuthType(daa.eqy.aqy());
                 if (modelChoice is SetupModelChoice.ModelList writeList && writeList.Models != null && writeList.Models.Count > 0)
-                    _qwenSettings.UpsertOpenAiModels(daa.eqy.aqy(), writeList.Models);
+                    _qwenSettingsStore.UpsertOpenAiModels(daa.eqy.aqy(), writeList.Models);
             }
             catch
             {
@@ -58,7 +58,7 @@ public sealed partial class AiGatewayConnectService
             }
 
             string? defaultModel = modelChoice is SetupModelChoice.ModelList list && list.Models != null && list.Models.Count > 0 ? list.Models[0] : null;
-            return AiClientActionResult.Ok(false, null, selected.ManagedKey, defaultModel, selected.KeyId);
+            return AiClientActionResult.Ok(false, null, selected.ManagedKey, defaultModel, selected.IsNewToken());
         }
         catch (Exception ex)
         {
@@ -141,34 +141,34 @@ public sealed partial class AiGatewayConnectService
     {
         var plaintext = await GetBoundPlaintextAsync(daa.eqy.aAk());
         var ownedCredential = DetectClaudeCode() == ClaudeConnectStatus.ConnectedOurs
-            || _claudeSettings.ContainsVelraNoArtifacts(daa.eqy.aqY())
-            || _claudeSettings.ContainsCredentialMatchingPlaintext(plaintext);
+            || _store.ContainsVelraNoArtifacts(daa.eqy.aqY())
+            || _store.ContainsCredentialMatchingPlaintext(plaintext);
         return await RevertClientConfigAsync(daa.eqy.aAk(), ownedCredential,
             () => RestoreClaudeConfig(plaintext),
-            new[] { _claudeSettings.SettingsPath });
+            new[] { _store.SettingsPath });
     }
 
     private async Task<AiClientDisconnectResult> DisconnectAiGatewayFromQwenAsync()
     {
-        var selectedAuthType = QwenSettingsStore.SelectedAuthTypeFromBackup(_qwenSettings.SettingsPath);
+        var selectedAuthType = QwenSettingsStore.SelectedAuthTypeFromBackup(_qwenSettingsStore.SettingsPath);
         var plaintext = await GetBoundPlaintextAsync(daa.eqy.aGK());
         var ownedCredential = (DetectQwen() == ClientEffectiveStatus.ConnectedOurs
-            || _qwenEnv.ContainsVelraNoArtifacts(daa.eqy.aqy())
-            || _qwenSettings.ContainsVelraNoArtifacts(daa.eqy.aqy())
-            || _qwenEnv.ContainsCredentialMatchingPlaintext(plaintext));
+            || _qwenStore.ContainsVelraNoArtifacts(daa.eqy.aqy())
+            || _qwenSettingsStore.ContainsVelraNoArtifacts(daa.eqy.aqy())
+            || _qwenStore.ContainsCredentialMatchingPlaintext(plaintext));
         return await RevertClientConfigAsync(daa.eqy.aGK(), ownedCredential,
             () => RestoreQwenConfig(plaintext, selectedAuthType),
-            new[] { _qwenEnv.EnvPath, _qwenSettings.SettingsPath });
+            new[] { _qwenStore.EnvPath, _qwenSettingsStore.SettingsPath });
     }
 
     private async Task<AiClientDisconnectResult> DisconnectAiGatewayFromCodeBuddyAsync()
     {
         var plaintext = await GetBoundPlaintextAsync(daa.eqy.boV());
         var ownedKey = DetectCodeBuddy() == ClientEffectiveStatus.ConnectedOurs
-            || _codeBuddyConfig.ContainsVelraNoArtifacts(daa.eqy.aqZ())
-            || _codeBuddyConfig.ContainsCredentialMatchingPlaintext(plaintext);
+            || _codeBuddyStore.ContainsVelraNoArtifacts(daa.eqy.aqZ())
+            || _codeBuddyStore.ContainsCredentialMatchingPlaintext(plaintext);
         return await RevertClientConfigAsync(daa.eqy.boV(), ownedKey,
             () => RestoreCodeBuddyConfig(plaintext),
-            new[] { _codeBuddyConfig.ConfigPath });
+            new[] { _codeBuddyStore.ConfigPath });
     }
 }

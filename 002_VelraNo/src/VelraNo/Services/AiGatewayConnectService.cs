@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Services.AiClients;
 using VelraNo.Utils;
 
 namespace VelraNo.Services
@@ -16,16 +15,12 @@ namespace VelraNo.Services
 
         public async Task<AiClientDisconnectResult> DisconnectCodeBuddyAsync()
         {
-            return await DisconnectAsync(
-                AiPaths.CodeBuddyClientConfigPath(),
-                alreadyRemoved: CodeBuddyConfigStore.Read(AiPaths.CodeBuddyClientConfigPath()).Status == CodeBuddyStatus.NotConfigured,
-                removeFallback: () => CodeBuddyConfigStore.ClearManagedEntries(AiPaths.CodeBuddyClientConfigPath()),
-                additionalCleanupPaths: new[] { AiPaths.CodeBuddyModelsPath() });
+            return await DisconnectAiGatewayFromCodeBuddyAsync();
         }
 
         public OpencodeConnectStatus DetectOpencode()
         {
-            return npq.Status(GetAiGatewayBaseUrl());
+            return _opencodeStore.Status(GetAiGatewayBaseUrl());
         }
 
         public Task<AiClientActionResult> ConnectOpencodeAsync(
@@ -34,29 +29,29 @@ namespace VelraNo.Services
             Func<CreateTokenRequest, Task<TokenCreationResponse>>? createKeyAsync = default)
         {
             return ConnectWithSetup(
-                AiPaths.OpencodeConfigPath(),
+                _opencodeStore.ConfigPath,
                 keyChoice,
                 modelChoice,
                 createKeyAsync: createKeyAsync,
-                write: (apiKey, urls, models) => npq.Connect(apiKey, urls, models, GetAiGatewayBaseUrl()));
+                write: (apiKey, models) => _opencodeStore.UpsertProvider(GetAiGatewayBaseUrl(), apiKey, models));
         }
 
         public bool DisconnectOpencode() => DisconnectOpencodeAsync().GetAwaiter().GetResult().Removed;
 
         public Task<AiClientDisconnectResult> DisconnectOpencodeAsync() => DisconnectAsync(
-            AiPaths.OpencodeConfigPath(),
+            _opencodeStore.ConfigPath,
             alreadyRemoved: DetectOpencode() == OpencodeConnectStatus.NotConfigured
-                || npq.ContainsVelraNoArtifacts(GetAiGatewayBaseUrl()),
+                || _opencodeStore.ContainsVelraNoArtifacts(GetAiGatewayBaseUrl()),
             removeFallback: () =>
             {
-                var removed = npq.RemoveOurs(GetAiGatewayBaseUrl());
-                return removed || npq.PurgeVelraNoArtifacts(GetAiGatewayBaseUrl());
+                var removed = _opencodeStore.RemoveOurs(GetAiGatewayBaseUrl());
+                return removed || _opencodeStore.PurgeVelraNoArtifacts(GetAiGatewayBaseUrl());
             },
-            additionalCleanupPaths: new[] { npq.ConfigPath });
+            additionalCleanupPaths: new[] { _opencodeStore.ConfigPath });
 
         public CrushConnectStatus DetectCrush()
         {
-            return npr.Status(GetAiGatewayBaseUrl());
+            return _crushStore.Status(GetAiGatewayBaseUrl());
         }
 
         public Task<AiClientActionResult> ConnectCrushAsync(
@@ -65,25 +60,25 @@ namespace VelraNo.Services
             Func<CreateTokenRequest, Task<TokenCreationResponse>>? createKeyAsync = default)
         {
             return ConnectWithSetup(
-                AiPaths.CrushConfigPath(),
+                _crushStore.ConfigPath,
                 keyChoice,
                 modelChoice,
                 createKeyAsync: createKeyAsync,
-                write: (apiKey, urls, models) => npr.Connect(apiKey, urls, models, GetAiGatewayBaseUrl()));
+                write: (apiKey, models) => _crushStore.UpsertProvider(GetAiGatewayBaseUrl(), apiKey, models));
         }
 
         public bool DisconnectCrush() => DisconnectCrushAsync().GetAwaiter().GetResult().Removed;
 
         public Task<AiClientDisconnectResult> DisconnectCrushAsync() => DisconnectAsync(
-            AiPaths.CrushConfigPath(),
+            _crushStore.ConfigPath,
             alreadyRemoved: DetectCrush() == CrushConnectStatus.NotConfigured
-                || npr.ContainsVelraNoArtifacts(GetAiGatewayBaseUrl()),
+                || _crushStore.ContainsVelraNoArtifacts(GetAiGatewayBaseUrl()),
             removeFallback: () =>
             {
-                var removed = npr.RemoveOurs(GetAiGatewayBaseUrl());
-                return removed || npr.PurgeVelraNoArtifacts(GetAiGatewayBaseUrl());
+                var removed = _crushStore.RemoveOurs(GetAiGatewayBaseUrl());
+                return removed || _crushStore.PurgeVelraNoArtifacts(GetAiGatewayBaseUrl());
             },
-            additionalCleanupPaths: new[] { npr.ConfigPath });
+            additionalCleanupPaths: new[] { _crushStore.ConfigPath });
 
         internal static bool RemoveFilesTransactionally(params string[] paths)
         {
@@ -133,13 +128,6 @@ namespace VelraNo.Services
                 string Description,
                 IReadOnlyList<string> AllowedChannels,
                 AiRoutingPolicy RoutingPolicy) : SetupKeyChoice;
-        }
-
-        public abstract partial record SetupModelChoice
-        {
-            public sealed record None : SetupModelChoice;
-
-            public sealed partial record Primary(string Model) : SetupModelChoice;
         }
     }
 }

@@ -8,6 +8,8 @@ public sealed partial class AiGatewayConnectService
 {
     public abstract record SetupModelChoice
     {
+        public sealed record None : SetupModelChoice;
+
         public sealed record Primary(string Model) : SetupModelChoice;
 
         public sealed record DualPrimarySmall(string PrimaryModel, string SmallModel) : SetupModelChoice;
@@ -31,7 +33,7 @@ public sealed partial class AiGatewayConnectService
 
         public void Dispose()
         {
-            npv.Value = _previous;
+            writeLease.Value = _previous;
         }
     }
 

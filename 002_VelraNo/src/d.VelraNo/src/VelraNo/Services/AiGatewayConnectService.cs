@@ -61,8 +61,8 @@ public sealed partial class AiGatewayConnectService
 
     internal static IDisposable PushAsyncWriteLease(AiGatewayWriteGate.Lease lease)
     {
-        var previous = npv.Value;
-        npv.Value = lease;
+        var previous = writeLease.Value;
+        writeLease.Value = lease;
         return new LeaseScope(previous);
     }
 
@@ -70,7 +70,7 @@ public sealed partial class AiGatewayConnectService
     {
         var reason = SnapshotWriteBlockOverride != null
             ? SnapshotWriteBlockOverride()
-            : npv.Value is { } lease ? AiGatewayWriteGate.EvaluateLease(lease) : AiGatewayWriteBlockReason.LoginRequired;
+            : writeLease.Value is { } lease ? AiGatewayWriteGate.EvaluateLease(lease) : AiGatewayWriteBlockReason.LoginRequired;
         if (reason == AiGatewayWriteBlockReason.None)
             return true;
         DebugLog.Log($"[AiGateway] skipped client resource snapshot write (reason: {reason})", "AI");
