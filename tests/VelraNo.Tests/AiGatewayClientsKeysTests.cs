@@ -1,0 +1,97 @@
+using Avalonia.Headless.XUnit;
+using VelraNo.Models;
+using VelraNo.Services;
+using Xunit;
+using static VelraNo.Services.AiGatewayConnectService;
+using static VelraNo.Tests.AiGatewayTests;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>AI gateway clients under a temp HOME against the gateway stand-in: connecting a client writes its config
+/// with a key made for it, disconnecting puts the user's file back; the refusals leave the file as it was.</summary>
+[Collection("App")]
+public class AiGatewayClientsKeysTests
+{
+    private static async Task InHome(Func<string, Task> job)
+    {
+        var home = Directory.CreateTempSubdirectory("velrano-home").FullName;
+        var saved = new[] { "HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME" }.ToDictionary(v => v, Environment.GetEnvironmentVariable);
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        try { await job(home); }
+        finally
+        {
+            foreach (var (name, value) in saved) Environment.SetEnvironmentVariable(name, value);
+            Directory.Delete(home, true);
+        }
+    }
+
+    private static SetupKeyChoice NewKey(string name) => new SetupKeyChoice.CreateNew(name, "", Array.Empty<string>());
+
+    [AvaloniaFact]
+    public async Task Each_client_connects_to_the_gateway_with_its_own_key_and_gets_its_file_back_at_disconnect()
+    {
+        await InHome(home => WithGateway("1.5.0", async (_, _) =>
+        {
+            SignIn(true);
+            Directory.CreateDirectory(Path.Combine(home, ".local", "share")); // Crush's folder (its names are hidden strings: "?")
+            var service = new AiGatewayConnectService();
+            var none = new SetupModelChoice.None();
+            var kinds = new (string Name, string Path, string Original, string Url, Func<SetupKeyChoice, Task<AiClientActionResult>> Connect, Func<Task<AiClientDisconnectResult>> Disconnect)[]
+            {
+                ("claude", service.ClaudeConfigPath, "{\"theme\":\"dark\"}", GatewayBaseUrl, k => service.ConnectClaudeCodeAsync(k, none), service.DisconnectClaudeCodeAsync),
+                ("codex", service.CodexConfigPath, "model = \"o3\"\n", CodexBaseUrl, k => service.ConnectCodexAsync(k, none), service.DisconnectCodexAsync),
+                ("qwen", service.QwenConfigPath, "FOO=1\n", "", k => service.ConnectQwenAsync(k, none), service.DisconnectQwenAsync),
+                ("kimi", service.KimiConfigPath, "{\"default_model\":\"k2\"}", KimiBaseUrl, k => service.ConnectKimiAsync(k, none), service.DisconnectKimiAsync),
+                ("codebuddy", service.CodeBuddyConfigPath, "{\"models\":[]}", CodeBuddyUrl, k => service.ConnectCodeBuddyAsync(k, none), service.DisconnectCodeBuddyAsync),
+                ("opencode", service.OpencodeConfigPath, "{\"theme\":\"x\"}", OpencodeBaseUrl, k => service.ConnectOpencodeAsync(k, none), service.DisconnectOpencodeAsync),
+                ("crush", service.CrushConfigPath, "{}", CrushBaseUrl, k => service.ConnectCrushAsync(k, none), service.DisconnectCrushAsync),
+            };
+            foreach (var kind in kinds)
+            {
+                Assert.StartsWith(home, kind.Path);
+                Directory.CreateDirectory(Path.GetDirectoryName(kind.Path)!);
+                File.WriteAllText(kind.Path, kind.Original);
+
+                var connected = await kind.Connect(NewKey("client/" + kind.Name));
+                Assert.True(connected.Success, kind.Name + ": " + connected.Detail);
+                var key = (await AiGatewayAdminClient.GetKeysAsync()).Single(t => t.Id == connected.TokenId);
+                var plaintext = (await AiGatewayAdminClient.GetKeyPlaintextAsync(key.Id))!.Token;
+                var written = File.ReadAllText(kind.Path);
+                Assert.Contains(plaintext, written);
+                Assert.Contains(kind.Url, written);
+
+                var disconnected = await kind.Disconnect();
+                Assert.True(disconnected.Success && disconnected.Removed, kind.Name + ": " + disconnected.Detail);
+                Assert.Equal(kind.Original, File.ReadAllText(kind.Path));
+            }
+            Assert.Equal(ClientEffectiveStatus.NotConnected, service.DetectClaudeCode());
+        }));
+    }
+
+    [AvaloniaFact]
+    public async Task A_connect_is_refused_with_the_file_unchanged_when_the_gateway_is_down_or_the_file_is_not_json()
+    {
+        await InHome(home => WithGateway("1.5.0", async (_, _) =>
+        {
+            SignIn(true);
+            var service = new AiGatewayConnectService();
+            Directory.CreateDirectory(Path.GetDirectoryName(service.ClaudeConfigPath)!);
+            File.WriteAllText(service.ClaudeConfigPath, "{ not json");
+
+            // the key made for it is deleted again
+            var broken = await service.ConnectClaudeCodeAsync(NewKey("client/claude"), new SetupModelChoice.None());
+            Assert.False(broken.Success);
+            Assert.Equal("{ not json", File.ReadAllText(service.ClaudeConfigPath));
+            Assert.Empty(await AiGatewayAdminClient.GetKeysAsync());
+
+            File.WriteAllText(service.ClaudeConfigPath, "{}");
+            PointClientAt(FreePort());
+            var down = await service.ConnectClaudeCodeAsync(NewKey("client/claude"), new SetupModelChoice.None());
+            Assert.False(down.Success);
+            Assert.Equal("{}", File.ReadAllText(service.ClaudeConfigPath));
+        }));
+    }
+}
