@@ -66,6 +66,12 @@ public class BridgeTests
             Assert.Equal("api.velrano.test", (await Call(reader, writer, 9, BridgeMethods.HostUpsert, args))["result"]!["domain"]!.GetValue<string>());
             Assert.Contains("127.0.0.1 api.velrano.test", File.ReadAllText(hostsFile));
 
+            // this machine's figures
+            var metrics = (await Call(reader, writer, 10, BridgeMethods.SystemMetrics))["result"]!;
+            Assert.True(metrics["memory"]!["total"]!.GetValue<long>() > 0);
+            Assert.True(metrics["disk"]!["total"]!.GetValue<long>() >= metrics["disk"]!["used"]!.GetValue<long>());
+            Assert.True(metrics["disk"]!["used"]!.GetValue<long>() > 0);
+
             var unknown = await Call(reader, writer, 5, "no.such.method");
             Assert.Equal(-32601, unknown["error"]!["code"]!.GetValue<int>());
 
@@ -76,6 +82,43 @@ public class BridgeTests
 
             server.Dispose();
             Assert.False(File.Exists(tokenFile));
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task Database_calls_create_a_MariaDB_database_with_its_owner_and_list_it()
+    {
+        if (!File.Exists("/usr/sbin/mariadbd")) return;
+        StartDatabase();
+        await WithMariaDb(async (port, _) =>
+        {
+            var pipe = "velrano-test-" + Guid.NewGuid().ToString("N")[..8];
+            using var server = new BridgeServer(pipe, Path.Combine(Path.GetTempPath(), pipe + ".token"), new BridgeDataGateway());
+            server.Start();
+            await using var client = new NamedPipeClientStream(".", pipe, PipeDirection.InOut, PipeOptions.Asynchronous);
+            await client.ConnectAsync(10000);
+            using var reader = new StreamReader(client);
+            await using var writer = new StreamWriter(client) { AutoFlush = true };
+            await Call(reader, writer, 1, BridgeMethods.Handshake, new JsonObject { ["token"] = server.Token });
+
+            var list = new JsonObject { ["engine"] = "MariaDB" };
+            // the server takes a moment to accept connections after its start
+            JsonObject reply;
+            for (var i = 2; (reply = await Call(reader, writer, i, BridgeMethods.DatabaseList, list))["result"] == null; i++)
+            {
+                Assert.True(i < 40, reply.ToJsonString());
+                await Task.Delay(250);
+            }
+            var bad = await Call(reader, writer, 50, BridgeMethods.DatabaseCreate, new JsonObject { ["engine"] = "mariadb", ["database"] = "x;drop" });
+            Assert.Equal(-32004, bad["error"]!["code"]!.GetValue<int>());
+            var made = await Call(reader, writer, 51, BridgeMethods.DatabaseCreate, new JsonObject
+                { ["engine"] = "mariadb", ["database"] = "bridged_db", ["owner"] = "bridged_user", ["password"] = "s3cret" });
+            Assert.True(made["result"]!["ok"]!.GetValue<bool>());
+            var names = (await Call(reader, writer, 52, BridgeMethods.DatabaseList, list))["result"]!["databases"]!.AsArray();
+            Assert.Contains(names, n => n!["name"]!.GetValue<string>() == "bridged_db");
+            await using var asOwner = new MySqlConnector.MySqlConnection(
+                $"Server=127.0.0.1;Port={port};User ID=bridged_user;Password=s3cret;Database=bridged_db");
+            await asOwner.OpenAsync();
         });
     }
 }

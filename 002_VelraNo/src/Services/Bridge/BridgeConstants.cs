@@ -54,6 +54,15 @@ public static class BridgeMethods
     public const string TunnelUpdate = "tunnel.update";
     public const string TunnelDelete = "tunnel.delete";
     public const string VersionSwitch = "version.switch";
+    public const string ConfigWrite = "runtime.config_write";
+    public const string DatabaseCreate = "database.create";
+    public const string DatabaseList = "database.list";
+    public const string DatabasePasswordReset = "database.password_reset";
+    public const string DatabasePasswordSet = "database.password_set";
+    public const string OllamaModelRemove = "ollama.remove";
+    public const string PkgEnable = "pkg.enable";
+    public const string PkgDisable = "pkg.disable";
+    public const string PkgInstall = "pkg.install";
     // the parameter carrying a destructive call's confirmation, and the error codes of bad parameters / failed actions
     public const string ConfirmTokenKey = "confirmToken";
     public const int ErrBadParams = -32004;
@@ -74,6 +83,18 @@ public static class BridgeMethods
     public const string LogTunnelPoll = "log.tunnel_poll";
     public const string LogViewData = "log.view_data";
     public const string LogContent = "log.content";
+}
+
+/// <summary>Notifications the bridge sends while a call runs.</summary>
+public static class NotificationMethods
+{
+    public const string PackageProgress = "pkg.progress";
+}
+
+/// <summary>Reports each value at once on the reporting thread (Progress&lt;T&gt; would post it later).</summary>
+public sealed class SynchronousProgress<T>(Action<T> handler) : IProgress<T>
+{
+    public void Report(T value) => handler(value);
 }
 
 /// <summary>Parameter keys, tunnel tools and validation messages.</summary>

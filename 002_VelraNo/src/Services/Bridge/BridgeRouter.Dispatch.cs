@@ -68,6 +68,15 @@ public sealed partial class BridgeRouter
             BridgeMethods.TunnelUpdate => await HandleUpdateTunnelAsync(request),
             BridgeMethods.TunnelDelete => await HandleDeleteTunnelAsync(request),
             BridgeMethods.VersionSwitch => await HandleSwitchVersionAsync(request),
+            BridgeMethods.ConfigWrite => await HandleConfigWriteAsync(request),
+            BridgeMethods.DatabaseCreate => await HandleDatabaseCreateAsync(request),
+            BridgeMethods.DatabaseList => await HandleDatabaseListAsync(request),
+            BridgeMethods.DatabasePasswordReset => await HandleDatabasePasswordResetAsync(request),
+            BridgeMethods.DatabasePasswordSet => await HandleDatabasePasswordSetAsync(request),
+            BridgeMethods.OllamaModelRemove => await HandleOllamaModelRemoveAsync(request),
+            BridgeMethods.PkgEnable => await HandlePackageEnableAsync(request, true),
+            BridgeMethods.PkgDisable => await HandlePackageEnableAsync(request, false),
+            BridgeMethods.PkgInstall => await HandlePackageInstallAsync(request, notify),
             _ => Error(request, -32601, "method not found: " + request.Method)
         };
     }
@@ -85,6 +94,9 @@ public sealed partial class BridgeRouter
     // the runtimes whose current version version.switch sets (VersionSwitchService's settings keys)
     private static readonly string[] VersionSwitchServiceKeys =
         [PackageConstants.PHP, PackageConstants.NodeJS, PackageConstants.Python, PackageConstants.Ruby, PackageConstants.Java];
+
+    // the engines DatabaseService reaches (database.*)
+    private static readonly string[] AvailableDatabaseEngineNames = ["mariadb", "mysql", "postgresql"];
 
     // tunnel.delete names its tool as "id" (or "tunnelId")
     private static bool TryReadTunnelId(JsonRpcRequest request, out string id, out string? error)

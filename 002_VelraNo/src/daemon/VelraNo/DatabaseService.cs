@@ -26,21 +26,23 @@ public static class DatabaseService
         catch (Exception ex) { return DatabaseListResult.Fail(ex.Message); }
     });
 
-    public static Task<DatabaseCreateResult> CreateDatabaseAsync(string engine, string name, string user, string password) => Task.Run(() =>
+    // without a user (database.create's owner is optional) only the database is made
+    public static Task<DatabaseCreateResult> CreateDatabaseAsync(string engine, string name, string? user, string password) => Task.Run(() =>
     {
-        if (!DatabaseIdentifierValidator.IsValidIdentifier(name) || !DatabaseIdentifierValidator.IsValidIdentifier(user)
+        if (!DatabaseIdentifierValidator.IsValidIdentifier(name) || (user != null && !DatabaseIdentifierValidator.IsValidIdentifier(user))
             || !DatabaseIdentifierValidator.IsSafePassword(password))
             return DatabaseCreateResult.Fail("invalid database name, user or password");
         try
         {
             if (IsPostgres(engine))
             {
-                Execute(engine, $"CREATE USER \"{user}\" WITH PASSWORD '{password}'");
-                Execute(engine, $"CREATE DATABASE \"{name}\" OWNER \"{user}\"");
+                if (user != null) Execute(engine, $"CREATE USER \"{user}\" WITH PASSWORD '{password}'");
+                Execute(engine, $"CREATE DATABASE \"{name}\"" + (user != null ? $" OWNER \"{user}\"" : ""));
             }
             else
             {
                 Execute(engine, $"CREATE DATABASE `{name}`");
+                if (user == null) return DatabaseCreateResult.Ok;
                 Execute(engine, $"CREATE USER '{user}'@'%' IDENTIFIED BY '{password}'");
                 Execute(engine, $"GRANT ALL PRIVILEGES ON `{name}`.* TO '{user}'@'%'");
             }
@@ -74,9 +76,9 @@ public static class DatabaseService
         catch (Exception ex) { return DatabasePasswordResult.Fail(ex.Message); }
     });
 
-    // a new random root password, saved like a set one
+    // back to the default password that database.password_reset's reply names, saved like a set one
     public static Task<DatabasePasswordResult> ResetRootPasswordAsync(string engine) =>
-        SetRootPasswordAsync(engine, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(12)).ToLowerInvariant());
+        SetRootPasswordAsync(engine, "password");
 
     private static bool IsPostgres(string engine) => engine.Equals("postgresql", StringComparison.OrdinalIgnoreCase);
 
@@ -85,8 +87,9 @@ public static class DatabaseService
     private static (ServiceItemModel server, string key, Cfg cfg) Config(string engine)
     {
         var server = (AppSettings.Instance.AllServices ?? new List<ServiceItemModel>())
-            .FirstOrDefault(s => s.ServiceName.Equals(engine, StringComparison.OrdinalIgnoreCase) && s.IsInstalled)
-            ?? throw new InvalidOperationException($"{engine} is not installed");
+            .FirstOrDefault(s => s.ServiceName.Equals(engine, StringComparison.OrdinalIgnoreCase)
+                && ServiceManager.GetServiceStatus(s.DisplayName) == ServiceStatus.Running)
+            ?? throw new InvalidOperationException($"{engine} is not running");
         var key = $"{server.ServiceName.ToLower()}_{server.MajorVersion}_config";
         var raw = DatabaseHelper.GetSettingValueByName(key);
         if (IsPostgres(engine))

@@ -538,11 +538,8 @@ public sealed class BridgeDataGateway : IBridgeData
     }
 
     /// <summary>系统监控指标：可选附带历史与网络数据。</summary>
-    public Task<JsonObject> GetSystemMetricsAsync(bool includeHistory, bool includeNetwork)
-    {
-        // PublicStatsCollector.BuildPublicStatsBodyAsync: not in the build until the Dashboard's monitoring readers are
-        throw new NotSupportedException("system metrics are not available yet");
-    }
+    public Task<JsonObject> GetSystemMetricsAsync(bool includeHistory, bool includeNetwork) =>
+        PublicStatsCollector.BuildPublicStatsBodyAsync(includeHistory, includeNetwork);
 
     // -------------------- FRP/Cloudflared/Ngrok/Pinggy --------------------
 

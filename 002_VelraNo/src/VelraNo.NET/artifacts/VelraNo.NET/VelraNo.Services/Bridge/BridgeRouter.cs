@@ -41,10 +41,10 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "invalid_payload");
         }
 
-        var reason = ReadNullableOptionalString(req, "reason");
-        if (EnsureStarted(req, "modules", out var routeError) != RouteCheck.Passed)
+        var version = ReadNullableOptionalString(req, "version");
+        if (TryConfirm(req, req.Method, out var routeError) != Gate.Proceed)
         {
-            return routeError;
+            return routeError!;
         }
 
         var fields = new Dictionary<string, JsonNode?>();
@@ -53,7 +53,7 @@ public sealed partial class BridgeRouter
             fields[kvp.Key] = kvp.Value;
         }
 
-        var result = await data.WriteServiceConfigAsync(service, reason, fields)
+        var result = await data.WriteServiceConfigAsync(service, version, fields)
             .ConfigureAwait(false);
 
         if (!result.Success)
@@ -134,9 +134,9 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "invalid_payload");
         }
 
-        if (EnsureStarted(req, "services", out var routeError) != RouteCheck.Passed)
+        if (TryConfirm(req, req.Method, out var routeError) != Gate.Proceed)
         {
-            return routeError;
+            return routeError!;
         }
 
         var result = await data.ResetDatabasePasswordAsync(engine!.ToLowerInvariant()).ConfigureAwait(false);
@@ -164,9 +164,9 @@ public sealed partial class BridgeRouter
             return Error(req, -32004, "invalid_password");
         }
 
-        if (EnsureStarted(req, "set", out var routeError) != RouteCheck.Passed)
+        if (TryConfirm(req, req.Method, out var routeError) != Gate.Proceed)
         {
-            return routeError;
+            return routeError!;
         }
 
         var result = await data.SetDatabasePasswordAsync(engine!.ToLowerInvariant(), password!).ConfigureAwait(false);
@@ -182,32 +182,32 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandleOllamaModelRemoveAsync(JsonRpcRequest req)
     {
-        var service = ReadNullableOptionalString(req, "service");
         var modelName = ReadNullableOptionalString(req, "name");
-        if (string.IsNullOrEmpty(service) || string.IsNullOrEmpty(modelName))
+        var parameter = ReadNullableOptionalString(req, "parameter");
+        if (string.IsNullOrEmpty(modelName) || string.IsNullOrEmpty(parameter))
         {
             return Error(req, -32004, "invalid_payload");
         }
 
         var registered = data.ListOllamaModels() ?? new List<OllamaModelRecord>();
         if (!registered.Any(r =>
-                string.Equals(r.Service, service, StringComparison.OrdinalIgnoreCase) &&
-                string.Equals(r.Name, modelName, StringComparison.Ordinal)))
+                string.Equals(r.Name, modelName, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(r.Parameter, parameter, StringComparison.OrdinalIgnoreCase)))
         {
-            return Error(req, -32002, "unknown_ollama_model: " + service + "/" + modelName);
+            return Error(req, -32002, "unknown_ollama_model: " + modelName + ":" + parameter);
         }
 
-        if (EnsureStarted(req, "module", out var routeError) != RouteCheck.Passed)
+        if (TryConfirm(req, req.Method, out var routeError) != Gate.Proceed)
         {
-            return routeError;
+            return routeError!;
         }
 
-        var result = await data.RemoveOllamaModelAsync(service, modelName).ConfigureAwait(false);
+        var result = await data.RemoveOllamaModelAsync(modelName, parameter).ConfigureAwait(false);
         return result.Success
             ? JsonRpcResponse.Success(req.Id, new JsonObject
             {
-                ["service"] = service,
                 ["name"] = modelName,
+                ["parameter"] = parameter,
                 ["removed"] = true,
             })
             : Error(req, -32003, "ollama_model_remove_failed", result.Detail);
@@ -238,9 +238,6 @@ public sealed partial class BridgeRouter
             case PackageEnableStatus.NotFound:
                 return Error(req, -32002, "unknown_package: " + name);
 
-            case PackageEnableStatus.Conflict:
-                return Error(req, -32003, "package_conflict", result.Detail);
-
             default:
                 return Error(req, -32003,
                     targetEnabled ? "package_enable_failed" : "package_disable_failed",
@@ -250,9 +247,9 @@ public sealed partial class BridgeRouter
 
     private async Task<JsonRpcResponse> HandlePackageInstallAsync(JsonRpcRequest req, Func<JsonRpcNotification, Task>? write)
     {
-        var section = ReadNullableOptionalString(req, "section");
         var name = ReadNullableOptionalString(req, "name");
-        if (string.IsNullOrEmpty(section) || string.IsNullOrEmpty(name))
+        var version = ReadNullableOptionalString(req, "version");
+        if (string.IsNullOrEmpty(version) || string.IsNullOrEmpty(name))
         {
             return Error(req, -32004, "invalid_payload");
         }
@@ -269,7 +266,7 @@ public sealed partial class BridgeRouter
                 Method = NotificationMethods.PackageProgress,
                 Params = new JsonObject
                 {
-                    ["id"] = p.CorrelationId,
+                    ["id"] = req.Id?.DeepClone(),
                     ["phase"] = ((int)p.Phase).ToString(),
                     ["percent"] = p.Percent.HasValue ? (JsonNode)p.Percent.Value : null,
                     ["message"] = p.Message,
@@ -279,49 +276,16 @@ public sealed partial class BridgeRouter
             _ = write(notification);
         });
 
-        var result = await data.InstallPackageAsync(section, name, progress)
+        var result = await data.InstallPackageAsync(name, version, progress)
             .ConfigureAwait(false);
         switch (result.Status)
         {
             case PackageInstallStatus.Ok:
                 return JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true });
             case PackageInstallStatus.NotFound:
-                return Error(req, -32004, "unknown_package: " + section + "/" + name);
+                return Error(req, -32004, "unknown_package: " + name + " " + version);
             default:
                 return Error(req, -32003, "package_install_failed", result.Detail);
         }
-    }
-
-    private async Task<JsonRpcResponse> HandlePackageUninstallAsync(JsonRpcRequest req)
-    {
-        var name = ReadNullableOptionalString(req, "name");
-        if (string.IsNullOrEmpty(name))
-        {
-            return Error(req, -32004, "invalid_payload");
-        }
-
-        var routeError = EnsurePackageUninstallAllowed(req, name, out var preStatus);
-        if (routeError != null)
-        {
-            return routeError;
-        }
-
-        PackageUninstallResult result;
-        try
-        {
-            result = await data.UninstallPackageAsync(name).ConfigureAwait(false);
-        }
-        finally
-        {
-            RestorePackageAfterUninstallRoute(name, preStatus);
-        }
-
-        return result.Status switch
-        {
-            PackageUninstallStatus.Ok => JsonRpcResponse.Success(req.Id, new JsonObject { ["ok"] = true }),
-            PackageUninstallStatus.NotFound => Error(req, -32002, "unknown_package: " + name),
-            PackageUninstallStatus.Conflict => Error(req, -32003, "package_conflict", result.Detail),
-            _ => Error(req, -32003, "package_uninstall_failed", result.Detail),
-        };
     }
 }
