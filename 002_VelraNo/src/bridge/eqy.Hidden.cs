@@ -4,6 +4,10 @@ namespace daa
     // the accessors that WizardState, BridgeCloudflaredTunnelService and DnsModel call.
     internal partial class eqy
     {
+        // License.cs and bridge/eqy.cs read ydr[i] ?? yds(i, offset, length): no entry is known, every one is the placeholder
+        private static readonly string?[] ydr = new string?[7216];
+        private static string yds(int index, int offset, int length) => "?";
+
         // WizardState.SelectedWebServer's default (the package step sets the chosen web server)
         public static string pF() => "?";
         public static string aus() => "?";
@@ -33,7 +37,6 @@ namespace daa
 
         // the diagnostics checks, their sources and DnsModel
         public static string BAh() => "?";
-        public static string BPR() => "?";
         public static string Bbo() => "?";
         public static string CSO() => "?";
         public static string CSV() => "?";
@@ -144,13 +147,6 @@ namespace daa
         public static string Dfx() => "?";
         public static string DfX() => "?";
         // the Bridge (router pieces, data gateway and their helpers)
-        public static string BPT() => "?";
-        public static string BPU() => "?";
-        public static string BPV() => "?";
-        public static string BPW() => "?";
-        public static string BPX() => "?";
-        public static string BPv() => "?";
-        public static string BPw() => "?";
         public static string CSN() => "?";
         public static string CSP() => "?";
         public static string CSX() => "?";
