@@ -68,6 +68,16 @@ public class AiGatewayClientsKeysTests
                 Assert.Equal(kind.Original, File.ReadAllText(kind.Path));
             }
             Assert.Equal(ClientEffectiveStatus.NotConnected, service.DetectClaudeCode());
+
+            // a reconnect with a chosen key keeps the user's first file for the disconnect
+            var chosen = await AiGatewayAdminClient.CreateKeyAsync(new CreateTokenRequest { Name = "mine" }, AiGatewayWriteGate.CaptureLease());
+            await service.ConnectClaudeCodeAsync(NewKey("client/claude"), none);
+            var again = await service.ConnectClaudeCodeAsync(new SetupKeyChoice.Existing(chosen.Id, "", "mine"), none);
+            Assert.True(again.Success && !again.KeyCreated);
+            Assert.Equal(chosen.Token, service.CurrentClaudeApiKey());
+            Assert.Equal(ClientEffectiveStatus.ConnectedOurs, service.DetectClaudeCode());
+            await service.DisconnectClaudeCodeAsync();
+            Assert.Equal(kinds[0].Original, File.ReadAllText(service.ClaudeConfigPath));
         }));
     }
 
