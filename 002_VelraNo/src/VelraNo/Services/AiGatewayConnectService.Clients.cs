@@ -140,6 +140,19 @@ public sealed partial class AiGatewayConnectService
 
     public Task<AiClientDisconnectResult> DisconnectQwenAsync() => DisconnectAiGatewayFromQwenAsync();
 
+    // the key each client's config holds for the gateway (the Clients page compares it with the client's bound key)
+    public string GetClaudeCodeCurrentToken() => CurrentClaudeApiKey() ?? string.Empty;
+    public string GetCodexRosterToken() => CurrentCodexApiKey() ?? string.Empty;
+    public string GetCodexCurrentToken() => GetCodexRosterToken();
+    public string GetQwenCurrentToken() => CurrentQwenApiKey() ?? string.Empty;
+    public bool QwenTokenInRoster(string token) => string.Equals(CurrentQwenApiKey(), token, StringComparison.Ordinal);
+    public string GetKimiRosterToken() => CurrentKimiApiKey() ?? string.Empty;
+    public string GetKimiCurrentToken() => GetKimiRosterToken();
+
+    // the session lease that the client snapshot writes of one setup run under
+    internal static IDisposable UseWriteLease(AiGatewayWriteGate.Lease lease) => PushAsyncWriteLease(lease);
+    internal static IDisposable OnboardingCompletionLease(AiGatewayWriteGate.Lease lease) => PushAsyncWriteLease(lease);
+
     // Kimi is the generic OpenAI-compatible client of ConnectGenericClientAsync
     private KimiProviderStore _genericClientConfig => _kimiStore;
 
