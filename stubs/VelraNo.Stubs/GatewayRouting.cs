@@ -46,7 +46,7 @@ public static partial class Gateway
                 : order.IndexOf(Str(c, "id")) is >= 0 and var i ? i : int.MaxValue;
             return new Candidate(c, reasons.Count == 0, reasons, rank);
         }).OrderBy(x => x.Rank).ThenByDescending(x => Num(x.Channel, "priority")).ThenByDescending(x => Num(x.Channel, "weight")).ToList();
-        return new Route(candidates.FirstOrDefault(x => x.Eligible)?.Channel, target, mapping, candidates);
+        return ApplyRules(store, new Route(candidates.FirstOrDefault(x => x.Eligible)?.Channel, target, mapping, candidates));
     }
 
     private static JsonObject Simulation(Store store, JsonObject body)
@@ -177,11 +177,11 @@ public static partial class Gateway
         app.MapGet("/admin/routing-strategies", () => store.Read(_ => Results.Json(new JsonObject
         {
             ["routing_settings"] = RoutingSettings(store),
-            ["rows"] = new JsonArray(store.All("rules").Select(x => (JsonNode?)Merge(x.DeepClone().AsObject(), new JsonObject { ["kind"] = "rule" }))
-                .Concat(store.All("mappings").Select(m => (JsonNode?)Merge(m.DeepClone().AsObject(), new JsonObject { ["kind"] = "alias" }))).ToArray()),
+            ["rows"] = new JsonArray(store.All("rules").Select(x => WithSummary(Merge(x.DeepClone().AsObject(), new JsonObject { ["kind"] = "routing_rule" })))
+                .Concat(store.All("mappings").Select(m => WithSummary(Merge(m.DeepClone().AsObject(), new JsonObject { ["kind"] = "model_mapping" })))).ToArray()),
         })));
         app.MapGet("/admin/routing-strategies/{kind}/{id}/events", (string kind, string id, int? limit) => store.Read(_ => Results.Json(
-            store.All("requests").Where(q => kind == "alias" && store.Find("mappings", id) is { } m && Matches(Str(m, "source_model_pattern"), Str(q, "requested_model")))
+            store.All("requests").Where(q => kind == "model_mapping" && store.Find("mappings", id) is { } m && Matches(Str(m, "source_model_pattern"), Str(q, "requested_model")))
                 .Reverse().Take(limit ?? 20).Select(q => new
                 {
                     id = Str(q, "request_id"), request_id = Str(q, "request_id"), token_id = Str(q, "token_id"), client_kind = Str(q, "client_kind"),

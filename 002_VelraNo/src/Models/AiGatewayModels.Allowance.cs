@@ -2,6 +2,9 @@ namespace VelraNo.Models;
 
 public partial class AiAllowance
 {
+    /// <summary>Order of the allowance's window among a resource's windows (the shortest first).</summary>
+    public int WindowIndex { get; set; }
+
     /// <summary>Whether the summary row has a remaining figure to show: the provider's own, or one derived from the figures.</summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public bool HasDisplayableRemaining => Remaining != null || RemainingFraction != null;

@@ -17,6 +17,8 @@ namespace VelraNo.Models
         // the subscription providers' ids as the gateway names them (SubscriptionAccount.Provider)
         public const string OpenAi = "openai";
         public const string Anthropic = "anthropic";
+        // the OpenAI chat protocol, as mappings name their source protocol
+        public const string OpenAIChat = "openai";
 
         private readonly string _id;
         private readonly string _displayNameZh;

@@ -9,6 +9,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 {
     public static class AiGatewayLedger
     {
+        public const string EmDash = "—";
         public static readonly string[] ChannelResourceTypes = [AiGatewayText.AiResourceTypeManagedKey, AiGatewayText.AiResourceTypeKeyBalance];
         public static readonly string[] AccountResourceTypes = [AiGatewayText.AiResourceTypeAccount];
 

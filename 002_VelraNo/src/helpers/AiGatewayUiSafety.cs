@@ -9,6 +9,14 @@ namespace VelraNo.Helpers;
 // Unknown values fall back to a default entry instead of failing.
 public static class AiGatewayUiSafety
 {
+    // channel row colours (AiChannelViewModel)
+    public const string SemanticSuccessGreenHex = Common.ColorSuccess;
+    public const string SemanticDangerRedHex = Common.ColorError;
+    public const string SemanticWarningOrangeHex = Common.ColorWarning;
+    public const string SemanticNeutralMuteHex = Common.ColorDisabled;
+    public const string UpstreamFundActiveBlueHex = "#4C8DFF";
+    public const string ActionRowTrackNeutralHex = "#3A3633";
+
     // a subscription account's safety state before the gateway reports one
     public const string SafetyNormal = Common.AiGatewaySubscriptionSafetyStateActive;
 

@@ -45,6 +45,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
         private const int LineMarkerBucketLimit = 31;
         private const double ChartLoadingOpacity = 0.55;
         private const string OtherModelKey = "[other]";
+        internal const string OtherEntityKey = OtherModelKey;
         private const string HourBucket = "hour";
         private const string LogSource = "AiGatewayOverviewUsageSummaryViewModel";
         private const string LogCategory = "AiGateway";
@@ -733,6 +734,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
         };
 
         internal static Axis DefaultYAxis() => CreateYAxis(0, TimeseriesMetric.Cost);
+        internal static Axis CreateValueAxis() => DefaultYAxis();
+        internal static Axis CreateValueAxis(double dataMax, TimeseriesMetric metric) => CreateYAxis(dataMax, metric);
 
         /// <summary>
         /// Bucket labels thinned to at most eight visible ones; hourly buckets show only the time of day.

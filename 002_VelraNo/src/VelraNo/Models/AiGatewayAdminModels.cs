@@ -15,6 +15,8 @@ public class TokenInfo : CreateTokenRequest
     public bool Enabled { get; set; } = true;
     public string? CreatedAt { get; set; }
     public string? LastUsedAt { get; set; }
+    public string? RevokedAt { get; set; }
+    public bool IsValid => Enabled && Status == "active";
 }
 
 /// <summary>Body of <c>POST /admin/tokens</c>: a key's fields (a name at least) and the client it is made for.</summary>
@@ -77,10 +79,16 @@ public class KeyModelReachabilityReasons
 /// <summary>A model mapping: requests for a source model (pattern) go to a target model/channel.</summary>
 public class AiModelMapping : CreateModelMappingRequest
 {
+    public const string ScopeGlobal = "global";
+    public const string ScopeToken = "token";
+    public const string ScopeClientKind = "client_kind";
+    public const string ScopeChannel = "token_client";
+
     public string Id { get; set; } = "";
     public string? ManagedBy { get; set; }
     public string? CreatedAt { get; set; }
     public string? UpdatedAt { get; set; }
+    public string? ResolvedTargetModel { get; set; }
 }
 
 public class CreateModelMappingRequest
@@ -107,6 +115,22 @@ public class UpdateModelMappingRequest
     public string? SourceModelPattern { get; set; }
     public string? TargetProtocol { get; set; }
     public string? TargetModel { get; set; }
+    public string? ScopeType { get; set; }
+    public string? TokenId { get; set; }
+    public string? ClientKind { get; set; }
+    public string? SourceProtocol { get; set; }
+
+    public void SetName(string? value) => Name = value;
+    public void SetEnabled(bool value) => Enabled = value;
+    public void SetPriority(int value) => Priority = value;
+    public void SetChannelId(string? value) => ChannelId = value;
+    public void SetScopeType(string value) => ScopeType = value;
+    public void SetTokenId(string? value) => TokenId = value;
+    public void SetClientKind(string? value) => ClientKind = value;
+    public void SetSourceProtocol(string value) => SourceProtocol = value;
+    public void SetSourceModelPattern(string value) => SourceModelPattern = value;
+    public void SetTargetProtocol(string? value) => TargetProtocol = value;
+    public void SetTargetModel(string value) => TargetModel = value;
 }
 
 /// <summary>Which mapping a request of this key/client for this model would take.</summary>

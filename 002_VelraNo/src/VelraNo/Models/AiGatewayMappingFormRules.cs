@@ -28,6 +28,14 @@ public static class AiGatewayMappingFormRules
     /// </summary>
     public const string ManagedByClientBinding = "client_binding";
 
+    // scopes and the source protocol as the mapping sheet names them
+    public const string ScopeGlobal = AiModelMapping.ScopeGlobal;
+    public const string ScopeToken = AiModelMapping.ScopeToken;
+    public const string ScopeClient = AiModelMapping.ScopeClientKind;
+    public const string ScopeTokenClient = AiModelMapping.ScopeChannel;
+    public const string ScopePlatform = "platform";
+    public const string ProtocolOpenAI = FixedTargetProtocol;
+
     public static bool BelongsToChannel(AiModelMapping mapping, string channelId) =>
         string.Equals(mapping.ChannelId, channelId, StringComparison.Ordinal);
 
@@ -77,7 +85,8 @@ public static class AiGatewayMappingFormRules
 
     public enum TargetModelError
     {
-        LatestRequiresChannel, InvalidLatestShape, UnresolvedPlaceholder, Empty
+        LatestRequiresChannel, InvalidLatestShape, UnresolvedPlaceholder, Empty,
+        InternalAlias, TooBroadForChannel, NotInChannel, NotOnPinnedChannel, NotInAnyChannel
     }
 
     /// <summary>
@@ -113,7 +122,7 @@ public static class AiGatewayMappingFormRules
 
     // --- Source pattern ---------------------------------------------------------
 
-    public enum SourcePatternError { MatchesAll, Empty }
+    public enum SourcePatternError { MatchesAll, Empty, NoLiteralCharacter }
 
     /// <summary>
     /// Rejects match-all source patterns (CMP WildcardPattern has no match-all form).

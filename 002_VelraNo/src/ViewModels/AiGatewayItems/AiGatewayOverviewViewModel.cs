@@ -54,6 +54,11 @@ public static class TimeseriesHighlight
 
 public static class TimeseriesHoverMath
 {
+    public static bool InRange<T>(IReadOnlyList<T> values, int index) => index >= 0 && index < values.Count;
+
+    public static TimeseriesHoverTarget? NearestEntity(double dataY, IReadOnlyList<(int, double)> barSegments)
+        => NearestEntity(dataY, barSegments, Array.Empty<(int, double)>());
+
     public static TimeseriesHoverTarget? NearestEntity(double dataY, IReadOnlyList<(int, double)> barSegments,
         IReadOnlyList<(int, double)> lineValues)
     {

@@ -14,13 +14,18 @@ namespace VelraNo.ViewModels.AiGatewayItems
     /// <param name="DisplayNameKey">Localization key for the template's label.</param>
     /// <param name="SourceProtocol">Protocol group that accepts the model name.</param>
     /// <param name="TargetProtocol">Protocol group the channel speaks.</param>
+    /// <param name="ScopeType">Scope the mappings are made in.</param>
+    /// <param name="Entries">Mapping rules.</param>
     /// <param name="DefaultClientKind">Default client kind for the channel.</param>
-    /// <param name="Mappings">Mapping rules.</param>
     public sealed record ModelMappingTemplate(
         string Id,
         string DisplayNameKey,
         string SourceProtocol,
         string TargetProtocol,
-        string DefaultClientKind,
-        IReadOnlyList<ModelMappingTemplateEntry> Mappings);
+        string ScopeType,
+        IReadOnlyList<ModelMappingTemplateEntry> Entries,
+        string DefaultClientKind = "")
+    {
+        public IReadOnlyList<ModelMappingTemplateEntry> Mappings => Entries;
+    }
 }

@@ -102,8 +102,8 @@ public partial class AiGatewayModelMappingSheetViewModel : ViewModelBase
 
     private MappingEditorState BeginEditing(MappingEditorState state)
     {
-        state.ChannelSearchSuggestions = AllowedModelsForChannel;
-        state.ResolveKey = FindUsableKey;
+        state.CatalogModels = AllowedModelsForChannel;
+        state.TokenLookup = FindUsableKey;
         return state;
     }
 

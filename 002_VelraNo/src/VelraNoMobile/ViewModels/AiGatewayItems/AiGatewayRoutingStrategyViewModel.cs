@@ -593,7 +593,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 		{
 			try
 			{
-				Func<string, Task<AiRoutingSettings>> updateSettings = UpdateRoutingSettings ?? AiGatewayAdminClient.UpdateRoutingSettingsAsync;
+				Func<string, Task<AiRoutingSettings>> updateSettings = UpdateRoutingSettings ?? (strategy => AiGatewayAdminClient.UpdateRoutingSettingsAsync(strategy, AiGatewayWriteGate.CaptureLease()));
 				Settings = await updateSettings(SelectedLoadBalanceStrategy.Value);
 			}
 			catch (Exception ex)
@@ -631,7 +631,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 		{
 			try
 			{
-				Func<ModelMappingPreviewRequest, Task<AiModelMappingPreviewResponse>> previewMapping = PreviewModelMapping ?? AiGatewayAdminClient.PreviewModelMappingAsync;
+				Func<ModelMappingPreviewRequest, Task<AiModelMappingPreviewResponse>> previewMapping = PreviewModelMapping ?? (request => AiGatewayAdminClient.PreviewModelMappingAsync(request, AiGatewayWriteGate.CaptureLease()));
 				AiModelMappingPreviewResponse response = await previewMapping(new ModelMappingPreviewRequest
 				{
 					TokenId = TrimToNull(PreviewTokenId),
@@ -735,8 +735,8 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 		IsApplyingTemplate = true;
 		try
 		{
-			Func<CreateModelMappingRequest, Task<AiModelMapping>> createMapping = CreateModelMapping ?? AiGatewayAdminClient.CreateModelMappingAsync;
-			Func<ModelMappingPreviewRequest, Task<AiModelMappingPreviewResponse>> previewMapping = PreviewModelMapping ?? AiGatewayAdminClient.PreviewModelMappingAsync;
+			Func<CreateModelMappingRequest, Task<AiModelMapping>> createMapping = CreateModelMapping ?? (request => AiGatewayAdminClient.CreateModelMappingAsync(request, AiGatewayWriteGate.CaptureLease()));
+			Func<ModelMappingPreviewRequest, Task<AiModelMappingPreviewResponse>> previewMapping = PreviewModelMapping ?? (request => AiGatewayAdminClient.PreviewModelMappingAsync(request, AiGatewayWriteGate.CaptureLease()));
 			int created = 0;
 			int skipped = 0;
 			Exception firstError = null;
@@ -875,7 +875,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 				updateRequest.SetSourceModelPattern(MappingSourceModelPattern.Trim());
 				updateRequest.SetTargetProtocol(MappingTargetProtocol);
 				updateRequest.SetTargetModel(MappingTargetModel.Trim());
-				Func<string, UpdateModelMappingRequest, Task<AiModelMapping>> updateMapping = UpdateModelMapping ?? AiGatewayAdminClient.UpdateModelMappingAsync;
+				Func<string, UpdateModelMappingRequest, Task<AiModelMapping>> updateMapping = UpdateModelMapping ?? ((id, request) => AiGatewayAdminClient.UpdateModelMappingAsync(id, request, AiGatewayWriteGate.CaptureLease()));
 				await updateMapping(EditingMappingId, updateRequest);
 			}
 			else
@@ -893,7 +893,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 					TargetProtocol = MappingTargetProtocol,
 					TargetModel = MappingTargetModel.Trim()
 				};
-				Func<CreateModelMappingRequest, Task<AiModelMapping>> createMapping = CreateModelMapping ?? AiGatewayAdminClient.CreateModelMappingAsync;
+				Func<CreateModelMappingRequest, Task<AiModelMapping>> createMapping = CreateModelMapping ?? (request => AiGatewayAdminClient.CreateModelMappingAsync(request, AiGatewayWriteGate.CaptureLease()));
 				await createMapping(createRequest);
 			}
 			IsMappingEditorOpen = false;
@@ -987,12 +987,12 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 		{
 			if (IsEditingRule && !string.IsNullOrEmpty(EditingRuleId))
 			{
-				Func<string, RoutingRuleRequest, Task<AiRoutingRule>> updateRule = UpdateRoutingRule ?? AiGatewayAdminClient.UpdateRoutingRuleAsync;
+				Func<string, RoutingRuleRequest, Task<AiRoutingRule>> updateRule = UpdateRoutingRule ?? ((id, request) => AiGatewayAdminClient.UpdateRoutingRuleAsync(id, request, AiGatewayWriteGate.CaptureLease()));
 				await updateRule(EditingRuleId, request);
 			}
 			else
 			{
-				Func<RoutingRuleRequest, Task<AiRoutingRule>> createRule = CreateRoutingRule ?? AiGatewayAdminClient.CreateRoutingRuleAsync;
+				Func<RoutingRuleRequest, Task<AiRoutingRule>> createRule = CreateRoutingRule ?? (request => AiGatewayAdminClient.CreateRoutingRuleAsync(request, AiGatewayWriteGate.CaptureLease()));
 				await createRule(request);
 			}
 			IsRuleEditorOpen = false;
@@ -1014,7 +1014,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 		}
 		string confirmText = LanguageManager.GetTranslatedText(L.cdS());
 		string message = string.Format(LanguageManager.GetTranslatedText(L.cds()), item.Name);
-		bool? confirmed = await _dialogService.ShowConfirmation(LanguageManager.GetTranslatedText(L.bvy()), message, confirmText, null);
+		bool? confirmed = await _dialogService.ShowConfirmation(LanguageManager.GetTranslatedText(L.bvy()), message, confirmText, cancelText: null);
 		if (!confirmed.GetValueOrDefault())
 		{
 			return;
