@@ -75,4 +75,41 @@ public class AiGatewayPagesTests
             Assert.Equal("second", await SendAsync());
         });
     }
+
+    /// <summary>Route plans, shown on the routing page: a failover plan over both channels for a key, saved from its
+    /// editor, is listed with its chain and key and stored by the gateway.</summary>
+    [AvaloniaFact]
+    public async Task A_route_plan_saved_from_its_editor_is_listed_and_stored()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            SignIn(true);
+            foreach (var name in new[] { "first", "second" })
+            {
+                var channel = Channel(upstream);
+                channel.Name = name;
+                await AiGatewayAdminClient.CreateChannelAsync(channel, AiGatewayWriteGate.CaptureLease());
+            }
+            await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
+            var page = new AiGatewayViewModel();
+            page.NavigateTo(AiGatewaySubPage.RoutingStrategy);
+            page.OnPageActivated();
+            var plans = page.RoutePlansVM;
+            await Until(() => !plans.IsLoading);
+
+            plans.OpenNewPlanCommand.Execute(null);
+            Assert.True(plans.IsEditorOpen);
+            plans.EditorName = "pair";
+            plans.ModeFailover = true;
+            foreach (var channel in plans.EditorChannels) channel.IsSelected = true;
+            plans.EditorTargets.Single().IsSelected = true;
+            Assert.True(plans.CanSaveEditor);
+            await plans.SaveEditorCommand.ExecuteAsync(null);
+            Assert.False(plans.IsEditorOpen);
+            var listed = Assert.Single(plans.Plans);
+            Assert.Equal(2, listed.ChannelNames.Count);
+            Assert.Equal("cli", Assert.Single(listed.TargetRows).Name);
+            Assert.Equal("failover", Assert.Single(await AiGatewayAdminClient.GetRoutePlansAsync()).Mode);
+        });
+    }
 }

@@ -5,6 +5,9 @@ public partial class AiAllowance
     /// <summary>Order of the allowance's window among a resource's windows (the shortest first).</summary>
     public int WindowIndex { get; set; }
 
+    /// <summary>Which of a resource's allowances counts first (route plans pick the lowest).</summary>
+    public int Priority { get; set; }
+
     /// <summary>Whether the summary row has a remaining figure to show: the provider's own, or one derived from the figures.</summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public bool HasDisplayableRemaining => Remaining != null || RemainingFraction != null;

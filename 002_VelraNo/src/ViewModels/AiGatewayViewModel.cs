@@ -19,6 +19,8 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
     public AiGatewayRoutingStrategyViewModel RoutingStrategyVM { get; } = new();
+    // route plans have no sub-page: the routing page shows them
+    public AiGatewayRoutePlansViewModel RoutePlansVM { get; } = new();
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -56,6 +58,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         {
             newValue.IsActive = true;
             if (_isPageActive) newValue.ViewModel.OnPageActivated();
+            if (_isPageActive && newValue.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageActivated();
         }
     }
 
@@ -64,6 +67,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         base.OnPageActivated();
         _isPageActive = true;
         SelectedNavItem?.ViewModel.OnPageActivated();
+        if (SelectedNavItem?.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageActivated();
         _ = CheckGatewayAsync();
     }
 
