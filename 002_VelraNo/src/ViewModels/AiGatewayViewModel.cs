@@ -18,6 +18,9 @@ public partial class AiGatewayViewModel : ViewModelBase
 
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
+    public AiGatewayRoutingStrategyViewModel RoutingStrategyVM { get; } = new();
+    // route plans have no sub-page: the routing page shows them
+    public AiGatewayRoutePlansViewModel RoutePlansVM { get; } = new();
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -33,6 +36,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         EndpointsVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.RoutingStrategy, "route", "AI_GATEWAY_NAV_ROUTING", RoutingStrategyVM));
         SelectedNavItem = NavItems[0];
     }
 
@@ -54,6 +58,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         {
             newValue.IsActive = true;
             if (_isPageActive) newValue.ViewModel.OnPageActivated();
+            if (_isPageActive && newValue.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageActivated();
         }
     }
 
@@ -62,6 +67,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         base.OnPageActivated();
         _isPageActive = true;
         SelectedNavItem?.ViewModel.OnPageActivated();
+        if (SelectedNavItem?.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageActivated();
         _ = CheckGatewayAsync();
     }
 
