@@ -155,6 +155,10 @@ public static partial class Gateway
         var channel = route.Channel;
         record["final_channel_id"] = Str(channel, "id");
         record["final_channel_name"] = Str(channel, "name");
+        if (await BudgetRefusedAsync(context, store, record, started))
+        {
+            return;
+        }
         if (json is not null && route.Model != model)
         {
             json["model"] = route.Model;

@@ -91,7 +91,7 @@ public static partial class Gateway
         var view = b.DeepClone().AsObject();
         double spent = SpentFor(store, b), limit = Dbl(b, "budget_limit_usd");
         view["spent_usd"] = spent;
-        var levels = new[] { "alert_threshold1", "alert_threshold2", "alert_threshold3" }.Count(t => limit > 0 && b[t] is not null && spent >= Dbl(b, t) * limit);
+        var levels = new[] { "alert_threshold_1", "alert_threshold_2", "alert_threshold_3" }.Count(t => limit > 0 && b[t] is not null && spent >= Dbl(b, t) * limit);
         view["triggered_alert_level"] = levels;
         return view;
     }

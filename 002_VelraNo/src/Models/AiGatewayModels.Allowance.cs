@@ -10,4 +10,8 @@ public partial class AiAllowance
     [System.Text.Json.Serialization.JsonIgnore]
     public double Capacity => double.TryParse(Total, System.Globalization.NumberStyles.Float,
         System.Globalization.CultureInfo.InvariantCulture, out var total) ? total : double.MaxValue;
+
+    /// <summary>The window's place among the resource's windows (the ledger shows the first).</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("window_index")]
+    public int WindowIndex { get; set; }
 }

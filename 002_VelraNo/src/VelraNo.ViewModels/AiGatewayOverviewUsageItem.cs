@@ -198,7 +198,7 @@ public partial class UsageStatItem(UsageStat stat, string groupBy) : ObservableO
 
     [ObservableProperty]
     public partial LiveChartsCore.SkiaSharpView.Axis[] ExpandedYAxes { get; set; } =
-        [AiGatewayOverviewUsageSummaryViewModel.CreateYAxis()];
+        [new LiveChartsCore.SkiaSharpView.Axis { TextSize = 10 }];
 
     [ObservableProperty]
     public partial bool ShowsNotProvided { get; set; }

@@ -18,6 +18,7 @@ public partial class AiGatewayViewModel : ViewModelBase
 
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
+    public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -33,6 +34,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         EndpointsVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Statistics, "chart", "AI_GATEWAY_NAV_STATISTICS", StatisticsVM));
         SelectedNavItem = NavItems[0];
     }
 

@@ -427,5 +427,9 @@ namespace daa
         public static string cdS() => "?";
         public static string cdq() => "?";
         public static string cdr() => "?";
+
+        // the table that License.cs's accessors read (no data in the tree: every entry falls to yds)
+        private static readonly string?[] ydr = new string?[1100];
+        private static string yds(int index, int offset, int length) => "?";
     }
 }

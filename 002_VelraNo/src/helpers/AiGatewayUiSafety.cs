@@ -19,6 +19,10 @@ public static class AiGatewayUiSafety
     public static bool IsVipGateAllowed =>
         !IsLoginRequired && SubscriptionModel.Instance.IsUserVIP;
 
+    /// <summary>A gateway-supplied text as the page shows it: one line, no control characters.</summary>
+    public static string SafeUiMessage(string? text)
+        => new string((text ?? "").Where(c => !char.IsControl(c)).ToArray()).Trim();
+
     public static string EventTypeKey(string? eventType) => eventType switch
     {
         Common.AiGatewayDiagnosticEventTypeSuccess => "ai-gateway-event-type-success",

@@ -79,6 +79,12 @@ public class UsageStat
     [JsonPropertyName("audio_output_units")]
     public long? AudioOutputUnits { get; set; }
 
+    // the names the statistics page sums the rows under
+    [JsonIgnore] public long Requests => RequestCount;
+    [JsonIgnore] public long Tokens => TotalTokens;
+    [JsonIgnore] public double CostUsd => TotalCost;
+    [JsonIgnore] public long LatencyRequests => AvgLatencyMs.HasValue ? RequestCount : 0;
+
     /// <summary>
     /// 参与成本计算的请求数（仅 /api/stats 汇总）
     /// </summary>

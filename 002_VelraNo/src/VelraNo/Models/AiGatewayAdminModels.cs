@@ -14,6 +14,9 @@ public class TokenInfo : CreateTokenRequest
     public string Status { get; set; } = "active";
     public bool Enabled { get; set; } = true;
     public string? CreatedAt { get; set; }
+    /// <summary>The key's name as lists show it.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string Title => string.IsNullOrWhiteSpace(Name) ? Id : Name;
     public string? LastUsedAt { get; set; }
 }
 
@@ -199,4 +202,19 @@ public class AiUsageQuery
     public string? TokenId { get; set; }
     public string? ClientKind { get; set; }
     public string? ChannelId { get; set; }
+
+    /// <summary>One local day's usage grouped by model or channel, with the page's key/channel filters
+    /// ("token:&lt;id&gt;" / "channel:&lt;id&gt;").</summary>
+    public static AiUsageQuery DayDrilldown(string? day, string groupBy, string? consumer, string? channel)
+    {
+        var start = DateTime.TryParse(day, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out var d) ? d.Date : DateTime.Today;
+        return new AiUsageQuery
+        {
+            GroupBy = groupBy,
+            Start = start.ToUniversalTime().ToString("O"),
+            End = start.AddDays(1).ToUniversalTime().ToString("O"),
+            TokenId = consumer?.StartsWith("token:") == true ? consumer[6..] : null,
+            ChannelId = channel?.StartsWith("channel:") == true ? channel[8..] : null,
+        };
+    }
 }

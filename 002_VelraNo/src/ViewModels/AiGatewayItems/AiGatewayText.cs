@@ -1,0 +1,38 @@
+namespace VelraNo.ViewModels.AiGatewayItems;
+
+// Names the AI gateway ledger (Views/AiGateway.Ledger.cs, AiGatewayLedgerRanges) uses: the admin API's resource
+// types, usage groups and account states, its log tags and the language keys of its texts.
+public static class AiGatewayText
+{
+    public const string AiResourceTypeManagedKey = "managed_key";
+    public const string AiResourceTypeKeyBalance = "key_balance";
+    public const string AiResourceTypeAccount = "account";
+    public const string AiUsageGroupChannel = "channel";
+    public const string AiAccountStatusExpired = "expired";
+    public const string Disabled = "disabled";
+    public const string AiUsageLoadFailedPrefix = "[AI-Ledger] usage failed: ";
+    public const string AiUsageComponent = "AiGateway";
+    public const string AiUsageSeverityWarning = "Warning";
+    public const string MonetaryAmountFormat = "${0:0.00}";
+    public const string UsageSummaryFormat = "AI_GATEWAY_LEDGER_USAGE_FORMAT";
+    public const string NoSpend = "AI_GATEWAY_LEDGER_NO_SPEND";
+    public const string Estimated = "AI_GATEWAY_LEDGER_ESTIMATED";
+    public const string Unknown = "AI_GATEWAY_LEDGER_UNKNOWN";
+}
+
+public static class AiGatewayConstants
+{
+    public const string TimestampFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
+    public const string SparklineToday = "24h";
+    public const string SparklineWeek = "7d";
+    public const string SparklineMonth = "30d";
+    public const string SparklineTotal = "30d";
+}
+
+public static class LanguageTokens
+{
+    public const string AiGatewayLedgerRangeToday = "AI_GATEWAY_LEDGER_RANGE_TODAY";
+    public const string AiGatewayLedgerRangeWeek = "AI_GATEWAY_LEDGER_RANGE_WEEK";
+    public const string AiGatewayLedgerRangeMonth = "AI_GATEWAY_LEDGER_RANGE_MONTH";
+    public const string AiGatewayLedgerRangeTotal = "AI_GATEWAY_LEDGER_RANGE_TOTAL";
+}

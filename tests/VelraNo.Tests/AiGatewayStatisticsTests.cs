@@ -1,0 +1,101 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using Avalonia.Headless.XUnit;
+using VelraNo.Models;
+using VelraNo.Services;
+using VelraNo.ViewModels;
+using VelraNo.ViewModels.AiGatewayItems;
+using Xunit;
+using static VelraNo.Tests.AiGatewayTests;
+using static VelraNo.Tests.TestSupport;
+
+namespace VelraNo.Tests;
+
+/// <summary>The AI Gateway Statistics page and its budgets against the gateway stand-in.</summary>
+[Collection("App")]
+public class AiGatewayStatisticsTests
+{
+    private static async Task<HttpStatusCode> SendAsync(int proxy, string token, string model)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{proxy}/v1/chat/completions")
+        {
+            Content = new StringContent($$"""{"model":"{{model}}","messages":[{"role":"user","content":"hi"}]}""", Encoding.UTF8, "application/json"),
+        };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return (await new HttpClient().SendAsync(request)).StatusCode;
+    }
+
+    private static async Task<(AiGatewayStatisticsViewModel Page, string Token, string ChannelId)> StatisticsPageAsync(string upstream)
+    {
+        SignIn(true);
+        var channel = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+        var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
+        var hub = new AiGatewayViewModel();
+        hub.NavigateTo(AiGatewaySubPage.Statistics);
+        return (hub.StatisticsVM, key.Token!, channel.Id!);
+    }
+
+    [AvaloniaFact]
+    public async Task The_statistics_page_totals_and_charts_the_requests_sent_through_the_proxy()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            var (page, token, _) = await StatisticsPageAsync(upstream);
+            foreach (var model in new[] { "echo-1", "echo-1", "nope" })
+            {
+                await SendAsync(proxy, token, model);
+            }
+
+            page.OnPageActivated();
+            await Until(() => page.SummaryTotalRequests == 3 && !page.IsLoading && page.UsageStats.Count == 2);
+            Assert.Equal((3L, 2L, 1L, 14L), (page.SummaryTotalRequests, page.SummarySuccessRequests, page.SummaryFailedRequests, page.SummaryTotalTokens));
+            Assert.Equal(3, page.UsageStats.Sum(u => u.RequestCount));
+            Assert.Equal(2, page.UsageStats.Single(u => u.Stat.Group == "echo-1").RequestCount);
+            Assert.Equal(3, page.TrendSeries.Sum(s => ((double[])s.Values!).Sum()));
+
+            // grouped by key, then only the requests of one channel (the failed one had none)
+            page.GroupBy = "token";
+            await Until(() => page.UsageStats.Count == 1 && page.UsageStats[0].Stat.Group == "cli");
+            page.SelectedChannel = page.ChannelOptions.Single(o => o.Value.StartsWith("channel:"));
+            await Until(() => page.SummaryTotalRequests == 2);
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task A_budget_set_on_the_page_holds_the_proxy_once_spent_and_clearing_it_lets_requests_through()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            var (page, token, channelId) = await StatisticsPageAsync(upstream);
+            // a price that makes one request cost $7 (3 input + 4 output tokens at $1 each)
+            var pricing = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:11581/admin/pricing")
+            {
+                Content = new StringContent($$"""{"channel_id":"{{channelId}}","model":"echo-1","input_price":1000000,"output_price":1000000}""", Encoding.UTF8, "application/json"),
+            };
+            pricing.Headers.Authorization = new AuthenticationHeaderValue("Bearer", File.ReadAllText(Path.Combine(AppSettings.basePath, "Server", "AIGateway", "admin.token")).Trim());
+            Assert.True((await AiGatewayAdminClient.TestSendOverride!(pricing)).IsSuccessStatusCode);
+
+            page.OnPageActivated();
+            await Until(() => !page.IsLoading && page.BudgetLoaded);
+            page.BudgetLimitInput = "0";
+            await page.SaveBudgetCommand.ExecuteAsync(null);
+            Assert.Empty(page.Budgets);
+            page.BudgetLimitInput = "5";
+            await page.SaveBudgetCommand.ExecuteAsync(null);
+            var budget = Assert.Single(page.Budgets);
+            Assert.Equal(5, budget.BudgetLimitUsd);
+
+            // under the limit the first passes; its $7 reaches the $5 budget and the next is held
+            Assert.Equal(HttpStatusCode.OK, await SendAsync(proxy, token, "echo-1"));
+            Assert.Equal(HttpStatusCode.TooManyRequests, await SendAsync(proxy, token, "echo-1"));
+            await page.RefreshCommand.ExecuteAsync(null);
+            Assert.Equal(7, page.Budgets.Single().SpentUsd);
+            Assert.True(page.Budgets.Single().ShowAlertLevel);
+
+            await page.DeleteBudgetCommand.ExecuteAsync(page.Budgets.Single());
+            Assert.Empty(page.Budgets);
+            Assert.Equal(HttpStatusCode.OK, await SendAsync(proxy, token, "echo-1"));
+        });
+    }
+}
