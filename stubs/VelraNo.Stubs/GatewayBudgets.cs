@@ -1,5 +1,6 @@
 // The AI gateway stand-in's budget hold (see Gateway.cs): while a budget's spend in its period (computed from the
 // recorded requests, GatewayUsage.cs) has reached its limit, the proxy refuses requests with 429 budget_exceeded.
+// Also the answer to a licensed feature (subscription accounts) under the stand-in's free licence.
 using System.Diagnostics;
 using System.Text.Json.Nodes;
 
@@ -19,4 +20,7 @@ public static partial class Gateway
         await context.Response.WriteAsJsonAsync(new { error = new { message = $"budget '{Str(spent, "name")}' reached", type = "budget_exceeded" } });
         return true;
     }
+
+    private static IResult UpgradeRequired()
+        => Results.Json(new { error = "this feature needs a paid licence", reason = "feature_requires_upgrade" }, statusCode: 403);
 }

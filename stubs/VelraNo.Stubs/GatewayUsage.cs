@@ -1,6 +1,6 @@
 // The AI gateway stand-in's records (see Gateway.cs): usage, summaries, timeseries, requests, events, budgets and
 // allowances, all computed from the requests the proxy recorded; the licence it refuses and the subscription/OAuth
-// accounts of outside providers, of which this machine has none.
+// accounts of outside providers, of which this machine has none (and which the free licence refuses).
 using System.Globalization;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -264,8 +264,9 @@ public static partial class Gateway
             bool enabled = (bool?)(await BodyAsync(r))["enabled"] ?? false;
             return store.Write(_ => { store.Settings["subscription_enabled"] = enabled; return Results.Json(new { enabled }); });
         });
-        app.MapGet("/admin/subscription-accounts", () => store.Read(_ => Results.Json(store.All("accounts"))));
-        app.MapPost("/admin/subscription-accounts/authorize", () => BadRequest("unknown subscription provider"));
+        // subscription accounts are a licensed feature and the licence here is always free
+        app.MapGet("/admin/subscription-accounts", () => UpgradeRequired());
+        app.MapPost("/admin/subscription-accounts/authorize", () => UpgradeRequired());
         app.MapDelete("/admin/subscription-accounts/authorize/{session}", (string session) => Results.NoContent());
     }
 }

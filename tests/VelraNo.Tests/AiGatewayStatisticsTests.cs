@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.Messaging;
+using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.ViewModels;
@@ -12,7 +14,7 @@ using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
-/// <summary>The AI Gateway Statistics page and its budgets against the gateway stand-in.</summary>
+/// <summary>The AI Gateway Statistics page with its budgets, and the Subscription accounts page, against the gateway stand-in.</summary>
 [Collection("App")]
 public class AiGatewayStatisticsTests
 {
@@ -96,6 +98,44 @@ public class AiGatewayStatisticsTests
             await page.DeleteBudgetCommand.ExecuteAsync(page.Budgets.Single());
             Assert.Empty(page.Budgets);
             Assert.Equal(HttpStatusCode.OK, await SendAsync(proxy, token, "echo-1"));
+        });
+    }
+
+    /// <summary>On the free plan the subscription page loads into its licence gate: the upgrade prompt opens, and a
+    /// connect is stopped by the write gate before any authorization starts.</summary>
+    [AvaloniaFact]
+    public async Task The_subscription_accounts_page_stops_at_the_licence_gate_on_the_free_plan()
+    {
+        await WithGateway("1.5.0", async (_, _) =>
+        {
+            SignIn(true);
+            Assert.False(SubscriptionModel.Instance.IsUserVIP);
+            var hub = new AiGatewayViewModel();
+            hub.NavigateTo(AiGatewaySubPage.SubscriptionAccounts);
+            var page = hub.SubscriptionAccountsVM;
+            page.OnPageActivated();
+            await Until(() => page.IsVipGated && !page.IsLoading);
+            Assert.Empty(page.Accounts);
+
+            object? shown = null;
+            var recipient = new object();
+            WeakReferenceMessenger.Default.Register<AiGatewayLoginNavigationRequest>(recipient, (_, m) => shown = m.Page);
+            WeakReferenceMessenger.Default.Register<AiGatewayWriteGateMessage>(recipient, (_, m) => shown = m.View);
+            try
+            {
+                page.OpenUpgradePromptCommand.Execute(null);
+                Assert.IsType<VelraNo.Views.UpgradePromptView>(shown);
+                shown = null;
+                page.IsRiskAcknowledged = true;
+                await page.ConnectProviderCommand.ExecuteAsync(new SubscriptionProviderInfo { Id = "openai", Available = true, Enabled = true });
+                Assert.IsType<VelraNo.Views.UpgradePromptView>(shown);
+                Assert.Null(page.LatestAuthorizationUrl);
+            }
+            finally
+            {
+                WeakReferenceMessenger.Default.UnregisterAll(recipient);
+                page.OnPageDeactivated();
+            }
         });
     }
 }

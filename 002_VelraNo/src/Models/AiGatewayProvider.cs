@@ -17,6 +17,8 @@ namespace VelraNo.Models
         // the subscription providers' ids as the gateway names them (SubscriptionAccount.Provider)
         public const string OpenAi = "openai";
         public const string Anthropic = "anthropic";
+        // language key of a channel type's name: this prefix + the type
+        public const string ChannelTypePrefix = "ai_gateway_channel_type_";
 
         private readonly string _id;
         private readonly string _displayNameZh;

@@ -209,14 +209,16 @@ public static class AiGatewayWriteGate
     /// </summary>
     public static AiGatewayWriteBlockReason EvaluateLease(
         Lease lease, bool requiresVip = false,
-        bool requiresCurrentGateway = false, bool quotaReached = false)
+        bool requiresCurrentGateway = false, bool quotaReached = false,
+        bool vipKnown = false, bool accountDeletionPending = false, bool hasCompletedPendingAccountDeletion = false)
     {
         if (!AuthSession.IsCurrent(lease.Credential))
         {
             return AiGatewayWriteBlockReason.LoginRequired;
         }
 
-        return EvaluateExpansion(requiresVip, requiresCurrentGateway, quotaReached);
+        // vipKnown: the caller's feature is VIP and the plan is known, so the plan decides
+        return EvaluateExpansion(requiresVip || vipKnown, requiresCurrentGateway, quotaReached);
     }
 
     /// <summary>启动预飞：登录优先于权益选择，且永远不要求当前网关。</summary>

@@ -19,6 +19,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
     public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
+    public AiGatewaySubscriptionAccountsViewModel SubscriptionAccountsVM { get; } = new();
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -35,6 +36,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Statistics, "chart", "AI_GATEWAY_NAV_STATISTICS", StatisticsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
         SelectedNavItem = NavItems[0];
     }
 

@@ -71,6 +71,7 @@ public partial class MainWindowViewModel : ViewModelBase
         WeakReferenceMessenger.Default.Register<PresentOverlayMessage>(this, (r, m) => ShowOverlay(m.Content));
         WeakReferenceMessenger.Default.Register<UpgradeViewRequestedMessage>(this, (r, m) => ShowOverlay(m.Content));
         WeakReferenceMessenger.Default.Register<AiGatewayWriteGateMessage>(this, (r, m) => ShowOverlay(m.View));
+        WeakReferenceMessenger.Default.Register<AiGatewayLoginNavigationRequest>(this, (r, m) => ShowOverlay(m.Page));
         WeakReferenceMessenger.Default.Register<OpenRewriteRuleMessage>(this, (r, m) => RunOnUiThread(() => OpenRewriteRule(m)));
     }
 

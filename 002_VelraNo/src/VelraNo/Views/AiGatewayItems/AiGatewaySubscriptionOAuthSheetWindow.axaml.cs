@@ -60,7 +60,7 @@ public partial class AiGatewaySubscriptionOAuthSheetWindow : Window
     public AiGatewaySubscriptionOAuthSheetWindow(
         AiGatewaySubscriptionAccountsViewModel viewModel,
         SubscriptionProviderInfo provider,
-        SubscriptionAccount? account)
+        SubscriptionAccount? account = null)
         : this()
     {
         _viewModel = viewModel;

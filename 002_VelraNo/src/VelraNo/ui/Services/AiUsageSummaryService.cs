@@ -17,16 +17,16 @@ namespace VelraNo.Services
         long? PlanParallelLimit = null)
     {
         public string ProviderIconName =>
-            AiGatewayProvider.ResolveIconName(ChannelType, Name);
+            AiGatewayProvider.ResolveIconName(ChannelType, Name, null);
 
         public string LocalizedChannelType =>
             string.IsNullOrEmpty(ChannelType) ? string.Empty : Helpers.LanguageManager.GetTranslatedText(AiGatewayProvider.ChannelTypePrefix + ChannelType);
 
         public bool HasChannelType => !string.IsNullOrEmpty(ChannelType);
 
-        public string LocalizedHealthStatus => Helpers.AiGatewayUiSafety.ChannelHealthText(DerivedStatus, Enabled);
+        public string LocalizedHealthStatus => Helpers.AiGatewayUiSafety.ChannelHealthText(DerivedStatus, Enabled, DerivedStatus);
 
-        public Avalonia.Media.IBrush HealthTextBrush => Avalonia.Media.Brush.Parse(Helpers.AiGatewayUiSafety.ChannelHealthTextColorHex(DerivedStatus, Enabled));
+        public Avalonia.Media.IBrush HealthTextBrush => Avalonia.Media.Brush.Parse(Helpers.AiGatewayUiSafety.ChannelHealthTextColorHex(DerivedStatus, Enabled, DerivedStatus));
 
         public bool HasPlanLevel => !string.IsNullOrWhiteSpace(PlanLevel);
 
