@@ -28,14 +28,14 @@ public class AiGatewayStatisticsTests
         return (await new HttpClient().SendAsync(request)).StatusCode;
     }
 
-    private static async Task<(AiGatewayStatisticsViewModel Page, string Token, string ChannelId)> StatisticsPageAsync(string upstream)
+    private static async Task<(AiGatewayStatisticsViewModel Page, string Token, string ChannelId, AiGatewayViewModel Hub)> StatisticsPageAsync(string upstream)
     {
         SignIn(true);
         var channel = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
         var key = await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
         var hub = new AiGatewayViewModel();
         hub.NavigateTo(AiGatewaySubPage.Statistics);
-        return (hub.StatisticsVM, key.Token!, channel.Id!);
+        return (hub.StatisticsVM, key.Token!, channel.Id!, hub);
     }
 
     [AvaloniaFact]
@@ -43,7 +43,7 @@ public class AiGatewayStatisticsTests
     {
         await WithGateway("1.5.0", async (proxy, upstream) =>
         {
-            var (page, token, _) = await StatisticsPageAsync(upstream);
+            var (page, token, _, _) = await StatisticsPageAsync(upstream);
             foreach (var model in new[] { "echo-1", "echo-1", "nope" })
             {
                 await SendAsync(proxy, token, model);
@@ -69,7 +69,7 @@ public class AiGatewayStatisticsTests
     {
         await WithGateway("1.5.0", async (proxy, upstream) =>
         {
-            var (page, token, channelId) = await StatisticsPageAsync(upstream);
+            var (page, token, channelId, _) = await StatisticsPageAsync(upstream);
             // a price that makes one request cost $7 (3 input + 4 output tokens at $1 each)
             var pricing = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:11581/admin/pricing")
             {
@@ -98,6 +98,29 @@ public class AiGatewayStatisticsTests
             await page.DeleteBudgetCommand.ExecuteAsync(page.Budgets.Single());
             Assert.Empty(page.Budgets);
             Assert.Equal(HttpStatusCode.OK, await SendAsync(proxy, token, "echo-1"));
+        });
+    }
+
+    /// <summary>Usage records: the requests listed, the cost trend's day opens its top models and channels.</summary>
+    [AvaloniaFact]
+    public async Task The_usage_records_page_lists_the_requests_and_drills_into_a_day_of_the_cost_trend()
+    {
+        await WithGateway("1.5.0", async (proxy, upstream) =>
+        {
+            var (_, token, _, hub) = await StatisticsPageAsync(upstream);
+            await SendAsync(proxy, token, "echo-1");
+            hub.OnPageActivated();
+            hub.NavigateTo(AiGatewaySubPage.UsageRecords);
+            var records = hub.UsageRecordsVM;
+            await Until(() => records.RequestsVM.VisibleRequests.Count == 1 && records.StatisticsVM.CostTrendBucketCount > 0 && !records.StatisticsVM.IsLoading);
+            var last = records.StatisticsVM.CostTrendBucketCount - 1;
+            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), records.StatisticsVM.CostTrendDayAt(last));
+            Assert.True(records.StatisticsVM.SetCostTrendPointerHover(last, 0, 1, 1, 10, 10));
+            records.StatisticsVM.SelectCostTrendDay(records.StatisticsVM.CostTrendDayAt(last)!);
+            await Until(() => records.StatisticsVM.TrendDrilldownModelRows.Count == 1 && !records.StatisticsVM.IsTrendDrilldownLoading);
+            Assert.Equal("echo-1", records.StatisticsVM.TrendDrilldownModelRows[0].Title);
+            Assert.Equal("local", Assert.Single(records.StatisticsVM.TrendDrilldownChannelRows).Title);
+            hub.OnPageDeactivated();
         });
     }
 

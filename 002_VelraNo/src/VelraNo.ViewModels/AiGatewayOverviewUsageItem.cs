@@ -178,6 +178,9 @@ public partial class UsageStatItem(UsageStat stat, string groupBy) : ObservableO
     [ObservableProperty]
     public partial IReadOnlyList<double>? Sparkline { get; set; }
 
+    /// <summary>The row's recent values (its sparkline's points) that the row chart's hover indexes.</summary>
+    public IReadOnlyList<double> RecentValues => Sparkline ?? Array.Empty<double>();
+
     [ObservableProperty]
     public partial bool ShowsSparkline { get; set; }
 

@@ -20,6 +20,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
     public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
     public AiGatewaySubscriptionAccountsViewModel SubscriptionAccountsVM { get; } = new();
+    public AiGatewayUsageRecordsViewModel UsageRecordsVM { get; }
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -36,6 +37,8 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Statistics, "chart", "AI_GATEWAY_NAV_STATISTICS", StatisticsVM));
+        UsageRecordsVM = new AiGatewayUsageRecordsViewModel(StatisticsVM, RequestsVM);
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.UsageRecords, "list", "AI_GATEWAY_NAV_USAGE_RECORDS", UsageRecordsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
         SelectedNavItem = NavItems[0];
     }

@@ -67,7 +67,7 @@ public partial class AiGatewayUsageRecordsView : UserControl
 
     private void OnRequestsVmPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName != nameof(AiGatewayRequestsViewModel.IsShowingDetail))
+        if (e.PropertyName != nameof(AiGatewayRequestDiagnosticsViewModel.IsShowingDetail))
         {
             return;
         }

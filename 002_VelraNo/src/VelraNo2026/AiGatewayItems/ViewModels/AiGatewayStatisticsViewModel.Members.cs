@@ -98,8 +98,10 @@ public partial class AiGatewayStatisticsViewModel
     [ObservableProperty] private string _budgetPeriod = "monthly";
     [ObservableProperty] private ISeries[] _trendSeries = [];
     [ObservableProperty] private Axis[] _trendXAxes = [new Axis()];
+    [ObservableProperty] private ISeries[] _costTrendSeries = [];
     [ObservableProperty] private string? _costTrendHoverText;
 
+    public LiveChartsCore.SkiaSharpView.Painting.SolidColorPaint LegendTextPaint { get; } = new(SkiaSharp.SKColors.Gray);
     public static IReadOnlyList<string> BudgetPeriods { get; } = ["daily", "weekly", "monthly"];
     public bool HasBudgets => Budgets.Count > 0;
     public string SummaryTotalCostDisplay => SummaryTotalCost.ToString("$0.0000", CultureInfo.InvariantCulture);
@@ -236,6 +238,7 @@ public partial class AiGatewayStatisticsViewModel
             Values = stats.Buckets.Select(b => (double)(b.Segments.FirstOrDefault(x => x.Model == s.Model)?.RequestCount ?? 0)).ToArray(),
         }).ToArray();
         TrendXAxes = [new Axis { Labels = labels, LabelsRotation = 0, TextSize = 11 }];
+        CostTrendSeries = [new ColumnSeries<double> { Name = "USD", Values = stats.Buckets.Select(b => b.TotalCost).ToArray() }];
         OnPropertyChanged(nameof(CostTrendBucketCount));
     }
 
