@@ -2,9 +2,6 @@ namespace VelraNo.Models;
 
 public partial class AiAllowance
 {
-    /// <summary>Order of the allowance's window among a resource's windows (the shortest first).</summary>
-    public int WindowIndex { get; set; }
-
     /// <summary>Which of a resource's allowances counts first (route plans pick the lowest).</summary>
     public int Priority { get; set; }
 
@@ -16,4 +13,8 @@ public partial class AiAllowance
     [System.Text.Json.Serialization.JsonIgnore]
     public double Capacity => double.TryParse(Total, System.Globalization.NumberStyles.Float,
         System.Globalization.CultureInfo.InvariantCulture, out var total) ? total : double.MaxValue;
+
+    /// <summary>The window's place among the resource's windows (the ledger shows the first).</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("window_index")]
+    public int WindowIndex { get; set; }
 }

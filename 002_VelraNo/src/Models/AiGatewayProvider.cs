@@ -19,6 +19,8 @@ namespace VelraNo.Models
         public const string Anthropic = "anthropic";
         // the OpenAI chat protocol, as mappings name their source protocol
         public const string OpenAIChat = "openai";
+        // language key of a channel type's name: this prefix + the type
+        public const string ChannelTypePrefix = "ai_gateway_channel_type_";
 
         private readonly string _id;
         private readonly string _displayNameZh;

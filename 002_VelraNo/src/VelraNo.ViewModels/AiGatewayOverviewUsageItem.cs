@@ -178,6 +178,9 @@ public partial class UsageStatItem(UsageStat stat, string groupBy) : ObservableO
     [ObservableProperty]
     public partial IReadOnlyList<double>? Sparkline { get; set; }
 
+    /// <summary>The row's recent values (its sparkline's points) that the row chart's hover indexes.</summary>
+    public IReadOnlyList<double> RecentValues => Sparkline ?? Array.Empty<double>();
+
     [ObservableProperty]
     public partial bool ShowsSparkline { get; set; }
 
@@ -198,7 +201,7 @@ public partial class UsageStatItem(UsageStat stat, string groupBy) : ObservableO
 
     [ObservableProperty]
     public partial LiveChartsCore.SkiaSharpView.Axis[] ExpandedYAxes { get; set; } =
-        [AiGatewayOverviewUsageSummaryViewModel.CreateYAxis()];
+        [new LiveChartsCore.SkiaSharpView.Axis { TextSize = 10 }];
 
     [ObservableProperty]
     public partial bool ShowsNotProvided { get; set; }

@@ -21,6 +21,9 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayRoutingStrategyViewModel RoutingStrategyVM { get; } = new();
     // route plans have no sub-page: the routing page shows them
     public AiGatewayRoutePlansViewModel RoutePlansVM { get; } = new();
+    public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
+    public AiGatewaySubscriptionAccountsViewModel SubscriptionAccountsVM { get; } = new();
+    public AiGatewayUsageRecordsViewModel UsageRecordsVM { get; }
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -37,6 +40,10 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.RoutingStrategy, "route", "AI_GATEWAY_NAV_ROUTING", RoutingStrategyVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Statistics, "chart", "AI_GATEWAY_NAV_STATISTICS", StatisticsVM));
+        UsageRecordsVM = new AiGatewayUsageRecordsViewModel(StatisticsVM, RequestsVM);
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.UsageRecords, "list", "AI_GATEWAY_NAV_USAGE_RECORDS", UsageRecordsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
         SelectedNavItem = NavItems[0];
     }
 
