@@ -230,10 +230,14 @@ public class AiGatewayTests
         Directory.CreateDirectory(AiGatewayConfHelper.EtcDirectory);
         File.WriteAllText(AiGatewayConfHelper.ConfigFilePath, $"proxy_port = {proxy}\nadmin_port = {admin}\n");
         PointClientAt(admin);
+        // the gateway's lifecycle handler (matched by the row's service type) prepares its folders before the start
+        var credentials = Path.Combine(new ServiceConfigData().VelraNoRootPath, "ai-gateway", "credentials");
+        if (Directory.Exists(credentials)) Directory.Delete(credentials, true);
         try
         {
             var start = await ServiceManager.ManageServiceAsync("AI Gateway", "start", autoRefresh: false);
             Assert.True(start.Success, start.ErrorMessage);
+            Assert.True(Directory.Exists(credentials));
             Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus("AI Gateway"));
             for (int i = 0; i < 100 && !await AiGatewayAdminClient.HealthCheckAsync(); i++) await Task.Delay(100);
             Assert.Equal("1.5.0", (await AiGatewayAdminClient.GetDiagnosticsAsync()).Version);

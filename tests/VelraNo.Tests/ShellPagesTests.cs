@@ -125,6 +125,13 @@ public class ShellPagesTests
         Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Language");
         Assert.Equal("en", DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey));
         window.Close();
+
+        // the chosen theme is applied again at the next start
+        again.SelectedTheme = "dark";
+        Application.Current.RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Light;
+        Assert.True(((App)Application.Current).StartAppDatabase());
+        Assert.Equal(Avalonia.Styling.ThemeVariant.Dark, Application.Current.RequestedThemeVariant);
+        again.SelectedTheme = GlobalConfig.LightValue;
     }
 
     [AvaloniaFact]

@@ -101,6 +101,7 @@ namespace VelraNo.ServiceProcessManager
             AddPhpServiceConfigs();
             AddTunnelServiceConfigs();
             AddAiGatewayServiceConfig();
+            AddMailpitServiceConfig();
         }
 
         // The PHP rows of the service list ("PHP 8.2" …): PHP's FastCGI server on the address the sites' vhosts pass

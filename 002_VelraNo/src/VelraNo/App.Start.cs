@@ -39,7 +39,7 @@ public partial class App
 
     /// <summary>
     /// AppInitializer.InitializeApplication(): folders, the app database on a fresh folder (schema, seed, default
-    /// settings, keys) or an existing one brought up to date (migrations), services, rewrite rules; then the language.
+    /// settings, keys) or an existing one brought up to date (migrations), services, rewrite rules; then the language and theme.
     /// </summary>
     internal bool StartAppDatabase()
     {
@@ -50,6 +50,8 @@ public partial class App
             // the language chosen on the Settings page (global_configs), else the system's
             LanguageManager.LoadLanguage(DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentLanguageKey) is { Length: > 0 } language
                 ? language : LanguageManager.GetSystemPreferredSupportedLanguageCode());
+            // and its theme
+            ViewModels.SettingViewModel.ApplyTheme(DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentAppTheme));
             return true;
         }
         catch (Exception ex)

@@ -63,9 +63,11 @@ namespace VelraNo.ServiceProcessManager
             return "unknown";
         }
 
-        private IServiceLifecycleHandler? FindLifecycleHandler(string serviceName)
+        // by the service's name, or by its type (the AI gateway's handler names the type Constants.AIGATEWAY, the row is "AI Gateway")
+        private IServiceLifecycleHandler? FindLifecycleHandler(string serviceName, ServiceConfig config)
         {
-            return _lifecycleHandlers.FirstOrDefault(h => serviceName.StartsWith(h.ServiceNameMatcher, StringComparison.OrdinalIgnoreCase));
+            return _lifecycleHandlers.FirstOrDefault(h => serviceName.StartsWith(h.ServiceNameMatcher, StringComparison.OrdinalIgnoreCase)
+                || config.ServiceType.Equals(h.ServiceNameMatcher, StringComparison.OrdinalIgnoreCase));
         }
 
         private void InitializePidCache()
@@ -190,7 +192,7 @@ namespace VelraNo.ServiceProcessManager
             }
 
             // Look up any lifecycle handler that was registered via DI for this service
-            var lifecycleHandler = FindLifecycleHandler(serviceName);
+            var lifecycleHandler = FindLifecycleHandler(serviceName, config);
             if (lifecycleHandler != null)
             {
                 DebugLog.Log($"[StartService] Executing PreStartSetupAsync for '{serviceName}' via {lifecycleHandler.GetType().Name}");

@@ -128,13 +128,19 @@ namespace VelraNo.ViewModels
             {
                 var value = GetType().GetProperty(e.PropertyName)!.GetValue(this);
                 DatabaseHelper.UpsertSettingByKeyName(setting, value is bool on ? (on ? "1" : GlobalConfig.TurnOff) : value?.ToString() ?? string.Empty);
-                if (e.PropertyName == nameof(SelectedTheme) && Application.Current is { } app)
-                    app.RequestedThemeVariant = SelectedTheme == "dark" ? ThemeVariant.Dark : ThemeVariant.Light;
+                if (e.PropertyName == nameof(SelectedTheme)) ApplyTheme(SelectedTheme);
             }
             else if (e.PropertyName.StartsWith("Selected") && GetType().GetProperty(e.PropertyName)!.GetValue(this) is VersionItem version)
             {
                 _ = SaveDefaultVersionAsync(version);
             }
+        }
+
+        /// <summary>Applies a stored theme (current_app_theme): dark, else light; at each change and at start.</summary>
+        public static void ApplyTheme(string? theme)
+        {
+            if (Application.Current is { } app)
+                app.RequestedThemeVariant = theme == "dark" ? ThemeVariant.Dark : ThemeVariant.Light;
         }
 
         private static async Task SaveDefaultVersionAsync(VersionItem version)
