@@ -154,6 +154,7 @@ public class PackageTests
     {
         WriteArchive(0, "mariadb-10.11-10.11.6.tar.gz");
         WriteArchive(0, "mariadb-11.4-11.4.5.tar.gz");
+        WriteArchive(0, "java-8-8.0.0.tar.gz");
         var api = await StartStandIn();
         var packages = new ServiceConfigData().VelraNoPackagePath;
         try
@@ -169,9 +170,18 @@ public class PackageTests
                 Assert.True(File.Exists(Path.Combine(AppSettings.basePath, "etc", "mariadb", version, "my.ini")));
             }
             Assert.Equal(VersionSwitchStatus.NotInstalled, (await VersionSwitchService.SwitchVersionAsync("mariadb", "12.0")).Status);
+
+            // a runtime's switch stores the default version that the Settings page shows for it (Java: the "java" rows)
+            Assert.Equal(PackageInstallStatus.Ok, (await PackageInstallService.InstallAsync("java", "8", new Progress<PackageProgress>())).Status);
+            AppSettings.Instance.RefreshServiceList();
+            Assert.Equal(VersionSwitchStatus.Ok, (await VersionSwitchService.SwitchVersionAsync("java", "8")).Status);
+            var settings = new VelraNo.ViewModels.SettingViewModel();
+            settings.LoadData();
+            Assert.Equal("8", settings.SelectedOpenJDKVersion?.VersionNumber);
         }
         finally
         {
+            await PackageUninstallService.UninstallAsync("java", "8");
             await PackageUninstallService.UninstallAsync("mariadb", "10.11");
             await PackageUninstallService.UninstallAsync("mariadb", "11.4");
             await Cleanup(api);

@@ -4,7 +4,7 @@ namespace VelraNo.ServiceProcessManager
 {
     // The entry the list above lacks for the Mailpit row of the services list (service key Constants.MAILPIT), which the
     // Email delivery page and the Dashboard's cards start and stop: the binary of its package
-    // (package/mailpit/<version>/mailpit), on Mailpit's own addresses (web UI 8025, SMTP 1025); Mailpit reads no config
+    // (package/mailpit/<version>[/bin]/mailpit, as ConfHelper's template names it), on Mailpit's own addresses (web UI 8025, SMTP 1025); Mailpit reads no config
     // file (ConfHelper's etc/mailpit/mailpit.conf holds its MP_* environment).
     public partial class ServiceConfigData
     {
@@ -12,8 +12,8 @@ namespace VelraNo.ServiceProcessManager
         {
             foreach (var row in VelraNo.Data.ServiceData.AllServiceList.Where(s => s.ServiceName == VelraNo.Constants.MAILPIT))
             {
-                var mailpit = FindBinary(new[] { Path.Combine(VelraNoPackagePath, row.ServiceName, row.MajorVersion, "mailpit"),
-                    Path.Combine(VelraNoPackagePath, row.ServiceName, "mailpit") }, "/usr/bin/mailpit");
+                var mailpit = FindBinary(new[] { Path.Combine(VelraNoPackagePath, row.ServiceName, row.MajorVersion, "bin", "mailpit"),
+                    Path.Combine(VelraNoPackagePath, row.ServiceName, row.MajorVersion, "mailpit") }, "/usr/bin/mailpit");
                 AddIfMissing(new ServiceConfig
                 {
                     Name = row.DisplayName,

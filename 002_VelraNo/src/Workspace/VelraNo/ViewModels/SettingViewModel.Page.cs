@@ -65,7 +65,7 @@ namespace VelraNo.ViewModels
                 SelectedNodeJsVersion = Fill(NodeJsVersions, "nodejs");
                 SelectedPythonVersion = Fill(PythonVersions, "python");
                 SelectedGoVersion = Fill(GoVersions, "go");
-                SelectedOpenJDKVersion = Fill(OpenJDKVersions, "openjdk");
+                SelectedOpenJDKVersion = Fill(OpenJDKVersions, "java");
                 SelectedNetSDKVersion = Fill(NetSDKVersions, "netsdk");
                 SelectedRubyVersion = Fill(RubyVersions, "ruby");
                 SelectedRustVersion = Fill(RustVersions, "rust");
