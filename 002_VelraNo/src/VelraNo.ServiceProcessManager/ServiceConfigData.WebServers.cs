@@ -24,6 +24,13 @@ namespace VelraNo.ServiceProcessManager
                     config.ExecutablePath = WithoutExe(config.ExecutablePath)!;
                     config.ActualExecutablePath = WithoutExe(config.ActualExecutablePath);
                     config.StopExecutablePath = WithoutExe(config.StopExecutablePath);
+                    // as the MariaDB 10.11 entry: mariadbd/mysqld refuse to run as root unless told the user, and the
+                    // process is known by its binary's name (/proc/<pid>/comm: mariadbd, mysqld)
+                    if (config.ServiceType is "MARIADB" or "MYSQL" && !config.Arguments.Contains("--user="))
+                    {
+                        config.Arguments += " --user=root";
+                        config.ProcessNameMatcher = Path.GetFileName(config.ExecutablePath);
+                    }
                 }
 
                 // Databases and caches that Debian serves in the same version: a binary the package lacks is Debian's.
