@@ -30,6 +30,17 @@ namespace VelraNo.ViewModels.AiGatewayItems
         public const string SparklineWeek = "7d";
         public const string SparklineMonth = "30d";
         public const string SparklineTotal = "all";
+
+        // Proxy paths and client environment names shown by the key receipt (AiGatewayKeyReceipt).
+        public const string OpenAiApiBasePath = "/v1";
+        public const string ChatCompletionsPath = "/v1/chat/completions";
+        public const string ResponsesPath = "/v1/responses";
+        public const string MessagesPath = "/v1/messages";
+        public const string AnthropicApiBasePath = "";
+        public const string OpenAiBaseUrlEnvVar = "OPENAI_BASE_URL";
+        public const string OpenAiApiKeyEnvVar = "OPENAI_API_KEY";
+        public const string AnthropicBaseUrlEnvVar = "ANTHROPIC_BASE_URL";
+        public const string AnthropicApiKeyEnvVar = "ANTHROPIC_API_KEY";
     }
 
     // Language keys of the ledger windows.
@@ -39,5 +50,10 @@ namespace VelraNo.ViewModels.AiGatewayItems
         public const string AiGatewayLedgerRangeWeek = "ai_gateway_ledger_range_week";
         public const string AiGatewayLedgerRangeMonth = "ai_gateway_ledger_range_month";
         public const string AiGatewayLedgerRangeTotal = "ai_gateway_ledger_range_total";
+
+        // Protocol ids of the key receipt's first-call examples.
+        public const string AiGatewayProtocolOpenAiChat = "openai_chat";
+        public const string AiGatewayProtocolOpenAiResponses = "openai_responses";
+        public const string AiGatewayProtocolAnthropicMessages = "anthropic_messages";
     }
 }

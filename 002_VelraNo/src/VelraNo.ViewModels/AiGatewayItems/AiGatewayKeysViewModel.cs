@@ -13,7 +13,6 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
-using VelraNoApp;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 

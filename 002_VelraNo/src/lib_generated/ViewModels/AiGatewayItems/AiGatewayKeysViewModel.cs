@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
-public partial class AiGatewayKeysViewModel : ObservableObject
+public partial class AiGatewayKeysViewModel : ViewModelBase
 {
     public bool IsLoading
     {

@@ -10,37 +10,11 @@ using VelraNo.Services;
 using VelraNo.Utils;
 using VelraNo.ViewModels;
 using VelraNo.Views;
-using VelraNo.Views.SubscriptionPages;
 
 namespace VelraNo.ViewModels.AiGatewayItems
 {
     public partial class AiGatewayKeysViewModel : ViewModelBase
     {
-        private async Task RevokeKeyAsync(string id)
-        {
-            var confirmed = await _dialogService.ShowConfirmation(
-                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyTitle),
-                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyMessage),
-                LanguageManager.GetTranslatedText(LanguageTokens.AiGatewayViewModelRevokeKeyTitle),
-                destructive: true);
-            if (confirmed != true) return;
-
-            ErrorMessage = null;
-            try
-            {
-                var writeLease = AiGatewayWriteGate.CaptureLease();
-                var response = await (_revokeKey
-                    ?? (tokenId => _api.RevokeAiGatewayKeyAsync(tokenId, writeLease.RevocationToken)))(id);
-                ShowReceipt(id, response);
-                await RefreshAsync();
-            }
-            catch (Exception ex)
-            {
-                ErrorMessage = ex.Message;
-                DebugLog.Log($"[AI Gateway] revoke key {id} failed: {ex.Message}", DebugLog.Error);
-            }
-        }
-
         private async Task SaveKeyAndConfirmRouteChangeAsync()
         {
             if (IsSavingKey || !CanSaveKey) return;
