@@ -15,6 +15,11 @@ namespace VelraNo.Models;
 /// </summary>
 public static class AiGatewayClientKinds
 {
+    // Ids of the kinds that client cards name (the same ids as in All).
+    public const string ClaudeCode = "claude-code";
+    public const string Codex = "codex";
+    public const string OpenClaw = "openclaw";
+
     public static string? Normalize(string? clientKind) => clientKind?.Trim().Replace('_', '-') is { Length: > 0 } c ? c : null;
 
     public static string? DisplayName(string? clientKind)
