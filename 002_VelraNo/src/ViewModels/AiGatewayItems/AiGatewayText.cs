@@ -27,6 +27,17 @@ public static class AiGatewayConstants
     public const string SparklineWeek = "7d";
     public const string SparklineMonth = "30d";
     public const string SparklineTotal = "30d";
+
+    // Proxy paths and client environment names shown by the key receipt (AiGatewayKeyReceipt).
+    public const string OpenAiApiBasePath = "/v1";
+    public const string ChatCompletionsPath = "/v1/chat/completions";
+    public const string ResponsesPath = "/v1/responses";
+    public const string MessagesPath = "/v1/messages";
+    public const string AnthropicApiBasePath = "";
+    public const string OpenAiBaseUrlEnvVar = "OPENAI_BASE_URL";
+    public const string OpenAiApiKeyEnvVar = "OPENAI_API_KEY";
+    public const string AnthropicBaseUrlEnvVar = "ANTHROPIC_BASE_URL";
+    public const string AnthropicApiKeyEnvVar = "ANTHROPIC_API_KEY";
 }
 
 public static class LanguageTokens
@@ -35,4 +46,9 @@ public static class LanguageTokens
     public const string AiGatewayLedgerRangeWeek = "AI_GATEWAY_LEDGER_RANGE_WEEK";
     public const string AiGatewayLedgerRangeMonth = "AI_GATEWAY_LEDGER_RANGE_MONTH";
     public const string AiGatewayLedgerRangeTotal = "AI_GATEWAY_LEDGER_RANGE_TOTAL";
+
+    // Protocol ids of the key receipt's first-call examples.
+    public const string AiGatewayProtocolOpenAiChat = "openai_chat";
+    public const string AiGatewayProtocolOpenAiResponses = "openai_responses";
+    public const string AiGatewayProtocolAnthropicMessages = "anthropic_messages";
 }
