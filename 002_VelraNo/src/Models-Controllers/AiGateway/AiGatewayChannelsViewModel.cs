@@ -10,63 +10,35 @@ namespace VelraNo.ViewModels.AiGatewayItems;
 
 public partial class AiGatewayChannelsViewModel : ViewModelBase
 {
-    [ObservableProperty] private string _newChannelBillingStructure = AiChannelKind.BillingCatalog.DefaultStructureId;
     [ObservableProperty] private bool _isAdvancedSettingsExpanded;
 
-    [ObservableProperty] private string _newChannelSubscriptionExpiresAt = string.Empty;
-    [ObservableProperty] private string _newChannelBalanceSource = "API";
-
-    [ObservableProperty] private string _newChannelOssBillingKind = "level-storage";
-
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(NewChannelShowQuotaBlockPanel))]
-    [NotifyPropertyChangedFor(nameof(NewChannelShowPeriodicCapFields))]
-    [NotifyPropertyChangedFor(nameof(NewChannelShowBalanceCapFields))]
-    [NotifyPropertyChangedFor(nameof(NewChannelPeriodicCapPeriodLabel))]
     private string _newChannelQuotaType = "balance";
     [ObservableProperty] private double _newChannelQuotaLimitUsd;
     [ObservableProperty] private string _newChannelQuotaPeriod = "monthly";
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(NewChannelModelsStatus))]
     private bool _isDiscovering;
     [ObservableProperty] private string? _discoverError;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(NewChannelModelsHint))]
     private bool _newChannelUseAllModels;
 
     [ObservableProperty] private bool _isTesting;
     [ObservableProperty] private TestChannelResult? _testResult;
 
-    [ObservableProperty] private bool _isProbing;
     [ObservableProperty] private string? _probeUpstreamKind;
     [ObservableProperty] private string? _probeNormalizedBaseUrl;
     [ObservableProperty] private string? _probeErrorMessage;
 
-    [ObservableProperty] private bool _isCapabilityProbing;
     [ObservableProperty] private AiChannelProbeResult? _capabilityProbe;
     [ObservableProperty] private bool _isCapabilityErrorsExpanded;
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(CapabilityProbeErrorPanelAccent))]
     private string? _capabilityProbeErrorMessage;
 
-    [ObservableProperty] private int _ledgerRangeIndex = DefaultLedgerRangeDayCount switch
-    {
-        30 => 0,
-        90 => 1,
-        180 => 2,
-        365 => 3,
-        _ => 0
-    };
     [ObservableProperty] private bool _isLedgerLoading;
     [ObservableProperty] private bool _isTestingAll;
 
-    [ObservableProperty] private bool _isModelPricingLoading;
-
-    [ObservableProperty] private bool _modelPricingLoaded;
-    [ObservableProperty] private string? _modelPricingError;
-    [ObservableProperty] private string? _modelPricingNotice;
     [ObservableProperty] private int _modelPricingUnpricedCount;
 
     // OAuth 2.0 orchestration.

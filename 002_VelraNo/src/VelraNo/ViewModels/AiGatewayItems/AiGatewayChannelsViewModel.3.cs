@@ -20,22 +20,4 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             iun = true;
         }
     }
-
-    partial void OnIsManualModelEntryChanged(bool value)
-    {
-        if (!value && DiscoveredModels.Count == 0 && !IsDiscovering && !string.IsNullOrWhiteSpace(NewChannelApiKey))
-        {
-            _ = DiscoverModelsAsync();
-        }
-    }
-
-    partial void OnConnectivityResultChanged(AiChannelProbeResult? value)
-    {
-        ApplyProbeResultToEditingChannel(value);
-    }
-
-    partial void OnCurrentPageChanged(int value)
-    {
-        RefreshPagedChannels();
-    }
 }

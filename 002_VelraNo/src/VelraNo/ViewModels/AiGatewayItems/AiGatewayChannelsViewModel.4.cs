@@ -96,8 +96,6 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(EditUseCustomModels))]
     private bool _editCustomModelsEnabled = true;
 
-    [ObservableProperty]
-    private double _editWeight = 1.0;
 
     // P6-10 — Override billing structure.
     [ObservableProperty]
@@ -186,8 +184,6 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     [ObservableProperty]
     private int _newChannelMaxRetries = 1;
 
-    [ObservableProperty]
-    private double _newChannelWeight = 1.0;
 
     // P6-10 — initial billing structure override.
     [ObservableProperty]

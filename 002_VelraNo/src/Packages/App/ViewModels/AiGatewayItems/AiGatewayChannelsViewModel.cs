@@ -27,8 +27,6 @@ public partial class AiGatewayChannelsViewModel
 
 public partial class AiGatewayChannelsViewModel : ViewModelBase
 {
-    [ObservableProperty]
-    private ObservableCollection<AiChannelViewModel> _channels;
 
     [ObservableProperty]
     private ObservableCollection<AiGatewayChannelItem> _cardEntries;

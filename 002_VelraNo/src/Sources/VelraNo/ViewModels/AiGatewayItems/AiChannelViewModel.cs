@@ -196,10 +196,10 @@ public partial class AiChannelViewModel : ObservableObject
     public bool ShowTrustedQuota => QuotaAllowance is not null;
     public bool ShowTrustedBalance => BalanceAllowance is not null;
 
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasPrimaryTrustedAllowance), "HasPrimaryTrustedAllowanceProgress", "PrimaryTrustedAllowanceBrush", nameof(PrimaryTrustedAllowanceTextBrush))]
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasPrimaryTrustedAllowance), nameof(PrimaryTrustedAllowanceTextBrush))]
     private AiAllowance? _primaryTrustedAllowance;
 
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasPrimaryCardAllowance), "HasPrimaryCardAllowanceProgress", "PrimaryCardAllowanceBrush", nameof(PrimaryCardAllowanceTextBrush), nameof(IsPrimaryCardAllowanceStale), nameof(PrimaryCardAllowanceStaleText), nameof(HasPrimaryCardAllowanceExpiry), nameof(PrimaryCardAllowanceExpiryDisplay))]
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasPrimaryCardAllowance), nameof(PrimaryCardAllowanceTextBrush), nameof(IsPrimaryCardAllowanceStale), nameof(PrimaryCardAllowanceStaleText), nameof(HasPrimaryCardAllowanceExpiry), nameof(PrimaryCardAllowanceExpiryDisplay))]
     private AiAllowance? _primaryCardAllowance;
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(RouteUsageSummary), nameof(RouteUsageBrush))]
