@@ -10,4 +10,8 @@ public partial class AiAllowance
     [System.Text.Json.Serialization.JsonIgnore]
     public double Capacity => double.TryParse(Total, System.Globalization.NumberStyles.Float,
         System.Globalization.CultureInfo.InvariantCulture, out var total) ? total : double.MaxValue;
+
+    /// <summary>Whether the card shows a remaining-share bar (the fraction is known).</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public bool HasRemainingBar => RemainingFraction != null;
 }

@@ -47,6 +47,11 @@ public class AiChannelModelPricingRow
 
 public class AiChannelModelPricingEntry
 {
+    // values of price_source
+    public const string SourceCatalog = "catalog";
+    public const string SourceManual = "manual";
+    public const string SourceLegacy = "legacy";
+
     [JsonPropertyName("id")]
     public string Id { get; set; } = "";
 

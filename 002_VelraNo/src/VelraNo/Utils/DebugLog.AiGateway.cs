@@ -4,6 +4,9 @@ namespace VelraNo.Utils;
 
 public static partial class DebugLog
 {
+    /// <summary>Passed for the member/file (or bucket) part where a line needs no header: empty.</summary>
+    public const string SkipHeaderName = "";
+
     /// <summary>
     /// Logs a failure (the AI gateway admin client's "[AiGateway] … failed" lines).
     /// </summary>

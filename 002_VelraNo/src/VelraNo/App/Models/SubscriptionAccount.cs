@@ -8,6 +8,13 @@ namespace VelraNo.Models
 {
     public class SubscriptionAccount
     {
+        // values of status
+        public const string StatusActive = "active";
+        public const string StatusExpired = "expired";
+        public const string StatusNeedsRefresh = "needs_refresh";
+        public const string StatusRateLimited = "rate_limited";
+        public const string StatusDisabled = AiGatewayStatus.Disabled;
+
         [JsonPropertyName("id")]
         public string Id { get; set; } = string.Empty;
 

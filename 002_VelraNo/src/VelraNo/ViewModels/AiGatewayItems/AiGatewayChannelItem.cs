@@ -31,6 +31,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         /// <summary>Channel id for API entries; owning channel id for account entries.</summary>
         public string Id { get; set; } = string.Empty;
+
+        /// <summary>Channel ids this card stands for (the focus highlight looks a channel up by them).</summary>
+        public IReadOnlyList<string> MemberChannelIds => string.IsNullOrEmpty(Id) ? Array.Empty<string>() : new[] { Id };
         public string Name { get; set; } = string.Empty;
         public string ChannelType { get; set; } = string.Empty;
 

@@ -13,7 +13,6 @@ using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
 using VelraNo.Views;
-using VelraNo.Views.AiGateway;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 

@@ -114,7 +114,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
             await OnChannelModelsChangedAsync(channelId);
 
-            if (Channels.All(item => item.Id != channelId || item.BoundModelsCount == 0))
+            if (Channels.All(item => item.Id != channelId || item.HasNoModels))
             {
                 IsEditingChannel = false;
             }

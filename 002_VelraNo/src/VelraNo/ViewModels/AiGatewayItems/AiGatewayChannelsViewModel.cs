@@ -36,9 +36,9 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
     // MARK: - Card grid / local filter
 
-    public int AvailableChannelCount => CardEntries.Count(item => item.IsAvailable);
+    public int AvailableChannelCount => CardEntries.Count(item => item.IsAvailableEntry);
 
-    public int AllowanceChannelCount => CardEntries.Count(item => item.IsAllowance);
+    public int AllowanceChannelCount => CardEntries.Count(item => item.HasAllowance);
 
     public int CardEntryCount => CardEntries.Count;
 
@@ -110,8 +110,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             ? null
             : Channels.FirstOrDefault(channel =>
                 channel.ChannelType == AiChannelProvider.OpenAiCompatibility
-                && channel.ModelsList.Contains(FocusedModel!)
-                && channel.ModelsList.Contains(AiChannelProvider.BuiltInProbeModelId))?.Id;
+                && channel.Models.Contains(FocusedModel!)
+                && channel.Models.Contains(AiChannelProvider.BuiltInProbeModelId))?.Id;
     }
 
     public bool HasChannelLoadError =>
@@ -407,13 +407,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         get
         {
-            var index = Array.IndexOf(BillingStructureValues, EditBillingStructure);
+            var index = Array.IndexOf(BillingStructureOptions, EditBillingStructure);
             return index < 0 ? 0 : index;
         }
         set
         {
-            if (value >= 0 && value < BillingStructureValues.Length)
-                EditBillingStructure = BillingStructureValues[value];
+            if (value >= 0 && value < BillingStructureOptions.Length)
+                EditBillingStructure = BillingStructureOptions[value];
         }
     }
 
@@ -426,13 +426,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         get
         {
-            var index = Array.IndexOf(BalanceSourceValues, EditBalanceSource);
+            var index = Array.IndexOf(BalanceSourceOptions, EditBalanceSource);
             return index < 0 ? 0 : index;
         }
         set
         {
-            if (value >= 0 && value < BalanceSourceValues.Length)
-                EditBalanceSource = BalanceSourceValues[value];
+            if (value >= 0 && value < BalanceSourceOptions.Length)
+                EditBalanceSource = BalanceSourceOptions[value];
         }
     }
 
@@ -440,13 +440,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         get
         {
-            var index = Array.IndexOf(OssBillingKindValues, EditOssBillingKind);
+            var index = Array.IndexOf(OssBillingKindOptions, EditOssBillingKind);
             return index < 0 ? 0 : index;
         }
         set
         {
-            if (value >= 0 && value < OssBillingKindValues.Length)
-                EditOssBillingKind = OssBillingKindValues[value];
+            if (value >= 0 && value < OssBillingKindOptions.Length)
+                EditOssBillingKind = OssBillingKindOptions[value];
         }
     }
 
@@ -459,13 +459,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         get
         {
-            var index = Array.IndexOf(QuotaTypeValues, EditQuotaType);
+            var index = Array.IndexOf(QuotaLimitTypeOptions, EditQuotaType);
             return index < 0 ? 0 : index;
         }
         set
         {
-            if (value >= 0 && value < QuotaTypeValues.Length)
-                EditQuotaType = QuotaTypeValues[value];
+            if (value >= 0 && value < QuotaLimitTypeOptions.Length)
+                EditQuotaType = QuotaLimitTypeOptions[value];
         }
     }
 
@@ -473,13 +473,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         get
         {
-            var index = Array.IndexOf(QuotaPeriodValues, EditQuotaPeriod);
+            var index = Array.IndexOf(QuotaResetPeriodOptions, EditQuotaPeriod);
             return index < 0 ? 0 : index;
         }
         set
         {
-            if (value >= 0 && value < QuotaPeriodValues.Length)
-                EditQuotaPeriod = QuotaPeriodValues[value];
+            if (value >= 0 && value < QuotaResetPeriodOptions.Length)
+                EditQuotaPeriod = QuotaResetPeriodOptions[value];
         }
     }
 

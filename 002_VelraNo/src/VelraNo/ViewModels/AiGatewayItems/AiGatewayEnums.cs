@@ -5,6 +5,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
         Channel,
         SubscriptionAccount,
         EmptySubscription,
+        // the card expander's names: a channel shown as itself, and one that only a projection (subscription) lists
+        RegularChannel = Channel,
+        InactiveProjectionChannel,
     }
 
     public enum AiGatewayLedgerMode

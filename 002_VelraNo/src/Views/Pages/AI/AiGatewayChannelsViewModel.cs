@@ -145,7 +145,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                             LastProbeDetail = channel.LastProbeDetail ?? channel.LastHealthCheckError,
                             Timeseries = new AiGatewayChannelTimeseriesViewModel(channel.Id)
                             {
-                                TimeseriesFetcher = FetchChannelTimeseriesAsync
+                                LoadClient = FetchChannelTimeseriesAsync
                             }
                         });
                     }
@@ -198,7 +198,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return;
             }
 
-            var keyChannelIds = keys.Select(key => key.ChannelIds ?? new List<string>()).ToList();
+            var keyChannelIds = keys.Select(key => key.AllowedChannels ?? new List<string>()).ToList();
             foreach (var channel in Channels)
             {
                 channel.ConsumerCount = keyChannelIds.Count(ids => ids.Contains(channel.Id));

@@ -25,7 +25,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;

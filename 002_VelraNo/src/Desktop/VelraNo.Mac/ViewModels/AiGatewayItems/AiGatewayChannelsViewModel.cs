@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using VelraNo.Models;
 using VelraNo.Services;
-using VelraNo.Utilities;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 

@@ -11,7 +11,6 @@ using Avalonia.Threading;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Helpers;
-using VelraNo.Stores;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 

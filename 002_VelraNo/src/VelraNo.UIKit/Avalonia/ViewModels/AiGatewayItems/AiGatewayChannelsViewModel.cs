@@ -8,9 +8,7 @@ using CommunityToolkit.Mvvm.Input;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
-using VelraNo.UIKit.Views.DialogItems;
 using VelraNo.Utils;
-using VelraNo.Views.MenubarItems;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
@@ -77,7 +75,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             {
                 var selectedModels = DiscoveredModels
                     .Where(m => m.IsSelected)
-                    .Select(m => m.Model)
+                    .Select(m => m.Name)
                     .ToList();
 
                 var fallback = selectedModels.Count > 0

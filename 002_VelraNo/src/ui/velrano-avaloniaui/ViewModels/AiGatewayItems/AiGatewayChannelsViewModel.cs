@@ -108,7 +108,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             }
             else
             {
-                models = EditDiscoveredModels.Where(c => c.IsSelected).Select(c => c.Model).ToList();
+                models = EditDiscoveredModels.Where(c => c.IsSelected).Select(c => c.Name).ToList();
                 // Nothing explicitly selected: persist the complete loaded
                 // candidate set rather than an empty allow-list.
                 IEnumerable<string> candidates = models.Count <= 0 ? GetEffectiveModelSelection() : models;

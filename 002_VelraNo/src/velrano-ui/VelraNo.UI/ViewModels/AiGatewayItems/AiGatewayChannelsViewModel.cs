@@ -59,7 +59,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
   {
     try {
       var byType = (await AiGatewayAdminClient.GetOAuthProvidersAsync())
-        .ToDictionary(p => p.Provider, StringComparer.OrdinalIgnoreCase);
+        .ToDictionary(p => p.Id, StringComparer.OrdinalIgnoreCase);
       foreach (AiGatewayProviderItemViewModel p in GetAllProviders())
       {
         byType.TryGetValue(p.Provider.ChannelType, out OAuthProvider? op);

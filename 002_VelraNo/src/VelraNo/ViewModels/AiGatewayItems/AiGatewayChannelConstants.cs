@@ -1,0 +1,185 @@
+namespace VelraNo.ViewModels.AiGatewayItems;
+
+// Wire values and steps of the Channels page (AiGatewayChannelsViewModel and its rows): the strings the gateway
+// stores in channel_type, billing_structure, balance_source, oss_billing_kind, quota_type and quota_period.
+
+public static class AiChannelProvider
+{
+    public const string OpenAi = "openai";
+    public const string OpenAiCompatibility = "openai-compatible";
+    public const string Anthropic = "anthropic";
+    public const string Ollama = "ollama";
+
+    /// <summary>Model id the built-in connectivity probe lists on an OpenAI-compatible channel.</summary>
+    public const string BuiltInProbeModelId = "velrano-probe";
+}
+
+public static class AiChannelBalanceSource
+{
+    public const string Manual = "manual";
+    public const string OssBillingApi = "oss_billing_api";
+}
+
+public static class AiChannelBillingStructure
+{
+    public const string Usage = "usage";
+    public const string SubscriptionWindow = "subscription_window";
+    public const string Hybrid = "hybrid";
+}
+
+public static class AiChannelQuotaType
+{
+    public const string Unlimited = "unlimited";
+    public const string Usd = "usd";
+    public const string Tokens = "tokens";
+    public const string Requests = "requests";
+    public const string Balance = "balance";
+}
+
+public static class AiChannelQuotaPeriod
+{
+    public const string Daily = "daily";
+    public const string Weekly = "weekly";
+    public const string Monthly = "monthly";
+    public const string ManualReset = "manual";
+}
+
+/// <summary>Quota kinds of the quota editor (same wire values as <see cref="AiChannelQuotaType"/>).</summary>
+public static class QuotaTypes
+{
+    public const string Unlimited = AiChannelQuotaType.Unlimited;
+    public const string Balance = AiChannelQuotaType.Balance;
+    public const string DailyCap = AiChannelQuotaType.Usd;
+    public const string FiveHour = AiChannelQuotaType.Requests;
+    public const string Weekly = AiChannelQuotaType.Tokens;
+}
+
+public static class AiGatewayEntities
+{
+    public const string BalanceSourceOfficialPlan = AiChannelBalanceSource.OssBillingApi;
+    public const string QuotaTypeNone = "";
+    public const string QuotaTypeUnlimited = AiChannelQuotaType.Unlimited;
+    public const string QuotaTypeUsd = AiChannelQuotaType.Usd;
+    public const string QuotaTypeTokens = AiChannelQuotaType.Tokens;
+    public const string QuotaTypeRequests = AiChannelQuotaType.Requests;
+}
+
+/// <summary>Defaults the add-channel form starts from.</summary>
+public static class PresetOption
+{
+    public const string BillingStructureUsageValue = AiChannelBillingStructure.Usage;
+    public const string BalanceSourceOpenDataManual = AiChannelBalanceSource.Manual;
+    public const string OssBillingKindCodingPlan = "coding_plan";
+    public const string QuotaTypeNone = AiGatewayEntities.QuotaTypeNone;
+    public const string QuotaPeriodLifetimeValue = "";
+}
+
+public static class ProviderQuotaHelper
+{
+    public static class LimitTypes
+    {
+        public const string Custom = "";
+        public const string Tokens = AiChannelQuotaType.Tokens;
+        public const string Requests = AiChannelQuotaType.Requests;
+        public const string Usd = AiChannelQuotaType.Usd;
+        public const string Subscription = AiChannelQuotaType.Balance;
+    }
+
+    public static class ResetPeriods
+    {
+        public const string Daily = AiChannelQuotaPeriod.Daily;
+        public const string Weekly = AiChannelQuotaPeriod.Weekly;
+        public const string Monthly = AiChannelQuotaPeriod.Monthly;
+        public const string Yearly = "yearly";
+    }
+}
+
+public static class ProviderBillingHelper
+{
+    public enum BillingStructurePicker { Auto, Subscription, Payg }
+
+    public static string ToWire(this BillingStructurePicker picker) => picker switch
+    {
+        BillingStructurePicker.Subscription => AiChannelBillingStructure.SubscriptionWindow,
+        BillingStructurePicker.Payg => AiChannelBillingStructure.Usage,
+        _ => "",
+    };
+}
+
+public static class ProviderOriginSemanticsHelper
+{
+    public static class Wire
+    {
+        public const string Platform = AiChannelBalanceSource.Manual;
+        public const string Referrer = "referrer";
+        public const string Account = AiChannelBalanceSource.OssBillingApi;
+    }
+
+    public enum OssBillingKindPicker { ProvisionedByReferrer, DerivedFromAccess, Prepaid, Unknown }
+
+    public static string ToWire(this OssBillingKindPicker picker) => picker switch
+    {
+        OssBillingKindPicker.ProvisionedByReferrer => "provisioned_by_referrer",
+        OssBillingKindPicker.DerivedFromAccess => "derived_from_access",
+        OssBillingKindPicker.Prepaid => "prepaid",
+        _ => "unknown",
+    };
+}
+
+/// <summary>Where a new channel is put to use after it is saved (the wizard's destination step).</summary>
+public static class AiGatewayChannelDestination
+{
+    public const string Client = "client";
+    public const string Project = "project";
+}
+
+public static class AiGatewayProjectDetailDestinations
+{
+    public const string Default = AiGatewayChannelDestination.Client;
+}
+
+/// <summary>Steps of the add-channel wizard, in order.</summary>
+public static class AiGatewayChannelWizardStep
+{
+    public const int Choose = 0;
+    public const int Config = 1;
+    public const int ReviewSubmit = 2;
+    public const int DestinationApply = 3;
+    public const int WorkflowReceipt = 4;
+}
+
+/// <summary>OAuth state of a provider in the provider picker.</summary>
+public static class AiGatewayProviderStatuses
+{
+    public const string NotLoggedIn = "not_logged_in";
+    public const string Authorized = "authorized";
+    public const string Expired = "expired";
+    public const string OAuthNotSupported = "oauth_not_supported";
+    public const string Unavailable = "unavailable";
+}
+
+/// <summary>Why a channel test runs: by hand or from the scheduled health check.</summary>
+public static class AiGatewayExecutionDomain
+{
+    public const string Manual = "manual";
+    public const string ScheduledTest = "scheduled_test";
+}
+
+public static class AiGatewayAdminConstants
+{
+    public const string ErrorChannelTemporarilyUnavailable = "channel_temporarily_unavailable";
+    public const string ScopeRelocationChannelSamsara = "samsara";
+}
+
+/// <summary>Price units of a pricing component (component_units).</summary>
+public static class AiPricingUnits
+{
+    public const string Input = "input";
+    public const string Output = "output";
+    public const string CacheRead = "cache_read";
+    public const string CacheWrite = "cache_write";
+    public const string Event = "event";
+    public const string Request = "request";
+    public const string SearchQuery = "search_query";
+    public const string Second = "second";
+}
