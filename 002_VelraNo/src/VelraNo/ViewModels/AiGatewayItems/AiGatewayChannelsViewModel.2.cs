@@ -45,14 +45,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             get
             {
-                int num = Array.IndexOf<string>(AiGatewayChannelsViewModel.isx, this.NewChannelBillingStructure);
+                int num = Array.IndexOf<string>(BillingStructureOptions, this.NewChannelBillingStructure);
                 return num < 0 ? 0 : num;
             }
             set
             {
-                if (value < 0 || value >= AiGatewayChannelsViewModel.isx.Length)
+                if (value < 0 || value >= BillingStructureOptions.Length)
                     return;
-                this.NewChannelBillingStructure = AiGatewayChannelsViewModel.isx[value];
+                this.NewChannelBillingStructure = BillingStructureOptions[value];
             }
         }
 
@@ -62,14 +62,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             get
             {
-                int num = Array.IndexOf<string>(AiGatewayChannelsViewModel.isy, this.NewChannelBalanceSource);
+                int num = Array.IndexOf<string>(BalanceSourceOptions, this.NewChannelBalanceSource);
                 return num < 0 ? 0 : num;
             }
             set
             {
-                if (value < 0 || value >= AiGatewayChannelsViewModel.isy.Length)
+                if (value < 0 || value >= BalanceSourceOptions.Length)
                     return;
-                this.NewChannelBalanceSource = AiGatewayChannelsViewModel.isy[value];
+                this.NewChannelBalanceSource = BalanceSourceOptions[value];
             }
         }
 
@@ -77,14 +77,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             get
             {
-                int num = Array.IndexOf<string>(AiGatewayChannelsViewModel.isz, this.NewChannelOssBillingKind);
+                int num = Array.IndexOf<string>(OssBillingKindOptions, this.NewChannelOssBillingKind);
                 return num < 0 ? 0 : num;
             }
             set
             {
-                if (value < 0 || value >= AiGatewayChannelsViewModel.isz.Length)
+                if (value < 0 || value >= OssBillingKindOptions.Length)
                     return;
-                this.NewChannelOssBillingKind = AiGatewayChannelsViewModel.isz[value];
+                this.NewChannelOssBillingKind = OssBillingKindOptions[value];
             }
         }
 
@@ -94,14 +94,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             get
             {
-                int num = Array.IndexOf<string>(AiGatewayChannelsViewModel.ita, this.NewChannelQuotaType);
+                int num = Array.IndexOf<string>(QuotaLimitTypeOptions, this.NewChannelQuotaType);
                 return num < 0 ? 0 : num;
             }
             set
             {
-                if (value < 0 || value >= AiGatewayChannelsViewModel.ita.Length)
+                if (value < 0 || value >= QuotaLimitTypeOptions.Length)
                     return;
-                this.NewChannelQuotaType = AiGatewayChannelsViewModel.ita[value];
+                this.NewChannelQuotaType = QuotaLimitTypeOptions[value];
             }
         }
 
@@ -109,14 +109,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             get
             {
-                int num = Array.IndexOf<string>(AiGatewayChannelsViewModel.itb, this.NewChannelQuotaPeriod);
+                int num = Array.IndexOf<string>(QuotaResetPeriodOptions, this.NewChannelQuotaPeriod);
                 return num < 0 ? 0 : num;
             }
             set
             {
-                if (value < 0 || value >= AiGatewayChannelsViewModel.itb.Length)
+                if (value < 0 || value >= QuotaResetPeriodOptions.Length)
                     return;
-                this.NewChannelQuotaPeriod = AiGatewayChannelsViewModel.itb[value];
+                this.NewChannelQuotaPeriod = QuotaResetPeriodOptions[value];
             }
         }
 

@@ -32,7 +32,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             OAuthError = null;
             try
             {
-                var completeOAuth = _completeOAuthOverride
+                var completeOAuth = _pollOAuthResult
                     ?? ((state, code) => AiGatewayAdminClient.CompleteOAuthAsync(state, code, writeLease));
                 var result = await completeOAuth(OAuthPendingState!, OAuthCode.Trim());
                 if (result.Channel == null)
@@ -66,7 +66,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             {
                 OAuthError = LanguageManager.GetTranslatedText("aigateway_oauth_failed")
                     ?? "Subscription authentication failed.";
-                Utils.DebugLog.Log($"OAuth submission failed: {ex.Message}", "AiGatewayChannelsViewModel", Utilities.LoggingService.LogLevel.Error);
+                Utils.DebugLog.Log($"OAuth submission failed: {ex.Message}", "AiGatewayChannelsViewModel", LogLevel.Error);
             }
             finally
             {
@@ -76,7 +76,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         private async Task DeleteChannelAsync(string channelId)
         {
-            var confirmed = await _navigationService.ShowConfirmation(
+            var confirmed = await _dialogService.ShowConfirmation(
                 LanguageManager.GetTranslatedText("aigateway_delete"),
                 LanguageManager.GetTranslatedText("aigateway_channel_delete_confirm"),
                 LanguageManager.GetTranslatedText("aigateway_delete"),
@@ -96,7 +96,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             catch (Exception ex)
             {
                 ErrorMessage = ex.Message;
-                Utils.DebugLog.Log($"Deleting AI channel {channelId} failed: {ex.Message}", "AiGatewayChannelsViewModel", Utilities.LoggingService.LogLevel.Error);
+                Utils.DebugLog.Log($"Deleting AI channel {channelId} failed: {ex.Message}", "AiGatewayChannelsViewModel", LogLevel.Error);
             }
         }
 
@@ -170,7 +170,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             catch (Exception ex)
             {
                 DiscoverError = ex.Message;
-                Utils.DebugLog.Log($"Model discovery failed: {ex.Message}", "AiGatewayChannelsViewModel", Utilities.LoggingService.LogLevel.Error);
+                Utils.DebugLog.Log($"Model discovery failed: {ex.Message}", "AiGatewayChannelsViewModel", LogLevel.Error);
             }
             finally
             {
@@ -233,7 +233,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             catch (Exception ex)
             {
                 EditDiscoverError = ex.Message;
-                Utils.DebugLog.Log($"Edit model discovery failed for {EditingChannelId}: {ex.Message}", "AiGatewayChannelsViewModel", Utilities.LoggingService.LogLevel.Error);
+                Utils.DebugLog.Log($"Edit model discovery failed for {EditingChannelId}: {ex.Message}", "AiGatewayChannelsViewModel", LogLevel.Error);
             }
             finally
             {

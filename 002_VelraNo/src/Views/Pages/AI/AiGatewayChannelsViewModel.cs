@@ -51,7 +51,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
             try
             {
-                Func<Task<List<AiAllowance>>> fetchAllowances = _allowancesFetcher ?? AiGatewayAdminClient.GetAllowancesAsync;
+                Func<Task<List<AiAllowance>>> fetchAllowances = _listAllowances ?? AiGatewayAdminClient.GetAllowancesAsync;
                 var allowances = await fetchAllowances();
                 _allowances = allowances;
                 AllowanceState = AllowanceLoadState.Loaded;
@@ -71,7 +71,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             try
             {
-                Func<Task<List<SubscriptionAccount>>> fetchAccounts = _subscriptionAccountsFetcher ?? AiGatewayAdminClient.GetSubscriptionAccountsAsync;
+                Func<Task<List<SubscriptionAccount>>> fetchAccounts = _subscriptionSelection ?? AiGatewayAdminClient.GetSubscriptionAccountsAsync;
                 var accounts = await fetchAccounts();
                 _subscriptionAccounts = accounts;
                 foreach (var channelId in AiGatewayCardEntryExpander.ProjectionChannelIds(accounts))
@@ -185,7 +185,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             List<TokenInfo> keys;
             try
             {
-                Func<Task<List<TokenInfo>>> fetchKeys = _keysFetcher ?? AiGatewayAdminClient.GetKeysAsync;
+                Func<Task<List<TokenInfo>>> fetchKeys = _listTokens ?? AiGatewayAdminClient.GetKeysAsync;
                 keys = await fetchKeys();
             }
             catch (Exception ex)
@@ -208,8 +208,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
         [RelayCommand]
         private async Task LoadLedgerAsync()
         {
-            Func<AiUsageQuery, Task<List<UsageStat>>> fetchUsage = _usageFetcher ?? AiGatewayAdminClient.GetUsageAsync;
-            Func<DateTimeOffset> clock = _clock ?? (() => DateTimeOffset.Now);
+            Func<AiUsageQuery, Task<List<UsageStat>>> fetchUsage = _queryUsage ?? AiGatewayAdminClient.GetUsageAsync;
+            Func<DateTimeOffset> clock = _utcNow ?? (() => DateTimeOffset.Now);
             var now = clock();
 
             await _ledger.LoadAsync(LedgerRange, fetchUsage, now);

@@ -36,8 +36,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
     {
         internal Func<string, int, string, string, Task<AiChannelTimeseries>> TimeseriesFetcher
         {
-            get => _timeseriesFetcher;
-            set => _timeseriesFetcher = value;
+            get => _getChannelTimeseries;
+            set => _getChannelTimeseries = value;
         }
 
         public AiGatewayLedgerRange LedgerRange => AiGatewayLedgerRanges.FromIndex(LedgerRangeIndex);
@@ -221,20 +221,20 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         internal Func<string, Task<AiChannelModelPricing>> ModelPricingLoader
         {
-            get => _modelPricingLoader;
-            set => _modelPricingLoader = value;
+            get => _getChannelModelPricing;
+            set => _getChannelModelPricing = value;
         }
 
         internal Func<CreateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>> CreatePricingHandler
         {
-            get => _createPricingHandler;
-            set => _createPricingHandler = value;
+            get => _createPricing;
+            set => _createPricing = value;
         }
 
         internal Func<string, UpdateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>> UpdatePricingHandler
         {
-            get => _updatePricingHandler;
-            set => _updatePricingHandler = value;
+            get => _updatePricing;
+            set => _updatePricing = value;
         }
 
         private void ResetModelPricingState()

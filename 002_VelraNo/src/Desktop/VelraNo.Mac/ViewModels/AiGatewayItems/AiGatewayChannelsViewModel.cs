@@ -240,11 +240,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     private string? _capabilityProbeError;
     private const int CapabilityProbeModelLimit = 3;
 
-    private readonly Func<string, int, string, string, Task<AiChannelTimeseries>>? _getChannelTimeseries;
+    private Func<string, int, string, string, Task<AiChannelTimeseries>>? _getChannelTimeseries;
     private IReadOnlyList<SubscriptionAccount> _workflowAccountOptions = Array.Empty<SubscriptionAccount>();
     [ObservableProperty] private bool _isDetailTimeseriesLoading;
     [ObservableProperty] private bool _isDetailTimeseriesUnavailable;
-    private readonly Dictionary<(string, string), AiChannelTimeseries> _timeseriesCache = new();
+    private Dictionary<(string, string), AiChannelTimeseries> _timeseriesCache = new();
 
     [ObservableProperty] private bool _isModelPricingLoading;
     [ObservableProperty]
@@ -260,9 +260,9 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasUnpricedModels))]
     [NotifyPropertyChangedFor(nameof(ModelPricingUnpricedSummary))]
     private int _unpricedModelCount;
-    private readonly Func<string, Task<AiChannelModelPricing>>? _getChannelModelPricing;
-    private readonly Func<CreateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>>? _createPricing;
-    private readonly Func<string, UpdateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>>? _updatePricing;
+    private Func<string, Task<AiChannelModelPricing>>? _getChannelModelPricing;
+    private Func<CreateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>>? _createPricing;
+    private Func<string, UpdateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>>? _updatePricing;
     [ObservableProperty] private bool _isSavingModelPricing;
     [ObservableProperty] private string? _modelPricingSaveError;
 

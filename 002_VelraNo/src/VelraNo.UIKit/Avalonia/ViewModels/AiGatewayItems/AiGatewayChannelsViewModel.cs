@@ -150,7 +150,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                     if (!CommitLease(lease))
                         return;
 
-                    await (_setQuota?.Invoke(created.Id, quotaRequest)
+                    await (_setAdminQuota?.Invoke(created.Id, quotaRequest)
                         ?? _adminService.SetQuotaAsync(created.Id, quotaRequest, lease));
                 }
                 catch (AiGatewayAdminException exception)

@@ -28,7 +28,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     }
     IsModelPricingLoading = true;
     try {
-      var loadPricing = _modelPricingLoaderOverride ?? AiGatewayAdminClient.GetChannelModelPricingAsync;
+      var loadPricing = _getChannelModelPricing ?? AiGatewayAdminClient.GetChannelModelPricingAsync;
       var pricing = await loadPricing(expected);
       if (!string.Equals(pricing.ChannelId, expected, System.StringComparison.Ordinal)) {
         DebugLog.Log($"Dropping model pricing response for channel {pricing.ChannelId}: superseded, editor now expects {expected}.", nameof(RefreshModelPricingForCurrentChannelAsync));

@@ -31,7 +31,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         bool isSingle = false;
         if (!(AiGatewayUiSafety.IsVipGateAllowed || AiGatewayUiSafety.IsLoginRequired))
         {
-            try { isSingle = (await (_channelListLoader ?? AiGatewayAdminClient.GetChannelsAsync)()).Count >= 3; }
+            try { isSingle = (await (_listChannels ?? AiGatewayAdminClient.GetChannelsAsync)()).Count >= 3; }
             catch (Exception ex)
             {
                 DebugLog.Log(s_aiGatewayChannelsViewModelStrings.MjvubDCEzweEL + ex.Message,
