@@ -183,3 +183,36 @@ public static class AiPricingUnits
     public const string SearchQuery = "search_query";
     public const string Second = "second";
 }
+
+/// <summary>Log texts and language keys of the channel form (the ui piece of AiGatewayChannelsViewModel).</summary>
+internal static class Strings
+{
+    public const string AiGateway_LogTagAuth = "AiGatewayChannels:Auth";
+    public const string AiGateway_LogTagGrant = "AiGatewayChannels:Grant";
+    public const string AiGateway_LogKindError = "";
+    public const string AiGateway_Channel_TestFailed = "[AiGateway] channel test failed";
+    public const string AiGateway_Channel_QuotaSkipped = "[AiGateway] channel quota skipped";
+    public const string AiGateway_Channel_QuotaSkipped_Suffix = " (";
+    public const string AiGateway_Channel_QuotaSkipped_Suffix2 = ")";
+    public const string AiGateway_Channel_NameRequired = "aigateway_channel_name_required";
+    public const string AiGateway_Channel_BaseUrlRequired = "aigateway_channel_base_url_required";
+    public const string AiGateway_Channel_DestinationChanged = "aigateway_channel_destination_changed";
+    public const string AiGateway_Channel_UseTestedBaseUrl = "aigateway_channel_use_tested_base_url";
+    public const string AiGateway_Channel_UseTestedBaseUrlExplain = "aigateway_channel_use_tested_base_url_explain";
+    public const string AiGateway_Channel_UpdateFailed = "aigateway_channel_update_failed";
+    public const string AiGateway_ModelMapping_Updated = "aigateway_model_mapping_updated";
+    public const string AiGateway_ModelMapping_UpdateFailed = "aigateway_model_mapping_update_failed";
+    public const string AiGateway_Model_NoneSelected = "aigateway_model_none_selected";
+    public const string AiGateway_Pricing_Invalid = "aigateway_pricing_invalid";
+    public const string Common_KeyDetails = "common_key_details";
+    public const string Common_PendingResourceName = "pending";
+
+    public static class Ai
+    {
+        public static class Channel
+        {
+            public const string Step7Pending = "aigateway_channel_step7_pending";
+            public const string Step7Ready = "aigateway_channel_step7_ready";
+        }
+    }
+}

@@ -48,7 +48,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 LastCreatedChannelId = result.Channel.Id;
                 LastCreatedChannelName = result.Channel.Name;
 
-                await RefreshAsync();
+                await LoadChannelsAsync();
 
                 // Bind the channel's first advertised model.
                 if (!await SetChannelModelsAsync(
@@ -91,7 +91,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             try
             {
                 await AiGatewayAdminClient.DeleteChannelAsync(channelId);
-                await RefreshAsync();
+                await LoadChannelsAsync();
             }
             catch (Exception ex)
             {

@@ -57,7 +57,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         try
         {
-            await ReloadAsync();
+            await LoadChannelsAsync();
         }
         catch (Exception ex)
         {
@@ -204,7 +204,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         IsChannelOperationBusy = true;
         try
         {
-            await AddChannelCoreAsync();
+            await CreateChannelAsync();
         }
         finally
         {

@@ -231,7 +231,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             && e.PropertyName == nameof(AiGatewayClientsViewModel.LastSetupReceipt)
             && DestinationClientsViewModel?.LastSetupReceipt is { } setupReceipt
             && !_suppressPersistentReceiptCapture)
-            CapturePersistentChannelReceipt(setupReceipt, null);
+            RestoreApplyStepAfterCancel(setupReceipt, null);
     }
 
     private void OnDestinationProjectPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -243,7 +243,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             && IsProjectDestination
             && e.PropertyName == nameof(AiGatewayKeysViewModel.NewKeyReceipt)
             && DestinationProjectViewModel?.NewKeyReceipt is { } keyReceipt)
-            CapturePersistentChannelReceipt(null, keyReceipt);
+            RestoreApplyStepAfterCancel(null, keyReceipt);
     }
 
     // MARK: - Channel metrics panel
@@ -496,7 +496,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     private async Task StartOAuthLogin()
     {
         if (SelectedProvider == null) return;
-        await LaunchProviderOAuthAsync();
+        await StartOAuthAsync();
     }
 
     internal Func<bool, UserControl>? WizardViewFactory { get; set; }

@@ -91,7 +91,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         private async Task LoadChannelTrendAsync()
         {
-            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _trendTimeseriesFetcher ?? FetchTrendTimeseriesAsync;
+            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _getChannelTimeseries ?? FetchTrendTimeseriesAsync;
             await _trend.LoadAsync(LedgerRange, fetchTimeseries, AiGatewayAdminClient.LocalUtcOffsetMinutes());
         }
 

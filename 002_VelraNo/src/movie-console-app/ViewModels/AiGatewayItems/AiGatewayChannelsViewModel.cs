@@ -57,8 +57,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 MemberPlans,
                 MyNonMemberPlans,
                 Allowances,
-                _ledgerState.Get(LedgerRange),
-                _ledgerState.Lifetime,
+                _ledger.Get(LedgerRange),
+                _ledger.Lifetime,
                 FormatTrendMetric,
                 _trendQueryState.Series);
             foreach (var entry in entries)

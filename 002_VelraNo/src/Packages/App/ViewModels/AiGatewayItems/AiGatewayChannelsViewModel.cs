@@ -280,7 +280,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         IsChannelCreatedBannerVisible = false;
         IsAddingChannel = false;
         WizardStep = 0;
-        _ = LoadChannels();
+        _ = LoadChannelsAsync();
     }
 
     internal void EnterWorkflowApplyForChannel(string channelId, string destination)
@@ -335,7 +335,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     public override void OnPageActivated()
     {
         base.OnPageActivated();
-        _ = LoadChannels();
+        _ = LoadChannelsAsync();
         if (_usageRefreshTimer is null)
             _usageRefreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };
         _usageRefreshTimer.Tick -= OnUsageSnapshotsChanged;
@@ -349,5 +349,5 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         _usageRefreshTimer?.Stop();
     }
 
-    private async void OnUsageSnapshotsChanged(object? sender, EventArgs args) => await LoadChannels();
+    private async void OnUsageSnapshotsChanged(object? sender, EventArgs args) => await LoadChannelsAsync();
 }

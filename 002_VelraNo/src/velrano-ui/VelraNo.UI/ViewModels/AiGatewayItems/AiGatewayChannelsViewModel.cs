@@ -127,7 +127,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     if (string.IsNullOrWhiteSpace(channelId)) {
       return false;
     }
-    await RefreshAsync();
+    await LoadChannelsAsync();
     var channel = Channels.FirstOrDefault(c => c.Id == channelId);
     if (channel == null) {
       return false;
@@ -164,7 +164,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         : "ai.editor.openDataUnsupportedBalanceDisplay";
       EditShowBalanceUpdatedAt = !string.IsNullOrEmpty(refreshed.BalanceUpdatedAt);
       EditBalanceUpdatedAtDisplay = refreshed.BalanceUpdatedAt ?? string.Empty;
-      await RefreshAsync();
+      await LoadChannelsAsync();
     } catch (Exception ex) {
       ErrorMessage = ex.Message;
       DebugLog.Log($"Refresh balance failed for {EditingChannelId}: {ex.Message}", nameof(RefreshBalanceAsync));
@@ -192,7 +192,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     bool channelShapeChanged =
       !Channels.Select(c => c.Id).ToList().SequenceEqual(channels.Select(c => c.Id));
     if (channelShapeChanged) {
-      await RefreshAsync();
+      await LoadChannelsAsync();
       return;
     }
     var byId = Channels.ToDictionary(c => c.Id);
