@@ -221,7 +221,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 TestChannelBalance? balance = this.TestResult?.Balance;
                 if (balance == null)
                     return false;
-                decimal? nullable1 = balance.RemainingUsd;
+                double? nullable1 = balance.RemainingUsd;
                 if (!nullable1.HasValue)
                 {
                     nullable1 = balance.TotalUsd;

@@ -37,6 +37,17 @@ public partial class AiGatewayChannelsViewModel
     private List<SubscriptionAccount>? _subscriptionAccounts;
     private AiChannelViewModel? _channelDetail;
 
+    // the quota the edited channel had when the editor opened: saving sends a quota only when it changed
+    private string _savedQuotaType = "";
+    private double _savedQuotaLimitUsd;
+    private string _savedQuotaPeriod = "";
+
+    private readonly ObservableCollection<AiModelPricingRowViewModel> _modelPricingRows = new();
+
+    public string ModelPricingFooterText => ModelPricingLoaded
+        ? string.Format(LanguageManager.GetTranslatedText("aigateway_model_pricing_footer"), ModelPricingRows.Count, ModelPricingUnpricedCount)
+        : string.Empty;
+
     public IReadOnlyList<AiAllowance> AllowanceList => _allowances;
 
     /// <summary>The onboarding verification of the channel just created (retried from the wizard).</summary>

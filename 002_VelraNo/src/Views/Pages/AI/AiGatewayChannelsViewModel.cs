@@ -171,7 +171,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             await LoadKeyConsumerCountsAsync();
-            await LoadModelPricingAsync();
+            await RefreshModelPricingForCurrentChannelAsync();
             await LoadSubscriptionAccountsAsync();
         }
 

@@ -56,7 +56,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 Channels,
                 MemberPlans,
                 MyNonMemberPlans,
-                Allowances,
+                _allowances,
                 _ledger.Get(LedgerRange),
                 _ledger.Lifetime,
                 FormatTrendMetric,
@@ -67,14 +67,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
             CardEntries = new ObservableCollection<AiGatewayChannelItem>(entries);
             RebuildFilteredCardEntries();
-            RebuildTabCounts();
+            RaiseChannelLocalProperties();
         }
 
         private void ApplyAllowanceToMatchingChannels()
         {
-            if (Channels.Count == 0) { RebuildTabCounts(); return; }
+            if (Channels.Count == 0) { RaiseChannelLocalProperties(); return; }
 
-            var allowanceGroups = Allowances
+            var allowanceGroups = _allowances
                 .Where(a => !string.IsNullOrWhiteSpace(a.ChannelId))
                 .GroupBy(a => a.ChannelId!)
                 .ToDictionary(g => g.Key, g => g.ToList());
@@ -94,7 +94,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             RebuildCardEntries();
-            RebuildTabCounts();
+            RaiseChannelLocalProperties();
         }
 
         [RelayCommand]
@@ -189,7 +189,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             _savedQuotaPeriod = EditQuotaPeriod;
             IsEditingChannel = true;
             ResetModelPricingState();
-            LoadModelPricingAsync();
+            RefreshModelPricingForCurrentChannelAsync();
         }
 
         [RelayCommand]

@@ -20,7 +20,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         var provider = SelectedProvider?.Provider;
         if (provider == null) return;
-        await Dispatcher.UIThread.InvokeAsync(() => IsTestingChannel = true);
+        await Dispatcher.UIThread.InvokeAsync(() => IsTesting = true);
         try
         {
             try
@@ -47,7 +47,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         }
         finally
         {
-            await Dispatcher.UIThread.InvokeAsync(() => IsTestingChannel = false);
+            await Dispatcher.UIThread.InvokeAsync(() => IsTesting = false);
         }
     }
 
@@ -148,7 +148,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             await (_updateChannel ?? ((id, request) => AiGatewayAdminClient.UpdateChannelAsync(id, request, lease)))(EditingChannelId!, updateRequest);
 
             var quotaType = EditQuotaType;
-            if (quotaType != _initialQuotaType || EditQuotaLimitUsd != _initialQuotaLimitUsd || EditQuotaPeriod != _initialQuotaPeriod)
+            if (quotaType != _savedQuotaType || EditQuotaLimitUsd != _savedQuotaLimitUsd || EditQuotaPeriod != _savedQuotaPeriod)
             {
                 long? microLimit = quotaType switch
                 {
@@ -238,7 +238,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 }, lease);
             }
 
-            await LoadModelPricingAsync();
+            await RefreshModelPricingForCurrentChannelAsync();
             if (ModelPricingError == null)
                 ModelPricingNotice = LanguageManager.GetTranslatedText(Strings.AiGateway_ModelMapping_Updated);
         }
