@@ -258,4 +258,30 @@ public partial class AiGatewayChannelsViewModel
     private Task<AiGatewayOnboardingVerifyResponse> EnqueueOnboardingSnapshotAfterCurrentChanges(
         AiGatewayOnboardingVerifyRequest request, AiGatewayWriteGate.Lease lease) =>
         OnboardingVerifier?.Invoke(request, lease) ?? AiGatewayAdminClient.VerifyOnboardingAsync(request, lease);
+
+    // Probe progress of the provider rows (linux piece): share done, why it ran, until when the row flashes.
+    private const int BuildFlashMs = 600;
+    private const int BuildFlashDwellMs = 1500;
+    private readonly Dictionary<string, double> _probeProgress = new(StringComparer.Ordinal);
+    private readonly Dictionary<string, string> _probeDomains = new(StringComparer.Ordinal);
+    private readonly Dictionary<string, long> _probeFlashUntil = new(StringComparer.Ordinal);
+
+    private void UpdateProbeRowsForProvider(string providerKey)
+    {
+        OnPropertyChanged(nameof(ProbeStatusText));
+        OnPropertyChanged(nameof(ShowProbeStatus));
+    }
+
+    private void SetChannelFormStatusWorking() => IsProbing = true;
+
+    private void ClearChannelFormActionLease() => IsProbing = false;
+
+    private void ShowChannelFormErrorOrToast(Exception ex) => ProbeErrorMessage = ex.Message;
+
+    /// <summary>Takes a form probe's answer: its facts and the plan it detected.</summary>
+    private void ValidateChannelFormTestResult(AiChannelProbeResult? result, AiGatewayWriteGate.Lease lease)
+    {
+        CapabilityProbe = result;
+        OnPlanDetected(result);
+    }
 }

@@ -44,8 +44,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
     private async Task<bool> RetryOnboardingCompletionCoreAsync()
     {
-        if (_onboardingOutcome?.CanRetry != true) return false;
-        var outcome = await _onboardingOutcome.RetryAsync();
+        if (_completionGate?.CanRetry != true) return false;
+        var outcome = await _completionGate.RetryAsync();
         ErrorMessage = outcome.Succeeded ? null : outcome.DisplayMessage;
         OnPropertyChanged(s_aiGatewayChannelsViewModelStrings.CWO);
         OnPropertyChanged(s_aiGatewayChannelsViewModelStrings.CEL);
@@ -76,12 +76,12 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     [RelayCommand]
     private async Task SaveNewChannel()
     {
-        await DispatchChannelFormWorkAsync();
+        await CreateChannelAsync();
     }
 
     private async Task ScheduleProbeAsync()
     {
-        await RefreshProbeDataAsync();
+        await TestNewChannelCoreAsync(CancellationToken.None);
     }
 
     private async Task TestNewChannelCoreAsync(CancellationToken ct)
@@ -102,7 +102,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 PaygBaseUrl = provider.PaygBaseUrl,
             };
             var lease = AiGatewayWriteGate.CaptureLease();
-            var result = await _channelProber(req);
+            var result = await (ProbeAction?.Invoke(req) ?? AiGatewayAdminClient.ProbeChannelAsync(req, lease)!);
             ct.ThrowIfCancellationRequested();
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
