@@ -284,4 +284,41 @@ public partial class AiGatewayChannelsViewModel
         CapabilityProbe = result;
         OnPlanDetected(result);
     }
+
+    // MARK: - add-channel steps (UIKit piece's CreateChannelAsync)
+
+    /// <summary>Channels a free plan may hold; one more needs the licence (the same bound the edit check uses).</summary>
+    private const int FreePlanChannelLimit = 3;
+
+    private bool CanCreateChannel() => ApplyWriteDecision(AiGatewayWriteGate.EvaluateExpansion(
+        quotaReached: !AiGatewayUiSafety.IsVipGateAllowed && Channels.Count >= FreePlanChannelLimit));
+
+    /// <summary>False when the session the write started under is gone (the refusal is shown).</summary>
+    private bool CommitLease(AiGatewayWriteGate.Lease lease) => ApplyWriteDecision(AiGatewayWriteGate.EvaluateLease(lease));
+
+    private Task<bool> DiscardPendingDrafts(AiGatewayWriteGate.Lease lease) => Task.FromResult(CommitLease(lease));
+
+    private async Task EnsureProbedAsync()
+    {
+        if (CapabilityProbe == null && !IsProbing)
+            await RunProbeAsync(CancellationToken.None);
+    }
+
+    /// <summary>The models typed by hand in the add form.</summary>
+    private IEnumerable<string> ConfiguredOtherModels() =>
+        (NewChannelModelsManual ?? string.Empty)
+            .Split(new[] { ',', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+
+    /// <summary>The add form offers no subscription account to bind, so a new channel keeps none.</summary>
+    private Task BindAccountOnCreateAsync(string channelId, AiGatewayWriteGate.Lease lease) => Task.CompletedTask;
+
+    private Task ApplyAdvancedImageChannelOptionAsync() => LoadChannelsAsync();
+
+    /// <summary>Binds the first model and runs the gateway's onboarding check on the new channel.</summary>
+    private async Task<bool> CommitAndVerifyChannelAsync(string channelId, string? model, string? protocol, AiGatewayWriteGate.Lease lease) =>
+        await SetChannelModelsAsync(channelId, model, SelectedChannelType, lease)
+        && await CompleteOnboardingAsync(model, channelId, lease, protocol);
+
+    private static bool IsEndpointUnverified(AiGatewayAdminException exception) =>
+        string.Equals(exception.ErrorCode, "endpoint_unverified", StringComparison.Ordinal);
 }

@@ -20,8 +20,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         // onboarding gate first instead of opening another creation flow on top of it.
         if (IsAwaitingOnboardingVerification && !string.IsNullOrWhiteSpace(LastCreatedChannelId))
         {
-            if (await ResolveOnboardingVerificationAsync())
-                ShowOnboarding(LastCreatedChannelId!, ChannelDestination);
+            if (await RetryOnboardingCompletionCoreAsync())
+                ApplyChannelDestination(LastCreatedChannelId!, ChannelDestination);
             return;
         }
 
@@ -121,7 +121,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             if (!await DiscardPendingDrafts(lease))
                 return;
 
-            var created = await (_createChannel?.Invoke(createRequest) ?? _adminService.CreateChannelAsync(createRequest, lease));
+            var created = await (_createChannel?.Invoke(createRequest) ?? AiGatewayAdminClient.CreateChannelAsync(createRequest, lease));
 
             if (CommitLease(lease))
                 await BindAccountOnCreateAsync(created.Id, lease);
@@ -151,7 +151,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                         return;
 
                     await (_setAdminQuota?.Invoke(created.Id, quotaRequest)
-                        ?? _adminService.SetQuotaAsync(created.Id, quotaRequest, lease));
+                        ?? AiGatewayAdminClient.SetQuotaAsync(created.Id, quotaRequest, lease));
                 }
                 catch (AiGatewayAdminException exception)
                     when (exception.Kind is AiGatewayAdminErrorKind.VipRequired
@@ -179,7 +179,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             if (!await CommitAndVerifyChannelAsync(created.Id, models.FirstOrDefault(), provider.PrimaryProtocol, lease))
                 return;
 
-            ShowOnboarding(created.Id, ChannelDestination);
+            ApplyChannelDestination(created.Id, ChannelDestination);
         }
         catch (AiGatewayAdminException exception)
         {

@@ -168,7 +168,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 try
                 {
                     if (!PreflightQuotaControlPlane(lease)) return;
-                    await (_setAdminQuota ?? ((id, request) => AiGatewayAdminClient.SetChannelQuotaAsync(id, request, lease)))(EditingChannelId!, quotaRequest);
+                    await (_setAdminQuota ?? ((id, request) => AiGatewayAdminClient.SetQuotaAsync(id, request, lease)))(EditingChannelId!, quotaRequest);
                 }
                 catch (AiGatewayAdminException qex) when (qex.Kind is AiGatewayAdminErrorKind.VipRequired or AiGatewayAdminErrorKind.FeatureRequiresUpgrade or AiGatewayAdminErrorKind.WriteGateBlocked)
                 {
