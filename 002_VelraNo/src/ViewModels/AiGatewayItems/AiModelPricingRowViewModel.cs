@@ -146,6 +146,15 @@ public static partial class AiGatewayModelPricingPresentation
         return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
+    /// <summary>The token band a tiered price holds for ("128K-1M", "128K+"); empty for an untiered one.</summary>
+    private static string DescribeTier(AiPricingComponent component)
+    {
+        if (component.TierMin is null && component.TierMax is null)
+            return string.Empty;
+        var min = FormatTierBound(component.TierMin ?? 0);
+        return component.TierMax is { } max ? $"{min}-{FormatTierBound(max)}" : $"{min}+";
+    }
+
     public static string UnitTiersText(AiChannelModelPricingEntry entry, string unit)
     {
         var parts = UnitTierParts(entry, unit);

@@ -27,6 +27,18 @@ public static class AiChannelBillingStructure
     public const string Hybrid = "hybrid";
 }
 
+/// <summary>The ui piece's names for balance sources and billing structures.</summary>
+public static class BalanceSources
+{
+    public const string Oss = AiChannelBalanceSource.OssBillingApi;
+}
+
+public static class BillingStructures
+{
+    public const string TokenSubscription = AiChannelBillingStructure.SubscriptionWindow;
+    public const string Coding = AiChannelBillingStructure.Hybrid;
+}
+
 public static class AiChannelQuotaType
 {
     public const string Unlimited = "unlimited";

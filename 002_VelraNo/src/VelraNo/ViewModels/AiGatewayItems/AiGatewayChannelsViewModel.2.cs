@@ -241,7 +241,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     return string.Empty;
                 string str = LanguageManager.GetTranslatedText(daa.eqy.CWD());
                 System.Globalization.CultureInfo invariantCulture = System.Globalization.CultureInfo.InvariantCulture;
-                decimal? nullable;
+                double? nullable;
                 if (balance.RemainingUsd.HasValue)
                 {
                     nullable = balance.TotalUsd;

@@ -321,4 +321,23 @@ public partial class AiGatewayChannelsViewModel
 
     private static bool IsEndpointUnverified(AiGatewayAdminException exception) =>
         string.Equals(exception.ErrorCode, "endpoint_unverified", StringComparison.Ordinal);
+
+    /// <summary>Reloads the channel cards, keeping the card that was focused.</summary>
+    private async Task LoadCardGridAsync(bool preserveSelection, string? selectedIdentity)
+    {
+        await LoadChannelsAsync();
+        if (preserveSelection && !string.IsNullOrWhiteSpace(selectedIdentity))
+            FocusedChannelId = selectedIdentity;
+        RaiseChannelLocalProperties();
+        SyncFocusedCardEntrySelection();
+    }
+
+    /// <summary>The edited channel's models when none is ticked: every model loaded for it.</summary>
+    private IEnumerable<string> GetEffectiveModelSelection() => EditDiscoveredModels.Select(model => model.Name);
+
+    private void RecalcCanSave() => OnPropertyChanged(nameof(NextEnabled));
+
+    private void RecalcCanDiscover() => OnPropertyChanged(nameof(IsManualModelsStepVisible));
+
+    private void RecalcCanTest() => OnPropertyChanged(nameof(CanTestConnectivity));
 }

@@ -91,7 +91,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         private async Task LoadChannelTrendAsync()
         {
-            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _getChannelTimeseries ?? FetchTrendTimeseriesAsync;
+            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _getChannelTimeseries ?? FetchTimeseriesFromAdminAsync;
             await _trend.LoadAsync(LedgerRange, fetchTimeseries, AiGatewayAdminClient.LocalUtcOffsetMinutes());
         }
 
@@ -145,7 +145,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                             LastProbeDetail = channel.LastProbeDetail ?? channel.LastHealthCheckError,
                             Timeseries = new AiGatewayChannelTimeseriesViewModel(channel.Id)
                             {
-                                LoadClient = FetchChannelTimeseriesAsync
+                                LoadClient = FetchProbeTimeseriesAsync
                             }
                         });
                     }

@@ -144,7 +144,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
             await AiGatewayWriteGate.EnsureRuntimeFactAsync();
             var lease = AiGatewayWriteGate.CaptureLease();
-            if (!PreflightControlPlane(lease)) return;
+            if (!CommitLease(lease)) return;
             await (_updateChannel ?? ((id, request) => AiGatewayAdminClient.UpdateChannelAsync(id, request, lease)))(EditingChannelId!, updateRequest);
 
             var quotaType = EditQuotaType;
@@ -167,7 +167,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 };
                 try
                 {
-                    if (!PreflightQuotaControlPlane(lease)) return;
+                    if (!CommitLease(lease)) return;
                     await (_setAdminQuota ?? ((id, request) => AiGatewayAdminClient.SetQuotaAsync(id, request, lease)))(EditingChannelId!, quotaRequest);
                 }
                 catch (AiGatewayAdminException qex) when (qex.Kind is AiGatewayAdminErrorKind.VipRequired or AiGatewayAdminErrorKind.FeatureRequiresUpgrade or AiGatewayAdminErrorKind.WriteGateBlocked)

@@ -60,7 +60,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     try {
       var byType = (await AiGatewayAdminClient.GetOAuthProvidersAsync())
         .ToDictionary(p => p.Id, StringComparer.OrdinalIgnoreCase);
-      foreach (AiGatewayProviderItemViewModel p in GetAllProviders())
+      foreach (AiGatewayProviderItemViewModel p in GetProviderCollections())
       {
         byType.TryGetValue(p.Provider.ChannelType, out OAuthProvider? op);
         p.ApplyOAuthMetadata(op);
