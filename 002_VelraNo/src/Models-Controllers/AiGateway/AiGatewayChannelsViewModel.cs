@@ -56,18 +56,18 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             return;
         var channel = Channels.FirstOrDefault(c => c.Id == channelId);
         if (channel is not null && !channel.IsExpanded)
-            ToggleChannelExpanded(channel);
+            _ = ToggleExpandAsync(channel);
         ScrollToChannel(channelId);
     }
 
     private void UpdateLedgerLoadStateFromDisk(AllowanceLoadState state)
     {
-        OnPropertyChanged(nameof(NewChannelShowOssCard));
+        OnPropertyChanged(nameof(NewChannelShowOssBillingKind));
     }
 
     private void NotifyOssBillingKindDependentUi(string value)
     {
-        OnPropertyChanged(nameof(NewChannelSubscriptionPreviewLabel));
+        OnPropertyChanged(nameof(NewChannelShowSubscriptionExpiresAt));
     }
 
     private void IsTestingAll_Changed(bool value)
@@ -75,7 +75,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         if (!value && EditDiscoveredModels.Count == 0 && !IsEditDiscovering
             && !string.IsNullOrEmpty(EditingChannelId))
         {
-            _ = AutoLoadEditModelsAsync();
+            _ = DiscoverEditModelsAsync();
         }
     }
 
@@ -86,11 +86,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
     private void ChannelFilter_Changed(bool value)
     {
-        RefreshVisibleChannels();
+        RaiseChannelLocalProperties();
     }
 
     private void ChannelSearchText_Changed(string value)
     {
-        ApplyChannelSearch();
+        RaiseChannelLocalProperties();
     }
 }

@@ -340,4 +340,35 @@ public partial class AiGatewayChannelsViewModel
     private void RecalcCanDiscover() => OnPropertyChanged(nameof(IsManualModelsStepVisible));
 
     private void RecalcCanTest() => OnPropertyChanged(nameof(CanTestConnectivity));
+
+    private void ClearChannelFocus()
+    {
+        FocusedModel = null;
+        FocusedChannelId = null;
+        SyncFocusedCardEntrySelection();
+    }
+
+    /// <summary>Focuses a channel's card; the view brings the focused card into sight.</summary>
+    private void ScrollToChannel(string channelId)
+    {
+        FocusedChannelId = channelId;
+        SyncFocusedCardEntrySelection();
+    }
+
+    private void EnsureCollapsibleCapControlStateForStructure()
+    {
+        OnPropertyChanged(nameof(EditShowSubscriptionExpiresAt));
+        OnPropertyChanged(nameof(EditBillingStructureIndex));
+    }
+
+    /// <summary>Lists the models just saved on a channel among the edit chips (ticked) so the editor shows them.</summary>
+    private Task AddModelsToIndexAsync(string channelId, IReadOnlyCollection<string> models)
+    {
+        if (channelId != EditingChannelId)
+            return Task.CompletedTask;
+        foreach (var model in models.Where(model => EditDiscoveredModels.All(chip => chip.Name != model)))
+            EditDiscoveredModels.Add(new AiModelChipViewModel(model) { IsSelected = true, SelectionChanged = OnEditModelsSelectionChanged });
+        OnPropertyChanged(nameof(EditDiscoverCountNumber));
+        return Task.CompletedTask;
+    }
 }

@@ -64,7 +64,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             OnPropertyChanged(daa.eqy.wh());
-            RefreshAllowanceCards();
+            RaiseChannelLocalProperties();
         }
 
         private async Task LoadSubscriptionAccountsAsync()
@@ -85,8 +85,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 DebugLog.Log(string.Concat(daa.eqy.cyi(), ex.GetType().Name), daa.eqy.cyJ(), daa.eqy.cyA());
             }
 
-            await LoadSubscriptionUsageAsync();
-            RefreshSubscriptionCards();
+            await LoadLedgerAsync();
+            RaiseChannelLocalProperties();
         }
 
         private async Task LoadChannelTrendAsync()
@@ -167,7 +167,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             {
                 IsLoading = false;
                 HasChannels = Channels.Count > 0;
-                ApplyChannelFilter();
+                RaiseChannelLocalProperties();
             }
 
             await LoadKeyConsumerCountsAsync();

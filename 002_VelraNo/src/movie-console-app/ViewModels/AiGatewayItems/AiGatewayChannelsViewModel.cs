@@ -66,7 +66,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 entry.ChannelRow = channelById.GetValueOrDefault(entry.Id);
             }
             CardEntries = new ObservableCollection<AiGatewayChannelItem>(entries);
-            RebuildFilteredCardEntries();
+            RaiseChannelLocalProperties();
             RaiseChannelLocalProperties();
         }
 

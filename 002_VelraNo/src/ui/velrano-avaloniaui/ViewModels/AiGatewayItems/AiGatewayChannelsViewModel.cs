@@ -57,7 +57,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         IsChannelOperationBusy = true;
         try
         {
-            await ExecuteChannelOperationAsync();
+            await SaveChannelEditAsync();
         }
         finally
         {
@@ -91,7 +91,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             var message = string.Format(
                 LanguageManager.GetTranslatedText(Strings.AiGateway_Channel_UseTestedBaseUrlExplain),
                 EditBaseUrl, normalizedTestUrl);
-            var useTested = await Dialog.ShowConfirmation(
+            var useTested = await _dialogService.ShowConfirmation(
                 LanguageManager.GetTranslatedText(Strings.AiGateway_Channel_UseTestedBaseUrl),
                 message,
                 title);
@@ -181,7 +181,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             }
 
             IsEditingChannel = false;
-            await RefreshGatewayStateAsync();
+            await LoadChannelsAsync();
             if (models.Count > 0)
             {
                 AddModelsToIndexAsync(EditingChannelId ?? Strings.Common_PendingResourceName, models);
