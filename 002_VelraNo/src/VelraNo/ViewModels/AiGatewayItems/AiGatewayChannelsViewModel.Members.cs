@@ -371,4 +371,25 @@ public partial class AiGatewayChannelsViewModel
         OnPropertyChanged(nameof(EditDiscoverCountNumber));
         return Task.CompletedTask;
     }
+
+    // MARK: - velrano-ui piece
+
+    /// <summary>Whether the last channel was created against a gateway address typed by hand.</summary>
+    private bool _lastCreatedUsedManualGateway;
+
+    private Func<string, Task<AiChannelProbeResult>>? _modelProbeOverride;
+
+    public bool IsOssBillingKindPickerEnabled => NewChannelShowOssBillingKind;
+
+    public bool IsOssBillingKindPresetSelectable => NewChannelShowOssBillingKind && !IsChannelWorkflowBusy;
+
+    /// <summary>The editor may be left unless a channel write is still running.</summary>
+    private bool CanLeaveCurrentEditor() => !IsChannelWorkflowBusy;
+
+    /// <summary>A new add session drops the last channel's pending onboarding check.</summary>
+    private Task EnsureTypedOnboardingNotLeasingAsync()
+    {
+        _completionGate?.Cancel();
+        return Task.CompletedTask;
+    }
 }

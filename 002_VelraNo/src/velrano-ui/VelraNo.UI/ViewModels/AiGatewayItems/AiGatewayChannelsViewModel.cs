@@ -79,7 +79,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     IsEditingChannel = false;
     IsChannelCreatedBannerVisible = false;
     WizardStep = 0;
-    ChannelDestination = AiGatewayChannelService.DefaultDestinationUrl;
+    ChannelDestination = AiGatewayProjectDetailDestinations.Default;
     WorkflowProjectReceipt = null;
     WorkflowClientReceipt = null;
     WorkflowReceiptSummary = null;
@@ -108,11 +108,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     DiscoveredModels.Clear();
     OnPropertyChanged(nameof(IsOssBillingKindPresetSelectable));
     OnPropertyChanged(nameof(IsOssBillingKindPickerEnabled));
-    NormalizeWizardChoices();
-    RefreshExplicitApiFormatOptions();
-    RefreshCustomRelatedState();
+    RefreshWizardState();
+    RefreshWizardState();
+    RefreshWizardState();
     IsAddingChannel = true;
-    await LaunchCreateWizardAsync();
+    await LoadOAuthResolutionAsync();
   }
 
   public async Task<bool> EnsureEditorStateCurrentAsync()
@@ -132,7 +132,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     if (channel == null) {
       return false;
     }
-    EditDetail(channel);
+    OpenEditChannel(channel);
     return IsEditingChannel;
   }
 
@@ -142,7 +142,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
       return;
     }
     try {
-      var probe = _modelProbeOverride ?? (id => AiGatewayAdminClient.ProbeChannelModelsAsync(id, lease));
+      var probe = _modelProbeOverride ?? (id => AiGatewayAdminClient.ProbeSavedChannelAsync(id, lease));
       await probe(channelId);
     }
     catch (System.Exception ex) {
@@ -202,7 +202,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         vm.ApplyServerState(ch);
       }
     }
-    RefreshRequestMonitorAvailability();
+    RaiseChannelLocalProperties();
   }
 
   // --- trace ledger data ---
@@ -211,8 +211,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
   {
     IsLedgerLoading = true;
     try {
-      await FetchLedgerPageAsync();
-      RebuildLedgerRows();
+      await LoadLedgerAsync();
+      RaiseChannelLocalProperties();
     }
     catch (System.Exception ex) {
       DebugLog.Log($"Trace ledger refresh failed: {ex.GetType().Name}",
