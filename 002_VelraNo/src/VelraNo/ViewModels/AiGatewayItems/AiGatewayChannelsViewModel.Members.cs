@@ -392,4 +392,18 @@ public partial class AiGatewayChannelsViewModel
         _completionGate?.Cancel();
         return Task.CompletedTask;
     }
+
+    // MARK: - movie-console piece
+
+    private static bool IsBalanceAllowance(AiAllowance allowance) => allowance.ResourceType == AiGatewayText.AiResourceTypeKeyBalance;
+
+    private static bool IsQuotaAllowance(AiAllowance allowance) => allowance.ResourceType == AiGatewayText.AiResourceTypeManagedKey;
+
+    /// <summary>Reloads the channels and shows the edited channel's fresh state in the editor.</summary>
+    private async Task RefreshChannelStatusAsync(AiChannelViewModel channel)
+    {
+        await LoadChannelsAsync();
+        if (Channels.FirstOrDefault(row => row.Id == channel.Id) is { } fresh && IsEditingChannel)
+            EditingChannel = fresh;
+    }
 }

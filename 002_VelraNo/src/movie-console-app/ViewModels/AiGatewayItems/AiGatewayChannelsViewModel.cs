@@ -53,14 +53,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             var channelById = Channels.ToDictionary(c => c.Id, StringComparer.Ordinal);
             var entries = AiGatewayCardEntryAssembler.Build(
-                Channels,
-                MemberPlans,
-                MyNonMemberPlans,
+                _channelsSource,
+                _subscriptionAccounts ?? new List<SubscriptionAccount>(),
+                _projectionChannelIds,
                 _allowances,
                 _ledger.Get(LedgerRange),
                 _ledger.Lifetime,
-                FormatTrendMetric,
-                _trendQueryState.Series);
+                id => channelById.GetValueOrDefault(id)?.ConsumerCount ?? 0,
+                _trend.Series);
             foreach (var entry in entries)
             {
                 entry.ChannelRow = channelById.GetValueOrDefault(entry.Id);
@@ -75,8 +75,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
             if (Channels.Count == 0) { RaiseChannelLocalProperties(); return; }
 
             var allowanceGroups = _allowances
-                .Where(a => !string.IsNullOrWhiteSpace(a.ChannelId))
-                .GroupBy(a => a.ChannelId!)
+                .Where(a => !string.IsNullOrWhiteSpace(a.ResourceId))
+                .GroupBy(a => a.ResourceId)
                 .ToDictionary(g => g.Key, g => g.ToList());
 
             foreach (var row in Channels)
@@ -132,9 +132,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             if (AiGatewayUiSafety.IsLoginRequired)
             {
                 var messenger = WeakReferenceMessenger.Default;
-                var message = new ShowDialogMessage();
-                message.SetOwner(new WeakReference(this));
-                message.Content = new LoginView();
+                var message = new VelraNo.Messages.DialogMessage { Owner = new WeakReference(this), View = new LoginView() };
                 messenger.Send(message);
                 return;
             }
@@ -160,7 +158,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 EditDiscoveredModels.Add(new AiModelChipViewModel(model)
                 {
                     IsSelected = true,
-                    SelectionChanged = OnEditModelChipSelectionChanged
+                    SelectionChanged = OnEditModelsSelectionChanged
                 });
             }
             EditUseAllModels = models.Count == 0;
@@ -278,7 +276,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             ErrorMessage = reason == AiGatewayWriteBlockReason.QuotaReached && quotaMessageKey != null
                 ? LanguageManager.GetTranslatedText(quotaMessageKey)
                 : AiGatewayGatePrompt.Text(reason);
-            AiGatewayGatePrompt.Send(reason, this, GateNavigateRequest);
+            AiGatewayGatePrompt.Send(reason, this, WizardViewFactory);
             return false;
         }
 
@@ -290,7 +288,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             FillProviders(LocalProviders, AiGatewayProvider.Local);
             FillProviders(CustomProviders, AiGatewayProvider.Custom);
             ProviderSearchText = null;
-            ApplyProviderSearch();
+            RefreshProviderSearchState();
             ChannelCreatedQuotaFailed = null;
         }
 
