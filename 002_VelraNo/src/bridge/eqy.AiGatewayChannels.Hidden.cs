@@ -53,6 +53,7 @@ namespace daa
         public static string afD() => "?";
         public static string afE() => "?";
         public static string afF() => "?";
+        public static string bGY() => "?";
         public static string afa() => "?";
         public static string afb() => "?";
         public static string afc() => "?";

@@ -148,12 +148,12 @@ namespace VelraNo.Views.AiGatewayItems
 
             if (_viewModel?.IsEditingChannel == true)
             {
-                _viewModel.CancelEditCommand.Execute(null);
+                _viewModel.CancelEditChannelCommand.Execute(null);
             }
 
             if (_viewModel?.IsAddingChannel == true)
             {
-                _viewModel.CancelWizardCommand.Execute(null);
+                _viewModel.CancelAddChannelCommand.Execute(null);
             }
         }
 
