@@ -17,4 +17,8 @@ public partial class AiAllowance
     /// <summary>The window's place among the resource's windows (the ledger shows the first).</summary>
     [System.Text.Json.Serialization.JsonPropertyName("window_index")]
     public int WindowIndex { get; set; }
+
+    /// <summary>Whether the card shows a remaining-share bar (the fraction is known).</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public bool HasRemainingBar => RemainingFraction != null;
 }

@@ -51,7 +51,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
             try
             {
-                Func<Task<List<AiAllowance>>> fetchAllowances = _allowancesFetcher ?? AiGatewayAdminClient.GetAllowancesAsync;
+                Func<Task<List<AiAllowance>>> fetchAllowances = _listAllowances ?? AiGatewayAdminClient.GetAllowancesAsync;
                 var allowances = await fetchAllowances();
                 _allowances = allowances;
                 AllowanceState = AllowanceLoadState.Loaded;
@@ -64,14 +64,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             OnPropertyChanged(daa.eqy.wh());
-            RefreshAllowanceCards();
+            RaiseChannelLocalProperties();
         }
 
         private async Task LoadSubscriptionAccountsAsync()
         {
             try
             {
-                Func<Task<List<SubscriptionAccount>>> fetchAccounts = _subscriptionAccountsFetcher ?? AiGatewayAdminClient.GetSubscriptionAccountsAsync;
+                Func<Task<List<SubscriptionAccount>>> fetchAccounts = _subscriptionSelection ?? AiGatewayAdminClient.GetSubscriptionAccountsAsync;
                 var accounts = await fetchAccounts();
                 _subscriptionAccounts = accounts;
                 foreach (var channelId in AiGatewayCardEntryExpander.ProjectionChannelIds(accounts))
@@ -85,13 +85,13 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 DebugLog.Log(string.Concat(daa.eqy.cyi(), ex.GetType().Name), daa.eqy.cyJ(), daa.eqy.cyA());
             }
 
-            await LoadSubscriptionUsageAsync();
-            RefreshSubscriptionCards();
+            await LoadLedgerAsync();
+            RaiseChannelLocalProperties();
         }
 
         private async Task LoadChannelTrendAsync()
         {
-            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _trendTimeseriesFetcher ?? FetchTrendTimeseriesAsync;
+            Func<string, int, string, string, Task<AiChannelTimeseries>> fetchTimeseries = _getChannelTimeseries ?? FetchTimeseriesFromAdminAsync;
             await _trend.LoadAsync(LedgerRange, fetchTimeseries, AiGatewayAdminClient.LocalUtcOffsetMinutes());
         }
 
@@ -145,7 +145,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                             LastProbeDetail = channel.LastProbeDetail ?? channel.LastHealthCheckError,
                             Timeseries = new AiGatewayChannelTimeseriesViewModel(channel.Id)
                             {
-                                TimeseriesFetcher = FetchChannelTimeseriesAsync
+                                LoadClient = FetchProbeTimeseriesAsync
                             }
                         });
                     }
@@ -167,11 +167,11 @@ namespace VelraNo.ViewModels.AiGatewayItems
             {
                 IsLoading = false;
                 HasChannels = Channels.Count > 0;
-                ApplyChannelFilter();
+                RaiseChannelLocalProperties();
             }
 
             await LoadKeyConsumerCountsAsync();
-            await LoadModelPricingAsync();
+            await RefreshModelPricingForCurrentChannelAsync();
             await LoadSubscriptionAccountsAsync();
         }
 
@@ -185,7 +185,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             List<TokenInfo> keys;
             try
             {
-                Func<Task<List<TokenInfo>>> fetchKeys = _keysFetcher ?? AiGatewayAdminClient.GetKeysAsync;
+                Func<Task<List<TokenInfo>>> fetchKeys = _listTokens ?? AiGatewayAdminClient.GetKeysAsync;
                 keys = await fetchKeys();
             }
             catch (Exception ex)
@@ -198,7 +198,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return;
             }
 
-            var keyChannelIds = keys.Select(key => key.ChannelIds ?? new List<string>()).ToList();
+            var keyChannelIds = keys.Select(key => key.AllowedChannels ?? new List<string>()).ToList();
             foreach (var channel in Channels)
             {
                 channel.ConsumerCount = keyChannelIds.Count(ids => ids.Contains(channel.Id));
@@ -208,8 +208,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
         [RelayCommand]
         private async Task LoadLedgerAsync()
         {
-            Func<AiUsageQuery, Task<List<UsageStat>>> fetchUsage = _usageFetcher ?? AiGatewayAdminClient.GetUsageAsync;
-            Func<DateTimeOffset> clock = _clock ?? (() => DateTimeOffset.Now);
+            Func<AiUsageQuery, Task<List<UsageStat>>> fetchUsage = _queryUsage ?? AiGatewayAdminClient.GetUsageAsync;
+            Func<DateTimeOffset> clock = _utcNow ?? (() => DateTimeOffset.Now);
             var now = clock();
 
             await _ledger.LoadAsync(LedgerRange, fetchUsage, now);

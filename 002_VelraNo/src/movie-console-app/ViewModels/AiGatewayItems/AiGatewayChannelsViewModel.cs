@@ -25,7 +25,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
@@ -37,8 +36,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
     {
         internal Func<string, int, string, string, Task<AiChannelTimeseries>> TimeseriesFetcher
         {
-            get => _timeseriesFetcher;
-            set => _timeseriesFetcher = value;
+            get => _getChannelTimeseries;
+            set => _getChannelTimeseries = value;
         }
 
         public AiGatewayLedgerRange LedgerRange => AiGatewayLedgerRanges.FromIndex(LedgerRangeIndex);
@@ -54,30 +53,30 @@ namespace VelraNo.ViewModels.AiGatewayItems
         {
             var channelById = Channels.ToDictionary(c => c.Id, StringComparer.Ordinal);
             var entries = AiGatewayCardEntryAssembler.Build(
-                Channels,
-                MemberPlans,
-                MyNonMemberPlans,
-                Allowances,
-                _ledgerState.Get(LedgerRange),
-                _ledgerState.Lifetime,
-                FormatTrendMetric,
-                _trendQueryState.Series);
+                _channelsSource,
+                _subscriptionAccounts ?? new List<SubscriptionAccount>(),
+                _projectionChannelIds,
+                _allowances,
+                _ledger.Get(LedgerRange),
+                _ledger.Lifetime,
+                id => channelById.GetValueOrDefault(id)?.ConsumerCount ?? 0,
+                _trend.Series);
             foreach (var entry in entries)
             {
                 entry.ChannelRow = channelById.GetValueOrDefault(entry.Id);
             }
             CardEntries = new ObservableCollection<AiGatewayChannelItem>(entries);
-            RebuildFilteredCardEntries();
-            RebuildTabCounts();
+            RaiseChannelLocalProperties();
+            RaiseChannelLocalProperties();
         }
 
         private void ApplyAllowanceToMatchingChannels()
         {
-            if (Channels.Count == 0) { RebuildTabCounts(); return; }
+            if (Channels.Count == 0) { RaiseChannelLocalProperties(); return; }
 
-            var allowanceGroups = Allowances
-                .Where(a => !string.IsNullOrWhiteSpace(a.ChannelId))
-                .GroupBy(a => a.ChannelId!)
+            var allowanceGroups = _allowances
+                .Where(a => !string.IsNullOrWhiteSpace(a.ResourceId))
+                .GroupBy(a => a.ResourceId)
                 .ToDictionary(g => g.Key, g => g.ToList());
 
             foreach (var row in Channels)
@@ -95,7 +94,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             RebuildCardEntries();
-            RebuildTabCounts();
+            RaiseChannelLocalProperties();
         }
 
         [RelayCommand]
@@ -133,9 +132,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             if (AiGatewayUiSafety.IsLoginRequired)
             {
                 var messenger = WeakReferenceMessenger.Default;
-                var message = new ShowDialogMessage();
-                message.SetOwner(new WeakReference(this));
-                message.Content = new LoginView();
+                var message = new VelraNo.Messages.DialogMessage { Owner = new WeakReference(this), View = new LoginView() };
                 messenger.Send(message);
                 return;
             }
@@ -161,7 +158,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 EditDiscoveredModels.Add(new AiModelChipViewModel(model)
                 {
                     IsSelected = true,
-                    SelectionChanged = OnEditModelChipSelectionChanged
+                    SelectionChanged = OnEditModelsSelectionChanged
                 });
             }
             EditUseAllModels = models.Count == 0;
@@ -190,7 +187,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             _savedQuotaPeriod = EditQuotaPeriod;
             IsEditingChannel = true;
             ResetModelPricingState();
-            LoadModelPricingAsync();
+            RefreshModelPricingForCurrentChannelAsync();
         }
 
         [RelayCommand]
@@ -222,20 +219,20 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         internal Func<string, Task<AiChannelModelPricing>> ModelPricingLoader
         {
-            get => _modelPricingLoader;
-            set => _modelPricingLoader = value;
+            get => _getChannelModelPricing;
+            set => _getChannelModelPricing = value;
         }
 
         internal Func<CreateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>> CreatePricingHandler
         {
-            get => _createPricingHandler;
-            set => _createPricingHandler = value;
+            get => _createPricing;
+            set => _createPricing = value;
         }
 
         internal Func<string, UpdateAiPricingRequest, AiGatewayWriteGate.Lease, Task<AiPricingDetail>> UpdatePricingHandler
         {
-            get => _updatePricingHandler;
-            set => _updatePricingHandler = value;
+            get => _updatePricing;
+            set => _updatePricing = value;
         }
 
         private void ResetModelPricingState()
@@ -279,7 +276,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             ErrorMessage = reason == AiGatewayWriteBlockReason.QuotaReached && quotaMessageKey != null
                 ? LanguageManager.GetTranslatedText(quotaMessageKey)
                 : AiGatewayGatePrompt.Text(reason);
-            AiGatewayGatePrompt.Send(reason, this, GateNavigateRequest);
+            AiGatewayGatePrompt.Send(reason, this, WizardViewFactory);
             return false;
         }
 
@@ -291,7 +288,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             FillProviders(LocalProviders, AiGatewayProvider.Local);
             FillProviders(CustomProviders, AiGatewayProvider.Custom);
             ProviderSearchText = null;
-            ApplyProviderSearch();
+            RefreshProviderSearchState();
             ChannelCreatedQuotaFailed = null;
         }
 

@@ -11,7 +11,6 @@ using Avalonia.Threading;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Helpers;
-using VelraNo.Stores;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
@@ -27,8 +26,6 @@ public partial class AiGatewayChannelsViewModel
 
 public partial class AiGatewayChannelsViewModel : ViewModelBase
 {
-    [ObservableProperty]
-    private ObservableCollection<AiChannelViewModel> _channels;
 
     [ObservableProperty]
     private ObservableCollection<AiGatewayChannelItem> _cardEntries;
@@ -283,7 +280,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         IsChannelCreatedBannerVisible = false;
         IsAddingChannel = false;
         WizardStep = 0;
-        _ = LoadChannels();
+        _ = LoadChannelsAsync();
     }
 
     internal void EnterWorkflowApplyForChannel(string channelId, string destination)
@@ -338,7 +335,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     public override void OnPageActivated()
     {
         base.OnPageActivated();
-        _ = LoadChannels();
+        _ = LoadChannelsAsync();
         if (_usageRefreshTimer is null)
             _usageRefreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };
         _usageRefreshTimer.Tick -= OnUsageSnapshotsChanged;
@@ -352,5 +349,5 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         _usageRefreshTimer?.Stop();
     }
 
-    private async void OnUsageSnapshotsChanged(object? sender, EventArgs args) => await LoadChannels();
+    private async void OnUsageSnapshotsChanged(object? sender, EventArgs args) => await LoadChannelsAsync();
 }

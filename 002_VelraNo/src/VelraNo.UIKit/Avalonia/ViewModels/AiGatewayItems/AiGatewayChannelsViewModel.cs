@@ -8,9 +8,7 @@ using CommunityToolkit.Mvvm.Input;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
-using VelraNo.UIKit.Views.DialogItems;
 using VelraNo.Utils;
-using VelraNo.Views.MenubarItems;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
@@ -22,8 +20,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         // onboarding gate first instead of opening another creation flow on top of it.
         if (IsAwaitingOnboardingVerification && !string.IsNullOrWhiteSpace(LastCreatedChannelId))
         {
-            if (await ResolveOnboardingVerificationAsync())
-                ShowOnboarding(LastCreatedChannelId!, ChannelDestination);
+            if (await RetryOnboardingCompletionCoreAsync())
+                ApplyChannelDestination(LastCreatedChannelId!, ChannelDestination);
             return;
         }
 
@@ -77,7 +75,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             {
                 var selectedModels = DiscoveredModels
                     .Where(m => m.IsSelected)
-                    .Select(m => m.Model)
+                    .Select(m => m.Name)
                     .ToList();
 
                 var fallback = selectedModels.Count > 0
@@ -123,7 +121,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             if (!await DiscardPendingDrafts(lease))
                 return;
 
-            var created = await (_createChannel?.Invoke(createRequest) ?? _adminService.CreateChannelAsync(createRequest, lease));
+            var created = await (_createChannel?.Invoke(createRequest) ?? AiGatewayAdminClient.CreateChannelAsync(createRequest, lease));
 
             if (CommitLease(lease))
                 await BindAccountOnCreateAsync(created.Id, lease);
@@ -152,8 +150,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                     if (!CommitLease(lease))
                         return;
 
-                    await (_setQuota?.Invoke(created.Id, quotaRequest)
-                        ?? _adminService.SetQuotaAsync(created.Id, quotaRequest, lease));
+                    await (_setAdminQuota?.Invoke(created.Id, quotaRequest)
+                        ?? AiGatewayAdminClient.SetQuotaAsync(created.Id, quotaRequest, lease));
                 }
                 catch (AiGatewayAdminException exception)
                     when (exception.Kind is AiGatewayAdminErrorKind.VipRequired
@@ -181,7 +179,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             if (!await CommitAndVerifyChannelAsync(created.Id, models.FirstOrDefault(), provider.PrimaryProtocol, lease))
                 return;
 
-            ShowOnboarding(created.Id, ChannelDestination);
+            ApplyChannelDestination(created.Id, ChannelDestination);
         }
         catch (AiGatewayAdminException exception)
         {

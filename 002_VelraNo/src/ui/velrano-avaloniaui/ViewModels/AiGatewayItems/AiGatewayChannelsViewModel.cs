@@ -20,7 +20,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         var provider = SelectedProvider?.Provider;
         if (provider == null) return;
-        await Dispatcher.UIThread.InvokeAsync(() => IsTestingChannel = true);
+        await Dispatcher.UIThread.InvokeAsync(() => IsTesting = true);
         try
         {
             try
@@ -47,7 +47,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         }
         finally
         {
-            await Dispatcher.UIThread.InvokeAsync(() => IsTestingChannel = false);
+            await Dispatcher.UIThread.InvokeAsync(() => IsTesting = false);
         }
     }
 
@@ -57,7 +57,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         IsChannelOperationBusy = true;
         try
         {
-            await ExecuteChannelOperationAsync();
+            await SaveChannelEditAsync();
         }
         finally
         {
@@ -91,7 +91,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             var message = string.Format(
                 LanguageManager.GetTranslatedText(Strings.AiGateway_Channel_UseTestedBaseUrlExplain),
                 EditBaseUrl, normalizedTestUrl);
-            var useTested = await Dialog.ShowConfirmation(
+            var useTested = await _dialogService.ShowConfirmation(
                 LanguageManager.GetTranslatedText(Strings.AiGateway_Channel_UseTestedBaseUrl),
                 message,
                 title);
@@ -108,7 +108,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             }
             else
             {
-                models = EditDiscoveredModels.Where(c => c.IsSelected).Select(c => c.Model).ToList();
+                models = EditDiscoveredModels.Where(c => c.IsSelected).Select(c => c.Name).ToList();
                 // Nothing explicitly selected: persist the complete loaded
                 // candidate set rather than an empty allow-list.
                 IEnumerable<string> candidates = models.Count <= 0 ? GetEffectiveModelSelection() : models;
@@ -144,11 +144,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
             await AiGatewayWriteGate.EnsureRuntimeFactAsync();
             var lease = AiGatewayWriteGate.CaptureLease();
-            if (!PreflightControlPlane(lease)) return;
+            if (!CommitLease(lease)) return;
             await (_updateChannel ?? ((id, request) => AiGatewayAdminClient.UpdateChannelAsync(id, request, lease)))(EditingChannelId!, updateRequest);
 
             var quotaType = EditQuotaType;
-            if (quotaType != _initialQuotaType || EditQuotaLimitUsd != _initialQuotaLimitUsd || EditQuotaPeriod != _initialQuotaPeriod)
+            if (quotaType != _savedQuotaType || EditQuotaLimitUsd != _savedQuotaLimitUsd || EditQuotaPeriod != _savedQuotaPeriod)
             {
                 long? microLimit = quotaType switch
                 {
@@ -167,8 +167,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 };
                 try
                 {
-                    if (!PreflightQuotaControlPlane(lease)) return;
-                    await (_setChannelQuota ?? ((id, request) => AiGatewayAdminClient.SetChannelQuotaAsync(id, request, lease)))(EditingChannelId!, quotaRequest);
+                    if (!CommitLease(lease)) return;
+                    await (_setAdminQuota ?? ((id, request) => AiGatewayAdminClient.SetQuotaAsync(id, request, lease)))(EditingChannelId!, quotaRequest);
                 }
                 catch (AiGatewayAdminException qex) when (qex.Kind is AiGatewayAdminErrorKind.VipRequired or AiGatewayAdminErrorKind.FeatureRequiresUpgrade or AiGatewayAdminErrorKind.WriteGateBlocked)
                 {
@@ -181,7 +181,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             }
 
             IsEditingChannel = false;
-            await RefreshGatewayStateAsync();
+            await LoadChannelsAsync();
             if (models.Count > 0)
             {
                 AddModelsToIndexAsync(EditingChannelId ?? Strings.Common_PendingResourceName, models);
@@ -238,7 +238,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
                 }, lease);
             }
 
-            await LoadModelPricingAsync();
+            await RefreshModelPricingForCurrentChannelAsync();
             if (ModelPricingError == null)
                 ModelPricingNotice = LanguageManager.GetTranslatedText(Strings.AiGateway_ModelMapping_Updated);
         }

@@ -28,7 +28,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     }
     IsModelPricingLoading = true;
     try {
-      var loadPricing = _modelPricingLoaderOverride ?? AiGatewayAdminClient.GetChannelModelPricingAsync;
+      var loadPricing = _getChannelModelPricing ?? AiGatewayAdminClient.GetChannelModelPricingAsync;
       var pricing = await loadPricing(expected);
       if (!string.Equals(pricing.ChannelId, expected, System.StringComparison.Ordinal)) {
         DebugLog.Log($"Dropping model pricing response for channel {pricing.ChannelId}: superseded, editor now expects {expected}.", nameof(RefreshModelPricingForCurrentChannelAsync));
@@ -59,8 +59,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
   {
     try {
       var byType = (await AiGatewayAdminClient.GetOAuthProvidersAsync())
-        .ToDictionary(p => p.Provider, StringComparer.OrdinalIgnoreCase);
-      foreach (AiGatewayProviderItemViewModel p in GetAllProviders())
+        .ToDictionary(p => p.Id, StringComparer.OrdinalIgnoreCase);
+      foreach (AiGatewayProviderItemViewModel p in GetProviderCollections())
       {
         byType.TryGetValue(p.Provider.ChannelType, out OAuthProvider? op);
         p.ApplyOAuthMetadata(op);
@@ -79,7 +79,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     IsEditingChannel = false;
     IsChannelCreatedBannerVisible = false;
     WizardStep = 0;
-    ChannelDestination = AiGatewayChannelService.DefaultDestinationUrl;
+    ChannelDestination = AiGatewayProjectDetailDestinations.Default;
     WorkflowProjectReceipt = null;
     WorkflowClientReceipt = null;
     WorkflowReceiptSummary = null;
@@ -108,11 +108,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     DiscoveredModels.Clear();
     OnPropertyChanged(nameof(IsOssBillingKindPresetSelectable));
     OnPropertyChanged(nameof(IsOssBillingKindPickerEnabled));
-    NormalizeWizardChoices();
-    RefreshExplicitApiFormatOptions();
-    RefreshCustomRelatedState();
+    RefreshWizardState();
+    RefreshWizardState();
+    RefreshWizardState();
     IsAddingChannel = true;
-    await LaunchCreateWizardAsync();
+    await LoadOAuthResolutionAsync();
   }
 
   public async Task<bool> EnsureEditorStateCurrentAsync()
@@ -127,12 +127,12 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     if (string.IsNullOrWhiteSpace(channelId)) {
       return false;
     }
-    await RefreshAsync();
+    await LoadChannelsAsync();
     var channel = Channels.FirstOrDefault(c => c.Id == channelId);
     if (channel == null) {
       return false;
     }
-    EditDetail(channel);
+    OpenEditChannel(channel);
     return IsEditingChannel;
   }
 
@@ -142,7 +142,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
       return;
     }
     try {
-      var probe = _modelProbeOverride ?? (id => AiGatewayAdminClient.ProbeChannelModelsAsync(id, lease));
+      var probe = _modelProbeOverride ?? (id => AiGatewayAdminClient.ProbeSavedChannelAsync(id, lease));
       await probe(channelId);
     }
     catch (System.Exception ex) {
@@ -164,7 +164,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         : "ai.editor.openDataUnsupportedBalanceDisplay";
       EditShowBalanceUpdatedAt = !string.IsNullOrEmpty(refreshed.BalanceUpdatedAt);
       EditBalanceUpdatedAtDisplay = refreshed.BalanceUpdatedAt ?? string.Empty;
-      await RefreshAsync();
+      await LoadChannelsAsync();
     } catch (Exception ex) {
       ErrorMessage = ex.Message;
       DebugLog.Log($"Refresh balance failed for {EditingChannelId}: {ex.Message}", nameof(RefreshBalanceAsync));
@@ -192,7 +192,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     bool channelShapeChanged =
       !Channels.Select(c => c.Id).ToList().SequenceEqual(channels.Select(c => c.Id));
     if (channelShapeChanged) {
-      await RefreshAsync();
+      await LoadChannelsAsync();
       return;
     }
     var byId = Channels.ToDictionary(c => c.Id);
@@ -202,7 +202,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         vm.ApplyServerState(ch);
       }
     }
-    RefreshRequestMonitorAvailability();
+    RaiseChannelLocalProperties();
   }
 
   // --- trace ledger data ---
@@ -211,8 +211,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
   {
     IsLedgerLoading = true;
     try {
-      await FetchLedgerPageAsync();
-      RebuildLedgerRows();
+      await LoadLedgerAsync();
+      RaiseChannelLocalProperties();
     }
     catch (System.Exception ex) {
       DebugLog.Log($"Trace ledger refresh failed: {ex.GetType().Name}",
