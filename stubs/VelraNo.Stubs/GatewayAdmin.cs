@@ -216,7 +216,7 @@ public static partial class Gateway
         app.MapDelete("/admin/tokens/{id}", (string id) => store.Write(_ =>
             store.Find("tokens", id) is { } t && store.Coll("tokens").Remove(t) ? Results.NoContent() : NotFound("key")));
         app.MapPost("/admin/tokens/{id}/revoke", (string id) => store.Write(_ =>
-            store.Find("tokens", id) is { } t ? Results.Json(TokenView(Merge(t, new JsonObject { ["status"] = "revoked", ["enabled"] = false }))) : NotFound("key")));
+            store.Find("tokens", id) is { } t ? Results.Json(TokenView(Merge(t, new JsonObject { ["status"] = "revoked", ["enabled"] = false, ["revoked_at"] = DateTime.UtcNow.ToString("o") }))) : NotFound("key")));
         app.MapPost("/admin/tokens/{id}/rotate", (string id) => store.Write(_ =>
         {
             if (store.Find("tokens", id) is not { } t) return NotFound("key");

@@ -25,6 +25,8 @@ namespace VelraNo.Models
         [JsonPropertyName("last_probe_detail")] public string? LastProbeDetail { get; set; }
         [JsonPropertyName("created_at")] public string? CreatedAt { get; set; }
         [JsonPropertyName("updated_at")] public string? UpdatedAt { get; set; }
+        // mean latency of the channel's recent requests (the Keys page picks its default channel by it)
+        [JsonPropertyName("avg_latency_ms")] public double AvgLatencyMs { get; set; }
         [JsonPropertyName("rate_multiplier")] public double RateMultiplier { get; set; } = 1.0;
         [JsonPropertyName("billing_structure")] public string? BillingStructure { get; set; }
         [JsonPropertyName("balance_source")] public string? BalanceSource { get; set; }

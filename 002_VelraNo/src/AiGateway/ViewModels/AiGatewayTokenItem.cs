@@ -20,6 +20,7 @@ public partial class AiGatewayTokenItem : ObservableObject
     public bool Enabled { get; set; } = true;
 
     public bool IsValid { get; set; } = true;
+    public bool IsSystem { get; set; }
 
     /// <summary>Revocation marker; `IsRevoked` reads `RevokedAt`.</summary>
     public string? RevokedAt { get; set; }
@@ -250,10 +251,6 @@ public partial class AiGatewayTokenItem : ObservableObject
     /// </summary>
     public ObservableCollection<AiGatewayKeyChipViewModel> ChannelChips { get; } = [];
 
-    /// <summary>Per-key reachability fetch.</summary>
-    internal Func<string, string, Task<VelraNo.Models.KeyModelReachability>> ReachabilityFetcher { get; set; }
-        = (id, clientKind) => VelraNo.Services.AiGatewayAdminClient.GetKeyModelReachabilityAsync(id, clientKind);
-
     [ObservableProperty] public partial bool IsExpanded { get; set; }
 
     /// <summary>True while the channel chips may be edited.</summary>
@@ -261,26 +258,6 @@ public partial class AiGatewayTokenItem : ObservableObject
 
     /// <summary>Non-null when the channel load or last save attempt failed.</summary>
     [ObservableProperty] public partial string? ChipErrorMessage { get; set; }
-
-    /// <summary>
-    /// Per-key model reachability, loaded lazily when the row expands. Null
-    /// while unloaded or after a failed load.
-    /// </summary>
-    [ObservableProperty] public partial AiGatewayKeyReachabilityView? Reachability { get; set; }
-
-    /// <summary>Starts the reachability load unless one is still running.</summary>
-    internal Task EnsureReachabilityLoadedAsync()
-    {
-        if (ReachabilityLoadTask is { IsCompleted: false } running)
-        {
-            return running;
-        }
-
-        ReachabilityLoadTask = LoadReachabilityAsync();
-        return ReachabilityLoadTask!;
-    }
-
-    internal Task? ReachabilityLoadTask { get; private set; }
 
     /// <summary>Loads channels (all-chip + channels) and the saved-selection chip states.</summary>
     private async Task LoadChannelChipsAsync()
@@ -314,26 +291,6 @@ public partial class AiGatewayTokenItem : ObservableObject
             ChipErrorMessage = ex.Message;
             VelraNo.Utils.DebugLog.Log(
                 $"AiGatewayTokenItem: channel chips failed for {Id}: {ex.Message}",
-                nameof(AiGatewayTokenItem),
-                "debug");
-        }
-    }
-
-    /// <summary>
-    /// Loads the per-key reachability set. Failure leaves Reachability null.
-    /// </summary>
-    private async Task LoadReachabilityAsync()
-    {
-        try
-        {
-            var result = await ReachabilityFetcher(Id, AiGatewayKeyReachabilityView.A(ClientKind));
-            Reachability = AiGatewayKeyReachabilityView.From(result);
-        }
-        catch (Exception ex)
-        {
-            Reachability = null;
-            VelraNo.Utils.DebugLog.Log(
-                $"AiGatewayTokenItem: reachability fetch failed for {Id}: {ex.Message}",
                 nameof(AiGatewayTokenItem),
                 "debug");
         }
@@ -375,7 +332,7 @@ public partial class AiGatewayTokenItem : ObservableObject
                 }
             }
 
-            var selection = AiGatewayKeysViewModel.A(ChannelChips)!;
+            var selection = AiGatewayKeysViewModel.SelectedChipIds(ChannelChips)!;
             var lease = VelraNo.Services.AiGatewayWriteGate.CaptureLease();
             var gate = VelraNo.Services.AiGatewayWriteGate.EvaluateLease(lease, false, false, false);
             if (gate is not VelraNo.Services.AiGatewayWriteBlockReason.None)
@@ -428,9 +385,5 @@ public partial class AiGatewayTokenItem : ObservableObject
     private void ToggleExpand()
     {
         IsExpanded = !IsExpanded;
-        if (IsExpanded)
-        {
-            _ = EnsureReachabilityLoadedAsync();
-        }
     }
 }

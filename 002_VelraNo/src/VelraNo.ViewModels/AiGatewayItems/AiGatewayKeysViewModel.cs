@@ -34,7 +34,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
     {
         ErrorMessage = null;
         await AiGatewayWriteGate.EnsureRuntimeFactAsync();
-        if (!CanWriteKeys() || !TryReadLimits(out var newKeyLimits))
+        if (!CanWriteKeys() || !TryGetDraftLimits(out var newKeyLimits))
         {
             return;
         }
@@ -50,11 +50,11 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
         {
             if (await IsKeyNameTakenAsync(keyName, null))
             {
-                ErrorMessage = DuplicateNameMessage();
+                ErrorMessage = AccessKeyNameExistsMessage;
                 return;
             }
 
-            var countResponse = await UsableChannelsLoader()();
+            var countResponse = await UsableChannelsSource();
             if (!countResponse.HasUsableChannel)
             {
                 ErrorMessage = countResponse.TotalCount == 0
@@ -63,7 +63,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
                 return;
             }
 
-            var policy = routingPolicyDraft?.ToRoutingPolicy();
+            var policy = _routingPolicyDraft?.ToRoutingPolicy();
             if (policy is null)
             {
                 ErrorMessage = LanguageManager.GetTranslatedText(Resources.invalidAiRoutingPolicy);
@@ -71,34 +71,34 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
             }
 
             var adminLease = AiGatewayWriteGate.CaptureLease();
-            if (!await ConfirmWriteLeaseAsync(adminLease))
+            if (!await RecomputeGateLeaseAsync(adminLease))
             {
                 return;
             }
 
             var allowedModels = SelectedChipIds(AvailableModelChips);
             var chosenChannels = new List<string>(policy.ChannelIds);
-            var sources = AiGatewaySourcePlanner.ResolveSources(policy, allowedModels, loadedChannels);
+            var sources = AiGatewayRoutingSimulationProtocols.Accessible(policy, allowedModels, _availableChannels);
             foreach (var selectedSource in sources)
             {
-                var simulation = await (simulateRoutingOverride ??
+                var simulation = await (_simulateRoutingDecision ??
                     (simulationRequest => AiGatewayAdminClient.SimulateRoutingAsync(simulationRequest, adminLease)))(new RoutingSimulationRequest
                 {
                     TokenId = null,
                     ClientKind = null,
-                    SourceProtocol = selectedSource.Protocol,
-                    SourceModel = selectedSource.SourceModel,
+                    SourceProtocol = selectedSource.Id,
+                    SourceModel = selectedSource.Model,
                     AllowedChannels = chosenChannels,
                     RoutingPolicy = policy
                 });
-                if (!AiGatewaySourcePlanner.IsRoutable(simulation, policy))
+                if (!AiGatewayRoutingSimulationProtocols.HasRoute(simulation, policy))
                 {
-                    ErrorMessage = AiGatewaySourcePlanner.DescribeRoutingFailure(simulation, selectedSource.SourceModel);
+                    ErrorMessage = AiGatewayRoutingSimulationProtocols.Message(simulation, selectedSource.Model);
                     return;
                 }
             }
 
-            var expiresAt = BuildExpiresAt();
+            var expiresAt = FormatDraftExpiresAt();
             var request = new CreateTokenRequest
             {
                 Name = keyName,
@@ -117,7 +117,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
                 MaxCostUsd = newKeyLimits.MaxCostUsd
             };
             var response = await (createTokenOverride ??
-                (createRequest => AiGatewayAdminClient.CreateTokenAsync(createRequest, adminLease)))(request);
+                (createRequest => AiGatewayAdminClient.CreateKeyAsync(createRequest, adminLease)))(request);
 
             IsAddingKey = false;
             PlaintextPanelTitle = LanguageManager.GetTranslatedText(Resources.aiNextAccessKeyTitle);
@@ -144,11 +144,11 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
                 VerificationSummary = LanguageManager.GetTranslatedText(Resources.aiReceiptCreatedVerified)
             };
 
-            await LoadAsync();
+            await RefreshKeysAsync();
         }
         catch (Exception ex)
         {
-            ErrorMessage = ErrorDisplayMessage(ex);
+            ErrorMessage = UserFacingMessage(ex);
             DebugLog.Log("添加 AI 接入口令失败：" + ex.Message, Resources.addTokenFailed);
         }
     }
@@ -156,7 +156,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
     [RelayCommand]
     private async Task DeleteKeyAsync(string name)
     {
-        var confirmed = await messageBoxService.ShowConfirmation(
+        var confirmed = await _dialogService.ShowConfirmation(
             LanguageManager.GetTranslatedText(Resources.deleteTokenTitle),
             LanguageManager.GetTranslatedText(Resources.deleteTokenMessage),
             LanguageManager.GetTranslatedText(Resources.deleteTokenTitle),
@@ -172,7 +172,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
         try
         {
             await AiGatewayAdminClient.DeleteKeyAsync(name);
-            await LoadAsync();
+            await RefreshKeysAsync();
         }
         catch (Exception ex)
         {
@@ -183,7 +183,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
 
     private async Task<bool> IsKeyNameTakenAsync(string candidateName, string? excludedName)
     {
-        var keys = await TokenListLoader()();
+        var keys = await TokenSource();
         return keys.Any(key =>
             string.Equals(key.Name, candidateName, StringComparison.OrdinalIgnoreCase) &&
             !string.Equals(key.Name, excludedName, StringComparison.OrdinalIgnoreCase)
@@ -197,12 +197,12 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
     {
         try
         {
-            var channelsTask = ChannelListLoader()();
-            var allowancesTask = AllowanceListLoader()();
+            var channelsTask = ChannelSource();
+            var allowancesTask = AllowanceSource();
             await Task.WhenAll(channelsTask, allowancesTask);
 
             var channels = channelsTask.Result;
-            loadedChannels = channels;
+            _availableChannels = channels;
             AvailableChannelChips.Clear();
             foreach (var ch in channels)
             {
@@ -214,7 +214,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
             }
 
             var modelIds = channels
-                .SelectMany(ch => ch.SupportedModels ?? new List<string>())
+                .SelectMany(ch => ch.Models ?? new List<string>())
                 .Concat(selectedModelIds ?? new List<string>())
                 .Where(m => !string.IsNullOrWhiteSpace(m))
                 .Distinct()
@@ -236,9 +236,9 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
             if (selectedChannelIds is null && policy is null)
             {
                 var bestDefault = channels
-                    .Where(ch => ch.UpdatedAt.HasValue)
+                    .Where(ch => !string.IsNullOrEmpty(ch.UpdatedAt))
                     .OrderBy(ch => ch.AvgLatencyMs <= 0 ? int.MaxValue : ch.AvgLatencyMs)
-                    .ThenByDescending(ch => ch.SupportedModels?.Count ?? 0)
+                    .ThenByDescending(ch => ch.Models?.Count ?? 0)
                     .ThenBy(ch => ch.Name, StringComparer.CurrentCultureIgnoreCase)
                     .FirstOrDefault();
                 // A pending channel wins when it is still present in the loaded list.
@@ -258,7 +258,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
                 pendingChannelId = null;
             }
 
-            routingPolicyDraft = new AiGatewayRoutingPolicyDraft(
+            _routingPolicyDraft = new AiGatewayRoutingPolicyDraft(
                 new TokenInfo
                 {
                     AllowedChannels = selectedChannelIds,

@@ -19,6 +19,8 @@ public class TokenInfo : CreateTokenRequest
     public string Title => string.IsNullOrWhiteSpace(Name) ? Id : Name;
     public string? LastUsedAt { get; set; }
     public string? RevokedAt { get; set; }
+    /// <summary>A key the gateway keeps for itself (not listed as a user key).</summary>
+    public bool IsSystem { get; set; }
     public bool IsValid => Enabled && Status == "active";
 }
 

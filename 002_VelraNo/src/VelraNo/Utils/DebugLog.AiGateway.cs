@@ -4,6 +4,10 @@ namespace VelraNo.Utils;
 
 public static partial class DebugLog
 {
+    // category and context the AI gateway Keys page passes in place of member name and file
+    public const string NetworkCategory = "Network";
+    public const string ContextGui = "GUI";
+
     /// <summary>
     /// Logs a failure (the AI gateway admin client's "[AiGateway] … failed" lines).
     /// </summary>

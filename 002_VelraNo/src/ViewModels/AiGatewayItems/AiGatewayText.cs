@@ -51,4 +51,8 @@ public static class LanguageTokens
     public const string AiGatewayProtocolOpenAiChat = "openai_chat";
     public const string AiGatewayProtocolOpenAiResponses = "openai_responses";
     public const string AiGatewayProtocolAnthropicMessages = "anthropic_messages";
+
+    // Keys page: a key edit refused without a name or a route
+    public const string AiGatewayViewModelKeyNameRequired = "AI_GATEWAY_KEYS_NAME_REQUIRED";
+    public const string AiGatewayViewModelKeyRouteRequired = "AI_GATEWAY_KEYS_ROUTE_REQUIRED";
 }

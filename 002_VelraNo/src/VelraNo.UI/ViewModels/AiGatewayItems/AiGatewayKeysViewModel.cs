@@ -75,20 +75,18 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
                     var bindings = UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings;
                     var boundTokenIds = bindings.Values
-                        .Select(binding => binding.TokenId)
+                        .Select(binding => binding.KeyId)
                         .Where(id => !string.IsNullOrEmpty(id))
                         .ToHashSet();
-                    _boundKeyCount = tokens.Count(token => !token.is_system && boundTokenIds.Contains(token.id));
+                    _boundKeyCount = tokens.Count(token => !token.IsSystem && boundTokenIds.Contains(token.Id));
 
                     Keys.Clear();
                     foreach (var item in ToItems(tokens, bindings, accountNames))
                     {
                         item.ChannelNameLookup = channelNames;
-                        item.Context = ItemContext;
                         Keys.Add(item);
                     }
                     OnPropertyChanged(nameof(Keys));
-                    _usageRefreshTask = RefreshForUsageAsync(Keys.ToList());
                 }
                 catch (Exception ex)
                 {
@@ -128,7 +126,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return false;
 
             var createdToken = Keys.FirstOrDefault(key =>
-                !key.Token.is_system &&
+                !key.IsSystem &&
                 string.Equals(key.Name, requestName, StringComparison.Ordinal));
             if (createdToken != null)
             {
@@ -138,7 +136,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
             await RefreshKeysAsync();
             createdToken = Keys.FirstOrDefault(key =>
-                !key.Token.is_system &&
+                !key.IsSystem &&
                 string.Equals(key.Name, requestName, StringComparison.Ordinal));
             if (createdToken != null)
             {
@@ -147,17 +145,6 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
 
             return false;
-        }
-
-        private static async Task RefreshForUsageAsync(IReadOnlyList<AiGatewayTokenItem> items)
-        {
-            foreach (var item in items)
-            {
-                if (item.AllowsAllModels || item.IsRevoked)
-                    continue;
-
-                await item.EnsureLiveTokenAsync();
-            }
         }
 
         /// <summary>
@@ -172,7 +159,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 try
                 {
                     var tokens = await TokenSource();
-                    keyCountExceeded = tokens.Count(t => !t.is_system) >= 3;
+                    keyCountExceeded = tokens.Count(t => !t.IsSystem) >= 3;
                 }
                 catch (Exception ex)
                 {
@@ -182,6 +169,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             return ApplyLeaseState(AiGatewayWriteGate.EvaluateLease(lease, false, false, keyCountExceeded));
         }
 
+        [CommunityToolkit.Mvvm.Input.RelayCommand]
         private async Task RevokeKeyAsync(string id)
         {
             var confirmed = await _dialogService.ShowConfirmation(

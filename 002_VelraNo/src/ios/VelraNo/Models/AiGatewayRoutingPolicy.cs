@@ -4,6 +4,10 @@ namespace VelraNo.Models;
 
 public sealed class AiRoutingPolicy
 {
+	// the modes the key list names (AiGatewayTokenItem), as the gateway stores them
+	public const string WeightedRandomMode = VelraNo.ViewModels.AiGatewayItems.AiGatewayRoutePlanModes.Balanced;
+	public const string SpecifiedPriorityMode = VelraNo.ViewModels.AiGatewayItems.AiGatewayRoutePlanModes.Fixed;
+
 	[JsonPropertyName("mode")]
 	public string Mode { get; set; } = daa.eqy.yr();
 

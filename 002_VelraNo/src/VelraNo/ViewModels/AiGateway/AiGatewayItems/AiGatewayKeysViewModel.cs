@@ -52,7 +52,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             try
             {
                 var existingTokenId = _tokenId!;
-                var hasDuplicateName = await _hasDuplicateKeyName(name, existingTokenId);
+                var hasDuplicateName = await IsKeyNameTakenAsync(name, Keys.FirstOrDefault(key => key.Id == existingTokenId)?.Name);
                 if (hasDuplicateName)
                 {
                     ErrorMessage = AccessKeyNameExistsMessage;
@@ -64,7 +64,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 {
                     Name = name,
                     Description = string.IsNullOrWhiteSpace(NewKeyDescription) ? null : NewKeyDescription,
-                    AllowedModels = SelectedModels(AvailableModelChips),
+                    AllowedModels = SelectedChipIds(AvailableModelChips),
                     AllowedChannels = _routingPolicyDraft?.ToRoutingPolicy()?.ChannelIds.ToList(),
                     RoutingPolicy = _routingPolicyDraft?.ToRoutingPolicy(),
                     SubscriptionAccountId = SelectedSubscriptionAccount?.Id,
@@ -92,7 +92,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     _availableChannels))
                 {
                     var simulation = await (_simulateRoutingDecision
-                        ?? (simulationRequest => _api.SimulateRoutingDecisionAsync(simulationRequest, keyWrite.UsageToken)))(new RoutingSimulationRequest
+                        ?? (simulationRequest => AiGatewayAdminClient.SimulateRoutingAsync(simulationRequest, keyWrite)))(new RoutingSimulationRequest
                     {
                         TokenId = _tokenId!,
                         ClientKind = null,
@@ -107,15 +107,15 @@ namespace VelraNo.ViewModels.AiGatewayItems
                         return;
                     }
                 }
-                await (_updateKey ?? ((tokenId, _) => _api.UpdateAiGatewayKeyAsync(tokenId, request))!)(_tokenId!, request);
+                await (_updateKey ?? ((tokenId, _) => AiGatewayAdminClient.UpdateKeyAsync(tokenId, request, keyWrite))!)(_tokenId!, request);
                 IsAddingKey = false;
                 IsEditingKey = false;
-                await RefreshAsync();
+                await RefreshKeysAsync();
             }
             catch (Exception ex)
             {
                 ErrorMessage = UserFacingMessage(ex);
-                DebugLog.Log($"[AI Gateway] update key failed: {ex.Message}", DebugLog.Error);
+                DebugLog.Error($"[AI Gateway] update key failed: {ex.Message}");
             }
         }
     }
