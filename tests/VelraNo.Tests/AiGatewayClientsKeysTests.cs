@@ -1,6 +1,12 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.Messaging;
+using VelraNo.Dialog;
+using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
+using VelraNo.ViewModels.AiGatewayItems;
 using Xunit;
 using static VelraNo.Services.AiGatewayConnectService;
 using static VelraNo.Tests.AiGatewayTests;
@@ -103,5 +109,57 @@ public class AiGatewayClientsKeysTests
             Assert.False(down.Success);
             Assert.Equal("{}", File.ReadAllText(service.ClaudeConfigPath));
         }));
+    }
+
+    /// <summary>
+    /// The Keys page on the free plan: a key made from the page comes back with its plaintext and is listed; with three
+    /// keys the next one is refused with the upgrade prompt; a key revoked (confirmed) reads as revoked.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Keys_page_creates_lists_and_revokes_keys_and_refuses_a_fourth_on_the_free_plan()
+    {
+        await WithGateway("1.5.0", async (_, upstream) =>
+        {
+            var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
+            desktop.MainWindow!.Show();
+            SignIn(true);
+            SubscriptionModel.Instance.Plan = "free";
+            await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            var vm = new AiGatewayKeysViewModel();
+            vm.OnPageActivated();
+            await Until(() => !vm.IsLoading);
+            Assert.Empty(vm.Keys);
+
+            await vm.BeginAddKeyCommand.ExecuteAsync(null);
+            vm.NewKeyName = "cli";
+            await vm.SaveKeyCommand.ExecuteAsync(null);
+            Assert.Null(vm.ErrorMessage);
+            var made = Assert.Single(await AiGatewayAdminClient.GetKeysAsync());
+            Assert.Equal((await AiGatewayAdminClient.GetKeyPlaintextAsync(made.Id))!.Token, vm.NewKeyReceipt!.Plaintext);
+            Assert.Equal("cli", Assert.Single(vm.Keys).Name);
+
+            foreach (var name in new[] { "two", "three" })
+                await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = name }, AiGatewayWriteGate.CaptureLease());
+            AiGatewayWriteGateMessage? prompt = null;
+            var recipient = new object();
+            WeakReferenceMessenger.Default.Register<AiGatewayWriteGateMessage>(recipient, (_, m) => prompt = m);
+            await vm.BeginAddKeyCommand.ExecuteAsync(null);
+            vm.NewKeyName = "four";
+            await vm.SaveKeyCommand.ExecuteAsync(null);
+            WeakReferenceMessenger.Default.Unregister<AiGatewayWriteGateMessage>(recipient);
+            Assert.IsType<VelraNo.Views.UpgradePromptView>(prompt!.View);
+            Assert.Equal(AiGatewayGatePrompt.Text(AiGatewayWriteBlockReason.QuotaReached), vm.ErrorMessage);
+            Assert.Equal(3, (await AiGatewayAdminClient.GetKeysAsync()).Count);
+
+            var revoke = vm.RevokeKeyCommand.ExecuteAsync(made.Id);
+            CommonDialog? dialog = null;
+            await Until(() => (dialog = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null);
+            dialog!.Close(true);
+            await revoke;
+            Assert.Null(vm.ErrorMessage);
+            Assert.Equal("revoked", (await AiGatewayAdminClient.GetKeysAsync()).Single(k => k.Id == made.Id).Status);
+            Assert.Equal(3, vm.Keys.Count);
+            Assert.True(vm.Keys.Single(k => k.Id == made.Id).IsRevoked);
+        });
     }
 }

@@ -117,7 +117,7 @@ public partial class AiGatewayKeysViewModel : ViewModelBase
                 MaxCostUsd = newKeyLimits.MaxCostUsd
             };
             var response = await (createTokenOverride ??
-                (createRequest => AiGatewayAdminClient.CreateKeyAsync(createRequest, adminLease)))(request);
+                (createRequest => AiGatewayAdminClient.CreateTokenAsync(createRequest, adminLease)))(request);
 
             IsAddingKey = false;
             PlaintextPanelTitle = LanguageManager.GetTranslatedText(Resources.aiNextAccessKeyTitle);

@@ -466,7 +466,8 @@ public static partial class AiGatewayAdminClient
 
     public static async Task<TokenInfo> RevokeKeyAsync(string id)
     {
-        var request = await CreateRequestAsync(HttpMethod.Post, $"/admin/tokens/{id}/revoke");
+        // a revoke takes a key away: a contraction, not a write that needs the signed-in lease
+        var request = await CreateRequestAsync(HttpMethod.Post, $"/admin/tokens/{id}/revoke", AiGatewayRequestDirection.Shrink);
         using var resp = await SendAsync(request);
         resp.EnsureSuccessStatusCode();
         return (await ReadJsonAsync<TokenInfo>(resp))!;
