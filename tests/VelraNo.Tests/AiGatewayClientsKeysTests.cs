@@ -162,4 +162,29 @@ public class AiGatewayClientsKeysTests
             Assert.True(vm.Keys.Single(k => k.Id == made.Id).IsRevoked);
         });
     }
+
+    /// <summary>The Keys editor refuses a limit that is not a whole number and a name that is taken; nothing is written.</summary>
+    [AvaloniaFact]
+    public async Task Keys_page_refuses_a_bad_limit_and_a_taken_name()
+    {
+        await WithGateway("1.5.0", async (_, upstream) =>
+        {
+            SignIn(true);
+            await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = "cli" }, AiGatewayWriteGate.CaptureLease());
+            var vm = new AiGatewayKeysViewModel();
+            await vm.BeginAddKeyCommand.ExecuteAsync(null);
+            vm.NewKeyName = "other";
+            vm.NewKeyRpm = "ten";
+            await vm.SaveKeyCommand.ExecuteAsync(null);
+            Assert.True(vm.HasNewKeyRpmError);
+
+            vm.NewKeyRpm = "10";
+            vm.NewKeyName = "CLI";
+            await vm.SaveKeyCommand.ExecuteAsync(null);
+            Assert.False(vm.HasNewKeyRpmError);
+            Assert.Equal(LanguageManager.GetTranslatedText("AI_GATEWAY_KEYS_NAME_EXISTS"), vm.ErrorMessage);
+            Assert.Equal("cli", Assert.Single(await AiGatewayAdminClient.GetKeysAsync()).Name);
+        });
+    }
 }
