@@ -164,7 +164,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
         }
 
-        private Task ApplyAccessKeyTrendsAsync() => ApplyAccessKeyTokenUsageAsync(new(), new(), new AiRoutingPolicy());
+        // the key rows hold no trend series (AiGatewayTokenItem has only totals): nothing to load for them
+        private Task ApplyAccessKeyTrendsAsync() => Task.CompletedTask;
 
         private static IEnumerable<AiGatewayTokenItem> ToItems(
             List<TokenInfo> tokens,
