@@ -7,6 +7,10 @@ public static partial class DebugLog
     /// <summary>Passed for the member/file (or bucket) part where a line needs no header: empty.</summary>
     public const string SkipHeaderName = "";
 
+    // category and context the AI gateway Keys page passes in place of member name and file
+    public const string NetworkCategory = "Network";
+    public const string ContextGui = "GUI";
+
     /// <summary>
     /// Logs a failure (the AI gateway admin client's "[AiGateway] … failed" lines).
     /// </summary>
