@@ -1,7 +1,7 @@
 using System.Globalization;
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Resources.i18n;
+using VelraNo.Resources.Languages;
 using VelraNo.Services;
 using VelraNo.Utils;
 

@@ -9,7 +9,6 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
-using VelraNo.ViewModels.Dialogs;
 
 namespace VelraNo.ViewModels.AiGatewayItems {
     /// <summary>

@@ -10,7 +10,6 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using VelraNo.ContextManager;
 using VelraNo.Controls;
 using VelraNo.Models;
 using VelraNo.Services;
@@ -23,29 +22,12 @@ namespace VelraNo.ViewModels.AiGatewayItems;
 /// </summary>
 public partial class AiGatewayClientsViewModel : ViewModelBase
 {
-    /// <summary>Currently focused client kind in the card grid.</summary>
-    [ObservableProperty] private string? _focusedClientKind;
-
     /// <summary>Opacity of the focused card's accent bar.</summary>
     [ObservableProperty] private double _focusedClientPulseOpacity = 1.0;
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasLastSetupReceipt))]
-    [NotifyPropertyChangedFor(nameof(LastSetupReceiptSummary))]
-    [NotifyPropertyChangedFor(nameof(SetupReceiptTitle))]
-    private AiGatewayClientSetupReceipt? _lastSetupReceipt;
-
     [ObservableProperty] private bool _isApplyingSetup;
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsSetupOverlayVisible))]
-    private bool _isSettingUpClient;
-
     [ObservableProperty] private bool _setupIsBatch;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SetupReceiptTitle))]
-    private string? _setupTitle;
 
     [ObservableProperty] private string? _setupHint;
 

@@ -35,81 +35,14 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             ? binding : null;
     }
 
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.ClaudeConnectStatus status)
+    private static AiClientTakeoverState ToTakeoverState(ClaudeConnectStatus status)
     {
         return status switch
         {
-            VelraNo.Services.ClaudeConnectStatus.Unknown => AiClientTakeoverState.Unknown,
-            VelraNo.Services.ClaudeConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.ClaudeConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.ClaudeConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.CodexConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.CodexConnectStatus.Unknown => AiClientTakeoverState.Unknown,
-            VelraNo.Services.CodexConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.CodexConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.CodexConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.QwenConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.QwenConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.QwenConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.QwenConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.KimiConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.KimiConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.KimiConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.KimiConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.CodeBuddyConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.CodeBuddyConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.CodeBuddyConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.CodeBuddyConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.OpencodeConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.OpencodeConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.OpencodeConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.OpencodeConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
-            _ => AiClientTakeoverState.NotConnected
-        };
-    }
-
-    private static AiClientTakeoverState ToTakeoverState(VelraNo.Services.CrushConnectStatus status)
-    {
-        return status switch
-        {
-            VelraNo.Services.CrushConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
-            VelraNo.Services.CrushConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
-            VelraNo.Services.CrushConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
+            ClaudeConnectStatus.Unknown => AiClientTakeoverState.Unknown,
+            ClaudeConnectStatus.ConnectedOurs => AiClientTakeoverState.ConnectedUnverified,
+            ClaudeConnectStatus.ConnectedOther => AiClientTakeoverState.ConnectedElsewhere,
+            ClaudeConnectStatus.ClientNotFound => AiClientTakeoverState.NotInstalled,
             _ => AiClientTakeoverState.NotConnected
         };
     }
