@@ -20,7 +20,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         string? tokenId = null;
         try
         {
-            var tokens = await _loadTokens();
+            var tokens = await tokenLoader();
             tokenId = FindClientTokenId(tokens, row);
         }
         catch (Exception ex)

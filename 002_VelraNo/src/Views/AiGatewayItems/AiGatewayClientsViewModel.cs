@@ -57,16 +57,16 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupRoutingDecisionText = decision switch
         {
             RoutingConnectDecision.DirectSupported =>
-                L(AppStrings.AiSetupClaudeDecisionDirect),
+                Translate(AppStrings.AiSetupClaudeDecisionDirect),
             RoutingConnectDecision.Mixed =>
-                L(AppStrings.AiSetupClaudeDecisionMixed),
+                Translate(AppStrings.AiSetupClaudeDecisionMixed),
             RoutingConnectDecision.MappingRequired =>
-                L(AppStrings.AiSetupClaudeDecisionMapping),
+                Translate(AppStrings.AiSetupClaudeDecisionMapping),
             RoutingConnectDecision.Unknown =>
-                L(AppStrings.AiSetupClaudeDecisionUnknown),
+                Translate(AppStrings.AiSetupClaudeDecisionUnknown),
             RoutingConnectDecision.NoCandidates =>
-                L(AppStrings.AiSetupClaudeDecisionNone),
-            _ => L(AppStrings.AiSetupClaudeDecisionUnknown)
+                Translate(AppStrings.AiSetupClaudeDecisionNone),
+            _ => Translate(AppStrings.AiSetupClaudeDecisionUnknown)
         };
 
         var groups = AiGatewayClaudeRoutingAnalyzer.CountGroups(candidateChannels);
@@ -83,13 +83,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         int unknown)
     {
         var text = string.Format(
-            L(AppStrings.AiSetupClaudeCandidateGroups),
+            Translate(AppStrings.AiSetupClaudeCandidateGroups),
             direct,
             mapping);
         if (unknown > 0)
         {
             text += string.Format(
-                L(AppStrings.AiSetupClaudeCandidateGroupsUnknownSuffix),
+                Translate(AppStrings.AiSetupClaudeCandidateGroupsUnknownSuffix),
                 unknown);
         }
 
@@ -109,12 +109,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             candidates.Count > 0 && tierAware != ClaudeTierAware.No;
         SetupTierAwareHint = SetupShowTierModels
             && tierAware == ClaudeTierAware.Unknown
-            ? L(AppStrings.AiSetupClaudeTierAwareUnknown)
+            ? Translate(AppStrings.AiSetupClaudeTierAwareUnknown)
             : null;
         SetupTierUpstreamManagedHint =
             candidates.Count > 0
             && tierAware == ClaudeTierAware.No
-            ? L(AppStrings.AiSetupClaudeTierUpstreamManaged)
+            ? Translate(AppStrings.AiSetupClaudeTierUpstreamManaged)
             : null;
 
         var planned =
@@ -341,7 +341,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     routingPolicy,
                     modelChoices.GetValueOrDefault(card.ClientKind))))
             .ToList();
-        var separator = routingPolicy.Mode == AiRoutingPolicy.FailoverMode
+        var separator = routingPolicy.Mode == AiRoutingPolicy.ModeFailover
             ? AiGatewayClientValues.ReceiptSeparator
             : AiGatewayClientValues.ReceiptListSeparator;
         return new AiGatewayClientSetupReceipt(
@@ -362,23 +362,23 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         AiGatewayConnectService.SetupModelChoice? modelChoice)
     {
         var state = card.State == AiClientTakeoverState.NotConnected
-            ? L(AppStrings.AiSetupReceiptFirstSetup)
-            : L(AppStrings.AiSetupReceiptKeepDefault);
+            ? Translate(AppStrings.AiSetupReceiptFirstSetup)
+            : Translate(AppStrings.AiSetupReceiptKeepDefault);
         var labelSeparator = AiGatewayClientValues.ReceiptLabelSeparator;
         var detail = modelChoice switch
         {
             AiGatewayConnectService.SetupModelChoice.Primary primary =>
-                L(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + primary.Model,
+                Translate(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + primary.Model,
             AiGatewayConnectService.SetupModelChoice.DualPrimarySmall dual =>
-                L(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + dual.PrimaryModel
+                Translate(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + dual.PrimaryModel
                 + AiGatewayClientValues.ReceiptSeparator
-                + L(AppStrings.AiSetupReceiptSmallModel) + labelSeparator
+                + Translate(AppStrings.AiSetupReceiptSmallModel) + labelSeparator
                 + (dual.SmallModel ?? AiGatewayClientValues.NoModelPlaceholder),
             AiGatewayConnectService.SetupModelChoice.ModelList list =>
-                L(AppStrings.AiSetupReceiptModels) + labelSeparator
+                Translate(AppStrings.AiSetupReceiptModels) + labelSeparator
                 + string.Join(AiGatewayClientValues.ModelListSeparator, list.Models),
             AiGatewayConnectService.SetupModelChoice.ClaudeTiers =>
-                L(AppStrings.AiSetupClaudeDecisionMapping),
+                Translate(AppStrings.AiSetupClaudeDecisionMapping),
             _ => string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
                 ? AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
                         jpx,
@@ -386,16 +386,16 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                         jpy) switch
                     {
                         RoutingConnectDecision.DirectSupported =>
-                            L(AppStrings.AiSetupClaudeDecisionDirect),
+                            Translate(AppStrings.AiSetupClaudeDecisionDirect),
                         RoutingConnectDecision.Mixed =>
-                            L(AppStrings.AiSetupClaudeDecisionMixed),
+                            Translate(AppStrings.AiSetupClaudeDecisionMixed),
                         RoutingConnectDecision.MappingRequired =>
-                            L(AppStrings.AiSetupClaudeDecisionMapping),
+                            Translate(AppStrings.AiSetupClaudeDecisionMapping),
                         RoutingConnectDecision.NoCandidates =>
-                            L(AppStrings.AiSetupClaudeDecisionNone),
-                        _ => L(AppStrings.AiSetupClaudeDecisionUnknown)
+                            Translate(AppStrings.AiSetupClaudeDecisionNone),
+                        _ => Translate(AppStrings.AiSetupClaudeDecisionUnknown)
                     }
-                : L(AppStrings.AiSetupReceiptKeepDefault)
+                : Translate(AppStrings.AiSetupReceiptKeepDefault)
         };
 
         return state + AiGatewayClientValues.ReceiptSeparator + detail;

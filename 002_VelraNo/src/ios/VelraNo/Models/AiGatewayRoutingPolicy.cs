@@ -4,6 +4,11 @@ namespace VelraNo.Models;
 
 public sealed class AiRoutingPolicy
 {
+	// the three modes, as AiGatewayRoutingPolicyDraft tells them apart (one channel / ordered / spread)
+	public static string ModeFixed => daa.eqy.yr();
+	public static string ModeFailover => daa.eqy.ys();
+	public static string ModeBalanced => daa.eqy.yt();
+
 	[JsonPropertyName("mode")]
 	public string Mode { get; set; } = daa.eqy.yr();
 

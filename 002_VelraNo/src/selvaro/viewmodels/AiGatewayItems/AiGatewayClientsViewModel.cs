@@ -70,7 +70,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private AiGatewayClientCardViewModel? changeClient;
     private TokenInfo? changeKey;
 
-    private readonly AiGatewayConnectService connectService = new();
+    private readonly AiGatewayConnectService _connectService = new();
     private readonly AiGatewayIntegrationReceiptStore integrationReceiptStore = new();
     private Func<AiGatewayOnboardingVerifyRequest, AiGatewayWriteGate.Lease, Task<AiGatewayOnboardingVerifyResponse>> onboardingVerifyInvoker =
         static (request, lease) => AiGatewayAdminClient.VerifyOnboardingAsync(request, lease);
@@ -112,7 +112,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Claude",
                 "AI.Clients.Connect.ClaudeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.ClaudeConfigPath,
+                _connectService.ClaudeConfigPath,
                 GetClaudeTakeoverState,
                 ConnectAsync,
                 DisconnectItemAsync,
@@ -124,7 +124,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Codex",
                 "AI.Clients.Connect.CodexDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.CodexConfigPath,
+                _connectService.CodexConfigPath,
                 GetCodexTakeoverState,
                 ConnectCodexAsync,
                 DisconnectCodexAsync,
@@ -136,7 +136,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Qwen",
                 "AI.Clients.Connect.QwenDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.QwenConfigPath,
+                _connectService.QwenConfigPath,
                 GetQwenTakeoverState,
                 ConnectQwenAsync,
                 DisconnectQwenAsync,
@@ -148,7 +148,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Kimi",
                 "AI.Clients.Connect.KimiDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.KimiConfigPath,
+                _connectService.KimiConfigPath,
                 GetKimiTakeoverState,
                 ConnectKimiAsync,
                 DisconnectKimiAsync,
@@ -160,7 +160,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.CodeBuddy",
                 "AI.Clients.Connect.CodeBuddyDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.CodeBuddyConfigPath,
+                _connectService.CodeBuddyConfigPath,
                 GetCodeBuddyTakeoverState,
                 ConnectCodeBuddyAsync,
                 DisconnectCodeBuddyAsync),
@@ -169,7 +169,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.OpenCode",
                 "AI.Clients.Connect.OpenCodeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.OpencodeConfigPath,
+                _connectService.OpencodeConfigPath,
                 GetOpenCodeTakeoverState,
                 ConnectOpenCodeAsync,
                 DisconnectOpenCodeAsync),
@@ -178,7 +178,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Crush",
                 "AI.Clients.Connect.CrushDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
-                connectService.CrushConfigPath,
+                _connectService.CrushConfigPath,
                 GetCrushTakeoverState,
                 ConnectCrushAsync,
                 DisconnectCrushAsync)

@@ -657,12 +657,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 key = "AiGateway.Clients.ChangeRoute.HintFixed";
             }
 
-            return Localize(key);
+            return Translate(key);
         }
     }
 
     public string ChangeRouteSelectionCount =>
-        string.Format(CultureInfo.CurrentCulture, Localize("AiGateway.Clients.ChangeRoute.SelectionCount"),
+        string.Format(CultureInfo.CurrentCulture, Translate("AiGateway.Clients.ChangeRoute.SelectionCount"),
             _changeRouteEditor?.OrderedChannelIds.Count ?? 0);
 
     public string ChangeRouteSummary
@@ -673,7 +673,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             {
                 if (!ChangeRouteChannels.Any((AiGatewayRouteChannelRowViewModel r) => r.IsSelected))
                 {
-                    return Localize("AiGateway.Clients.ChangeRoute.SummaryNone");
+                    return Translate("AiGateway.Clients.ChangeRoute.SummaryNone");
                 }
 
                 return string.Join(", ", ChangeRouteChannels
@@ -681,7 +681,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     .Select((AiGatewayRouteChannelRowViewModel r) => r.Id));
             }
 
-            return Localize("AiGateway.Clients.ChangeRoute.SummaryNone");
+            return Translate("AiGateway.Clients.ChangeRoute.SummaryNone");
         }
     }
 

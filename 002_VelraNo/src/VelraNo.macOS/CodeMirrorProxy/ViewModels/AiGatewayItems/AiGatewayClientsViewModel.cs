@@ -64,8 +64,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         SetupIsBatch = true;
         ResetSetupForm(null);
-        SetupTitle = Localize("ments.aiGateway.clients.batchSetup.title");
-        SetupHint = Localize("ments.aiGateway.clients.batchSetup.hint");
+        SetupTitle = Translate("ments.aiGateway.clients.batchSetup.title");
+        SetupHint = Translate("ments.aiGateway.clients.batchSetup.hint");
         RefreshClientCapability();
         ApplyLocalization();
     }
@@ -90,12 +90,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             token ??= keys.FirstOrDefault(x => BatchClientModelConfigurator.IsManagedTokenName(x.Name));
             if (token == null || string.IsNullOrEmpty(token.Id))
             {
-                card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.noKey"), false);
+                card.SetMessage(Translate("ments.aiGateway.clients.changeChannels.noKey"), false);
                 return;
             }
 
-            var channelsTask = _loadChannels();
-            var allowancesTask = _loadAllowances();
+            var channelsTask = channelsLoader();
+            var allowancesTask = allowancesLoader();
             await Task.WhenAll(channelsTask, allowancesTask);
 
             var channels = channelsTask.Result;
@@ -115,13 +115,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             editingChannelKeyId = token.Id;
             editingToken = token;
             editingChannelCard = card;
-            ChangeTitle = string.Format(Localize("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
+            ChangeTitle = string.Format(Translate("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
             ChangeErrorMessage = null;
             IsChangingChannels = true;
         }
         catch (Exception exception)
         {
-            card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.loadFailed")
+            card.SetMessage(Translate("ments.aiGateway.clients.changeChannels.loadFailed")
                 + " " + exception.Message, false);
             DebugLog.Log($"[ChangeChannels] Failed to load catalog for {card.DisplayName}: {exception.Message}",
                 "[AiGateway]",
@@ -178,8 +178,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         if (route is RoutingConnectDecision.Refuse or RoutingConnectDecision.NoCandidates)
         {
             SetupErrorMessage = route == RoutingConnectDecision.NoCandidates
-                ? Localize("ments.aiGateway.clients.noClaudeModelCandidates")
-                : Localize("ments.aiGateway.routing.mixedMappings.refused");
+                ? Translate("ments.aiGateway.clients.noClaudeModelCandidates")
+                : Translate("ments.aiGateway.routing.mixedMappings.refused");
             return (false, new AiGatewayConnectService.SetupModelChoice.None());
         }
 
@@ -222,7 +222,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         if (modelCandidates.Count == 0)
         {
-            SetupErrorMessage = Localize("ments.aiGateway.clients.noClaudeModelSamples");
+            SetupErrorMessage = Translate("ments.aiGateway.clients.noClaudeModelSamples");
             return (false, new AiGatewayConnectService.SetupModelChoice.None());
         }
         var tierModels = AiGatewayClaudeTierPlanner.DefaultTierModels(modelCandidates);

@@ -40,7 +40,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     {
                         ApplyConnectReceipt(pendingRouted.Card, pendingRouted.Result, _onboardingVerifier.LastOutcome);
                         pendingRouted.Card.SetMessage(
-                            Localize(daa.eqy.aGO() + pendingRouted.Card.I18nPrefix + daa.eqy.cZO()),
+                            Translate(daa.eqy.aGO() + pendingRouted.Card.I18nPrefix + daa.eqy.cZO()),
                             AiClientMessageLevel.Success);
                         CompleteRoutedSetup(pendingRouted, true, null);
                     }
@@ -83,8 +83,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     {
                         var result = await card.ConnectAsync(keyChoice, modelChoice);
                         card.SetMessage(result.Success
-                                ? result.Detail ?? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZO())
-                                : result.Detail ?? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZo()),
+                                ? result.Detail ?? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZO())
+                                : result.Detail ?? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZo()),
                             result.Success);
                         if (!result.Success)
                         {
@@ -228,7 +228,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     RefreshSetupSelectionState();
                     if (failures > 0)
                     {
-                        SetupErrorMessage = string.Format(Localize(daa.eqy.cZR()), failures);
+                        SetupErrorMessage = string.Format(Translate(daa.eqy.cZR()), failures);
                     }
                 }
                 catch (Exception ex)
@@ -254,9 +254,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     var result = await card.DisconnectAsync();
                     card.SetMessage(result.Success
                             ? (result.Removed
-                                ? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZs())
-                                : Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZS()))
-                            : result.Detail ?? Localize(daa.eqy.aqv()),
+                                ? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZs())
+                                : Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZS()))
+                            : result.Detail ?? Translate(daa.eqy.aqv()),
                         result.Success);
                     if (result.Success)
                     {
