@@ -1,4 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using VelraNo.Models;
+using VelraNo.Services;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
@@ -14,4 +21,73 @@ public partial class AiGatewayClientsViewModel
     [ObservableProperty] private string _setupModelFilterText = string.Empty;
     [ObservableProperty] private string _setupPrimaryModel = string.Empty;
     [ObservableProperty] private string _setupSmallModel = string.Empty;
+
+    // The card and route draft that GenerateConfigForClientAsync opens the setup sheet with.
+    private AiGatewayClientCardViewModel? _setupClient;
+    private AiGatewayRoutingPolicyDraft? _setupPolicyDraft;
+
+    /// <summary>Re-reads every card's config file state (the Channels page awaits it before it applies a destination).</summary>
+    internal Task LoadClients()
+    {
+        RefreshStates();
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Opens the setup sheet for the focused client (else the first) with the Channels page's channel chosen.</summary>
+    internal async Task BeginDraftAsync(string channelId)
+    {
+        var card = Clients.FirstOrDefault(c => string.Equals(c.ClientKind, FocusedClientKind, StringComparison.Ordinal))
+                   ?? Clients.FirstOrDefault();
+        if (card == null)
+        {
+            return;
+        }
+
+        await GenerateConfigForClientAsync(card);
+        _setupPolicyDraft?.SetSelected(true, channelId);
+    }
+
+    /// <summary>Connects the client of the open setup sheet: creates its gateway key and writes its config.</summary>
+    [RelayCommand(CanExecute = nameof(CanConfirmSetupClient))]
+    private async Task ConfirmSetupClient()
+    {
+        var card = _setupClient;
+        var policy = _setupPolicyDraft?.ToRoutingPolicy();
+        if (card == null || policy == null)
+        {
+            return;
+        }
+
+        IsApplyingSetup = true;
+        SetupErrorMessage = null;
+        try
+        {
+            var modelChoice = BuildSetupModelChoice(card, policy.ChannelIds);
+            var keyChoice = new AiGatewayConnectService.SetupKeyChoice.CreateNew(SetupNewName, card.DisplayName, policy.ChannelIds);
+            var result = await card.ConnectAsync(keyChoice, modelChoice);
+            card.SetMessage(result.Success ? null : result.Detail, result.Success);
+            if (!result.Success)
+            {
+                SetupErrorMessage = result.Detail;
+                return;
+            }
+
+            await SaveClientBindingAsync(result, card, SetupNewName);
+            LastSetupReceipt = BuildSetupReceipt(
+                new[] { card },
+                policy,
+                new Dictionary<string, AiGatewayConnectService.SetupModelChoice>(StringComparer.Ordinal) { [card.ClientKind] = modelChoice },
+                succeeded: true);
+            IsSettingUpClient = false;
+        }
+        catch (Exception ex)
+        {
+            SetupErrorMessage = AdminErrorMessage(ex);
+        }
+        finally
+        {
+            IsApplyingSetup = false;
+            RefreshCardState(card);
+        }
+    }
 }

@@ -106,7 +106,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     ChangeRouteChannels.Clear();
                 }
             } catch (Exception ex) {
-                ChangeErrorMessage = GetDisplayMessage(ex);
+                ChangeErrorMessage = AdminErrorMessage(ex);
                 DebugLog.Log($"[换模型] 保存失败：{ex.Message}", "ai_gateway_change_model");
             }
         }
@@ -189,7 +189,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 RefreshSetupReceiptPreview();
                 IsSettingUpClient = true;
             } catch (Exception ex) {
-                client.SetMessage(GetDisplayMessage(ex), false);
+                client.SetMessage(AdminErrorMessage(ex), false);
                 DebugLog.Log($"[ConnectClient] Failed for {client.DisplayName}: {ex.Message}", "ai_gateway_client_setup");
             } finally {
                 client.IsBusy = false;

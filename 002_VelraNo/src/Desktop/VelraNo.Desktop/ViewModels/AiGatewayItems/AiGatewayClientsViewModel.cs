@@ -130,7 +130,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     /// <summary>Discard the modal's form state without committing; safe even if the form was never opened (idempotent).</summary>
     [RelayCommand]
-    private void CancelSetup()
+    private void CancelSetupClient()
     {
         _pendingSetupCard = null;
         _pendingSetupRequest = null;

@@ -150,7 +150,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 }
                 catch (Exception ex)
                 {
-                    SetupErrorMessage = DescribeError(ex);
+                    SetupErrorMessage = AdminErrorMessage(ex);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZP() + ex.Message, daa.eqy.cZp(), daa.eqy.CWy());
                 }
             }
@@ -233,7 +233,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 }
                 catch (Exception ex)
                 {
-                    SetupErrorMessage = DescribeError(ex);
+                    SetupErrorMessage = AdminErrorMessage(ex);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZr() + ex.Message, daa.eqy.cZq(), daa.eqy.CWy());
                 }
             }
@@ -276,7 +276,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 }
                 catch (Exception ex)
                 {
-                    card.SetMessage(DescribeError(ex), false);
+                    card.SetMessage(AdminErrorMessage(ex), false);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZU() + card.DisplayName + daa.eqy.apG() + ex.Message, daa.eqy.cZt(), daa.eqy.CWy());
                 }
             }
