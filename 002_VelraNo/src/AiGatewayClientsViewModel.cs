@@ -62,7 +62,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             var firstManualInput = clients.FirstOrDefault(c => c.RequiresManualTargetPath);
             if (firstManualInput != null)
             {
-                SetupErrorMessage = firstManualInput.DisplayName + TranslationSource.Instance["AiGateway_Client_BatchStoppedInput"];
+                SetupErrorMessage = firstManualInput.DisplayName + Translate("AiGateway_Client_BatchStoppedInput");
                 return;
             }
 
@@ -77,13 +77,13 @@ namespace VelraNo.ViewModels.AiGatewayItems
             if (!outcome.Succeeded)
             {
                 var failedName = clients.FirstOrDefault(c => string.Equals(c.KindId, outcome.FailedClientKind, StringComparison.Ordinal))?.DisplayName
-                    ?? outcome.FailedClientKind ?? TranslationSource.Instance["AiGateway_Client_SetupFailed"];
-                SetupErrorMessage = failedName + TranslationSource.Instance["AiGateway_Client_BatchFullyRolledBack"]
-                    + TranslationSource.Instance["AiGateway_Client_SetupFailed"];
+                    ?? outcome.FailedClientKind ?? Translate("AiGateway_Client_SetupFailed");
+                SetupErrorMessage = failedName + Translate("AiGateway_Client_BatchFullyRolledBack")
+                    + Translate("AiGateway_Client_SetupFailed");
                 if (outcome.RollbackFailedClientKinds.Count > 0)
                 {
-                    SetupErrorMessage += TranslationSource.Instance["AiGateway_Client_RollbackFailureContinue"]
-                        + TranslationSource.Instance["AiGateway_Client_ManualBackupHint"];
+                    SetupErrorMessage += Translate("AiGateway_Client_RollbackFailureContinue")
+                        + Translate("AiGateway_Client_ManualBackupHint");
                 }
                 return;
             }

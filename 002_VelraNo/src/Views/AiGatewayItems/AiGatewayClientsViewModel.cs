@@ -15,15 +15,15 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     /// </summary>
     private void RefreshSetupRoutingDecision()
     {
-        var selectedForRouting = jpk?.OrderedChannelIds.ToList()
+        var selectedForRouting = _setupPolicyDraft?.OrderedChannelIds.ToList()
             ?? (SetupUseAllChannels
                 ? new List<string> {
                     AiGatewayConstants.AllChannelsSelectionSentinel
                   }
                 : AiGatewayKeysViewModel.SelectedChannelIds(SetupChannelChips));
-        if (jpv == null
+        if (_setupClient == null
             || !string.Equals(
-                jpv.I18nPrefix,
+                _setupClient.I18nPrefix,
                 AiGatewayClientOrder.ClaudeCode,
                 StringComparison.Ordinal))
         {
@@ -37,22 +37,22 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         var candidateChannels = AiGatewayClaudeRoutingAnalyzer
             .CandidateChannels(
-                jpx,
+                _setupRoutingChannels,
                 selectedForRouting,
-                jpy)
+                _setupLoadBalanceStrategy)
             .ToList();
         var decision = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            jpx,
+            _setupRoutingChannels,
             selectedForRouting,
-            jpy);
+            _setupLoadBalanceStrategy);
 
-        jpz = candidateChannels
+        _setupSelectedChannelIds = candidateChannels
             .Where(channel => !channel.DirectPathKnown && !channel.NeedsModelResolution)
             .Select(channel => channel.ChannelId)
             .ToList();
         SetupRoutingNeedsProbe =
             decision == RoutingConnectDecision.Unknown
-            && jpz.Count > 0;
+            && _setupSelectedChannelIds.Count > 0;
 
         SetupRoutingDecisionText = decision switch
         {
@@ -159,9 +159,9 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         if (failure == null)
         {
-            jny = null;
-            jnw?.Cancel();
-            jnw = null;
+            _pendingClientVerification = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
         }
 
         OnPropertyChanged(nameof(IsEditingClient));
@@ -183,7 +183,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private string? SetupVerificationModel(AiGatewayClientCardViewModel card)
     {
-        var request = jnw?.PendingRequest;
+        var request = onboardingCompletionGate?.PendingRequest;
         if (!string.IsNullOrWhiteSpace(request?.Model))
         {
             return request!.Model;
@@ -217,7 +217,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             return;
         }
 
-        jnv.Upsert(
+        integrationReceiptStore.Upsert(
             new AiGatewayIntegrationReceipt
             {
                 ClientKind = ToIntegrationClient(card.OnboardingKind.Value),
@@ -243,7 +243,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         try
         {
-            jnv.Remove(ToIntegrationClient(card.OnboardingKind.Value));
+            integrationReceiptStore.Remove(ToIntegrationClient(card.OnboardingKind.Value));
         }
         catch (Exception ex)
         {
@@ -284,10 +284,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             verificationModel);
         if (failure == null)
         {
-            jnz = null;
+            _pendingRoutedSetup = null;
             joa = null;
-            jnw?.Cancel();
-            jnw = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
         }
 
         OnPropertyChanged(nameof(IsEditingClient));
@@ -381,9 +381,9 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 Translate(AppStrings.AiSetupClaudeDecisionMapping),
             _ => string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
                 ? AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-                        jpx,
+                        _setupRoutingChannels,
                         routingPolicy.ChannelIds,
-                        jpy) switch
+                        _setupLoadBalanceStrategy) switch
                     {
                         RoutingConnectDecision.DirectSupported =>
                             Translate(AppStrings.AiSetupClaudeDecisionDirect),
@@ -427,16 +427,16 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
 
         var decision = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            jpx,
+            _setupRoutingChannels,
             channelIds,
-            jpy);
+            _setupLoadBalanceStrategy);
         if (decision is RoutingConnectDecision.Unknown or RoutingConnectDecision.NoCandidates)
         {
             return new AiGatewayConnectService.SetupModelChoice.None();
         }
 
         var selected = channelIds.ToHashSet(StringComparer.Ordinal);
-        var channels = jpx
+        var channels = _setupRoutingChannels
             .Where(channel => selected.Contains(channel.ChannelId))
             .ToList();
         if (!AiGatewayClaudeTierPlanner.RequiresMappings(channels))

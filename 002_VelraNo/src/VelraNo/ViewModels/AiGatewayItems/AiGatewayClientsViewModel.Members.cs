@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -22,9 +23,18 @@ public partial class AiGatewayClientsViewModel
     [ObservableProperty] private string _setupPrimaryModel = string.Empty;
     [ObservableProperty] private string _setupSmallModel = string.Empty;
 
-    // The card and route draft that GenerateConfigForClientAsync opens the setup sheet with.
+    // The setup sheet's state: the card and route draft that GenerateConfigForClientAsync opens it with, the
+    // gateway's channels and load-balance strategy, the channels still to probe, and the sheet's chip/row lists.
     private AiGatewayClientCardViewModel? _setupClient;
     private AiGatewayRoutingPolicyDraft? _setupPolicyDraft;
+    private string? _setupConfigureClientKind;
+    private List<AiGatewayRoutingConnectChannel> _setupRoutingChannels = new();
+    private string _setupLoadBalanceStrategy = string.Empty;
+    private List<string> _setupSelectedChannelIds = new();
+    private readonly ObservableCollection<AiGatewayKeyChipViewModel> _setupChannelChips = new();
+    private readonly ObservableCollection<AiGatewayRouteChannelRowViewModel> _setupRouteChannelRows = new();
+    private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupPrimaryModelChips = new();
+    private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupSmallModelChips = new();
 
     /// <summary>Re-reads every card's config file state (the Channels page awaits it before it applies a destination).</summary>
     internal Task LoadClients()

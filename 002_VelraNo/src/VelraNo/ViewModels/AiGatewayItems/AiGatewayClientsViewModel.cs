@@ -25,7 +25,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private double EndClientActionPulse() => FocusedClientPulseOpacity = 0;
 
     /// <summary>Detects the on-disk Claude Code configuration state.</summary>
-    private AiClientTakeoverState DetectClaudeCodeTakeover() => MapAction(_connectService.DetectClaudeCode());
+    private AiClientTakeoverState DetectClaudeCodeTakeover() => ToTakeoverState(_connectService.DetectClaudeCode());
 
     private Task<AiClientActionResult> ApplyClaudeCodeConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectClaudeCodeAsync(keyChoice, modelChoice);
 
@@ -35,7 +35,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private string GetClaudeCodeCurrentToken() => _connectService.GetClaudeCodeCurrentToken();
 
     /// <summary>Detects the Codex CLI takeover state.</summary>
-    private AiClientTakeoverState DetectCodexTakeover() => MapAction(_connectService.DetectCodex());
+    private AiClientTakeoverState DetectCodexTakeover() => ToTakeoverState(_connectService.DetectCodex());
 
     private Task<AiClientActionResult> ApplyCodexConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCodexAsync(keyChoice, modelChoice);
 
@@ -50,31 +50,31 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private string GetCodexCurrentToken() => _connectService.GetCodexCurrentToken();
 
     /// <summary>Detects Qwen Code configuration state.</summary>
-    private AiClientTakeoverState DetectQwenTakeover() => MapAction(_connectService.DetectQwen());
+    private AiClientTakeoverState DetectQwenTakeover() => ToTakeoverState(_connectService.DetectQwen());
     private Task<AiClientActionResult> ApplyQwenConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectQwenAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyQwenDisconnectAsync() => _connectService.DisconnectQwenAsync();
     private bool IsQwenTokenInRoster(string token) => string.IsNullOrWhiteSpace(token) || _connectService.QwenTokenInRoster(token);
     private string GetQwenCurrentToken() => _connectService.GetQwenCurrentToken();
 
     /// <summary>Detects Kimi Code configuration state.</summary>
-    private AiClientTakeoverState DetectKimiTakeover() => MapAction(_connectService.DetectKimi());
+    private AiClientTakeoverState DetectKimiTakeover() => ToTakeoverState(_connectService.DetectKimi());
     private Task<AiClientActionResult> ApplyKimiConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectKimiAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyKimiDisconnectAsync() => _connectService.DisconnectKimiAsync();
     private bool IsKimiTokenInRoster(string token) => string.IsNullOrWhiteSpace(token) || string.Equals(_connectService.GetKimiRosterToken(), token, StringComparison.Ordinal);
     private string GetKimiCurrentToken() => _connectService.GetKimiCurrentToken();
 
     /// <summary>Detects CodeBuddy configuration state.</summary>
-    private AiClientTakeoverState DetectCodeBuddyTakeover() => MapAction(_connectService.DetectCodeBuddy());
+    private AiClientTakeoverState DetectCodeBuddyTakeover() => ToTakeoverState(_connectService.DetectCodeBuddy());
     private Task<AiClientActionResult> ApplyCodeBuddyConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCodeBuddyAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyCodeBuddyDisconnectAsync() => _connectService.DisconnectCodeBuddyAsync();
 
     /// <summary>Detects OpenCode configuration state.</summary>
-    private AiClientTakeoverState DetectOpencodeTakeover() => MapAction(_connectService.DetectOpencode());
+    private AiClientTakeoverState DetectOpencodeTakeover() => ToTakeoverState(_connectService.DetectOpencode());
     private Task<AiClientActionResult> ApplyOpencodeConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectOpencodeAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyOpencodeDisconnectAsync() => _connectService.DisconnectOpencodeAsync();
 
     /// <summary>Detects Crush configuration state.</summary>
-    private AiClientTakeoverState DetectCrushTakeover() => MapAction(_connectService.DetectCrush());
+    private AiClientTakeoverState DetectCrushTakeover() => ToTakeoverState(_connectService.DetectCrush());
     private Task<AiClientActionResult> ApplyCrushConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCrushAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyCrushDisconnectAsync() => _connectService.DisconnectCrushAsync();
 

@@ -32,7 +32,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 }
                 var policy = _changingPolicyDraft?.ToRoutingPolicy();
                 if (policy == null) {
-                    ChangeErrorMessage = Loc.T("ai_gateway.validation.model_required");
+                    ChangeErrorMessage = Translate("ai_gateway.validation.model_required");
                     return;
                 }
                 var selectedChannelIds = policy.ChannelIds.ToList();
@@ -96,7 +96,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         await BuildAndSetOnboardingDiagnosticsAsync();
                         throw;
                     }
-                    _changingToken?.SetMessage(Loc.T("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
+                    _changingToken?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
                     IsChangingChannels = false;
                     _changeTokenId = null;
                     _changingModels = null;
@@ -180,8 +180,8 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 SetupSmallModel = null;
                 SetupModelListRaw = string.Empty;
                 RefreshAvailableSetupModels();
-                SetupTitle = string.Format(Loc.T("ai_gateway.connect.title_fmt"), client.DisplayName);
-                SetupHint = string.Format(Loc.T("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
+                SetupTitle = string.Format(Translate("ai_gateway.connect.title_fmt"), client.DisplayName);
+                SetupHint = string.Format(Translate("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
                 SetupErrorMessage = null;
                 PrecheckPoolCoverage(channels);
                 BuildReceiptTemplatePreview();
@@ -198,8 +198,8 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
         /// <summary>开始新一轮 Onboarding：取消旧的完成门，重置进度后执行</summary>
         private async Task<bool> BeginOnboardingAsync(IReadOnlyList<AiGatewayOnboardingTarget> targets) {
-            _onboardingGate?.Cancel();
-            _onboardingGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
             _onboardingTargets = targets;
             _onboardingIndex = 0;
             _onboardingFailures.Clear();
@@ -208,10 +208,10 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
         /// <summary>通过完成门校验 Key 能否真实生成</summary>
         private async Task<bool> VerifyOnboardingTokenAsync(string tokenId, string model, string protocol) {
-            if (_onboardingGate == null) {
-                _onboardingGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            if (onboardingCompletionGate == null) {
+                onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
             }
-            var outcome = await _onboardingGate.VerifyAsync(new AiGatewayOnboardingVerifyRequest {
+            var outcome = await onboardingCompletionGate.VerifyAsync(new AiGatewayOnboardingVerifyRequest {
                 TokenId = tokenId,
                 Model = model,
                 Protocol = protocol,

@@ -215,7 +215,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private static AiGatewayRoutingConnectChannel ToExistingRoutingChannel(AiChannel channel)
     {
         return new AiGatewayRoutingConnectChannel(channel.Id, channel.Enabled,
-            channel.DerivedStatus ?? channel.HealthStatus ?? CcLocalization.GetString("Common.Status.Unknown"),
+            channel.DerivedStatus ?? channel.HealthStatus ?? Translate("Common.Status.Unknown"),
             channel.Priority, channel.ChannelType, channel.UpstreamKind,
             channel.DetectedProtocols ?? new List<string>(),
             channel.Models,
@@ -295,14 +295,14 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             }
 
             SetupTitle = string.Format(CultureInfo.CurrentCulture,
-                CcLocalization.GetString("AiGateway.SetupClient.TitleBatch"), clientKinds.Count,
+                Translate("AiGateway.SetupClient.TitleBatch"), clientKinds.Count,
                 CurrentClientSetupGuide.DisplayName(card.ClientKind));
             SetupHint = batchExistingKeyCount > 0
                 ? string.Format(CultureInfo.CurrentCulture,
-                    CcLocalization.GetString("AiGateway.SetupClient.HintBatchAppendKey"), batchRows.Count,
+                    Translate("AiGateway.SetupClient.HintBatchAppendKey"), batchRows.Count,
                     batchExistingKeyCount)
                 : string.Format(CultureInfo.CurrentCulture,
-                    CcLocalization.GetString("AiGateway.SetupClient.HintBatchNewKey"), batchRows.Count);
+                    Translate("AiGateway.SetupClient.HintBatchNewKey"), batchRows.Count);
             ApplySetupModelCandidates(new List<string>());
             foreach (AiGatewayClientCardViewModel row in batchRows)
             {
@@ -319,17 +319,17 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         bool currentKeyUsable = card.ManagedKeyIsCurrent && !card.ManagedKeyRevoked;
         SetupTitle = string.Format(CultureInfo.CurrentCulture,
             optionName.Length > 0
-                ? CcLocalization.GetString("AiGateway.SetupClient.TitleOptionModify")
-                : CcLocalization.GetString("AiGateway.SetupClient.TitleModify"), optionName, displayName);
+                ? Translate("AiGateway.SetupClient.TitleOptionModify")
+                : Translate("AiGateway.SetupClient.TitleModify"), optionName, displayName);
         string modalTitle = SetupTitle ?? string.Empty;
         SetupHint = currentKeyUsable
-            ? CcLocalization.GetString("AiGateway.SetupClient.HintUpdate")
-            : CcLocalization.GetString(card.ManagedKeyId.Length > 0
+            ? Translate("AiGateway.SetupClient.HintUpdate")
+            : Translate(card.ManagedKeyId.Length > 0
                 ? "AiGateway.SetupClient.HintRotate"
                 : "AiGateway.SetupClient.HintCreate");
         SetupNewName = card.TargetTokenName;
         IsApplyingSetup = true;
-        bool isRouted = card.ClientKind.Equals(CcLocalization.GetString("ClientKind.ClaudeCode"),
+        bool isRouted = card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
                             StringComparison.OrdinalIgnoreCase) &&
                         _parent.SelectedClaudeCodeOption?.ModelMode ==
                         AiGatewayConnectService.ClaudeCodeModelMode.Routed;
@@ -420,7 +420,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 InputPrefillReadiness.PolicyBlocked pb &&
             pb.Reason == AiGatewayConnectService.DiscoveryFallbackPolicy.Reason.MissingProxy)
         {
-            SetupErrorMessage = CcLocalization.GetString("AiGateway.Clients.Share.LocalRoutingNotReadySetup");
+            SetupErrorMessage = Translate("AiGateway.Clients.Share.LocalRoutingNotReadySetup");
             IsSettingUpClient = true;
             return;
         }
@@ -436,7 +436,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                                                                  ClientModelPrefillService.LocalClientConfigProbe,
                                                                  ClientModelPrefillService.DefaultAnthropicRouted);
         bool hasPrefillRequest = prefillRequest.Has;
-        if (isRouted && card.ClientKind.Equals(CcLocalization.GetString("ClientKind.ClaudeCode"),
+        if (isRouted && card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
                 StringComparison.OrdinalIgnoreCase))
         {
             AiChannel? cfgProbeChannel =
@@ -467,7 +467,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                                     if (tierEndpoints == null)
                                     {
                                         LogClaudeDiag(
-                                            $"tier-endpoints MISSING clientKind={CcLocalization.GetString("ClientKind.ClaudeCode")} channel={cfgProbeChannel.Id}");
+                                            $"tier-endpoints MISSING clientKind={Translate("ClientKind.ClaudeCode")} channel={cfgProbeChannel.Id}");
                                         return;
                                     }
 

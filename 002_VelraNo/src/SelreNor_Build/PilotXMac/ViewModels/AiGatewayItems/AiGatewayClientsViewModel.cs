@@ -82,7 +82,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             card.State = card.DetectState();
             if (card.State == AiClientTakeoverState.ConnectedUnverified && card.OnboardingKind is { } kind)
             {
-                var receipt = jnv.Get(ToReceiptClientKind(kind));
+                var receipt = integrationReceiptStore.Get(ToReceiptClientKind(kind));
                 var binding = FindBinding(card.ClientKind);
                 if (receipt is not null && IsReceiptVerified(receipt, binding, card))
                 {
@@ -179,20 +179,20 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     public int SetupSelectedClientCount => Clients.Count(card => card.IsSelectedForSetup);
 
     public bool IsSetupUseSpecificChannels { get => !SetupUseAllChannels; set => SetupUseAllChannels = !value; }
-    public System.Collections.ObjectModel.ObservableCollection<AiGatewayKeyChipViewModel> SetupChannelChips { get => jpj; }
-    public System.Collections.ObjectModel.ObservableCollection<AiGatewayRouteChannelRowViewModel> SetupRouteChannels { get => jpl; }
-    public bool SetupRouteFixed { get => jpk?.Mode == "fixed"; set { if (value) SetRouteMode("fixed"); } }
-    public bool SetupRouteFailover { get => jpk?.Mode == "failover"; set { if (value) SetRouteMode("failover"); } }
-    public bool SetupRouteBalanced { get => jpk?.Mode == "balanced"; set { if (value) SetRouteMode("balanced"); } }
+    public System.Collections.ObjectModel.ObservableCollection<AiGatewayKeyChipViewModel> SetupChannelChips { get => _setupChannelChips; }
+    public System.Collections.ObjectModel.ObservableCollection<AiGatewayRouteChannelRowViewModel> SetupRouteChannels { get => _setupRouteChannelRows; }
+    public bool SetupRouteFixed { get => _setupPolicyDraft?.Mode == "fixed"; set { if (value) SetRouteMode("fixed"); } }
+    public bool SetupRouteFailover { get => _setupPolicyDraft?.Mode == "failover"; set { if (value) SetRouteMode("failover"); } }
+    public bool SetupRouteBalanced { get => _setupPolicyDraft?.Mode == "balanced"; set { if (value) SetRouteMode("balanced"); } }
 
     private void SetRouteMode(string mode)
     {
-        if (this.jpk == null || this.jpk.Mode == mode)
+        if (this._setupPolicyDraft == null || this._setupPolicyDraft.Mode == mode)
         {
             return;
         }
 
-        this.jpk.SetMode(mode);
+        this._setupPolicyDraft.SetMode(mode);
         this.RebuildRouteRows();
         this.NotifyRoutingChanged();
         this.RefreshModelCandidates();
@@ -202,12 +202,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void ToggleRouteChannel(AiGatewayRouteChannelRowViewModel row)
     {
-        if (this.jpk == null || !row.CanToggle)
+        if (this._setupPolicyDraft == null || !row.CanToggle)
         {
             return;
         }
 
-        this.jpk.SetSelected(!row.IsSelected, row.Id);
+        this._setupPolicyDraft.SetSelected(!row.IsSelected, row.Id);
         this.RebuildRouteRows();
         this.RefreshModelCandidates();
         this.k();
@@ -216,13 +216,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void MoveRouteChannel(AiGatewayRouteChannelRowViewModel row, int offset)
     {
-        if (this.jpk == null)
+        if (this._setupPolicyDraft == null)
         {
             return;
         }
 
-        var index = this.jpk.OrderedChannelIds.IndexOf(row.Id);
-        this.jpk.MoveChannel(index, index + offset);
+        var index = this._setupPolicyDraft.OrderedChannelIds.IndexOf(row.Id);
+        this._setupPolicyDraft.MoveChannel(index, index + offset);
         this.RebuildRouteRows();
     }
 
@@ -231,16 +231,16 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         SetupRouteChannels.Clear();
 
-        if (this.jpk == null)
+        if (this._setupPolicyDraft == null)
         {
             return;
         }
 
-        AiGatewayRouteEditorProjection.Populate(this.jpk, this.SetupRouteChannels, this.ToggleRouteChannel, this.MoveRouteChannel);
+        AiGatewayRouteEditorProjection.Populate(this._setupPolicyDraft, this.SetupRouteChannels, this.ToggleRouteChannel, this.MoveRouteChannel);
 
         this.NotifyRoutingChanged();
 
-        var selectedIds = this.jpk.OrderedChannelIds.ToHashSet(StringComparer.Ordinal);
+        var selectedIds = this._setupPolicyDraft.OrderedChannelIds.ToHashSet(StringComparer.Ordinal);
         foreach (var chip in this.SetupChannelChips)
         {
             chip.IsSelected = selectedIds.Contains(chip.Id);
@@ -254,23 +254,23 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         OnPropertyChanged(nameof(SetupRoutingSummary));
     }
 
-    public ObservableCollection<AiGatewaySetupModelChipViewModel> SetupPrimaryModelChips { get => jpr; }
+    public ObservableCollection<AiGatewaySetupModelChipViewModel> SetupPrimaryModelChips { get => _setupPrimaryModelChips; }
 
-    public ObservableCollection<AiGatewaySetupModelChipViewModel> SetupSmallModelChips { get => jps; }
+    public ObservableCollection<AiGatewaySetupModelChipViewModel> SetupSmallModelChips { get => _setupSmallModelChips; }
 
-    public bool SetupNeedsModelConfig { get { var clientKind = jpu; return !(clientKind == null || clientKind == "ClaudeCode" || clientKind == "ClaudeDesktop"); } }
+    public bool SetupNeedsModelConfig { get { var clientKind = _setupConfigureClientKind; return !(clientKind == null || clientKind == "ClaudeCode" || clientKind == "ClaudeDesktop"); } }
 
-    public bool SetupNeedsSinglePrimary { get { var clientKind = jpu; return clientKind == "Codex" || clientKind == "KimiCli" || clientKind == "CodeBuddy"; } }
+    public bool SetupNeedsSinglePrimary { get { var clientKind = _setupConfigureClientKind; return clientKind == "Codex" || clientKind == "KimiCli" || clientKind == "CodeBuddy"; } }
 
-    public bool SetupNeedsSmallModel { get { return jpu == "Claude Code"; } }
+    public bool SetupNeedsSmallModel { get { return _setupConfigureClientKind == "Claude Code"; } }
 
-    public bool SetupNeedsModelList { get { return jpu == "QwenCode"; } }
+    public bool SetupNeedsModelList { get { return _setupConfigureClientKind == "QwenCode"; } }
 
     public string SetupModelHint
     {
         get
         {
-            var clientKind = jpu;
+            var clientKind = _setupConfigureClientKind;
             string hint;
             if (clientKind == "ClaudeCode")
             {
@@ -297,7 +297,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void SetSetupClientKind(string clientKind)
     {
-        this.jpu = clientKind;
+        this._setupConfigureClientKind = clientKind;
         this.OnPropertyChanged(nameof(SetupNeedsModelConfig));
         this.OnPropertyChanged(nameof(SetupNeedsSinglePrimary));
         this.OnPropertyChanged(nameof(SetupNeedsModelList));
@@ -315,12 +315,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         {
             foreach (var channelId in channelIds)
             {
-                var models = this.jpx?.FirstOrDefault(channel => string.Equals(channel.Id, channelId, StringComparison.Ordinal))?.Models ?? [];
+                var models = this._setupRoutingChannels?.FirstOrDefault(channel => string.Equals(channel.Id, channelId, StringComparison.Ordinal))?.Models ?? [];
                 foreach (var model in models) { if (seen.Add(model)) { candidates.Add(model); } }
             }
         }
 
-        var channelIds = jpk?.OrderedChannelIds;
+        var channelIds = _setupPolicyDraft?.OrderedChannelIds;
         if (channelIds == null)
         {
             channelIds = !this.SetupUseAllChannels
@@ -373,7 +373,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     internal void SetRoutingChannels(IReadOnlyList<AiGatewayRoutingConnectChannel> channels)
     {
-        jpx = channels.ToList();
+        _setupRoutingChannels = channels.ToList();
         RefreshModelCandidates();
     }
 
@@ -384,7 +384,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             return false;
         }
 
-        if (CanRetryOnboardingVerification && (jny != null || jnz != null))
+        if (CanRetryOnboardingVerification && (_pendingClientVerification != null || _pendingRoutedSetup != null))
         {
             return true;
         }
@@ -392,8 +392,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         List<AiGatewayClientCardViewModel> targets;
         if (!SetupIsBatch)
         {
-            targets = jpv != null
-                ? new List<AiGatewayClientCardViewModel> { jpv }
+            targets = _setupClient != null
+                ? new List<AiGatewayClientCardViewModel> { _setupClient }
                 : new List<AiGatewayClientCardViewModel>();
         }
         else
@@ -414,12 +414,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             }
         }
 
-        if (jpk?.ToRoutingPolicy() == null)
+        if (_setupPolicyDraft?.ToRoutingPolicy() == null)
         {
             return false;
         }
 
-        if (!SetupIsBatch && string.Equals(jpu, "KimiCli", StringComparison.Ordinal) && string.IsNullOrWhiteSpace(SetupPrimaryModel))
+        if (!SetupIsBatch && string.Equals(_setupConfigureClientKind, "KimiCli", StringComparison.Ordinal) && string.IsNullOrWhiteSpace(SetupPrimaryModel))
         {
             return false;
         }

@@ -137,15 +137,15 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         IReadOnlyList<string> selectedClientKinds)
     {
         var route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            _setupRouteChannels,
+            _setupRoutingChannels,
             selectedClientKinds,
-            _setupChannelIds);
+            _setupLoadBalanceStrategy);
         if (route == RoutingConnectDecision.Unknown)
         {
             var probeChannelIds = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-                    _setupRouteChannels,
+                    _setupRoutingChannels,
                     selectedClientKinds,
-                    _setupChannelIds)
+                    _setupLoadBalanceStrategy)
                 .Where(channel => channel.ModelEntries?.Any() != true)
                 .Select(channel => channel.ChannelId)
                 .ToList();
@@ -166,13 +166,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 }
             }
 
-            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+            _setupRoutingChannels = (await AiGatewayAdminClient.GetChannelsAsync())
                 .Select(ToRoutingConnectChannel)
                 .ToList();
             route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-                _setupRouteChannels,
+                _setupRoutingChannels,
                 selectedClientKinds,
-                _setupChannelIds);
+                _setupLoadBalanceStrategy);
         }
 
         if (route is RoutingConnectDecision.Refuse or RoutingConnectDecision.NoCandidates)
@@ -184,9 +184,9 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
 
         var candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-            _setupRouteChannels,
+            _setupRoutingChannels,
             selectedClientKinds,
-            _setupChannelIds).ToList();
+            _setupLoadBalanceStrategy).ToList();
         if (!AiGatewayClaudeTierPlanner.RequiresMappings(candidates))
             return (true, new AiGatewayConnectService.SetupModelChoice.None());
 
@@ -210,13 +210,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 }
             }
 
-            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+            _setupRoutingChannels = (await AiGatewayAdminClient.GetChannelsAsync())
                 .Select(ToRoutingConnectChannel)
                 .ToList();
             candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-                _setupRouteChannels,
+                _setupRoutingChannels,
                 selectedClientKinds,
-                _setupChannelIds).ToList();
+                _setupLoadBalanceStrategy).ToList();
             modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
         }
 
