@@ -36,6 +36,12 @@ public partial class AiGatewayClientsViewModel
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupPrimaryModelChips = new();
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupSmallModelChips = new();
 
+    // The change-channels sheet: the key being edited and the gateway's channels it may route to.
+    [ObservableProperty] private string? _changeTitle;
+    [ObservableProperty] private string? _changeErrorMessage;
+    private string? _changeTokenId;
+    private List<AiChannel> _changeChannels = new();
+
     /// <summary>Re-reads every card's config file state (the Channels page awaits it before it applies a destination).</summary>
     internal Task LoadClients()
     {

@@ -30,7 +30,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     AiGatewayGatePrompt.Send(guardReason, this);
                     return;
                 }
-                var policy = _changingPolicyDraft?.ToRoutingPolicy();
+                var policy = changeDraftPolicy?.ToRoutingPolicy();
                 if (policy == null) {
                     ChangeErrorMessage = Translate("ai_gateway.validation.model_required");
                     return;
@@ -40,12 +40,12 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     throw new InvalidOperationException("Model candidates are missing.");
                 }
 
-                if (_changingToken == null) {
+                if (changeClient == null) {
                     throw new InvalidOperationException("Selected token is missing.");
                 }
 
                 var selectedChannels = selectedChannelIds.ToHashSet(StringComparer.Ordinal);
-                var geminiClient = string.Equals(_changingToken.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
+                var geminiClient = string.Equals(changeClient.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
                 guardReason = AiGatewayWriteGate.EvaluateLease(writeLease, forceAllowAny: false, treatUnknownAsFailed: false, userSpecifiedNonGateway: false);
                 if (guardReason != AiGatewayWriteBlockReason.None) {
                     ChangeErrorMessage = AiGatewayGatePrompt.Text(guardReason);
@@ -55,7 +55,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
                 using (var onboardingCompletionLease = AiGatewayConnectService.OnboardingCompletionLease(writeLease)) {
                     if (geminiClient) {
-                        var geminiProtocolProblem = await _changeGeminiProtocolProblemAsync(_changeTokenId, _changingToken.ClientKind, selectedChannelIds);
+                        var geminiProtocolProblem = await _changeGeminiProtocolProblemAsync(_changeTokenId, changeClient.ClientKind, selectedChannelIds);
                         if (geminiProtocolProblem != null) {
                             ChangeErrorMessage = geminiProtocolProblem;
                             return;
@@ -69,7 +69,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
                     // 正规性检查走连通逻辑（AiGatewayAdminClient.PreviewRouteAsync）
                     var modelMappingCandidates = AiGatewayClientModelMappings.ResolveCandidateModels(
-                        _changingToken.ClientKind,
+                        changeClient.ClientKind,
                         _changingModels.AllowedModels,
                         _changeChannels.Where(c => selectedChannels.Contains(c.Id)));
                     foreach (var sourceModel in modelMappingCandidates) {
@@ -77,7 +77,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         var preview = await (AiGatewayRoutePreviewForTests
                             ?? (static request => AiGatewayAdminClient.PreviewRouteAsync(request)))(new RoutingSimulationRequest {
                                 TokenId = _changeTokenId,
-                                ClientKind = _changingToken.ClientKind,
+                                ClientKind = changeClient.ClientKind,
                                 SourceProtocol = sourceModel.SourceProtocol,
                                 SourceModel = sourceModel.SourceModel,
                                 AllowedChannels = selectedChannelIds,
@@ -96,12 +96,12 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         await BuildAndSetOnboardingDiagnosticsAsync();
                         throw;
                     }
-                    _changingToken?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
+                    changeClient?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
                     IsChangingChannels = false;
                     _changeTokenId = null;
                     _changingModels = null;
-                    _changingToken = null;
-                    _changingPolicyDraft = null;
+                    changeClient = null;
+                    changeDraftPolicy = null;
                     _changeChannels.Clear();
                     ChangeRouteChannels.Clear();
                 }

@@ -604,7 +604,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteFixed
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeFixed;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeFixed;
         set
         {
             if (value)
@@ -616,7 +616,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteFailover
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeFailover;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeFailover;
         set
         {
             if (value)
@@ -628,7 +628,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteBalanced
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeBalanced;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeBalanced;
         set
         {
             if (value)
@@ -643,7 +643,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         get
         {
             string key;
-            string? mode = _changeRouteEditor?.Mode;
+            string? mode = changeDraftPolicy?.Mode;
             if (mode == AiRoutingPolicy.ModeFailover)
             {
                 key = "AiGateway.Clients.ChangeRoute.HintFailover";
@@ -663,13 +663,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public string ChangeRouteSelectionCount =>
         string.Format(CultureInfo.CurrentCulture, Translate("AiGateway.Clients.ChangeRoute.SelectionCount"),
-            _changeRouteEditor?.OrderedChannelIds.Count ?? 0);
+            changeDraftPolicy?.OrderedChannelIds.Count ?? 0);
 
     public string ChangeRouteSummary
     {
         get
         {
-            if (_changeRouteEditor != null)
+            if (changeDraftPolicy != null)
             {
                 if (!ChangeRouteChannels.Any((AiGatewayRouteChannelRowViewModel r) => r.IsSelected))
                 {
@@ -689,12 +689,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void SetChangeRouteMode(string mode)
     {
-        if (_changeRouteEditor == null || _changeRouteEditor.Mode == mode)
+        if (changeDraftPolicy == null || changeDraftPolicy.Mode == mode)
         {
             return;
         }
 
-        _changeRouteEditor.SetMode(mode);
+        changeDraftPolicy.SetMode(mode);
         RebuildChangeRouteChannels();
         NotifyChangeRouteProperties();
     }
@@ -713,36 +713,36 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void ToggleChangeRouteChannel(AiGatewayRouteChannelRowViewModel row)
     {
-        if (_changeRouteEditor == null || !row.CanToggle)
+        if (changeDraftPolicy == null || !row.CanToggle)
         {
             return;
         }
 
-        _changeRouteEditor.SetSelected(!row.IsSelected, row.Id);
+        changeDraftPolicy.SetSelected(!row.IsSelected, row.Id);
         RebuildChangeRouteChannels();
     }
 
     private void MoveChangeRouteChannel(AiGatewayRouteChannelRowViewModel row, int offset)
     {
-        if (_changeRouteEditor == null)
+        if (changeDraftPolicy == null)
         {
             return;
         }
 
-        int index = _changeRouteEditor.OrderedChannelIds.IndexOf(row.Id);
-        _changeRouteEditor.MoveChannel(index, index + offset);
+        int index = changeDraftPolicy.OrderedChannelIds.IndexOf(row.Id);
+        changeDraftPolicy.MoveChannel(index, index + offset);
         RebuildChangeRouteChannels();
     }
 
     private void RebuildChangeRouteChannels()
     {
         ChangeRouteChannels.Clear();
-        if (_changeRouteEditor == null)
+        if (changeDraftPolicy == null)
         {
             return;
         }
 
-        AiGatewayRouteEditorProjection.Populate(_changeRouteEditor, ChangeRouteChannels,
+        AiGatewayRouteEditorProjection.Populate(changeDraftPolicy, ChangeRouteChannels,
             ToggleChangeRouteChannel, MoveChangeRouteChannel);
         NotifyChangeRouteProperties();
     }
@@ -764,7 +764,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _changeChannelsCard = null;
         _changeKeySnapshot = null;
         _changeChannelsKeyId = null;
-        _changeRouteEditor = null;
+        changeDraftPolicy = null;
         _changeChannelsOriginalIds.Clear();
         ChangeRouteChannels.Clear();
     }

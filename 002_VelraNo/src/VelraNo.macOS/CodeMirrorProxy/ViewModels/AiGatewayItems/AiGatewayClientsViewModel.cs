@@ -99,7 +99,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             await Task.WhenAll(channelsTask, allowancesTask);
 
             var channels = channelsTask.Result;
-            changeChannels = channels;
+            _changeChannels = channels;
             ChangeChannelChips.Clear();
             foreach (var channel in channels)
             {
@@ -110,11 +110,11 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     });
             }
 
-            editingRoutingPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
+            changeDraftPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
             ApplySelectedLevelWeightControls();
-            editingChannelKeyId = token.Id;
-            editingToken = token;
-            editingChannelCard = card;
+            _changeTokenId = token.Id;
+            changeKey = token;
+            changeClient = card;
             ChangeTitle = string.Format(Translate("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
             ChangeErrorMessage = null;
             IsChangingChannels = true;
