@@ -35,12 +35,25 @@ public partial class AiGatewayClientsViewModel
     private readonly ObservableCollection<AiGatewayRouteChannelRowViewModel> _setupRouteChannelRows = new();
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupPrimaryModelChips = new();
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupSmallModelChips = new();
+    [ObservableProperty] private IReadOnlyList<string> _setupModelCandidates = Array.Empty<string>();
 
     // The change-channels sheet: the key being edited and the gateway's channels it may route to.
     [ObservableProperty] private string? _changeTitle;
     [ObservableProperty] private string? _changeErrorMessage;
     private string? _changeTokenId;
     private List<AiChannel> _changeChannels = new();
+
+    /// <summary>A gateway channel as the routing analyzer reads it.</summary>
+    private static AiGatewayRoutingConnectChannel ToRoutingConnectChannel(AiChannel channel) => new(
+        channel.Id,
+        channel.Enabled,
+        channel.DerivedStatus ?? channel.HealthStatus ?? string.Empty,
+        channel.Priority,
+        channel.ChannelType,
+        channel.UpstreamKind ?? string.Empty,
+        channel.DetectedProtocols ?? new List<string>(),
+        channel.Models ?? new List<string>(),
+        DiscoveredModels: channel.DiscoveredModels);
 
     /// <summary>Re-reads every card's config file state (the Channels page awaits it before it applies a destination).</summary>
     internal Task LoadClients()

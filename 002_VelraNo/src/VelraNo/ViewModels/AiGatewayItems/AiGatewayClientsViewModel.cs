@@ -81,7 +81,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void RefreshTimedDisplays()
     {
         OnPropertyChanged(nameof(SetupUseAllChannels));
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     /// <summary>A token is usable when it is enabled and valid.</summary>
@@ -92,7 +92,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         var selectedIds = new HashSet<string>(channelIds, StringComparer.Ordinal);
         var includesAllChannels = selectedIds.Contains(AllChannelsId);
-        foreach (var channel in _setupChannels)
+        foreach (var channel in _setupRoutingChannels)
         {
             if (!includesAllChannels && !selectedIds.Contains(channel.Id))
             {
@@ -123,7 +123,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         SyncSetupSelectedChannels();
         RefreshSetupChannelChoices();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     internal static bool IsSelectableToken(TokenInfo token) => token.Enabled && token.IsValid;
@@ -138,31 +138,31 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     partial void OnSetupShowAllModelsChanged(bool value)
     {
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupUseSpecificChannelsChanged(bool value)
     {
         OnPropertyChanged(nameof(SetupUseAllChannels));
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupModelFilterTextChanged(string value)
     {
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupUseAllChannelsChanged(bool value)
     {
         SyncSetupSelectedChannels();
         RefreshSetupChannelChoices();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupPrimaryModelChanged(string value)
     {
         ReconcileSetupInputs();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupSmallModelChanged(string value)

@@ -152,7 +152,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 var allowancesTask = AiGatewayAdminClient.GetAllowancesAsync();
                 await Task.WhenAll(channelsTask, routingSettingsTask, allowancesTask);
                 var channels = channelsTask.Result;
-                _setupChannels = channels.Select(ToRoutingConnectChannel).ToList();
+                _setupRoutingChannels = channels.Select(ToRoutingConnectChannel).ToList();
                 _setupLoadBalanceStrategy = routingSettingsTask.Result.LoadBalanceStrategy;
                 _setupClient = client;
                 SetPreflightState(client.ClientKind);
@@ -216,7 +216,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 Model = model,
                 Protocol = protocol,
                 PerformGeneration = true
-            }, _setupWriteLease.GetValueOrDefault());
+            }, setupWriteLease.GetValueOrDefault());
             SetupErrorMessage = outcome.Succeeded ? null : outcome.DisplayMessage;
             OnPropertyChanged("HasSetupError");
             OnPropertyChanged("CanConfirmSetup");

@@ -173,7 +173,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupChannelChips.Clear();
         SetupRouteChannels.Clear();
         _setupConfigureClientKind = null;
-        _setupAvailableChannels = new List<AiGatewayRoutingConnectChannel>();
+        _setupRoutingChannels = new List<AiGatewayRoutingConnectChannel>();
         _setupRoutingMode = AiGatewayConnectService.RoutingGroupDecision.ModeFixed;
         _setupRoutingOrderedChannelIds = new List<string>();
         _setupModelCandidates = new List<string>();
@@ -380,7 +380,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _setupConfigureClientKind = card.ClientKind;
         _setupRoutingMode = CorrectedSetupRoutingMode(routing);
         _setupRoutingOrderedChannelIds = (routing?.RoutingOrderedChannelIds ?? new List<string>()).ToList();
-        _setupAvailableChannels = (routing?.Channels ?? new List<AiChannel>())
+        _setupRoutingChannels = (routing?.Channels ?? new List<AiChannel>())
             .Select(ToExistingRoutingChannel)
             .ToList();
         SetupRoutingNeedsProbe = false;

@@ -62,11 +62,11 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return;
             }
 
-            if (_setupCard == null || _setupCard.IsBusy) return;
+            if (_setupClient == null || _setupClient.IsBusy) return;
             SetupErrorMessage = null;
-            var card = _setupCard;
-            if (!await EnsureSetupWriteLeaseAsync(1, _setupWriteLease)) return;
-            var lease = _setupWriteLease.Value;
+            var card = _setupClient;
+            if (!await EnsureSetupWriteLeaseAsync(1, setupWriteLease)) return;
+            var lease = setupWriteLease.Value;
             AiRoutingPolicy? policy = _routingPolicyDraft?.ToRoutingPolicy();
             if (policy == null) return;
 
@@ -175,7 +175,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     Model = operation.Model,
                     Protocol = operation.Protocol,
                     PerformGeneration = true
-                }, _setupWriteLease.GetValueOrDefault());
+                }, setupWriteLease.GetValueOrDefault());
                 RecordVerificationOutcome(outcome);
                 if (!outcome.Succeeded)
                 {
