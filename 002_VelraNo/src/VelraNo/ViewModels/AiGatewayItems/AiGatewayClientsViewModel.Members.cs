@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -36,12 +37,23 @@ public partial class AiGatewayClientsViewModel
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupPrimaryModelChips = new();
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupSmallModelChips = new();
     [ObservableProperty] private IReadOnlyList<string> _setupModelCandidates = Array.Empty<string>();
+    [ObservableProperty] private string _setupModelListRaw = string.Empty;
+    private readonly HashSet<string> _setupBatchKinds = new(StringComparer.Ordinal);
+    private AiGatewayClientCardViewModel? _setupStatusMessage;
+    private CancellationTokenSource? _setupApplyCts;
 
     // The change-channels sheet: the key being edited and the gateway's channels it may route to.
     [ObservableProperty] private string? _changeTitle;
     [ObservableProperty] private string? _changeErrorMessage;
     private string? _changeTokenId;
     private List<AiChannel> _changeChannels = new();
+
+    /// <summary>Takes the models the setup sheet offers and rebuilds its model chips.</summary>
+    private void ApplySetupModelCandidates(IReadOnlyList<string> models)
+    {
+        SetupModelCandidates = models;
+        RebuildModelChips(models);
+    }
 
     /// <summary>A gateway channel as the routing analyzer reads it.</summary>
     private static AiGatewayRoutingConnectChannel ToRoutingConnectChannel(AiChannel channel) => new(

@@ -14,7 +14,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         try
         {
-            var keys = await _loadBatchKeys();
+            var keys = await tokenLoader();
             int managedCount = keys.Count(k =>
                 !k.Disabled && BatchClientModelConfigurator.IsManagedTokenName(k.Name));
             return managedCount + addingCount > 3;
@@ -45,7 +45,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _existingBatchKeys = new Dictionary<string, TokenInfo>(StringComparer.Ordinal);
         try
         {
-            var tokens = await _loadBatchKeys();
+            var tokens = await tokenLoader();
             foreach (var client in Clients)
             {
                 var existing = FindExistingBatchKey(tokens, client);
@@ -79,7 +79,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         card.SetMessage(null, AiClientMessageLevel.Neutral);
         try
         {
-            var keys = await _loadBatchKeys();
+            var keys = await tokenLoader();
             var definition = FindClientDefinition(card.ClientKind);
             TokenInfo? token = null;
             if (definition != null && !string.IsNullOrEmpty(definition.KeyId))
