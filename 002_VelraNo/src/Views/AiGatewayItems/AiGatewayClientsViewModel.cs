@@ -48,7 +48,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         _setupSelectedChannelIds = candidateChannels
             .Where(channel => !channel.DirectPathKnown && !channel.NeedsModelResolution)
-            .Select(channel => channel.ChannelId)
+            .Select(channel => channel.Id)
             .ToList();
         SetupRoutingNeedsProbe =
             decision == RoutingConnectDecision.Unknown
@@ -100,7 +100,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         IReadOnlyList<AiGatewayRoutingConnectChannel> candidates)
     {
         jqa = candidates
-            .Select(channel => channel.ChannelId)
+            .Select(channel => channel.Id)
             .ToList();
 
         var tierAware = AiGatewayClaudeTierPlanner.AggregateTierAware(
@@ -437,7 +437,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         var selected = channelIds.ToHashSet(StringComparer.Ordinal);
         var channels = _setupRoutingChannels
-            .Where(channel => selected.Contains(channel.ChannelId))
+            .Where(channel => selected.Contains(channel.Id))
             .ToList();
         if (!AiGatewayClaudeTierPlanner.RequiresMappings(channels))
         {

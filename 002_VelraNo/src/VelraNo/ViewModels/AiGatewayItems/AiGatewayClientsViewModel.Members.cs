@@ -38,6 +38,7 @@ public partial class AiGatewayClientsViewModel
     private readonly ObservableCollection<AiGatewaySetupModelChipViewModel> _setupSmallModelChips = new();
     [ObservableProperty] private IReadOnlyList<string> _setupModelCandidates = Array.Empty<string>();
     [ObservableProperty] private string _setupModelListRaw = string.Empty;
+    [ObservableProperty] private string _setupModelInputMode = AiGatewayConnectService.SetupModelInputMode.None;
     private readonly HashSet<string> _setupBatchKinds = new(StringComparer.Ordinal);
     private AiGatewayClientCardViewModel? _setupStatusMessage;
     private CancellationTokenSource? _setupApplyCts;

@@ -147,7 +147,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     selectedClientKinds,
                     _setupLoadBalanceStrategy)
                 .Where(channel => channel.ModelEntries?.Any() != true)
-                .Select(channel => channel.ChannelId)
+                .Select(channel => channel.Id)
                 .ToList();
             foreach (var channelId in probeChannelIds)
             {
@@ -193,7 +193,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         var modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
         if (modelCandidates.Count == 0)
         {
-            foreach (var channelId in candidates.Select(channel => channel.ChannelId))
+            foreach (var channelId in candidates.Select(channel => channel.Id))
             {
                 try
                 {
