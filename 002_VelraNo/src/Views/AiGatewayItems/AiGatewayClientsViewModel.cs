@@ -1,7 +1,7 @@
 using System.Globalization;
 using VelraNo.Helpers;
 using VelraNo.Models;
-using VelraNo.Resources.i18n;
+using VelraNo.Resources.Languages;
 using VelraNo.Services;
 using VelraNo.Utils;
 
@@ -15,15 +15,15 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     /// </summary>
     private void RefreshSetupRoutingDecision()
     {
-        var selectedForRouting = jpk?.OrderedChannelIds.ToList()
+        var selectedForRouting = _setupPolicyDraft?.OrderedChannelIds.ToList()
             ?? (SetupUseAllChannels
                 ? new List<string> {
                     AiGatewayConstants.AllChannelsSelectionSentinel
                   }
                 : AiGatewayKeysViewModel.SelectedChannelIds(SetupChannelChips));
-        if (jpv == null
+        if (_setupClient == null
             || !string.Equals(
-                jpv.I18nPrefix,
+                _setupClient.I18nPrefix,
                 AiGatewayClientOrder.ClaudeCode,
                 StringComparison.Ordinal))
         {
@@ -37,36 +37,36 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         var candidateChannels = AiGatewayClaudeRoutingAnalyzer
             .CandidateChannels(
-                jpx,
+                _setupRoutingChannels,
                 selectedForRouting,
-                jpy)
+                _setupLoadBalanceStrategy)
             .ToList();
         var decision = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            jpx,
+            _setupRoutingChannels,
             selectedForRouting,
-            jpy);
+            _setupLoadBalanceStrategy);
 
-        jpz = candidateChannels
+        _setupSelectedChannelIds = candidateChannels
             .Where(channel => !channel.DirectPathKnown && !channel.NeedsModelResolution)
-            .Select(channel => channel.ChannelId)
+            .Select(channel => channel.Id)
             .ToList();
         SetupRoutingNeedsProbe =
             decision == RoutingConnectDecision.Unknown
-            && jpz.Count > 0;
+            && _setupSelectedChannelIds.Count > 0;
 
         SetupRoutingDecisionText = decision switch
         {
             RoutingConnectDecision.DirectSupported =>
-                L(AppStrings.AiSetupClaudeDecisionDirect),
+                Translate(AppStrings.AiSetupClaudeDecisionDirect),
             RoutingConnectDecision.Mixed =>
-                L(AppStrings.AiSetupClaudeDecisionMixed),
+                Translate(AppStrings.AiSetupClaudeDecisionMixed),
             RoutingConnectDecision.MappingRequired =>
-                L(AppStrings.AiSetupClaudeDecisionMapping),
+                Translate(AppStrings.AiSetupClaudeDecisionMapping),
             RoutingConnectDecision.Unknown =>
-                L(AppStrings.AiSetupClaudeDecisionUnknown),
+                Translate(AppStrings.AiSetupClaudeDecisionUnknown),
             RoutingConnectDecision.NoCandidates =>
-                L(AppStrings.AiSetupClaudeDecisionNone),
-            _ => L(AppStrings.AiSetupClaudeDecisionUnknown)
+                Translate(AppStrings.AiSetupClaudeDecisionNone),
+            _ => Translate(AppStrings.AiSetupClaudeDecisionUnknown)
         };
 
         var groups = AiGatewayClaudeRoutingAnalyzer.CountGroups(candidateChannels);
@@ -83,13 +83,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         int unknown)
     {
         var text = string.Format(
-            L(AppStrings.AiSetupClaudeCandidateGroups),
+            Translate(AppStrings.AiSetupClaudeCandidateGroups),
             direct,
             mapping);
         if (unknown > 0)
         {
             text += string.Format(
-                L(AppStrings.AiSetupClaudeCandidateGroupsUnknownSuffix),
+                Translate(AppStrings.AiSetupClaudeCandidateGroupsUnknownSuffix),
                 unknown);
         }
 
@@ -100,7 +100,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         IReadOnlyList<AiGatewayRoutingConnectChannel> candidates)
     {
         jqa = candidates
-            .Select(channel => channel.ChannelId)
+            .Select(channel => channel.Id)
             .ToList();
 
         var tierAware = AiGatewayClaudeTierPlanner.AggregateTierAware(
@@ -109,12 +109,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             candidates.Count > 0 && tierAware != ClaudeTierAware.No;
         SetupTierAwareHint = SetupShowTierModels
             && tierAware == ClaudeTierAware.Unknown
-            ? L(AppStrings.AiSetupClaudeTierAwareUnknown)
+            ? Translate(AppStrings.AiSetupClaudeTierAwareUnknown)
             : null;
         SetupTierUpstreamManagedHint =
             candidates.Count > 0
             && tierAware == ClaudeTierAware.No
-            ? L(AppStrings.AiSetupClaudeTierUpstreamManaged)
+            ? Translate(AppStrings.AiSetupClaudeTierUpstreamManaged)
             : null;
 
         var planned =
@@ -159,9 +159,9 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         if (failure == null)
         {
-            jny = null;
-            jnw?.Cancel();
-            jnw = null;
+            _pendingClientVerification = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
         }
 
         OnPropertyChanged(nameof(IsEditingClient));
@@ -183,7 +183,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private string? SetupVerificationModel(AiGatewayClientCardViewModel card)
     {
-        var request = jnw?.PendingRequest;
+        var request = onboardingCompletionGate?.PendingRequest;
         if (!string.IsNullOrWhiteSpace(request?.Model))
         {
             return request!.Model;
@@ -217,7 +217,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             return;
         }
 
-        jnv.Upsert(
+        integrationReceiptStore.Upsert(
             new AiGatewayIntegrationReceipt
             {
                 ClientKind = ToIntegrationClient(card.OnboardingKind.Value),
@@ -243,7 +243,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         try
         {
-            jnv.Remove(ToIntegrationClient(card.OnboardingKind.Value));
+            integrationReceiptStore.Remove(ToIntegrationClient(card.OnboardingKind.Value));
         }
         catch (Exception ex)
         {
@@ -284,10 +284,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             verificationModel);
         if (failure == null)
         {
-            jnz = null;
+            _pendingRoutedSetup = null;
             joa = null;
-            jnw?.Cancel();
-            jnw = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
         }
 
         OnPropertyChanged(nameof(IsEditingClient));
@@ -341,7 +341,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     routingPolicy,
                     modelChoices.GetValueOrDefault(card.ClientKind))))
             .ToList();
-        var separator = routingPolicy.Mode == AiRoutingPolicy.FailoverMode
+        var separator = routingPolicy.Mode == AiRoutingPolicy.ModeFailover
             ? AiGatewayClientValues.ReceiptSeparator
             : AiGatewayClientValues.ReceiptListSeparator;
         return new AiGatewayClientSetupReceipt(
@@ -362,40 +362,40 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         AiGatewayConnectService.SetupModelChoice? modelChoice)
     {
         var state = card.State == AiClientTakeoverState.NotConnected
-            ? L(AppStrings.AiSetupReceiptFirstSetup)
-            : L(AppStrings.AiSetupReceiptKeepDefault);
+            ? Translate(AppStrings.AiSetupReceiptFirstSetup)
+            : Translate(AppStrings.AiSetupReceiptKeepDefault);
         var labelSeparator = AiGatewayClientValues.ReceiptLabelSeparator;
         var detail = modelChoice switch
         {
             AiGatewayConnectService.SetupModelChoice.Primary primary =>
-                L(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + primary.Model,
+                Translate(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + primary.Model,
             AiGatewayConnectService.SetupModelChoice.DualPrimarySmall dual =>
-                L(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + dual.PrimaryModel
+                Translate(AppStrings.AiSetupReceiptPrimaryModel) + labelSeparator + dual.PrimaryModel
                 + AiGatewayClientValues.ReceiptSeparator
-                + L(AppStrings.AiSetupReceiptSmallModel) + labelSeparator
+                + Translate(AppStrings.AiSetupReceiptSmallModel) + labelSeparator
                 + (dual.SmallModel ?? AiGatewayClientValues.NoModelPlaceholder),
             AiGatewayConnectService.SetupModelChoice.ModelList list =>
-                L(AppStrings.AiSetupReceiptModels) + labelSeparator
+                Translate(AppStrings.AiSetupReceiptModels) + labelSeparator
                 + string.Join(AiGatewayClientValues.ModelListSeparator, list.Models),
             AiGatewayConnectService.SetupModelChoice.ClaudeTiers =>
-                L(AppStrings.AiSetupClaudeDecisionMapping),
+                Translate(AppStrings.AiSetupClaudeDecisionMapping),
             _ => string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
                 ? AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-                        jpx,
+                        _setupRoutingChannels,
                         routingPolicy.ChannelIds,
-                        jpy) switch
+                        _setupLoadBalanceStrategy) switch
                     {
                         RoutingConnectDecision.DirectSupported =>
-                            L(AppStrings.AiSetupClaudeDecisionDirect),
+                            Translate(AppStrings.AiSetupClaudeDecisionDirect),
                         RoutingConnectDecision.Mixed =>
-                            L(AppStrings.AiSetupClaudeDecisionMixed),
+                            Translate(AppStrings.AiSetupClaudeDecisionMixed),
                         RoutingConnectDecision.MappingRequired =>
-                            L(AppStrings.AiSetupClaudeDecisionMapping),
+                            Translate(AppStrings.AiSetupClaudeDecisionMapping),
                         RoutingConnectDecision.NoCandidates =>
-                            L(AppStrings.AiSetupClaudeDecisionNone),
-                        _ => L(AppStrings.AiSetupClaudeDecisionUnknown)
+                            Translate(AppStrings.AiSetupClaudeDecisionNone),
+                        _ => Translate(AppStrings.AiSetupClaudeDecisionUnknown)
                     }
-                : L(AppStrings.AiSetupReceiptKeepDefault)
+                : Translate(AppStrings.AiSetupReceiptKeepDefault)
         };
 
         return state + AiGatewayClientValues.ReceiptSeparator + detail;
@@ -427,17 +427,17 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
 
         var decision = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            jpx,
+            _setupRoutingChannels,
             channelIds,
-            jpy);
+            _setupLoadBalanceStrategy);
         if (decision is RoutingConnectDecision.Unknown or RoutingConnectDecision.NoCandidates)
         {
             return new AiGatewayConnectService.SetupModelChoice.None();
         }
 
         var selected = channelIds.ToHashSet(StringComparer.Ordinal);
-        var channels = jpx
-            .Where(channel => selected.Contains(channel.ChannelId))
+        var channels = _setupRoutingChannels
+            .Where(channel => selected.Contains(channel.Id))
             .ToList();
         if (!AiGatewayClaudeTierPlanner.RequiresMappings(channels))
         {

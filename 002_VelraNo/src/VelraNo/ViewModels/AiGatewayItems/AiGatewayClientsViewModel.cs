@@ -25,7 +25,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private double EndClientActionPulse() => FocusedClientPulseOpacity = 0;
 
     /// <summary>Detects the on-disk Claude Code configuration state.</summary>
-    private AiClientTakeoverState DetectClaudeCodeTakeover() => MapAction(_connectService.DetectClaudeCode());
+    private AiClientTakeoverState DetectClaudeCodeTakeover() => ToTakeoverState(_connectService.DetectClaudeCode());
 
     private Task<AiClientActionResult> ApplyClaudeCodeConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectClaudeCodeAsync(keyChoice, modelChoice);
 
@@ -35,7 +35,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private string GetClaudeCodeCurrentToken() => _connectService.GetClaudeCodeCurrentToken();
 
     /// <summary>Detects the Codex CLI takeover state.</summary>
-    private AiClientTakeoverState DetectCodexTakeover() => MapAction(_connectService.DetectCodex());
+    private AiClientTakeoverState DetectCodexTakeover() => ToTakeoverState(_connectService.DetectCodex());
 
     private Task<AiClientActionResult> ApplyCodexConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCodexAsync(keyChoice, modelChoice);
 
@@ -50,38 +50,38 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private string GetCodexCurrentToken() => _connectService.GetCodexCurrentToken();
 
     /// <summary>Detects Qwen Code configuration state.</summary>
-    private AiClientTakeoverState DetectQwenTakeover() => MapAction(_connectService.DetectQwen());
+    private AiClientTakeoverState DetectQwenTakeover() => ToTakeoverState(_connectService.DetectQwen());
     private Task<AiClientActionResult> ApplyQwenConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectQwenAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyQwenDisconnectAsync() => _connectService.DisconnectQwenAsync();
     private bool IsQwenTokenInRoster(string token) => string.IsNullOrWhiteSpace(token) || _connectService.QwenTokenInRoster(token);
     private string GetQwenCurrentToken() => _connectService.GetQwenCurrentToken();
 
     /// <summary>Detects Kimi Code configuration state.</summary>
-    private AiClientTakeoverState DetectKimiTakeover() => MapAction(_connectService.DetectKimi());
+    private AiClientTakeoverState DetectKimiTakeover() => ToTakeoverState(_connectService.DetectKimi());
     private Task<AiClientActionResult> ApplyKimiConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectKimiAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyKimiDisconnectAsync() => _connectService.DisconnectKimiAsync();
     private bool IsKimiTokenInRoster(string token) => string.IsNullOrWhiteSpace(token) || string.Equals(_connectService.GetKimiRosterToken(), token, StringComparison.Ordinal);
     private string GetKimiCurrentToken() => _connectService.GetKimiCurrentToken();
 
     /// <summary>Detects CodeBuddy configuration state.</summary>
-    private AiClientTakeoverState DetectCodeBuddyTakeover() => MapAction(_connectService.DetectCodeBuddy());
+    private AiClientTakeoverState DetectCodeBuddyTakeover() => ToTakeoverState(_connectService.DetectCodeBuddy());
     private Task<AiClientActionResult> ApplyCodeBuddyConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCodeBuddyAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyCodeBuddyDisconnectAsync() => _connectService.DisconnectCodeBuddyAsync();
 
     /// <summary>Detects OpenCode configuration state.</summary>
-    private AiClientTakeoverState DetectOpencodeTakeover() => MapAction(_connectService.DetectOpencode());
+    private AiClientTakeoverState DetectOpencodeTakeover() => ToTakeoverState(_connectService.DetectOpencode());
     private Task<AiClientActionResult> ApplyOpencodeConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectOpencodeAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyOpencodeDisconnectAsync() => _connectService.DisconnectOpencodeAsync();
 
     /// <summary>Detects Crush configuration state.</summary>
-    private AiClientTakeoverState DetectCrushTakeover() => MapAction(_connectService.DetectCrush());
+    private AiClientTakeoverState DetectCrushTakeover() => ToTakeoverState(_connectService.DetectCrush());
     private Task<AiClientActionResult> ApplyCrushConnectAsync(AiGatewayConnectService.SetupKeyChoice keyChoice, AiGatewayConnectService.SetupModelChoice modelChoice) => _connectService.ConnectCrushAsync(keyChoice, modelChoice);
     private Task<AiClientDisconnectResult> ApplyCrushDisconnectAsync() => _connectService.DisconnectCrushAsync();
 
     private void RefreshTimedDisplays()
     {
         OnPropertyChanged(nameof(SetupUseAllChannels));
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     /// <summary>A token is usable when it is enabled and valid.</summary>
@@ -92,7 +92,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         var selectedIds = new HashSet<string>(channelIds, StringComparer.Ordinal);
         var includesAllChannels = selectedIds.Contains(AllChannelsId);
-        foreach (var channel in _setupChannels)
+        foreach (var channel in _setupRoutingChannels)
         {
             if (!includesAllChannels && !selectedIds.Contains(channel.Id))
             {
@@ -123,7 +123,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         SyncSetupSelectedChannels();
         RefreshSetupChannelChoices();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     internal static bool IsSelectableToken(TokenInfo token) => token.Enabled && token.IsValid;
@@ -138,31 +138,31 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     partial void OnSetupShowAllModelsChanged(bool value)
     {
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupUseSpecificChannelsChanged(bool value)
     {
         OnPropertyChanged(nameof(SetupUseAllChannels));
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupModelFilterTextChanged(string value)
     {
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupUseAllChannelsChanged(bool value)
     {
         SyncSetupSelectedChannels();
         RefreshSetupChannelChoices();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupPrimaryModelChanged(string value)
     {
         ReconcileSetupInputs();
-        RefreshSetupModelCandidates();
+        RefreshModelCandidates();
     }
 
     partial void OnSetupSmallModelChanged(string value)

@@ -9,7 +9,6 @@ using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.Utils;
-using VelraNo.ViewModels.Dialogs;
 
 namespace VelraNo.ViewModels.AiGatewayItems {
     /// <summary>
@@ -31,9 +30,9 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     AiGatewayGatePrompt.Send(guardReason, this);
                     return;
                 }
-                var policy = _changingPolicyDraft?.ToRoutingPolicy();
+                var policy = changeDraftPolicy?.ToRoutingPolicy();
                 if (policy == null) {
-                    ChangeErrorMessage = Loc.T("ai_gateway.validation.model_required");
+                    ChangeErrorMessage = Translate("ai_gateway.validation.model_required");
                     return;
                 }
                 var selectedChannelIds = policy.ChannelIds.ToList();
@@ -41,12 +40,12 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     throw new InvalidOperationException("Model candidates are missing.");
                 }
 
-                if (_changingToken == null) {
+                if (changeClient == null) {
                     throw new InvalidOperationException("Selected token is missing.");
                 }
 
                 var selectedChannels = selectedChannelIds.ToHashSet(StringComparer.Ordinal);
-                var geminiClient = string.Equals(_changingToken.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
+                var geminiClient = string.Equals(changeClient.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
                 guardReason = AiGatewayWriteGate.EvaluateLease(writeLease, forceAllowAny: false, treatUnknownAsFailed: false, userSpecifiedNonGateway: false);
                 if (guardReason != AiGatewayWriteBlockReason.None) {
                     ChangeErrorMessage = AiGatewayGatePrompt.Text(guardReason);
@@ -56,7 +55,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
                 using (var onboardingCompletionLease = AiGatewayConnectService.OnboardingCompletionLease(writeLease)) {
                     if (geminiClient) {
-                        var geminiProtocolProblem = await _changeGeminiProtocolProblemAsync(_changeTokenId, _changingToken.ClientKind, selectedChannelIds);
+                        var geminiProtocolProblem = await _changeGeminiProtocolProblemAsync(_changeTokenId, changeClient.ClientKind, selectedChannelIds);
                         if (geminiProtocolProblem != null) {
                             ChangeErrorMessage = geminiProtocolProblem;
                             return;
@@ -70,7 +69,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
                     // 正规性检查走连通逻辑（AiGatewayAdminClient.PreviewRouteAsync）
                     var modelMappingCandidates = AiGatewayClientModelMappings.ResolveCandidateModels(
-                        _changingToken.ClientKind,
+                        changeClient.ClientKind,
                         _changingModels.AllowedModels,
                         _changeChannels.Where(c => selectedChannels.Contains(c.Id)));
                     foreach (var sourceModel in modelMappingCandidates) {
@@ -78,7 +77,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         var preview = await (AiGatewayRoutePreviewForTests
                             ?? (static request => AiGatewayAdminClient.PreviewRouteAsync(request)))(new RoutingSimulationRequest {
                                 TokenId = _changeTokenId,
-                                ClientKind = _changingToken.ClientKind,
+                                ClientKind = changeClient.ClientKind,
                                 SourceProtocol = sourceModel.SourceProtocol,
                                 SourceModel = sourceModel.SourceModel,
                                 AllowedChannels = selectedChannelIds,
@@ -97,17 +96,17 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         await BuildAndSetOnboardingDiagnosticsAsync();
                         throw;
                     }
-                    _changingToken?.SetMessage(Loc.T("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
+                    changeClient?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
                     IsChangingChannels = false;
                     _changeTokenId = null;
                     _changingModels = null;
-                    _changingToken = null;
-                    _changingPolicyDraft = null;
+                    changeClient = null;
+                    changeDraftPolicy = null;
                     _changeChannels.Clear();
                     ChangeRouteChannels.Clear();
                 }
             } catch (Exception ex) {
-                ChangeErrorMessage = GetDisplayMessage(ex);
+                ChangeErrorMessage = AdminErrorMessage(ex);
                 DebugLog.Log($"[换模型] 保存失败：{ex.Message}", "ai_gateway_change_model");
             }
         }
@@ -153,7 +152,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 var allowancesTask = AiGatewayAdminClient.GetAllowancesAsync();
                 await Task.WhenAll(channelsTask, routingSettingsTask, allowancesTask);
                 var channels = channelsTask.Result;
-                _setupChannels = channels.Select(ToRoutingConnectChannel).ToList();
+                _setupRoutingChannels = channels.Select(ToRoutingConnectChannel).ToList();
                 _setupLoadBalanceStrategy = routingSettingsTask.Result.LoadBalanceStrategy;
                 _setupClient = client;
                 SetPreflightState(client.ClientKind);
@@ -181,8 +180,8 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 SetupSmallModel = null;
                 SetupModelListRaw = string.Empty;
                 RefreshAvailableSetupModels();
-                SetupTitle = string.Format(Loc.T("ai_gateway.connect.title_fmt"), client.DisplayName);
-                SetupHint = string.Format(Loc.T("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
+                SetupTitle = string.Format(Translate("ai_gateway.connect.title_fmt"), client.DisplayName);
+                SetupHint = string.Format(Translate("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
                 SetupErrorMessage = null;
                 PrecheckPoolCoverage(channels);
                 BuildReceiptTemplatePreview();
@@ -190,7 +189,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 RefreshSetupReceiptPreview();
                 IsSettingUpClient = true;
             } catch (Exception ex) {
-                client.SetMessage(GetDisplayMessage(ex), false);
+                client.SetMessage(AdminErrorMessage(ex), false);
                 DebugLog.Log($"[ConnectClient] Failed for {client.DisplayName}: {ex.Message}", "ai_gateway_client_setup");
             } finally {
                 client.IsBusy = false;
@@ -199,8 +198,8 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
         /// <summary>开始新一轮 Onboarding：取消旧的完成门，重置进度后执行</summary>
         private async Task<bool> BeginOnboardingAsync(IReadOnlyList<AiGatewayOnboardingTarget> targets) {
-            _onboardingGate?.Cancel();
-            _onboardingGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
             _onboardingTargets = targets;
             _onboardingIndex = 0;
             _onboardingFailures.Clear();
@@ -209,15 +208,15 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
         /// <summary>通过完成门校验 Key 能否真实生成</summary>
         private async Task<bool> VerifyOnboardingTokenAsync(string tokenId, string model, string protocol) {
-            if (_onboardingGate == null) {
-                _onboardingGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            if (onboardingCompletionGate == null) {
+                onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
             }
-            var outcome = await _onboardingGate.VerifyAsync(new AiGatewayOnboardingVerifyRequest {
+            var outcome = await onboardingCompletionGate.VerifyAsync(new AiGatewayOnboardingVerifyRequest {
                 TokenId = tokenId,
                 Model = model,
                 Protocol = protocol,
                 PerformGeneration = true
-            }, _setupWriteLease.GetValueOrDefault());
+            }, setupWriteLease.GetValueOrDefault());
             SetupErrorMessage = outcome.Succeeded ? null : outcome.DisplayMessage;
             OnPropertyChanged("HasSetupError");
             OnPropertyChanged("CanConfirmSetup");

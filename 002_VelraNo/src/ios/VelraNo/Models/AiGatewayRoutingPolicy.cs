@@ -7,6 +7,10 @@ public sealed class AiRoutingPolicy
 	// the modes the key list names (AiGatewayTokenItem), as the gateway stores them
 	public const string WeightedRandomMode = VelraNo.ViewModels.AiGatewayItems.AiGatewayRoutePlanModes.Balanced;
 	public const string SpecifiedPriorityMode = VelraNo.ViewModels.AiGatewayItems.AiGatewayRoutePlanModes.Fixed;
+	// the three modes, as AiGatewayRoutingPolicyDraft tells them apart (one channel / ordered / spread)
+	public static string ModeFixed => daa.eqy.yr();
+	public static string ModeFailover => daa.eqy.ys();
+	public static string ModeBalanced => daa.eqy.yt();
 
 	[JsonPropertyName("mode")]
 	public string Mode { get; set; } = daa.eqy.yr();

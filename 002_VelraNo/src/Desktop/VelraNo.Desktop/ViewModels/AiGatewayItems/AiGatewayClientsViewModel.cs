@@ -10,7 +10,6 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using VelraNo.ContextManager;
 using VelraNo.Controls;
 using VelraNo.Models;
 using VelraNo.Services;
@@ -23,29 +22,12 @@ namespace VelraNo.ViewModels.AiGatewayItems;
 /// </summary>
 public partial class AiGatewayClientsViewModel : ViewModelBase
 {
-    /// <summary>Currently focused client kind in the card grid.</summary>
-    [ObservableProperty] private string? _focusedClientKind;
-
     /// <summary>Opacity of the focused card's accent bar.</summary>
     [ObservableProperty] private double _focusedClientPulseOpacity = 1.0;
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasLastSetupReceipt))]
-    [NotifyPropertyChangedFor(nameof(LastSetupReceiptSummary))]
-    [NotifyPropertyChangedFor(nameof(SetupReceiptTitle))]
-    private AiGatewayClientSetupReceipt? _lastSetupReceipt;
-
     [ObservableProperty] private bool _isApplyingSetup;
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsSetupOverlayVisible))]
-    private bool _isSettingUpClient;
-
     [ObservableProperty] private bool _setupIsBatch;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SetupReceiptTitle))]
-    private string? _setupTitle;
 
     [ObservableProperty] private string? _setupHint;
 
@@ -148,7 +130,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     /// <summary>Discard the modal's form state without committing; safe even if the form was never opened (idempotent).</summary>
     [RelayCommand]
-    private void CancelSetup()
+    private void CancelSetupClient()
     {
         _pendingSetupCard = null;
         _pendingSetupRequest = null;
@@ -191,7 +173,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupChannelChips.Clear();
         SetupRouteChannels.Clear();
         _setupConfigureClientKind = null;
-        _setupAvailableChannels = new List<AiGatewayRoutingConnectChannel>();
+        _setupRoutingChannels = new List<AiGatewayRoutingConnectChannel>();
         _setupRoutingMode = AiGatewayConnectService.RoutingGroupDecision.ModeFixed;
         _setupRoutingOrderedChannelIds = new List<string>();
         _setupModelCandidates = new List<string>();
@@ -233,7 +215,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private static AiGatewayRoutingConnectChannel ToExistingRoutingChannel(AiChannel channel)
     {
         return new AiGatewayRoutingConnectChannel(channel.Id, channel.Enabled,
-            channel.DerivedStatus ?? channel.HealthStatus ?? CcLocalization.GetString("Common.Status.Unknown"),
+            channel.DerivedStatus ?? channel.HealthStatus ?? Translate("Common.Status.Unknown"),
             channel.Priority, channel.ChannelType, channel.UpstreamKind,
             channel.DetectedProtocols ?? new List<string>(),
             channel.Models,
@@ -313,14 +295,14 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             }
 
             SetupTitle = string.Format(CultureInfo.CurrentCulture,
-                CcLocalization.GetString("AiGateway.SetupClient.TitleBatch"), clientKinds.Count,
+                Translate("AiGateway.SetupClient.TitleBatch"), clientKinds.Count,
                 CurrentClientSetupGuide.DisplayName(card.ClientKind));
             SetupHint = batchExistingKeyCount > 0
                 ? string.Format(CultureInfo.CurrentCulture,
-                    CcLocalization.GetString("AiGateway.SetupClient.HintBatchAppendKey"), batchRows.Count,
+                    Translate("AiGateway.SetupClient.HintBatchAppendKey"), batchRows.Count,
                     batchExistingKeyCount)
                 : string.Format(CultureInfo.CurrentCulture,
-                    CcLocalization.GetString("AiGateway.SetupClient.HintBatchNewKey"), batchRows.Count);
+                    Translate("AiGateway.SetupClient.HintBatchNewKey"), batchRows.Count);
             ApplySetupModelCandidates(new List<string>());
             foreach (AiGatewayClientCardViewModel row in batchRows)
             {
@@ -337,17 +319,17 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         bool currentKeyUsable = card.ManagedKeyIsCurrent && !card.ManagedKeyRevoked;
         SetupTitle = string.Format(CultureInfo.CurrentCulture,
             optionName.Length > 0
-                ? CcLocalization.GetString("AiGateway.SetupClient.TitleOptionModify")
-                : CcLocalization.GetString("AiGateway.SetupClient.TitleModify"), optionName, displayName);
+                ? Translate("AiGateway.SetupClient.TitleOptionModify")
+                : Translate("AiGateway.SetupClient.TitleModify"), optionName, displayName);
         string modalTitle = SetupTitle ?? string.Empty;
         SetupHint = currentKeyUsable
-            ? CcLocalization.GetString("AiGateway.SetupClient.HintUpdate")
-            : CcLocalization.GetString(card.ManagedKeyId.Length > 0
+            ? Translate("AiGateway.SetupClient.HintUpdate")
+            : Translate(card.ManagedKeyId.Length > 0
                 ? "AiGateway.SetupClient.HintRotate"
                 : "AiGateway.SetupClient.HintCreate");
         SetupNewName = card.TargetTokenName;
         IsApplyingSetup = true;
-        bool isRouted = card.ClientKind.Equals(CcLocalization.GetString("ClientKind.ClaudeCode"),
+        bool isRouted = card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
                             StringComparison.OrdinalIgnoreCase) &&
                         _parent.SelectedClaudeCodeOption?.ModelMode ==
                         AiGatewayConnectService.ClaudeCodeModelMode.Routed;
@@ -398,7 +380,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _setupConfigureClientKind = card.ClientKind;
         _setupRoutingMode = CorrectedSetupRoutingMode(routing);
         _setupRoutingOrderedChannelIds = (routing?.RoutingOrderedChannelIds ?? new List<string>()).ToList();
-        _setupAvailableChannels = (routing?.Channels ?? new List<AiChannel>())
+        _setupRoutingChannels = (routing?.Channels ?? new List<AiChannel>())
             .Select(ToExistingRoutingChannel)
             .ToList();
         SetupRoutingNeedsProbe = false;
@@ -438,7 +420,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 InputPrefillReadiness.PolicyBlocked pb &&
             pb.Reason == AiGatewayConnectService.DiscoveryFallbackPolicy.Reason.MissingProxy)
         {
-            SetupErrorMessage = CcLocalization.GetString("AiGateway.Clients.Share.LocalRoutingNotReadySetup");
+            SetupErrorMessage = Translate("AiGateway.Clients.Share.LocalRoutingNotReadySetup");
             IsSettingUpClient = true;
             return;
         }
@@ -454,7 +436,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                                                                  ClientModelPrefillService.LocalClientConfigProbe,
                                                                  ClientModelPrefillService.DefaultAnthropicRouted);
         bool hasPrefillRequest = prefillRequest.Has;
-        if (isRouted && card.ClientKind.Equals(CcLocalization.GetString("ClientKind.ClaudeCode"),
+        if (isRouted && card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
                 StringComparison.OrdinalIgnoreCase))
         {
             AiChannel? cfgProbeChannel =
@@ -485,7 +467,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                                     if (tierEndpoints == null)
                                     {
                                         LogClaudeDiag(
-                                            $"tier-endpoints MISSING clientKind={CcLocalization.GetString("ClientKind.ClaudeCode")} channel={cfgProbeChannel.Id}");
+                                            $"tier-endpoints MISSING clientKind={Translate("ClientKind.ClaudeCode")} channel={cfgProbeChannel.Id}");
                                         return;
                                     }
 
@@ -622,7 +604,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteFixed
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeFixed;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeFixed;
         set
         {
             if (value)
@@ -634,7 +616,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteFailover
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeFailover;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeFailover;
         set
         {
             if (value)
@@ -646,7 +628,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool ChangeRouteBalanced
     {
-        get => _changeRouteEditor?.Mode == AiRoutingPolicy.ModeBalanced;
+        get => changeDraftPolicy?.Mode == AiRoutingPolicy.ModeBalanced;
         set
         {
             if (value)
@@ -661,7 +643,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         get
         {
             string key;
-            string? mode = _changeRouteEditor?.Mode;
+            string? mode = changeDraftPolicy?.Mode;
             if (mode == AiRoutingPolicy.ModeFailover)
             {
                 key = "AiGateway.Clients.ChangeRoute.HintFailover";
@@ -675,23 +657,23 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 key = "AiGateway.Clients.ChangeRoute.HintFixed";
             }
 
-            return Localize(key);
+            return Translate(key);
         }
     }
 
     public string ChangeRouteSelectionCount =>
-        string.Format(CultureInfo.CurrentCulture, Localize("AiGateway.Clients.ChangeRoute.SelectionCount"),
-            _changeRouteEditor?.OrderedChannelIds.Count ?? 0);
+        string.Format(CultureInfo.CurrentCulture, Translate("AiGateway.Clients.ChangeRoute.SelectionCount"),
+            changeDraftPolicy?.OrderedChannelIds.Count ?? 0);
 
     public string ChangeRouteSummary
     {
         get
         {
-            if (_changeRouteEditor != null)
+            if (changeDraftPolicy != null)
             {
                 if (!ChangeRouteChannels.Any((AiGatewayRouteChannelRowViewModel r) => r.IsSelected))
                 {
-                    return Localize("AiGateway.Clients.ChangeRoute.SummaryNone");
+                    return Translate("AiGateway.Clients.ChangeRoute.SummaryNone");
                 }
 
                 return string.Join(", ", ChangeRouteChannels
@@ -699,7 +681,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     .Select((AiGatewayRouteChannelRowViewModel r) => r.Id));
             }
 
-            return Localize("AiGateway.Clients.ChangeRoute.SummaryNone");
+            return Translate("AiGateway.Clients.ChangeRoute.SummaryNone");
         }
     }
 
@@ -707,12 +689,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void SetChangeRouteMode(string mode)
     {
-        if (_changeRouteEditor == null || _changeRouteEditor.Mode == mode)
+        if (changeDraftPolicy == null || changeDraftPolicy.Mode == mode)
         {
             return;
         }
 
-        _changeRouteEditor.SetMode(mode);
+        changeDraftPolicy.SetMode(mode);
         RebuildChangeRouteChannels();
         NotifyChangeRouteProperties();
     }
@@ -731,36 +713,36 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private void ToggleChangeRouteChannel(AiGatewayRouteChannelRowViewModel row)
     {
-        if (_changeRouteEditor == null || !row.CanToggle)
+        if (changeDraftPolicy == null || !row.CanToggle)
         {
             return;
         }
 
-        _changeRouteEditor.SetSelected(!row.IsSelected, row.Id);
+        changeDraftPolicy.SetSelected(!row.IsSelected, row.Id);
         RebuildChangeRouteChannels();
     }
 
     private void MoveChangeRouteChannel(AiGatewayRouteChannelRowViewModel row, int offset)
     {
-        if (_changeRouteEditor == null)
+        if (changeDraftPolicy == null)
         {
             return;
         }
 
-        int index = _changeRouteEditor.OrderedChannelIds.IndexOf(row.Id);
-        _changeRouteEditor.MoveChannel(index, index + offset);
+        int index = changeDraftPolicy.OrderedChannelIds.IndexOf(row.Id);
+        changeDraftPolicy.MoveChannel(index, index + offset);
         RebuildChangeRouteChannels();
     }
 
     private void RebuildChangeRouteChannels()
     {
         ChangeRouteChannels.Clear();
-        if (_changeRouteEditor == null)
+        if (changeDraftPolicy == null)
         {
             return;
         }
 
-        AiGatewayRouteEditorProjection.Populate(_changeRouteEditor, ChangeRouteChannels,
+        AiGatewayRouteEditorProjection.Populate(changeDraftPolicy, ChangeRouteChannels,
             ToggleChangeRouteChannel, MoveChangeRouteChannel);
         NotifyChangeRouteProperties();
     }
@@ -782,7 +764,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _changeChannelsCard = null;
         _changeKeySnapshot = null;
         _changeChannelsKeyId = null;
-        _changeRouteEditor = null;
+        changeDraftPolicy = null;
         _changeChannelsOriginalIds.Clear();
         ChangeRouteChannels.Clear();
     }

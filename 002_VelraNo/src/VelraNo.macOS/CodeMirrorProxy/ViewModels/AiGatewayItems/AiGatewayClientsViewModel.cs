@@ -14,7 +14,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         try
         {
-            var keys = await _loadBatchKeys();
+            var keys = await tokenLoader();
             int managedCount = keys.Count(k =>
                 !k.Disabled && BatchClientModelConfigurator.IsManagedTokenName(k.Name));
             return managedCount + addingCount > 3;
@@ -45,7 +45,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         _existingBatchKeys = new Dictionary<string, TokenInfo>(StringComparer.Ordinal);
         try
         {
-            var tokens = await _loadBatchKeys();
+            var tokens = await tokenLoader();
             foreach (var client in Clients)
             {
                 var existing = FindExistingBatchKey(tokens, client);
@@ -64,8 +64,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         SetupIsBatch = true;
         ResetSetupForm(null);
-        SetupTitle = Localize("ments.aiGateway.clients.batchSetup.title");
-        SetupHint = Localize("ments.aiGateway.clients.batchSetup.hint");
+        SetupTitle = Translate("ments.aiGateway.clients.batchSetup.title");
+        SetupHint = Translate("ments.aiGateway.clients.batchSetup.hint");
         RefreshClientCapability();
         ApplyLocalization();
     }
@@ -79,7 +79,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         card.SetMessage(null, AiClientMessageLevel.Neutral);
         try
         {
-            var keys = await _loadBatchKeys();
+            var keys = await tokenLoader();
             var definition = FindClientDefinition(card.ClientKind);
             TokenInfo? token = null;
             if (definition != null && !string.IsNullOrEmpty(definition.KeyId))
@@ -90,16 +90,16 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             token ??= keys.FirstOrDefault(x => BatchClientModelConfigurator.IsManagedTokenName(x.Name));
             if (token == null || string.IsNullOrEmpty(token.Id))
             {
-                card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.noKey"), false);
+                card.SetMessage(Translate("ments.aiGateway.clients.changeChannels.noKey"), false);
                 return;
             }
 
-            var channelsTask = _loadChannels();
-            var allowancesTask = _loadAllowances();
+            var channelsTask = channelsLoader();
+            var allowancesTask = allowancesLoader();
             await Task.WhenAll(channelsTask, allowancesTask);
 
             var channels = channelsTask.Result;
-            changeChannels = channels;
+            _changeChannels = channels;
             ChangeChannelChips.Clear();
             foreach (var channel in channels)
             {
@@ -110,18 +110,18 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                     });
             }
 
-            editingRoutingPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
+            changeDraftPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
             ApplySelectedLevelWeightControls();
-            editingChannelKeyId = token.Id;
-            editingToken = token;
-            editingChannelCard = card;
-            ChangeTitle = string.Format(Localize("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
+            _changeTokenId = token.Id;
+            changeKey = token;
+            changeClient = card;
+            ChangeTitle = string.Format(Translate("ments.aiGateway.clients.changeChannels.title"), card.DisplayName);
             ChangeErrorMessage = null;
             IsChangingChannels = true;
         }
         catch (Exception exception)
         {
-            card.SetMessage(Localize("ments.aiGateway.clients.changeChannels.loadFailed")
+            card.SetMessage(Translate("ments.aiGateway.clients.changeChannels.loadFailed")
                 + " " + exception.Message, false);
             DebugLog.Log($"[ChangeChannels] Failed to load catalog for {card.DisplayName}: {exception.Message}",
                 "[AiGateway]",
@@ -137,17 +137,17 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         IReadOnlyList<string> selectedClientKinds)
     {
         var route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-            _setupRouteChannels,
+            _setupRoutingChannels,
             selectedClientKinds,
-            _setupChannelIds);
+            _setupLoadBalanceStrategy);
         if (route == RoutingConnectDecision.Unknown)
         {
             var probeChannelIds = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-                    _setupRouteChannels,
+                    _setupRoutingChannels,
                     selectedClientKinds,
-                    _setupChannelIds)
+                    _setupLoadBalanceStrategy)
                 .Where(channel => channel.ModelEntries?.Any() != true)
-                .Select(channel => channel.ChannelId)
+                .Select(channel => channel.Id)
                 .ToList();
             foreach (var channelId in probeChannelIds)
             {
@@ -166,34 +166,34 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 }
             }
 
-            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+            _setupRoutingChannels = (await AiGatewayAdminClient.GetChannelsAsync())
                 .Select(ToRoutingConnectChannel)
                 .ToList();
             route = AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
-                _setupRouteChannels,
+                _setupRoutingChannels,
                 selectedClientKinds,
-                _setupChannelIds);
+                _setupLoadBalanceStrategy);
         }
 
         if (route is RoutingConnectDecision.Refuse or RoutingConnectDecision.NoCandidates)
         {
             SetupErrorMessage = route == RoutingConnectDecision.NoCandidates
-                ? Localize("ments.aiGateway.clients.noClaudeModelCandidates")
-                : Localize("ments.aiGateway.routing.mixedMappings.refused");
+                ? Translate("ments.aiGateway.clients.noClaudeModelCandidates")
+                : Translate("ments.aiGateway.routing.mixedMappings.refused");
             return (false, new AiGatewayConnectService.SetupModelChoice.None());
         }
 
         var candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-            _setupRouteChannels,
+            _setupRoutingChannels,
             selectedClientKinds,
-            _setupChannelIds).ToList();
+            _setupLoadBalanceStrategy).ToList();
         if (!AiGatewayClaudeTierPlanner.RequiresMappings(candidates))
             return (true, new AiGatewayConnectService.SetupModelChoice.None());
 
         var modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
         if (modelCandidates.Count == 0)
         {
-            foreach (var channelId in candidates.Select(channel => channel.ChannelId))
+            foreach (var channelId in candidates.Select(channel => channel.Id))
             {
                 try
                 {
@@ -210,19 +210,19 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 }
             }
 
-            _setupRouteChannels = (await AiGatewayAdminClient.GetChannelsAsync())
+            _setupRoutingChannels = (await AiGatewayAdminClient.GetChannelsAsync())
                 .Select(ToRoutingConnectChannel)
                 .ToList();
             candidates = AiGatewayClaudeRoutingAnalyzer.CandidateChannels(
-                _setupRouteChannels,
+                _setupRoutingChannels,
                 selectedClientKinds,
-                _setupChannelIds).ToList();
+                _setupLoadBalanceStrategy).ToList();
             modelCandidates = AiGatewayClaudeTierPlanner.TierModelCandidates(candidates);
         }
 
         if (modelCandidates.Count == 0)
         {
-            SetupErrorMessage = Localize("ments.aiGateway.clients.noClaudeModelSamples");
+            SetupErrorMessage = Translate("ments.aiGateway.clients.noClaudeModelSamples");
             return (false, new AiGatewayConnectService.SetupModelChoice.None());
         }
         var tierModels = AiGatewayClaudeTierPlanner.DefaultTierModels(modelCandidates);

@@ -40,7 +40,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     {
                         ApplyConnectReceipt(pendingRouted.Card, pendingRouted.Result, _onboardingVerifier.LastOutcome);
                         pendingRouted.Card.SetMessage(
-                            Localize(daa.eqy.aGO() + pendingRouted.Card.I18nPrefix + daa.eqy.cZO()),
+                            Translate(daa.eqy.aGO() + pendingRouted.Card.I18nPrefix + daa.eqy.cZO()),
                             AiClientMessageLevel.Success);
                         CompleteRoutedSetup(pendingRouted, true, null);
                     }
@@ -62,11 +62,11 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return;
             }
 
-            if (_setupCard == null || _setupCard.IsBusy) return;
+            if (_setupClient == null || _setupClient.IsBusy) return;
             SetupErrorMessage = null;
-            var card = _setupCard;
-            if (!await EnsureSetupWriteLeaseAsync(1, _setupWriteLease)) return;
-            var lease = _setupWriteLease.Value;
+            var card = _setupClient;
+            if (!await EnsureSetupWriteLeaseAsync(1, setupWriteLease)) return;
+            var lease = setupWriteLease.Value;
             AiRoutingPolicy? policy = _routingPolicyDraft?.ToRoutingPolicy();
             if (policy == null) return;
 
@@ -83,8 +83,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     {
                         var result = await card.ConnectAsync(keyChoice, modelChoice);
                         card.SetMessage(result.Success
-                                ? result.Detail ?? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZO())
-                                : result.Detail ?? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZo()),
+                                ? result.Detail ?? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZO())
+                                : result.Detail ?? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZo()),
                             result.Success);
                         if (!result.Success)
                         {
@@ -150,7 +150,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 }
                 catch (Exception ex)
                 {
-                    SetupErrorMessage = DescribeError(ex);
+                    SetupErrorMessage = AdminErrorMessage(ex);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZP() + ex.Message, daa.eqy.cZp(), daa.eqy.CWy());
                 }
             }
@@ -175,7 +175,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     Model = operation.Model,
                     Protocol = operation.Protocol,
                     PerformGeneration = true
-                }, _setupWriteLease.GetValueOrDefault());
+                }, setupWriteLease.GetValueOrDefault());
                 RecordVerificationOutcome(outcome);
                 if (!outcome.Succeeded)
                 {
@@ -228,12 +228,12 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     RefreshSetupSelectionState();
                     if (failures > 0)
                     {
-                        SetupErrorMessage = string.Format(Localize(daa.eqy.cZR()), failures);
+                        SetupErrorMessage = string.Format(Translate(daa.eqy.cZR()), failures);
                     }
                 }
                 catch (Exception ex)
                 {
-                    SetupErrorMessage = DescribeError(ex);
+                    SetupErrorMessage = AdminErrorMessage(ex);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZr() + ex.Message, daa.eqy.cZq(), daa.eqy.CWy());
                 }
             }
@@ -254,9 +254,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     var result = await card.DisconnectAsync();
                     card.SetMessage(result.Success
                             ? (result.Removed
-                                ? Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZs())
-                                : Localize(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZS()))
-                            : result.Detail ?? Localize(daa.eqy.aqv()),
+                                ? Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZs())
+                                : Translate(daa.eqy.aGO() + card.I18nPrefix + daa.eqy.cZS()))
+                            : result.Detail ?? Translate(daa.eqy.aqv()),
                         result.Success);
                     if (result.Success)
                     {
@@ -276,7 +276,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 }
                 catch (Exception ex)
                 {
-                    card.SetMessage(DescribeError(ex), false);
+                    card.SetMessage(AdminErrorMessage(ex), false);
                     VelraNo.Utils.DebugLog.Log(daa.eqy.cZU() + card.DisplayName + daa.eqy.apG() + ex.Message, daa.eqy.cZt(), daa.eqy.CWy());
                 }
             }
