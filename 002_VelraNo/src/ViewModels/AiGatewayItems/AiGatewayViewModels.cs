@@ -13,6 +13,7 @@ namespace VelraNo.ViewModels.AiGatewayItems;
 
 public sealed class AiGatewayEventSheetViewModel : ObservableObject
 {
+    public const string DisplaySeparator = " · ";
     private readonly AiGatewayEventItem _item;
     private readonly Func<string, Task<VelraNo.Models.AiRequestDetailResponse>> _loadRequestDetail;
     private readonly ObservableCollection<AiRequestAttemptItemViewModel> _attempts = [];
@@ -63,11 +64,11 @@ public sealed class AiGatewayEventSheetViewModel : ObservableObject
         };
     public IBrush StatusBrush => _item.EventTextBrush;
     public IBrush StatusFillBrush => Brush.Parse(TextColor());
-    private string TextColor() => _item.EventType switch { "request.success" => SemanticColor.Success, "request.failure" => SemanticColor.Danger, "auth.failed" or "provider.error" => SemanticColor.Warning, _ => SemanticColor.Info };
+    private string TextColor() => _item.EventType switch { "request.success" => SemanticColor.FillSuccess, "request.failure" => SemanticColor.FillError, "auth.failed" or "provider.error" => SemanticColor.FillWarning, _ => SemanticColor.FillInfo };
     public IBrush StatusBackgroundBrush => Brush.Parse(SemanticColor.Tint(TextColor()));
     public string ChannelDisplay => Value(_request?.Request.FinalChannelName, _item.ChannelName) ?? "-";
     public string ModelDisplay => Value(_request?.Request.ResolvedModel, _request?.Request.RequestedModel, _item.Model) ?? "-";
-    public string ConsumerDisplay => Value(_request?.Request.TokenName, _item.TokenName, AiGatewayOverviewViewModel.ClientDisplay(_request?.Request.ClientKind)) ?? "-";
+    public string ConsumerDisplay => Value(_request?.Request.TokenName, _item.TokenName, AiGatewayOverviewViewModel.ClientDisplayName(_request?.Request.ClientKind)) ?? "-";
     public string? CreatedAtDisplay => DisplayValue(Value(_request?.Request.StartedAt, _item.CreatedAt));
     public string LatencyDisplay => Value(_request?.Request.LatencyMs) ?? Value(_item.LatencyMs) ?? "-";
     public string RequestIdDisplay => Value(_request?.Request.RequestId, _item.RequestId) ?? "-";
@@ -96,7 +97,7 @@ public sealed class AiGatewayEventSheetViewModel : ObservableObject
         : (_request.Request.AttemptCount is >= 0
             ? _request.Request.AttemptCount.Value
             : Attempts.Count).ToString(System.Globalization.CultureInfo.CurrentCulture);
-    public string? Detail => AiRouteEventItemViewModel.BuildSafeDetailText(_item.Detail);
+    public string? Detail => AiRouteEventItemViewModel.NormalizedDetailText(_item.Detail);
     public bool HasDetail => !string.IsNullOrWhiteSpace(Detail);
     public bool HasRequestStatus => _request is not null;
     public string RequestStatusText => _request?.StatusText ?? string.Empty;
@@ -109,7 +110,7 @@ public sealed class AiGatewayEventSheetViewModel : ObservableObject
         : LanguageManager.GetTranslatedText("ai_requests_upstream_status")
             + ": "
             + _request!.Request.UpstreamStatus!.Value.ToString(System.Globalization.CultureInfo.CurrentCulture);
-    public string? SafeDetailText => AiRouteEventItemViewModel.BuildSafeDetailText(_request?.Request.SafeDetailCode);
+    public string? SafeDetailText => AiRouteEventItemViewModel.NormalizedDetailText(_request?.Request.SafeDetailCode);
     public bool HasSafeDetail => !string.IsNullOrWhiteSpace(SafeDetailText);
     public bool HasAttempts => Attempts.Count > 0;
     public bool HasTechnicalDetails
@@ -194,7 +195,7 @@ public sealed class AiGatewayEventSheetViewModel : ObservableObject
 
     private static string? Value(params string?[] values) => values.Select(static value => value?.Trim()).FirstOrDefault(static value => !string.IsNullOrWhiteSpace(value));
     private static string? Value(long? value) => value is >= 0 ? value.Value.ToString(System.Globalization.CultureInfo.CurrentCulture) + " ms" : null;
-    private static string? DisplayValue(string? value) => value is null ? "-" : AiRequestDiagnosticItemViewModel.ClassifiedText(value);
+    private static string? DisplayValue(string? value) => value is null ? "-" : AiRequestDiagnosticItemViewModel.FormatTime(value);
 }
 
 public sealed class AiGatewayKeyReachabilityEntry
@@ -213,5 +214,5 @@ public sealed class AiGatewayKeyReachabilityEntry
     public string Model => _model;
     public string ReasonText => _reasonText;
     public bool IsWarning => _isWarning;
-    public IBrush ReasonBrush => Brush.Parse(IsWarning ? SemanticColor.Warning : SemanticColor.Info);
+    public IBrush ReasonBrush => Brush.Parse(IsWarning ? SemanticColor.FillWarning : SemanticColor.FillInfo);
 }

@@ -64,7 +64,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
         public string TestEvidence { get => _testEvidence; init => _testEvidence = value; }
         public string? LastVerifiedAt { get; init; }
 
-        public string VerifiedAt => AiRequestDiagnosticItemViewModel.FormatDateTime(LastVerifiedAt);
+        public string VerifiedAt => AiRequestDiagnosticItemViewModel.FormatTime(LastVerifiedAt);
         public string EvidenceText => string.Join(
             Environment.NewLine,
             $"Capability ID: {Id}",
@@ -140,14 +140,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
         public string LocalizedEventType => LanguageManager.GetTranslatedText(AiGatewayUiSafety.EventTypeKey(Event.EventType));
         public string? Model => Event.Model;
         public string ContextDisplay => string.Join(
-            AiRouteEventSheetViewModel.DisplaySeparator,
+            AiGatewayEventSheetViewModel.DisplaySeparator,
             new[]
             {
                 Model,
                 ChannelDisplay,
                 LatencyMs is >= 0 ? $"{LatencyMs} ms" : null,
             }.Where(v => !string.IsNullOrWhiteSpace(v)));
-        public string? Conclusion => AiGatewayEventSheetViewModel.NormalizedTechnicalConclusion(Event.Detail, Event.EventType);
+        public string? Conclusion => AiGatewayEventSheetViewModel.ConclusionText(Event.Detail, Event.EventType);
 
         public string? ChannelId => Event.ChannelId;
         public string? ChannelName => Event.ChannelName;
