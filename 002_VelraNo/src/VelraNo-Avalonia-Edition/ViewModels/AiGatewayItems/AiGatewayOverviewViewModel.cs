@@ -668,13 +668,13 @@ public partial class AiGatewayOverviewViewModel : ViewModelBase
         IReadOnlyList<string> selection,
         IReadOnlyDictionary<string, string> channelNames)
     {
-        var mode = policy?.Mode ?? AiRoutingPolicyModes.Ordered;
+        var mode = policy?.Mode ?? AiGatewayRoutePlanModes.Failover;
         var names = selection.Contains(AiChannelKinds.Auto, StringComparer.Ordinal)
             ? new[] { LanguageManager.GetTranslatedText("AI_GATEWAY_OVERVIEW_AUTO_SMART_ROUTING") }
             : selection.Select(channelId => channelNames.GetValueOrDefault(channelId, channelId));
 
         return LanguageManager.GetTranslatedText("AI_GATEWAY_OVERVIEW_ROUTE_PREFIX" + mode) + " · " +
-            string.Join(mode == AiRoutingPolicyModes.Latency ? L("AI_GATEWAY_OVERVIEW_ORDERED_SEPARATOR") : L("AI_GATEWAY_OVERVIEW_PRIORITY_SEPARATOR"), names);
+            string.Join(mode == AiGatewayRoutePlanModes.Balanced ? L("AI_GATEWAY_OVERVIEW_ORDERED_SEPARATOR") : L("AI_GATEWAY_OVERVIEW_PRIORITY_SEPARATOR"), names);
     }
 
     private static string FormatClientName(string kind) =>

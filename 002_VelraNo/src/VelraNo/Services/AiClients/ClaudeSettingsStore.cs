@@ -52,6 +52,15 @@ public sealed class ClaudeSettingsStore
         AiClientJsonFile.Save(SettingsPath, root, ours);
     }
 
+    // takes a legacy model entry (env.<key>, left by an older GLM setup) out of the settings (Overview's GLM notice)
+    public void RemoveLegacyModelKeys(string key)
+    {
+        var root = AiClientJsonFile.Load(SettingsPath);
+        if (root?[EnvKey] is not JsonObject env || !env.Remove(key)) return;
+        if (env.Count == 0) root.Remove(EnvKey);
+        AiClientJsonFile.Save(SettingsPath, root, ContainsVelraNoArtifacts(AiGatewayConnectService.GatewayBaseUrl));
+    }
+
     // takes our two env entries out (when no backup of the user's file exists to put back)
     public bool RemoveOurs()
     {
