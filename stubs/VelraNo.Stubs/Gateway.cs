@@ -111,7 +111,7 @@ public static partial class Gateway
         app.MapGet("/admin/capabilities", () => Results.Json(new
         {
             version = o.Version,
-            capabilities = new[] { "client_openai_chat_completions", "upstream_openai_chat" },
+            capabilities = new[] { "client_openai_chat_completions", "upstream_openai_chat" }.Select(id => new { id, status = "supported" }),
         }));
     }
 
