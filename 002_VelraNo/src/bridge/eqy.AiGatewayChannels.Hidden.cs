@@ -38,9 +38,6 @@ namespace daa
         public static string FY() => "?";
         public static string Fr() => "?";
         public static string Fy() => "?";
-        public static string aFY() => "?";
-        public static string aFx() => "?";
-        public static string aFy() => "?";
         public static string aFz() => "?";
         public static string aHS() => "?";
         public static string aHb() => "?";
@@ -53,7 +50,6 @@ namespace daa
         public static string afD() => "?";
         public static string afE() => "?";
         public static string afF() => "?";
-        public static string bGY() => "?";
         public static string afa() => "?";
         public static string afb() => "?";
         public static string afc() => "?";
@@ -67,7 +63,6 @@ namespace daa
         public static string apC() => "?";
         public static string apc() => "?";
         public static string cyA() => "?";
-        public static string cyI() => "?";
         public static string cyJ() => "?";
         public static string cyK() => "?";
         public static string cyL() => "?";
@@ -76,6 +71,5 @@ namespace daa
         public static string cyj() => "?";
         public static string cyk() => "?";
         public static string wN() => "?";
-        public static string wh() => "?";
     }
 }
