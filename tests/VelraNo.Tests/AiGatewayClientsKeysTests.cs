@@ -151,11 +151,14 @@ public class AiGatewayClientsKeysTests
             Assert.Equal(AiGatewayGatePrompt.Text(AiGatewayWriteBlockReason.QuotaReached), vm.ErrorMessage);
             Assert.Equal(3, (await AiGatewayAdminClient.GetKeysAsync()).Count);
 
+            // earlier tests may leave their dialogs open on the window, and one dialog shows at a time: close them first
+            var open = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().ToList();
+            open.ForEach(d => d.Close(false));
             var revoke = vm.RevokeKeyCommand.ExecuteAsync(made.Id);
             CommonDialog? dialog = null;
-            await Until(() => (dialog = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().FirstOrDefault()) != null);
+            await Until(() => (dialog = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().FirstOrDefault(d => !open.Contains(d))) != null);
             dialog!.Close(true);
-            await revoke;
+            await revoke.WaitAsync(TimeSpan.FromSeconds(30));
             Assert.Null(vm.ErrorMessage);
             Assert.Equal("revoked", (await AiGatewayAdminClient.GetKeysAsync()).Single(k => k.Id == made.Id).Status);
             Assert.Equal(3, vm.Keys.Count);
