@@ -1,3 +1,4 @@
+using Avalonia.Threading;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
@@ -151,13 +152,15 @@ public class AiGatewayClientsKeysTests
             Assert.Equal(AiGatewayGatePrompt.Text(AiGatewayWriteBlockReason.QuotaReached), vm.ErrorMessage);
             Assert.Equal(3, (await AiGatewayAdminClient.GetKeysAsync()).Count);
 
-            // earlier tests may leave their dialogs open on the window, and one dialog shows at a time: close them first
-            var open = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().ToList();
-            open.ForEach(d => d.Close(false));
+            // earlier tests' dialogs may still stand in the one-at-a-time dialog queue: answer each that shows until the
+            // revoke's own confirmation has been answered
             var revoke = vm.RevokeKeyCommand.ExecuteAsync(made.Id);
-            CommonDialog? dialog = null;
-            await Until(() => (dialog = desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().FirstOrDefault(d => !open.Contains(d))) != null);
-            dialog!.Close(true);
+            for (var i = 0; i < 200 && !revoke.IsCompleted; i++)
+            {
+                desktop.MainWindow!.OwnedWindows.OfType<CommonDialog>().ToList().ForEach(d => d.Close(true));
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(50);
+            }
             await revoke.WaitAsync(TimeSpan.FromSeconds(30));
             Assert.Null(vm.ErrorMessage);
             Assert.Equal("revoked", (await AiGatewayAdminClient.GetKeysAsync()).Single(k => k.Id == made.Id).Status);
