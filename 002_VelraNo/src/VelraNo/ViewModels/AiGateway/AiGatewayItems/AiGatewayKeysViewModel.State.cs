@@ -87,9 +87,64 @@ namespace VelraNo.ViewModels.AiGatewayItems
             _ = RefreshKeysAsync();
         }
 
+        /// <summary>Loads the key list (the Channels page's project destination calls it).</summary>
+        public Task LoadKeys() => RefreshKeysAsync();
+
+        /// <summary>Loads what a new key's editor offers: subscription accounts, channels and models.</summary>
+        public async Task LoadProjects()
+        {
+            await LoadSubscriptionAccountsAsync();
+            await LoadChannelsAndModelsAsync(null, null, null);
+        }
+
+        /// <summary>Drops the loaded keys and editor choices; with <paramref name="clearIds"/> also the edited key and the pending channel.</summary>
+        public void ReleaseLoadedProjects(bool clearIds)
+        {
+            Keys.Clear();
+            AvailableChannelChips.Clear();
+            AvailableModelChips.Clear();
+            _availableChannels = new();
+            _routingPolicyDraft = null;
+            if (!clearIds) return;
+            _tokenId = null;
+            pendingChannelId = null;
+        }
+
+        /// <summary>Routes the new key through <paramref name="channelId"/>: now when its chip is loaded, else when the editor loads.</summary>
+        public void ApplyChannelPrefill(string channelId)
+        {
+            pendingChannelId = channelId;
+            if (IsEditingKey || AvailableChannelChips.All(chip => chip.Id != channelId)) return;
+            foreach (var chip in AvailableChannelChips) chip.IsSelected = chip.Id == channelId;
+            OnChannelSelectionChanged();
+        }
+
+        /// <summary>Starts a new key routed through the channel just created.</summary>
+        public void BeginDraft(string channelId)
+        {
+            ApplyChannelPrefill(channelId);
+            BeginAddKey();
+        }
+
+        public void BeginAddKey() => _ = BeginAddKeyAsync();
+
+        /// <summary>
+        /// The channel wizard's project destination: a key through the new channel (named after its address unless
+        /// the user named it), saved as the Save button does; <see cref="NewKeyReceipt"/> holds the result.
+        /// </summary>
+        public async Task ApplyProjectWorkflowAfterChannelCreationAsync(string channelId, string address)
+        {
+            ApplyChannelPrefill(channelId);
+            if (!IsAddingKey || IsEditingKey || AvailableChannelChips.All(chip => chip.Id != channelId))
+                await BeginAddKeyAsync();
+            if (string.IsNullOrWhiteSpace(NewKeyName))
+                NewKeyName = Uri.TryCreate(address, UriKind.Absolute, out var uri) ? uri.Host : address;
+            await SaveKeyAndConfirmRouteChangeAsync();
+        }
+
         /// <summary>Opens the editor for a new key with the channels, models and subscription accounts loaded.</summary>
         [RelayCommand]
-        private async Task BeginAddKey()
+        private async Task BeginAddKeyAsync()
         {
             ErrorMessage = null;
             _tokenId = null;
