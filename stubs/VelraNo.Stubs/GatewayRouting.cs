@@ -40,7 +40,7 @@ public static partial class Gateway
             var reasons = new List<string>();
             if (!Bool(c, "enabled")) reasons.Add("disabled");
             if (Strs(c, "models") is { Count: > 0 } models && !models.Contains(target, StringComparer.OrdinalIgnoreCase)) reasons.Add("model_not_served");
-            if (allowed.Count > 0 && !allowed.Contains(Str(c, "id"))) reasons.Add("not_allowed_for_key");
+            if (allowed.Count > 0 && !allowed.Contains("__all__") && !allowed.Contains(Str(c, "id"))) reasons.Add("not_allowed_for_key");
             if (c["quota_limit"] is not null && Num(c, "quota_used") >= Num(c, "quota_limit")) reasons.Add("quota_exhausted");
             int rank = mapping is not null && Str(mapping, "channel_id") == Str(c, "id") ? -1
                 : order.IndexOf(Str(c, "id")) is >= 0 and var i ? i : int.MaxValue;

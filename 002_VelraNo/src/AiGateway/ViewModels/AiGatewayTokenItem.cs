@@ -259,6 +259,12 @@ public partial class AiGatewayTokenItem : ObservableObject
     /// <summary>Non-null when the channel load or last save attempt failed.</summary>
     [ObservableProperty] public partial string? ChipErrorMessage { get; set; }
 
+    // the detail panel's channel chips load when it opens
+    partial void OnIsExpandedChanged(bool value)
+    {
+        if (value) _ = LoadChannelChipsAsync();
+    }
+
     /// <summary>Loads channels (all-chip + channels) and the saved-selection chip states.</summary>
     private async Task LoadChannelChipsAsync()
     {

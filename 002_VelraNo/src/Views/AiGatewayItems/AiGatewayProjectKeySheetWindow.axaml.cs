@@ -24,7 +24,8 @@ public partial class AiGatewayProjectKeySheetWindow : Window
 
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs args)
     {
-        if (args.PropertyName == nameof(AiGatewayKeysViewModel.IsSavingKey) && viewModel?.IsAddingKey == false)
+        if (args.PropertyName is nameof(AiGatewayKeysViewModel.IsSavingKey) or nameof(AiGatewayKeysViewModel.IsAddingKey)
+            && viewModel?.IsAddingKey == false)
         {
             Close();
         }

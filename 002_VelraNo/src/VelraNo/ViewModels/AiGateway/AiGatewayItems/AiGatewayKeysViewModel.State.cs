@@ -188,6 +188,22 @@ namespace VelraNo.ViewModels.AiGatewayItems
             _ = LoadChannelsAndModelsAsync(key.AllowedChannels, key.AllowedModels, key.RoutingPolicy);
         }
 
+        /// <summary>A listed key's Copy: its plaintext, as the gateway keeps it, to the clipboard.</summary>
+        [RelayCommand]
+        private async Task CopyKeyAsync(AiGatewayTokenItem key)
+        {
+            ErrorMessage = null;
+            try
+            {
+                if (await AiGatewayAdminClient.GetKeyPlaintextAsync(key.Id) is { } plaintext)
+                    await CopyTokenAsync(plaintext.Token);
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = UserFacingMessage(ex);
+            }
+        }
+
         private bool IsCurrentEditTarget(AiGatewayWriteGate.Lease lease) =>
             IsEditingKey && !string.IsNullOrEmpty(_tokenId) && ApplyLeaseState(AiGatewayWriteGate.EvaluateLease(lease));
 
