@@ -23,6 +23,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayRoutePlansViewModel RoutePlansVM { get; } = new();
     public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
     public AiGatewaySubscriptionAccountsViewModel SubscriptionAccountsVM { get; } = new();
+    public AiGatewayClientsViewModel ClientsVM { get; } = new();
     public AiGatewayUsageRecordsViewModel UsageRecordsVM { get; }
 
     [ObservableProperty]
@@ -44,6 +45,8 @@ public partial class AiGatewayViewModel : ViewModelBase
         UsageRecordsVM = new AiGatewayUsageRecordsViewModel(StatisticsVM, RequestsVM);
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.UsageRecords, "list", "AI_GATEWAY_NAV_USAGE_RECORDS", UsageRecordsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
+        ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.RoutingStrategy);
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Clients, "person", "AI_GATEWAY_NAV_CLIENTS", ClientsVM));
         SelectedNavItem = NavItems[0];
     }
 

@@ -27,6 +27,7 @@ public static class AiGatewayConstants
     public const string SparklineWeek = "7d";
     public const string SparklineMonth = "30d";
     public const string SparklineTotal = "30d";
+    public const string AllChannelsSelectionSentinel = "*";
 
     // Proxy paths and client environment names shown by the key receipt (AiGatewayKeyReceipt).
     public const string OpenAiApiBasePath = "/v1";

@@ -20,10 +20,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 ? new List<string> {
                     AiGatewayConstants.AllChannelsSelectionSentinel
                   }
-                : AiGatewayKeysViewModel.SelectedChannelIds(SetupChannelChips));
+                : SetupChannelChips.Where(chip => chip.IsSelected).Select(chip => chip.Id).ToList());
         if (_setupClient == null
             || !string.Equals(
-                _setupClient.I18nPrefix,
+                _setupClient.ClientKind,
                 AiGatewayClientOrder.ClaudeCode,
                 StringComparison.Ordinal))
         {
@@ -47,7 +47,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             _setupLoadBalanceStrategy);
 
         _setupSelectedChannelIds = candidateChannels
-            .Where(channel => !channel.DirectPathKnown && !channel.NeedsModelResolution)
+            .Where(channel => channel.AcceptsClaudeNames is null)
             .Select(channel => channel.Id)
             .ToList();
         SetupRoutingNeedsProbe =
@@ -99,12 +99,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void RebuildSetupChannelStates(
         IReadOnlyList<AiGatewayRoutingConnectChannel> candidates)
     {
-        jqa = candidates
-            .Select(channel => channel.Id)
-            .ToList();
-
         var tierAware = AiGatewayClaudeTierPlanner.AggregateTierAware(
-            candidates.Select(c => c.ClaudeTierAware));
+            candidates.Select(c => c.TierAware ?? string.Empty));
         SetupShowTierModels =
             candidates.Count > 0 && tierAware != ClaudeTierAware.No;
         SetupTierAwareHint = SetupShowTierModels
@@ -152,176 +148,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         !string.IsNullOrWhiteSpace(value)
         && candidates.Contains(value, StringComparer.Ordinal);
 
-    private void CompleteClientSetup(
-        SingleClientSetup setup,
-        bool succeeded,
-        AiGatewayOnboardingCompletionOutcome? failure = null)
-    {
-        if (failure == null)
-        {
-            _pendingClientVerification = null;
-            onboardingCompletionGate?.Cancel();
-            onboardingCompletionGate = null;
-        }
-
-        OnPropertyChanged(nameof(IsEditingClient));
-        OnPropertyChanged(nameof(IsPureGuideEdit));
-        RefreshClientBindingPresentation(setup.Card);
-        LastSetupReceipt = BuildSetupReceipt(
-            [setup.Card],
-            setup.RoutingPolicy,
-            new Dictionary<string, AiGatewayConnectService.SetupModelChoice>(StringComparer.Ordinal)
-            {
-                [setup.Card.ClientKind] = setup.ModelChoice
-            },
-            succeeded,
-            failure,
-            failure == null ? null : SetupVerificationModel(setup.Card));
-        IsSettingUpClient = false;
-        RefreshClientTakeoverState(true);
-    }
-
-    private string? SetupVerificationModel(AiGatewayClientCardViewModel card)
-    {
-        var request = onboardingCompletionGate?.PendingRequest;
-        if (!string.IsNullOrWhiteSpace(request?.Model))
-        {
-            return request!.Model;
-        }
-
-        return string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
-            ? AiGatewayClientValues.DefaultCodexModel
-            : null;
-    }
-
-    private void ApplyClientResult(
-        AiGatewayClientCardViewModel card,
-        VelraNo.Services.AiClientActionResult result,
-        AiGatewayOnboardingCompletionOutcome completion)
-    {
-        ApplyClientResult(
-            card,
-            result.TokenId,
-            result.WrittenModel,
-            completion);
-    }
-
-    private void ApplyClientResult(
-        AiGatewayClientCardViewModel card,
-        string? tokenId,
-        string model,
-        AiGatewayOnboardingCompletionOutcome completion)
-    {
-        if (!card.OnboardingKind.HasValue || string.IsNullOrWhiteSpace(tokenId))
-        {
-            return;
-        }
-
-        integrationReceiptStore.Upsert(
-            new AiGatewayIntegrationReceipt
-            {
-                ClientKind = ToIntegrationClient(card.OnboardingKind.Value),
-                ConfigPath = card.ConfigPath,
-                TokenId = tokenId,
-                CredentialFingerprint = ComputeTokenCredentialFingerprint(card.Token()),
-                CreatedAt = DateTime.UtcNow.ToString(
-                    "yyyy-MM-dd HH:mm:ss",
-                    CultureInfo.InvariantCulture),
-                GatewayInstance = AiGatewayIntegrationReceiptStore.GatewayInstance,
-                VerificationStatus = AiGatewayOnboardingCompletionState.Verified,
-                RequestId = completion.RequestId,
-                Model = model,
-            });
-    }
-
-    private void RememberClientSuccess(AiGatewayClientCardViewModel card)
-    {
-        if (!card.OnboardingKind.HasValue)
-        {
-            return;
-        }
-
-        try
-        {
-            integrationReceiptStore.Remove(ToIntegrationClient(card.OnboardingKind.Value));
-        }
-        catch (Exception ex)
-        {
-            DebugLog.Log(AppStrings.AiIntegrationReceiptLoadFailedPrefix.Get() + ex.Message);
-        }
-        card.State = AiClientTakeoverState.ConnectedUnverified;
-    }
-
-    private void CompleteClientSetups(
-        BatchClientSetup setup,
-        AiGatewayOnboardingCompletionOutcome? failure = null)
-    {
-        foreach (var outcome in setup.Outcomes)
-        {
-            var card = setup.Cards.First(item =>
-                string.Equals(item.ClientKind, outcome.ClientKind, StringComparison.Ordinal));
-            if (joc.TryGetValue(outcome.ClientKind, out var completion))
-            {
-                ApplyClientResult(card, outcome.TokenId, outcome.WrittenModel, completion);
-            }
-
-            RefreshClientBindingPresentation(card);
-        }
-
-        var allSucceeded = failure == null
-            && setup.Outcomes.Count > 0
-            && setup.Outcomes.Count == setup.Cards.Count;
-        var verificationModel = failure != null
-            ? setup.Outcomes.ElementAtOrDefault(job)?.WrittenModel
-                ?? setup.Outcomes.FirstOrDefault()?.WrittenModel
-            : null;
-        LastSetupReceipt = BuildSetupReceipt(
-            setup.Cards,
-            setup.RoutingPolicy,
-            setup.ModelChoices,
-            allSucceeded,
-            failure,
-            verificationModel);
-        if (failure == null)
-        {
-            _pendingRoutedSetup = null;
-            joa = null;
-            onboardingCompletionGate?.Cancel();
-            onboardingCompletionGate = null;
-        }
-
-        OnPropertyChanged(nameof(IsEditingClient));
-        OnPropertyChanged(nameof(IsPureGuideEdit));
-        IsSettingUpClient = false;
-        RefreshClientTakeoverState(true);
-    }
-
-    private string? ReceiptModel(
-        AiGatewayClientCardViewModel card,
-        AiGatewayConnectService.SetupModelChoice? modelChoice,
-        string? writtenModel)
-    {
-        if (card.OnboardingKind == AiGatewayOnboardingClientKind.ClaudeCode)
-        {
-            return AiGatewayClientValues.DefaultCodexModel;
-        }
-
-        if (!string.IsNullOrWhiteSpace(writtenModel))
-        {
-            return writtenModel;
-        }
-
-        return modelChoice switch
-        {
-            AiGatewayConnectService.SetupModelChoice.Primary primary => primary.Model,
-            AiGatewayConnectService.SetupModelChoice.ModelList { Models.Count: > 0 } list =>
-                list.Models[0],
-            AiGatewayConnectService.SetupModelChoice.ClaudeTiers tiers =>
-                tiers.Tiers.Sonnet ?? tiers.Tiers.Opus ?? tiers.Tiers.Haiku,
-            _ => SetupModelCandidates.FirstOrDefault()
-        };
-    }
-
     private AiGatewayClientSetupReceipt BuildSetupReceipt(
         IReadOnlyList<AiGatewayClientCardViewModel> cards,
         AiRoutingPolicy routingPolicy,
@@ -335,7 +161,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             .ToList();
         var lines = cards
             .Select(card => new AiGatewayClientSetupReceiptLine(
-                card.ClientName,
+                card.DisplayName,
                 DescribeReceiptLine(
                     card,
                     routingPolicy,
@@ -379,7 +205,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 + string.Join(AiGatewayClientValues.ModelListSeparator, list.Models),
             AiGatewayConnectService.SetupModelChoice.ClaudeTiers =>
                 Translate(AppStrings.AiSetupClaudeDecisionMapping),
-            _ => string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
+            _ => string.Equals(card.ClientKind, AiGatewayClientOrder.ClaudeCode, StringComparison.Ordinal)
                 ? AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
                         _setupRoutingChannels,
                         routingPolicy.ChannelIds,
@@ -405,7 +231,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         AiGatewayClientCardViewModel card,
         IReadOnlyList<string> channelIds)
     {
-        if (!string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal))
+        if (!string.Equals(card.ClientKind, AiGatewayClientOrder.ClaudeCode, StringComparison.Ordinal))
         {
             if (string.Equals(card.ClientKind, AiGatewayClientOrder.MultiModelClient, StringComparison.Ordinal))
             {

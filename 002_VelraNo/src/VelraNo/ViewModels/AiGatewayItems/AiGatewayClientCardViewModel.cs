@@ -22,7 +22,7 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
     private readonly Func<string, bool>? _receiptModelMatches;
     private readonly Func<string?>? _currentCredential;
 
-    public string DisplayName => _displayName;
+    public string DisplayName => Tr(_displayName);
     public string I18nPrefix => _i18nPrefix;
     public string KeyName => _keyName;
     public string BaseUrl => _baseUrl;
@@ -37,6 +37,14 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
         "codeX" => AiGatewayClientKinds.Codex,
         "claudeCode" => AiGatewayClientKinds.ClaudeCode,
         "openclaw" => AiGatewayClientKinds.OpenClaw,
+        // the Clients page's cards (AiGatewayClientsViewModel's constructor) name their kind by their language prefix
+        "AI.Clients.Claude" => "ClaudeCode",
+        "AI.Clients.Codex" => "Codex",
+        "AI.Clients.Qwen" => "QwenCode",
+        "AI.Clients.Kimi" => "KimiCli",
+        "AI.Clients.CodeBuddy" => "CodeBuddy",
+        "AI.Clients.OpenCode" => "OpenCode",
+        "AI.Clients.Crush" => "Crush",
         _ => I18nPrefix,
     };
 
@@ -50,6 +58,11 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(CanDisconnect))]
     [NotifyPropertyChangedFor(nameof(CanBatchSetup))]
     private AiClientTakeoverState _state = AiClientTakeoverState.NotConnected;
+
+    partial void OnStateChanged(AiClientTakeoverState value) => StateChanged?.Invoke();
+
+    /// <summary>Set by the Clients page: its connected count follows the cards' states.</summary>
+    internal Action? StateChanged { get; set; }
 
     [ObservableProperty]
     private bool _isBusy;
@@ -166,6 +179,8 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
 
     // Disconnect only applies while the client is connected to this gateway.
     public bool CanDisconnect => State is AiClientTakeoverState.Verified or AiClientTakeoverState.ConnectedUnverified;
+
+    public bool IsConnected => CanDisconnect;
 
     public bool CanBatchSetup => CanSetup || CanSwitch || (CanDisconnect && HasBatchManagedKey);
 

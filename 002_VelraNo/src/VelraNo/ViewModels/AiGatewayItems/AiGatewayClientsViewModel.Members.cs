@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Services;
 
@@ -132,4 +133,100 @@ public partial class AiGatewayClientsViewModel
             RefreshCardState(card);
         }
     }
+
+    /// <summary>A key name the setup sheet accepts: one line of letters, digits, '-', '_' or '.'.</summary>
+    private static readonly System.Text.RegularExpressions.Regex SetupKeyNameRegex = new(@"^[\w.-]{1,64}$");
+
+    // The setup sheet: whether the model chips (12 or fewer) show, and the route the sheet's draft makes.
+    [ObservableProperty] private bool _setupShowModelChips;
+
+    public bool SetupShowRouting => _setupPolicyDraft != null;
+
+    public string SetupRoutingSummary => _setupPolicyDraft is { OrderedChannelIds.Count: > 0 } draft
+        ? string.Join(AiGatewayClientValues.ReceiptListSeparator, draft.OrderedChannelIds.Select(ChannelDisplayName))
+        : Translate("AiGateway.Clients.ChangeRoute.SummaryNone");
+
+    public string SetupRoutingHint => Translate(AiGatewayClientValues.RoutingModeKeyPrefix + (_setupPolicyDraft?.Mode ?? string.Empty));
+
+    /// <summary>A channel's name as the setup draft knows it (else its id).</summary>
+    private string ChannelDisplayName(string channelId) =>
+        _setupPolicyDraft?.ChannelStates.FirstOrDefault(state => state.Id == channelId)?.Name ?? channelId;
+
+    private void OnClientStateChanged()
+    {
+        OnPropertyChanged(nameof(ConnectedClientCount));
+        NotifyClientsChanged();
+    }
+
+    private static bool IsBoundKey(TokenInfo token, AiGatewayClientBinding binding) =>
+        string.Equals(token.Id, binding.KeyId, StringComparison.Ordinal);
+
+    // The setup sheet names a client's key "<ClientKind>-<time>" (GenerateConfigForClientAsync).
+    private static bool IsClientKey(TokenInfo token, AiGatewayClientCardViewModel client) =>
+        token.Name?.StartsWith(client.ClientKind + "-", StringComparison.Ordinal) == true;
+
+    private static bool IsFallbackClientKey(TokenInfo token, AiGatewayClientCardViewModel client) =>
+        token.Name?.Contains(client.ClientKind, StringComparison.OrdinalIgnoreCase) == true;
+
+    private static string? FindClientTokenId(IEnumerable<TokenInfo> tokens, AiGatewayClientCardViewModel client) =>
+        ResolveClientKeyId(tokens, client);
+
+    /// <summary>With "all channels" every channel chip counts as chosen.</summary>
+    private void SyncSetupSelectedChannels()
+    {
+        if (SetupUseAllChannels)
+        {
+            foreach (var chip in SetupChannelChips)
+            {
+                chip.IsSelected = true;
+            }
+        }
+    }
+
+    private void RefreshSetupChannelChoices()
+    {
+        RebuildRouteRows();
+        NotifyConfirmCanExecuteChanged();
+    }
+
+    private void ReconcileSetupInputs()
+    {
+        SyncModelChipSelection();
+        NotifyConfirmCanExecuteChanged();
+    }
+
+    /// <summary>Writes the gateway session's lease for the setup; refused (with the gate's text) when no session may write.</summary>
+    private async Task<bool> EnsureGatewayReadyAsync(int clientCount, AiGatewayWriteGate.Lease? lease)
+    {
+        await AiGatewayWriteGate.EnsureRuntimeFactAsync();
+        setupWriteLease = lease ?? AiGatewayWriteGate.CaptureLease();
+        var reason = AiGatewayWriteGate.EvaluateLease(setupWriteLease.Value);
+        if (reason == AiGatewayWriteBlockReason.None)
+        {
+            return true;
+        }
+
+        AiGatewayGatePrompt.Send(reason, this);
+        return false;
+    }
+
+    private async Task<bool> ConfirmDisconnectAsync(AiGatewayClientCardViewModel card)
+    {
+        var (title, detail) = BuildClientConfirmationText(card);
+        return await dialogService.ShowConfirmation(title, detail, title, true, null, null) == true;
+    }
+
+    private void RefreshCardAfterDisconnect(AiGatewayClientCardViewModel card) => RefreshCardState(card);
+
+    [RelayCommand]
+    private Task SetupClient(AiGatewayClientCardViewModel? card) => GenerateConfigForClientAsync(card);
+
+    [RelayCommand]
+    private Task DisconnectClient(AiGatewayClientCardViewModel card) => RequestDisconnectAsync(card);
+
+    [RelayCommand]
+    private Task ChangeChannels(AiGatewayClientCardViewModel? card) => ShowChangeChannelsDialogAsync(card);
+
+    [RelayCommand]
+    private Task SaveChangeChannels() => ChangeModelAsync();
 }

@@ -91,7 +91,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void CollectChannelModels(IEnumerable<string> channelIds, HashSet<string> seenModels, List<string> models)
     {
         var selectedIds = new HashSet<string>(channelIds, StringComparer.Ordinal);
-        var includesAllChannels = selectedIds.Contains(AllChannelsId);
+        var includesAllChannels = selectedIds.Contains(AiGatewayConstants.AllChannelsSelectionSentinel);
         foreach (var channel in _setupRoutingChannels)
         {
             if (!includesAllChannels && !selectedIds.Contains(channel.Id))
@@ -132,7 +132,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         if (!string.IsNullOrWhiteSpace(value))
         {
-            BeginClientAttention();
+            BeginClientActionPulse();
         }
     }
 

@@ -27,10 +27,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private Action<AiRequestNavigation>? navigateToRequests;
     private AiGatewayOnboardingCompletionGate? onboardingCompletionGate;
-    private SetupContext setupContext;
-    private ChangeContext changeContext;
-    private IReadOnlyList<SetupChannelOption>? setupChannelOptions;
-    private int setupChannelPage;
     private readonly ObservableCollection<AiGatewayClientCardViewModel> clients;
     private readonly Func<Task<List<TokenInfo>>> tokenLoader;
     private Func<RoutingSimulationRequest, Task<RoutingSimulationResponse>>? routingSimulationLoader;
@@ -78,7 +74,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private readonly DialogService dialogService = new();
     private Func<Task<List<AiChannel>>> channelsLoader = AiGatewayAdminClient.GetChannelsAsync;
     private Func<Task<List<AiAllowance>>> allowancesLoader = AiGatewayAdminClient.GetAllowancesAsync;
-    private Func<string, string, IReadOnlyCollection<string>, Task<string>> clientMappingsReconciler = AiGatewayConnectService.ReconcileClientMappingsForChannelsAsync;
     private Dictionary<string, TokenInfo> clientKeys = new(StringComparer.Ordinal);
     [ObservableProperty] private IReadOnlyList<string> availableKeyNames = Array.Empty<string>();
     [ObservableProperty] private string setupModelSearch = string.Empty;
@@ -113,75 +108,75 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Connect.ClaudeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.ClaudeConfigPath,
-                GetClaudeTakeoverState,
-                ConnectAsync,
-                DisconnectItemAsync,
+                DetectClaudeCodeTakeover,
+                ApplyClaudeCodeConnectAsync,
+                ApplyClaudeCodeDisconnectAsync,
                 AiGatewayOnboardingClientKind.ClaudeCode,
-                static policy => policy == null || ClaudePolicyExpansion.Expand(policy).EntitlementLossAcknowledgementRequired,
-                ResolveClaudePolicyPath),
+                null,
+                GetClaudeCodeCurrentToken),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.CodexCLI",
                 "AI.Clients.Codex",
                 "AI.Clients.Connect.CodexDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CodexConfigPath,
-                GetCodexTakeoverState,
-                ConnectCodexAsync,
-                DisconnectCodexAsync,
+                DetectCodexTakeover,
+                ApplyCodexConnectAsync,
+                ApplyCodexDisconnectAsync,
                 AiGatewayOnboardingClientKind.Codex,
-                AcceptsCodexPolicy,
-                ResolveCodexPolicyPath),
+                null,
+                GetCodexCurrentToken),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.QwenCode",
                 "AI.Clients.Qwen",
                 "AI.Clients.Connect.QwenDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.QwenConfigPath,
-                GetQwenTakeoverState,
-                ConnectQwenAsync,
-                DisconnectQwenAsync,
+                DetectQwenTakeover,
+                ApplyQwenConnectAsync,
+                ApplyQwenDisconnectAsync,
                 AiGatewayOnboardingClientKind.QwenCode,
-                AcceptsQwenPolicy,
-                ResolveQwenPolicyPath),
+                null,
+                GetQwenCurrentToken),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.KimiCLI",
                 "AI.Clients.Kimi",
                 "AI.Clients.Connect.KimiDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.KimiConfigPath,
-                GetKimiTakeoverState,
-                ConnectKimiAsync,
-                DisconnectKimiAsync,
+                DetectKimiTakeover,
+                ApplyKimiConnectAsync,
+                ApplyKimiDisconnectAsync,
                 AiGatewayOnboardingClientKind.KimiCli,
-                AcceptsKimiPolicy,
-                ResolveKimiPolicyPath),
+                null,
+                GetKimiCurrentToken),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.CodeBuddyCode",
                 "AI.Clients.CodeBuddy",
                 "AI.Clients.Connect.CodeBuddyDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CodeBuddyConfigPath,
-                GetCodeBuddyTakeoverState,
-                ConnectCodeBuddyAsync,
-                DisconnectCodeBuddyAsync),
+                DetectCodeBuddyTakeover,
+                ApplyCodeBuddyConnectAsync,
+                ApplyCodeBuddyDisconnectAsync),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.OpenCode",
                 "AI.Clients.OpenCode",
                 "AI.Clients.Connect.OpenCodeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.OpencodeConfigPath,
-                GetOpenCodeTakeoverState,
-                ConnectOpenCodeAsync,
-                DisconnectOpenCodeAsync),
+                DetectOpencodeTakeover,
+                ApplyOpencodeConnectAsync,
+                ApplyOpencodeDisconnectAsync),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.Crush",
                 "AI.Clients.Crush",
                 "AI.Clients.Connect.CrushDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CrushConfigPath,
-                GetCrushTakeoverState,
-                ConnectCrushAsync,
-                DisconnectCrushAsync)
+                DetectCrushTakeover,
+                ApplyCrushConnectAsync,
+                ApplyCrushDisconnectAsync)
         };
 
         foreach (var client in Clients)
@@ -258,12 +253,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         set => tokenUpdater = value;
     }
 
-    internal Func<string, string, IReadOnlyCollection<string>, Task<string>> ClientMappingsReconciler
-    {
-        get => clientMappingsReconciler;
-        set => clientMappingsReconciler = value;
-    }
-
     internal Func<bool, UserControl>? ResetViewFactory
     {
         get => resetViewFactory;
@@ -285,7 +274,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     internal static string? ResolveClientKeyId(IEnumerable<TokenInfo> tokens, AiGatewayClientCardViewModel client)
     {
-        return ResolveClientKeyId(tokens, client, ReadClientBinding(client.ClientKind));
+        return ResolveClientKeyId(tokens, client, FindBinding(client.ClientKind));
     }
 
     internal static string? ResolveClientKeyId(IEnumerable<TokenInfo> tokens, AiGatewayClientCardViewModel client, AiGatewayClientBinding? binding)

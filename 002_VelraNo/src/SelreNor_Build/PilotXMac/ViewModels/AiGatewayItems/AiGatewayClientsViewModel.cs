@@ -23,7 +23,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         var tokenList = tokens as IReadOnlyCollection<VelraNo.Models.TokenInfo>
                  ?? tokens.ToList();
-        var tokenId = A(tokenList, card, FindBinding(card.ClientKind));
+        var tokenId = ResolveClientKeyId(tokenList, card, FindBinding(card.ClientKind));
         return string.IsNullOrEmpty(tokenId)
                ? null
                : tokenList.FirstOrDefault(t => t.Id == tokenId);
@@ -71,7 +71,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     {
         SetupErrorMessage = outcome.Succeeded ? null : outcome.DisplayMessage;
         this.OnPropertyChanged(nameof(CanRetryOnboardingVerification));
-        this.OnPropertyChanged(nameof(IsPendingOnboarding));
         ((IRelayCommand)ConfirmSetupClientCommand).NotifyCanExecuteChanged();
     }
 
@@ -97,7 +96,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                          + card.DisplayName + "Status detection failed:"
                          + ex.Message, "Warning", "General");
         }
-        B();
+        NotifyClientsChanged();
     }
 
     internal static bool IsReceiptVerified(
@@ -110,7 +109,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         && string.Equals(receipt.TokenId, binding.KeyId, StringComparison.Ordinal)
         && string.Equals(
             receipt.CredentialFingerprint,
-            ComputeCredentialFingerprint(card.A()),
+            ComputeCredentialFingerprint(card.CurrentCredential()),
             StringComparison.Ordinal)
         && (string.IsNullOrWhiteSpace(binding.LastWrittenModel)
             || string.Equals(
@@ -118,10 +117,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 binding.LastWrittenModel,
                 StringComparison.Ordinal))
         && IsSamePath(receipt.ConfigPath, card.ConfigPath)
-        && global::A.H.A(
-            receipt.GatewayInstance,
-            "default")
-        && card.A(receipt.Model);
+        && string.Equals(receipt.GatewayInstance, "default", StringComparison.Ordinal)
+        && card.ReceiptMatches(receipt.Model);
 
     internal static string ComputeCredentialFingerprint(string credential)
     {
@@ -176,7 +173,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
     }
 
-    public int SetupSelectedClientCount => Clients.Count(card => card.IsSelectedForSetup);
+    public int SetupSelectedClientCount => Clients.Count(card => card.IsBatchSelected);
 
     public bool IsSetupUseSpecificChannels { get => !SetupUseAllChannels; set => SetupUseAllChannels = !value; }
     public System.Collections.ObjectModel.ObservableCollection<AiGatewayKeyChipViewModel> SetupChannelChips { get => _setupChannelChips; }
@@ -196,7 +193,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         this.RebuildRouteRows();
         this.NotifyRoutingChanged();
         this.RefreshModelCandidates();
-        this.k();
+        this.RefreshSetupRoutingDecision();
         this.NotifyConfirmCanExecuteChanged();
     }
 
@@ -210,7 +207,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         this._setupPolicyDraft.SetSelected(!row.IsSelected, row.Id);
         this.RebuildRouteRows();
         this.RefreshModelCandidates();
-        this.k();
+        this.RefreshSetupRoutingDecision();
         this.NotifyConfirmCanExecuteChanged();
     }
 
@@ -350,8 +347,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         foreach (var model in models)
         {
-            SetupPrimaryModelChips.Add(new AiGatewaySetupModelChipViewModel(model, this.J));
-            SetupSmallModelChips.Add(new AiGatewaySetupModelChipViewModel(model, this.j));
+            SetupPrimaryModelChips.Add(new AiGatewaySetupModelChipViewModel(model, this.ApplySetupPrimaryModel));
+            SetupSmallModelChips.Add(new AiGatewaySetupModelChipViewModel(model, this.ApplySetupSmallModel));
         }
 
         SyncModelChipSelection();
@@ -384,11 +381,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             return false;
         }
 
-        if (CanRetryOnboardingVerification && (_pendingClientVerification != null || _pendingRoutedSetup != null))
-        {
-            return true;
-        }
-
         List<AiGatewayClientCardViewModel> targets;
         if (!SetupIsBatch)
         {
@@ -398,7 +390,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
         else
         {
-            targets = Clients.Where(card => card.IsSelectedForSetup).ToList();
+            targets = Clients.Where(card => card.IsBatchSelected).ToList();
         }
 
         if (targets.Count == 0 || targets.Any(card => card.State == AiClientTakeoverState.NotInstalled))
@@ -408,7 +400,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         if (!SetupIsBatch)
         {
-            if (string.IsNullOrWhiteSpace(SetupNewName) || !jqb.IsMatch(SetupNewName))
+            if (string.IsNullOrWhiteSpace(SetupNewName) || !SetupKeyNameRegex.IsMatch(SetupNewName))
             {
                 return false;
             }
@@ -452,7 +444,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         foreach (var channel in channels)
         {
             var chip = new AiGatewayKeyChipViewModel(channel.Id, channel.Name);
-            chip.SelectionChanged = aC;
+            chip.SelectionChanged = RefreshSetupChannelScope;
             SetupChannelChips.Add(chip);
         }
     }
