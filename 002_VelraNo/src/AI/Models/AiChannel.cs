@@ -21,6 +21,11 @@ namespace VelraNo.Models
         [JsonPropertyName("has_api_key")] public bool HasApiKey { get; set; }
         [JsonPropertyName("health_status")] public string HealthStatus { get; set; }
         [JsonPropertyName("derived_status")] public string? DerivedStatus { get; set; }
+        // the Clients page's setup: the default channel, a subscription channel opened to public keys
+        [JsonPropertyName("is_default")] public bool IsDefault { get; set; }
+        [JsonPropertyName("public_access_enabled")] public bool PublicAccessEnabled { get; set; }
+        [JsonIgnore] public string URL => BaseUrl;
+        [JsonIgnore] public string Health => HealthStatus;
         [JsonPropertyName("detected_protocols")] public List<string>? DetectedProtocols { get; set; }
         [JsonPropertyName("last_probe_detail")] public string? LastProbeDetail { get; set; }
         [JsonPropertyName("created_at")] public string? CreatedAt { get; set; }

@@ -22,6 +22,7 @@ public class TokenInfo : CreateTokenRequest
     /// <summary>A key the gateway keeps for itself (not listed as a user key).</summary>
     public bool IsSystem { get; set; }
     public bool IsValid => Enabled && Status == "active";
+    public bool Revoked => Status == "revoked";
 }
 
 /// <summary>Body of <c>POST /admin/tokens</c>: a key's fields (a name at least) and the client it is made for.</summary>

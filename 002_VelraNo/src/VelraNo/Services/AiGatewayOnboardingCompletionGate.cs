@@ -18,6 +18,11 @@ public sealed class AiGatewayOnboardingCompletionGate(
     /// <summary>The last verification failed and can run again.</summary>
     public bool CanRetry { get; private set; }
 
+    /// <summary>The request of the last verification and its outcome (the Clients page's receipt reads them).</summary>
+    public AiGatewayOnboardingVerifyRequest? PendingRequest => _request;
+
+    public AiGatewayOnboardingCompletionOutcome? LastOutcome { get; private set; }
+
     public async Task<AiGatewayOnboardingCompletionOutcome> VerifyAsync(AiGatewayOnboardingVerifyRequest request, AiGatewayWriteGate.Lease lease)
     {
         _request = request;
@@ -34,6 +39,7 @@ public sealed class AiGatewayOnboardingCompletionGate(
             outcome = new AiGatewayOnboardingCompletionOutcome(false, null, null, ex.Message, Array.Empty<string>());
         }
         CanRetry = !outcome.Succeeded;
+        LastOutcome = outcome;
         return outcome;
     }
 

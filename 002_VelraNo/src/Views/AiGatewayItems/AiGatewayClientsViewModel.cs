@@ -47,7 +47,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             _setupLoadBalanceStrategy);
 
         _setupSelectedChannelIds = candidateChannels
-            .Where(channel => channel.AcceptsClaudeNames is null)
+            .Where(channel => !channel.DirectPathKnown && !channel.NeedsModelResolution)
             .Select(channel => channel.Id)
             .ToList();
         SetupRoutingNeedsProbe =
@@ -99,8 +99,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void RebuildSetupChannelStates(
         IReadOnlyList<AiGatewayRoutingConnectChannel> candidates)
     {
+        _setupCandidateChannelIds = candidates
+            .Select(channel => channel.Id)
+            .ToList();
+
         var tierAware = AiGatewayClaudeTierPlanner.AggregateTierAware(
-            candidates.Select(c => c.TierAware ?? string.Empty));
+            candidates.Select(c => c.ClaudeTierAware));
         SetupShowTierModels =
             candidates.Count > 0 && tierAware != ClaudeTierAware.No;
         SetupTierAwareHint = SetupShowTierModels
@@ -148,6 +152,172 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         !string.IsNullOrWhiteSpace(value)
         && candidates.Contains(value, StringComparer.Ordinal);
 
+    private void CompleteClientSetup(
+        SingleClientSetup setup,
+        bool succeeded,
+        AiGatewayOnboardingCompletionOutcome? failure = null)
+    {
+        if (failure == null)
+        {
+            _pendingClientVerification = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
+        }
+
+        RefreshCardState(setup.Card);
+        LastSetupReceipt = BuildSetupReceipt(
+            [setup.Card],
+            setup.RoutingPolicy,
+            new Dictionary<string, AiGatewayConnectService.SetupModelChoice>(StringComparer.Ordinal)
+            {
+                [setup.Card.ClientKind] = setup.ModelChoice
+            },
+            succeeded,
+            failure,
+            failure == null ? null : SetupVerificationModel(setup.Card));
+        IsSettingUpClient = false;
+        RefreshStates();
+    }
+
+    private string? SetupVerificationModel(AiGatewayClientCardViewModel card)
+    {
+        var request = onboardingCompletionGate?.PendingRequest;
+        if (!string.IsNullOrWhiteSpace(request?.Model))
+        {
+            return request!.Model;
+        }
+
+        return string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
+            ? AiGatewayClientValues.DefaultCodexModel
+            : null;
+    }
+
+    private void ApplyClientResult(
+        AiGatewayClientCardViewModel card,
+        VelraNo.Services.AiClientActionResult result,
+        AiGatewayOnboardingCompletionOutcome completion)
+    {
+        ApplyClientResult(
+            card,
+            result.TokenId,
+            result.WrittenModel,
+            completion);
+    }
+
+    private void ApplyClientResult(
+        AiGatewayClientCardViewModel card,
+        string? tokenId,
+        string model,
+        AiGatewayOnboardingCompletionOutcome completion)
+    {
+        if (!card.OnboardingKind.HasValue || string.IsNullOrWhiteSpace(tokenId))
+        {
+            return;
+        }
+
+        integrationReceiptStore.Upsert(
+            new AiGatewayIntegrationReceipt
+            {
+                ClientKind = ToReceiptClientKind(card.OnboardingKind.Value),
+                ConfigPath = card.ConfigPath,
+                TokenId = tokenId,
+                CredentialFingerprint = ComputeCredentialFingerprint(card.Token()),
+                CreatedAt = DateTime.UtcNow.ToString(
+                    "yyyy-MM-dd HH:mm:ss",
+                    CultureInfo.InvariantCulture),
+                GatewayInstance = AiGatewayIntegrationReceiptStore.GatewayInstance,
+                VerificationStatus = AiGatewayOnboardingCompletionState.Verified,
+                RequestId = completion.RequestId,
+                Model = model,
+            });
+    }
+
+    private void RememberClientSuccess(AiGatewayClientCardViewModel card)
+    {
+        if (!card.OnboardingKind.HasValue)
+        {
+            return;
+        }
+
+        try
+        {
+            integrationReceiptStore.Remove(ToReceiptClientKind(card.OnboardingKind.Value));
+        }
+        catch (Exception ex)
+        {
+            DebugLog.Log(Translate(AppStrings.AiIntegrationReceiptLoadFailedPrefix) + ex.Message);
+        }
+        card.State = AiClientTakeoverState.ConnectedUnverified;
+    }
+
+    private void CompleteClientSetups(
+        BatchClientSetup setup,
+        AiGatewayOnboardingCompletionOutcome? failure = null)
+    {
+        foreach (var outcome in setup.Outcomes)
+        {
+            var card = setup.Cards.First(item =>
+                string.Equals(item.ClientKind, outcome.ClientKind, StringComparison.Ordinal));
+            if (completionOutcomesByKeyId.TryGetValue(outcome.ClientKind, out var completion))
+            {
+                ApplyClientResult(card, outcome.TokenId, outcome.WrittenModel, completion);
+            }
+
+            RefreshCardState(card);
+        }
+
+        var allSucceeded = failure == null
+            && setup.Outcomes.Count > 0
+            && setup.Outcomes.Count == setup.Cards.Count;
+        var verificationModel = failure != null
+            ? setup.Outcomes.ElementAtOrDefault(_onboardingIndex)?.WrittenModel
+                ?? setup.Outcomes.FirstOrDefault()?.WrittenModel
+            : null;
+        LastSetupReceipt = BuildSetupReceipt(
+            setup.Cards,
+            setup.RoutingPolicy,
+            setup.ModelChoices,
+            allSucceeded,
+            failure,
+            verificationModel);
+        if (failure == null)
+        {
+            _pendingRoutedSetup = null;
+            _onboardingTargets = null;
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = null;
+        }
+
+        IsSettingUpClient = false;
+        RefreshStates();
+    }
+
+    private string? ReceiptModel(
+        AiGatewayClientCardViewModel card,
+        AiGatewayConnectService.SetupModelChoice? modelChoice,
+        string? writtenModel)
+    {
+        if (card.OnboardingKind == AiGatewayOnboardingClientKind.ClaudeCode)
+        {
+            return AiGatewayClientValues.DefaultCodexModel;
+        }
+
+        if (!string.IsNullOrWhiteSpace(writtenModel))
+        {
+            return writtenModel;
+        }
+
+        return modelChoice switch
+        {
+            AiGatewayConnectService.SetupModelChoice.Primary primary => primary.Model,
+            AiGatewayConnectService.SetupModelChoice.ModelList { Models.Count: > 0 } list =>
+                list.Models[0],
+            AiGatewayConnectService.SetupModelChoice.ClaudeTiers tiers =>
+                tiers.Tiers.Sonnet ?? tiers.Tiers.Opus ?? tiers.Tiers.Haiku,
+            _ => SetupModelCandidates.FirstOrDefault()
+        };
+    }
+
     private AiGatewayClientSetupReceipt BuildSetupReceipt(
         IReadOnlyList<AiGatewayClientCardViewModel> cards,
         AiRoutingPolicy routingPolicy,
@@ -161,7 +331,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             .ToList();
         var lines = cards
             .Select(card => new AiGatewayClientSetupReceiptLine(
-                card.DisplayName,
+                card.ClientName,
                 DescribeReceiptLine(
                     card,
                     routingPolicy,

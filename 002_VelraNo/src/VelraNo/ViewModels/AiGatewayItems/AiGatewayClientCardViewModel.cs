@@ -116,6 +116,31 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
 
     internal string? CurrentCredential() => _currentCredential?.Invoke();
 
+    internal string Token() => CurrentCredential() ?? string.Empty;
+
+    public string ClientName => DisplayName;
+
+    // The key this client was connected with (the page's binding, saved in the UI settings).
+    private AiGatewayClientBinding? Binding =>
+        UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings.TryGetValue(ClientKind, out var binding) ? binding : null;
+
+    public string ManagedKeyId => Binding?.KeyId ?? string.Empty;
+    public string KeyId => ManagedKeyId;
+    public bool HasManagedKeyForTarget => ManagedKeyId.Length > 0;
+    public bool ManagedKeyIsCurrent => HasManagedKeyForTarget && CanDisconnect;
+
+    /// <summary>Set by the page when the gateway lists the bound key as revoked.</summary>
+    public bool ManagedKeyRevoked { get; set; }
+
+    /// <summary>A card has one option (no variants): no option name.</summary>
+    public string OptionName => string.Empty;
+
+    /// <summary>The name a new key for this client gets (the bound key's name when there is one).</summary>
+    public string TargetTokenName => Binding?.KeyName ?? $"{ClientKind}-{DateTime.Now:yyMMddHHmmss}";
+
+    /// <summary>The card is part of the batch setup shown.</summary>
+    public bool InBatchVisibleScope => IsBatchSelected;
+
     /// <summary>Per-card inline result / progress line; null clears it.</summary>
     [ObservableProperty]
     private string? _message;

@@ -17,6 +17,7 @@ namespace VelraNo.Resources.Languages
         public const string AiSetupReceiptPrimaryModel = "AI_SETUP_RECEIPT_PRIMARY_MODEL";
         public const string AiSetupReceiptSmallModel = "AI_SETUP_RECEIPT_SMALL_MODEL";
         public const string AiSetupReceiptModels = "AI_SETUP_RECEIPT_MODELS";
+        public const string AiIntegrationReceiptLoadFailedPrefix = "AI_INTEGRATION_RECEIPT_LOAD_FAILED_PREFIX";
     }
 }
 
@@ -41,5 +42,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
         public const string ModelListSeparator = ", ";
         public const string NoModelPlaceholder = "—";
         public const string RoutingModeKeyPrefix = "AI_GATEWAY_KEYS_ROUTE_MODE_";
+
+        /// <summary>The model a Codex client's first request is verified with.</summary>
+        public const string DefaultCodexModel = "gpt-5";
     }
 }

@@ -45,6 +45,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 }
 
                 var selectedChannels = selectedChannelIds.ToHashSet(StringComparer.Ordinal);
+                var geminiClient = string.Equals(changeClient.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
                 guardReason = AiGatewayWriteGate.EvaluateLease(writeLease);
                 if (guardReason != AiGatewayWriteBlockReason.None) {
                     ChangeErrorMessage = AiGatewayGatePrompt.Text(guardReason);
@@ -53,7 +54,48 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 }
 
                 using (var onboardingCompletionLease = AiGatewayConnectService.OnboardingCompletionLease(writeLease)) {
-                    await (tokenUpdater ?? ((id, request) => AiGatewayAdminClient.UpdateKeyAsync(id, request, writeLease)))(_changeTokenId, BuildRoutingUpdateRequest(changeKey, policy));
+                    if (geminiClient) {
+                        var geminiProtocolProblem = await _changeGeminiProtocolProblemAsync(_changeTokenId, changeClient.ClientKind, selectedChannelIds);
+                        if (geminiProtocolProblem != null) {
+                            ChangeErrorMessage = geminiProtocolProblem;
+                            return;
+                        }
+                    }
+                    // 取当前这一轮底表的"删专属"候选
+                    var allowedChannels = changeKey.AllowedChannels;
+                    var candidateChannels = allowedChannels is { Count: > 0 } && !allowedChannels.Contains("*")
+                        ? allowedChannels.ToList()
+                        : _changeChannels.Select(static c => c.Id).ToList();
+
+                    // 正规性检查走连通逻辑（AiGatewayAdminClient.PreviewRouteAsync）
+                    var modelMappingCandidates = AiGatewayClientModelMappings.ResolveCandidateModels(
+                        changeClient.ClientKind,
+                        changeKey.AllowedModels,
+                        _changeChannels.Where(c => selectedChannels.Contains(c.Id)));
+                    foreach (var sourceModel in modelMappingCandidates) {
+                        // 正规性检查：按真实解析优先级链预览路由
+                        var preview = await (AiGatewayRoutePreviewForTests
+                            ?? (static request => AiGatewayAdminClient.PreviewRouteAsync(request)))(new RoutingSimulationRequest {
+                                TokenId = _changeTokenId,
+                                ClientKind = changeClient.ClientKind,
+                                SourceProtocol = sourceModel.SourceProtocol,
+                                SourceModel = sourceModel.SourceModel,
+                                AllowedChannels = selectedChannelIds,
+                                RoutingPolicy = policy
+                            });
+                        if (!AiGatewayClientModelMappings.PassesRelayCandidateCheck(preview, policy)) {
+                            ChangeErrorMessage = AiGatewayClientModelMappings.BuildRelayCandidateFailureMessage(preview, sourceModel.SourceModel);
+                            await BuildAndSetOnboardingDiagnosticsAsync();
+                            return;
+                        }
+                    }
+
+                    try {
+                        await (tokenUpdater ?? ((id, request) => AiGatewayAdminClient.UpdateKeyAsync(id, request, writeLease)))(_changeTokenId, BuildRoutingUpdateRequest(changeKey, policy));
+                    } catch (Exception) {
+                        await BuildAndSetOnboardingDiagnosticsAsync();
+                        throw;
+                    }
                     changeClient?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
                     IsChangingChannels = false;
                     _changeTokenId = null;
@@ -72,6 +114,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
         /// <summary>把客户端的 Key 记录到 UISettings</summary>
         private static async Task SaveClientBindingAsync(AiClientActionResult result, AiGatewayClientCardViewModel client, string keyName) {
             if (!result.Success || string.IsNullOrEmpty(result.TokenId)) return;
+            await AiGatewayConnectService.ReconcileClientModelMappingsAsync(client.ClientKind, result.TokenId);
             try {
                 UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings[client.ClientKind] = new AiGatewayClientBinding {
                     KeyId = result.TokenId,
@@ -117,7 +160,8 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 SetupUseAllChannels = false;
                 var defaultChannel = channels
                     .Where(static channel => channel.Enabled && !string.IsNullOrWhiteSpace(channel.Id))
-                    .OrderByDescending(static channel => channel.Priority)
+                    .OrderBy(static channel => channel.IsDefault ? 0 : 1)
+                    .ThenByDescending(static channel => channel.Priority)
                     .ThenBy(static channel => channel.Name, StringComparer.CurrentCultureIgnoreCase)
                     .FirstOrDefault();
                 _setupPolicyDraft = new AiGatewayRoutingPolicyDraft(
@@ -135,13 +179,14 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 SetupPrimaryModel = string.Empty;
                 SetupSmallModel = null;
                 SetupModelListRaw = string.Empty;
-                RebuildChannelChips(channels);
-                RebuildRouteRows();
                 RefreshModelCandidates();
                 SetupTitle = string.Format(Translate("ai_gateway.connect.title_fmt"), client.DisplayName);
                 SetupHint = string.Format(Translate("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
                 SetupErrorMessage = null;
-                RefreshSetupRoutingDecision();
+                PrecheckPoolCoverage(channels);
+                BuildReceiptTemplatePreview();
+                ApplyInitialAccountTokenSelection();
+                RefreshSetupReceiptPreview();
                 IsSettingUpClient = true;
             } catch (Exception ex) {
                 client.SetMessage(AdminErrorMessage(ex), false);
@@ -151,5 +196,31 @@ namespace VelraNo.ViewModels.AiGatewayItems {
             }
         }
 
+        /// <summary>开始新一轮 Onboarding：取消旧的完成门，重置进度后执行</summary>
+        private async Task<bool> BeginOnboardingAsync(IReadOnlyList<AiGatewayOnboardingTarget> targets) {
+            onboardingCompletionGate?.Cancel();
+            onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            _onboardingTargets = targets;
+            _onboardingIndex = 0;
+            _onboardingFailures.Clear();
+            return await RunNextOnboardingStepAsync();
+        }
+
+        /// <summary>通过完成门校验 Key 能否真实生成</summary>
+        private async Task<bool> VerifyOnboardingTokenAsync(string tokenId, string model, string protocol) {
+            if (onboardingCompletionGate == null) {
+                onboardingCompletionGate = new AiGatewayOnboardingCompletionGate(CreateOnboardingGateOptions());
+            }
+            var outcome = await onboardingCompletionGate.VerifyAsync(new AiGatewayOnboardingVerifyRequest {
+                TokenId = tokenId,
+                Model = model,
+                Protocol = protocol,
+                PerformGeneration = true
+            }, setupWriteLease.GetValueOrDefault());
+            SetupErrorMessage = outcome.Succeeded ? null : outcome.DisplayMessage;
+            OnPropertyChanged("HasSetupError");
+            OnPropertyChanged("CanConfirmSetup");
+            return outcome.Succeeded;
+        }
     }
 }

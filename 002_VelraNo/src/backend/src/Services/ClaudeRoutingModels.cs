@@ -35,6 +35,12 @@ public sealed record AiGatewayRoutingConnectChannel(
     /// routing candidates.
     /// </summary>
     public bool IsHealthy => Enabled && string.Equals(Status, AiGatewaySharedConstants.HealthyStatus, StringComparison.Ordinal);
+
+    // the Clients page's routing text: whether Claude names reach the channel directly, need a mapping, or are unknown
+    public bool DirectPathKnown => AcceptsClaudeNames == true;
+    public bool NeedsModelResolution => AcceptsClaudeNames == false;
+    public string ClaudeTierAware => TierAware ?? string.Empty;
+    public IReadOnlyList<string>? ModelEntries => Models.Count > 0 ? Models : DiscoveredModels;
 }
 
 /// <summary>

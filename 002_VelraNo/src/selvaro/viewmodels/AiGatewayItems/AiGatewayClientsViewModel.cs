@@ -27,6 +27,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     private Action<AiRequestNavigation>? navigateToRequests;
     private AiGatewayOnboardingCompletionGate? onboardingCompletionGate;
+    private SetupContext setupContext;
+    private ChangeContext changeContext;
+    private IReadOnlyList<SetupChannelOption>? setupChannelOptions;
+    private int setupChannelPage;
     private readonly ObservableCollection<AiGatewayClientCardViewModel> clients;
     private readonly Func<Task<List<TokenInfo>>> tokenLoader;
     private Func<RoutingSimulationRequest, Task<RoutingSimulationResponse>>? routingSimulationLoader;
@@ -74,6 +78,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private readonly DialogService dialogService = new();
     private Func<Task<List<AiChannel>>> channelsLoader = AiGatewayAdminClient.GetChannelsAsync;
     private Func<Task<List<AiAllowance>>> allowancesLoader = AiGatewayAdminClient.GetAllowancesAsync;
+    private Func<string, string, IReadOnlyCollection<string>, Task<string>> clientMappingsReconciler = AiGatewayConnectService.ReconcileClientMappingsForChannelsAsync;
     private Dictionary<string, TokenInfo> clientKeys = new(StringComparer.Ordinal);
     [ObservableProperty] private IReadOnlyList<string> availableKeyNames = Array.Empty<string>();
     [ObservableProperty] private string setupModelSearch = string.Empty;
@@ -108,75 +113,75 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 "AI.Clients.Connect.ClaudeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.ClaudeConfigPath,
-                DetectClaudeCodeTakeover,
-                ApplyClaudeCodeConnectAsync,
-                ApplyClaudeCodeDisconnectAsync,
+                GetClaudeTakeoverState,
+                ConnectAsync,
+                DisconnectItemAsync,
                 AiGatewayOnboardingClientKind.ClaudeCode,
-                null,
-                GetClaudeCodeCurrentToken),
+                static policy => policy == null || ClaudePolicyExpansion.Expand(policy).EntitlementLossAcknowledgementRequired,
+                ResolveClaudePolicyPath),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.CodexCLI",
                 "AI.Clients.Codex",
                 "AI.Clients.Connect.CodexDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CodexConfigPath,
-                DetectCodexTakeover,
-                ApplyCodexConnectAsync,
-                ApplyCodexDisconnectAsync,
+                GetCodexTakeoverState,
+                ConnectCodexAsync,
+                DisconnectCodexAsync,
                 AiGatewayOnboardingClientKind.Codex,
-                null,
-                GetCodexCurrentToken),
+                AcceptsCodexPolicy,
+                ResolveCodexPolicyPath),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.QwenCode",
                 "AI.Clients.Qwen",
                 "AI.Clients.Connect.QwenDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.QwenConfigPath,
-                DetectQwenTakeover,
-                ApplyQwenConnectAsync,
-                ApplyQwenDisconnectAsync,
+                GetQwenTakeoverState,
+                ConnectQwenAsync,
+                DisconnectQwenAsync,
                 AiGatewayOnboardingClientKind.QwenCode,
-                null,
-                GetQwenCurrentToken),
+                AcceptsQwenPolicy,
+                ResolveQwenPolicyPath),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.KimiCLI",
                 "AI.Clients.Kimi",
                 "AI.Clients.Connect.KimiDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.KimiConfigPath,
-                DetectKimiTakeover,
-                ApplyKimiConnectAsync,
-                ApplyKimiDisconnectAsync,
+                GetKimiTakeoverState,
+                ConnectKimiAsync,
+                DisconnectKimiAsync,
                 AiGatewayOnboardingClientKind.KimiCli,
-                null,
-                GetKimiCurrentToken),
+                AcceptsKimiPolicy,
+                ResolveKimiPolicyPath),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.CodeBuddyCode",
                 "AI.Clients.CodeBuddy",
                 "AI.Clients.Connect.CodeBuddyDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CodeBuddyConfigPath,
-                DetectCodeBuddyTakeover,
-                ApplyCodeBuddyConnectAsync,
-                ApplyCodeBuddyDisconnectAsync),
+                GetCodeBuddyTakeoverState,
+                ConnectCodeBuddyAsync,
+                DisconnectCodeBuddyAsync),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.OpenCode",
                 "AI.Clients.OpenCode",
                 "AI.Clients.Connect.OpenCodeDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.OpencodeConfigPath,
-                DetectOpencodeTakeover,
-                ApplyOpencodeConnectAsync,
-                ApplyOpencodeDisconnectAsync),
+                GetOpenCodeTakeoverState,
+                ConnectOpenCodeAsync,
+                DisconnectOpenCodeAsync),
             new AiGatewayClientCardViewModel(
                 "AI.Clients.Crush",
                 "AI.Clients.Crush",
                 "AI.Clients.Connect.CrushDescription",
                 "AI.Clients.ConfiguredProvider.VelraNo",
                 _connectService.CrushConfigPath,
-                DetectCrushTakeover,
-                ApplyCrushConnectAsync,
-                ApplyCrushDisconnectAsync)
+                GetCrushTakeoverState,
+                ConnectCrushAsync,
+                DisconnectCrushAsync)
         };
 
         foreach (var client in Clients)
@@ -253,6 +258,12 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         set => tokenUpdater = value;
     }
 
+    internal Func<string, string, IReadOnlyCollection<string>, Task<string>> ClientMappingsReconciler
+    {
+        get => clientMappingsReconciler;
+        set => clientMappingsReconciler = value;
+    }
+
     internal Func<bool, UserControl>? ResetViewFactory
     {
         get => resetViewFactory;
@@ -274,7 +285,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     internal static string? ResolveClientKeyId(IEnumerable<TokenInfo> tokens, AiGatewayClientCardViewModel client)
     {
-        return ResolveClientKeyId(tokens, client, FindBinding(client.ClientKind));
+        return ResolveClientKeyId(tokens, client, ReadClientBinding(client.ClientKind));
     }
 
     internal static string? ResolveClientKeyId(IEnumerable<TokenInfo> tokens, AiGatewayClientCardViewModel client, AiGatewayClientBinding? binding)

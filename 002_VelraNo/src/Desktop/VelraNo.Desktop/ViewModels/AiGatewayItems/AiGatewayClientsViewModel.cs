@@ -132,8 +132,14 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     [RelayCommand]
     private void CancelSetupClient()
     {
+        _pendingSetupCard = null;
+        _pendingSetupRequest = null;
+        _pendingSetupChoice = null;
+        _pendingSetupConflicts.Clear();
         _setupApplyCts?.Cancel();
         _setupApplyCts = null;
+        OnPropertyChanged(nameof(HasPendingSetupConflicts));
+        OnPropertyChanged(nameof(PendingSetupConflictsText));
         IsSettingUpClient = false;
         ResetSetupForm(keepSetupErrorMessage: false);
     }
@@ -168,7 +174,8 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupRouteChannels.Clear();
         _setupConfigureClientKind = null;
         _setupRoutingChannels = new List<AiGatewayRoutingConnectChannel>();
-        _setupPolicyDraft = null;
+        _setupRoutingMode = AiGatewayConnectService.RoutingGroupDecision.ModeFixed;
+        _setupRoutingOrderedChannelIds = new List<string>();
         _setupModelCandidates = new List<string>();
         SetupErrorMessage = null;
         SetupRoutingDecisionText = null;
@@ -201,6 +208,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupSmallModel = null;
         SetupModelListRaw = string.Empty;
         SetupModelCandidates = Array.Empty<string>();
+        RebuildChannelChips(Array.Empty<AiChannel>());
     }
 
     /// <summary>Projects a channel into the routing-connect shape used by the setup form.</summary>
@@ -214,6 +222,378 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             channel.EndpointCapabilities?.Anthropic?.AcceptsClaudeNames,
             channel.EndpointCapabilities?.Anthropic?.TierAware,
             channel.DiscoveredModels);
+    }
+
+    /// <summary>Opens the setup modal for a client card, or for the whole batch selection when the card belongs to it.</summary>
+    [RelayCommand]
+    private async Task Setup(AiGatewayClientCardViewModel? card)
+    {
+        if (card == null)
+        {
+            return;
+        }
+
+        AiGatewayRoutingConnectModel? routing = _parent.Routing;
+        if (routing != null)
+        {
+            HashSet<string> admissible =
+                routing.Channels
+                    .Where(AiGatewayRouteAdmissibility.IsEligible)
+                    .Select((AiChannel c) => c.Id)
+                    .ToHashSet(StringComparer.OrdinalIgnoreCase);
+            List<AiGatewayKeyChipViewModel> stale = SetupChannelChips
+                    .Where((AiGatewayKeyChipViewModel c) =>
+                        !admissible.Contains(c.Id)).ToList();
+            foreach (AiGatewayKeyChipViewModel chip in stale)
+            {
+                SetupChannelChips.Remove(chip);
+            }
+        }
+
+        if (routing != null && AiGatewayRoutingConnectModel.LastLoadSucceeded)
+        {
+            if (routing.GatewayConfig != null)
+            {
+                _parent.AcceptLocalProxyUrlForClientSetup(routing.GatewayConfig.PublicURL);
+            }
+            else if (routing.Enabled)
+            {
+                IReadOnlyList<AiChannel> enabled =
+                    (routing.Channels ?? new List<AiChannel>()).Where((AiChannel c) => c.Enabled)
+                    .ToList();
+                AiChannel? gatewayChannel = enabled.FirstOrDefault((AiChannel c) =>
+                                                (c.ChannelType ?? string.Empty)
+                                                .Equals("gateway", StringComparison.OrdinalIgnoreCase)
+                                            ) ?? enabled.FirstOrDefault();
+                string gwUrl = gatewayChannel != null ? gatewayChannel.URL : routing.PublicURL;
+                _parent.AcceptLocalProxyUrlForClientSetup(gwUrl);
+            }
+        }
+
+        if (card.InBatchVisibleScope ||
+            _setupBatchKinds.Count > 0 && _setupBatchKinds.Contains(card.ClientKind))
+        {
+            SetupIsBatch = true;
+            List<AiGatewayClientCardViewModel> batchRows = _parent.Clients.Where((AiGatewayClientCardViewModel r) =>
+                r.InBatchVisibleScope ||
+                _setupBatchKinds.Contains(r.ClientKind)).ToList();
+            HashSet<string> clientKinds = new HashSet<string>(
+                batchRows.Select((AiGatewayClientCardViewModel r) => r.ClientKind),
+                StringComparer.OrdinalIgnoreCase);
+            IEnumerable<string> distinctKeyIds = batchRows.Select((AiGatewayClientCardViewModel r) =>
+                    r.KeyId)
+                .Where((string id) => !string.IsNullOrEmpty(id)).Distinct(StringComparer.Ordinal);
+            int batchExistingKeyCount = 0;
+            foreach (string keyId in distinctKeyIds)
+            {
+                TokenInfo keyToken = _parent.Tokens.FirstOrDefault((TokenInfo t) =>
+                    string.Equals(t.Id, keyId, StringComparison.Ordinal));
+                if (keyToken != null && !keyToken.Revoked)
+                {
+                    batchExistingKeyCount++;
+                }
+            }
+
+            SetupTitle = string.Format(CultureInfo.CurrentCulture,
+                Translate("AiGateway.SetupClient.TitleBatch"), clientKinds.Count,
+                CurrentClientSetupGuide.DisplayName(card.ClientKind));
+            SetupHint = batchExistingKeyCount > 0
+                ? string.Format(CultureInfo.CurrentCulture,
+                    Translate("AiGateway.SetupClient.HintBatchAppendKey"), batchRows.Count,
+                    batchExistingKeyCount)
+                : string.Format(CultureInfo.CurrentCulture,
+                    Translate("AiGateway.SetupClient.HintBatchNewKey"), batchRows.Count);
+            ApplySetupModelCandidates(new List<string>());
+            foreach (AiGatewayClientCardViewModel row in batchRows)
+            {
+                row.HasBatchManagedKey = row.HasManagedKeyForTarget;
+            }
+
+            IsSettingUpClient = true;
+            return;
+        }
+
+        SetupIsBatch = false;
+        string displayName = CurrentClientSetupGuide.DisplayName(card.ClientKind);
+        string optionName = card.OptionName;
+        bool currentKeyUsable = card.ManagedKeyIsCurrent && !card.ManagedKeyRevoked;
+        SetupTitle = string.Format(CultureInfo.CurrentCulture,
+            optionName.Length > 0
+                ? Translate("AiGateway.SetupClient.TitleOptionModify")
+                : Translate("AiGateway.SetupClient.TitleModify"), optionName, displayName);
+        string modalTitle = SetupTitle ?? string.Empty;
+        SetupHint = currentKeyUsable
+            ? Translate("AiGateway.SetupClient.HintUpdate")
+            : Translate(card.ManagedKeyId.Length > 0
+                ? "AiGateway.SetupClient.HintRotate"
+                : "AiGateway.SetupClient.HintCreate");
+        SetupNewName = card.TargetTokenName;
+        IsApplyingSetup = true;
+        bool isRouted = card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
+                            StringComparison.OrdinalIgnoreCase) &&
+                        _parent.SelectedClaudeCodeOption?.ModelMode ==
+                        AiGatewayConnectService.ClaudeCodeModelMode.Routed;
+        SetupShowTierModels = isRouted;
+        SetupTierAwareHint = null;
+        SetupTierUpstreamManagedHint = null;
+        SetupTierModelCandidates = Array.Empty<string>();
+        SetupTierNeedsModelDiscovery = isRouted;
+        SetupOpusModel = null;
+        SetupSonnetModel = null;
+        SetupHaikuModel = null;
+        bool isPublicAccess =
+            routing?.GatewayConfig?.AuthHeaderMode == AiGatewayConfigService.PublicAPIKeyMode;
+        SetupUseAllChannels = !isPublicAccess;
+        AiGatewayRoutingConnectChannel[] publicCapable = isPublicAccess
+            ? (routing?.Channels ?? new List<AiChannel>()).Where((AiChannel c) =>
+                    string.Equals(c.ChannelType, AiGatewayService.ChannelTypeSubscription,
+                        StringComparison.OrdinalIgnoreCase) && c.PublicAccessEnabled && c.Enabled &&
+                    string.Equals(AiGatewayService.DeriveChannelStatus(c.Health, c.Enabled),
+                        AiGatewayService.ChannelStatusHealthy, StringComparison.OrdinalIgnoreCase))
+                .Select(ToExistingRoutingChannel)
+                .ToArray()
+            : Array.Empty<AiGatewayRoutingConnectChannel>();
+        SetupChannelChips.Clear();
+        foreach (AiGatewayRoutingConnectChannel pc in publicCapable)
+        {
+            SetupChannelChips.Add(new AiGatewayKeyChipViewModel(pc.Id));
+        }
+
+        ReceiveUnconfiguredTraffic = false;
+        CommitPendingChannelChip();
+        if (publicCapable.Length > 0)
+        {
+            int authorizeUpTo = Math.Min(publicCapable.Length,
+                AiGatewayService.PublicChannelGroupSize);
+            for (int i = 0; i < authorizeUpTo; i++)
+            {
+                if (SetupChannelChips
+                    .All((AiGatewayKeyChipViewModel c) =>
+                        !string.Equals(c.Id, publicCapable[i].Id, StringComparison.OrdinalIgnoreCase)))
+                {
+                    SetupChannelChips.Add(new AiGatewayKeyChipViewModel(publicCapable[i].Id));
+                }
+            }
+        }
+
+        RemoveSetupChannelCommand.NotifyCanExecuteChanged();
+        _setupConfigureClientKind = card.ClientKind;
+        _setupRoutingMode = CorrectedSetupRoutingMode(routing);
+        _setupRoutingOrderedChannelIds = (routing?.RoutingOrderedChannelIds ?? new List<string>()).ToList();
+        _setupRoutingChannels = (routing?.Channels ?? new List<AiChannel>())
+            .Select(ToExistingRoutingChannel)
+            .ToList();
+        SetupRoutingNeedsProbe = false;
+        SetupIsProbing = false;
+        _setupRouteProbe = new Dictionary<string, AiGatewayService.RouteEndpointProbe>(
+            StringComparer.OrdinalIgnoreCase);
+        IReadOnlyList<string> knownModels = (routing?.AvailableModels ?? new List<AiPublicModel>()).OrderBy(
+                (AiPublicModel m) => m.Owner, StringComparer.OrdinalIgnoreCase)
+            .ThenBy((AiPublicModel m) => m.Id, StringComparer.OrdinalIgnoreCase)
+            .Select((AiPublicModel m) => m.Id)
+            .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        if (knownModels.Count > 0)
+        {
+            SetupModelListRaw = string.Join(", ", knownModels);
+            ApplySetupModelCandidates(knownModels);
+        }
+        else
+        {
+            SetupModelListRaw = string.Empty;
+            ApplySetupModelCandidates(new List<string>());
+        }
+
+        RefreshSetupRoutingProjection();
+        SetupPrimaryModel =
+            (knownModels.FirstOrDefault((string m) =>
+                 m.Contains("Anthropic", StringComparison.OrdinalIgnoreCase)) ??
+             knownModels.FirstOrDefault()) ?? "";
+        SetupSmallModel = knownModels.FirstOrDefault((string m) =>
+            !string.Equals(m, SetupPrimaryModel, StringComparison.OrdinalIgnoreCase));
+        SetupModelInputMode = card.ClientKind == PiAgentSetupGuide.ClientKind
+            ? AiGatewayConnectService.SetupModelInputMode.DualPrimarySmall
+            : AiGatewayConnectService.SetupModelInputMode.ModelList;
+        AiGatewayRoutingConnectModel? groundedRouting = routing;
+        RefreshSetupRoutingProjection();
+        if (groundedRouting != null &&
+            InputPrefillReadinessEvaluator.EvaluateNonBlocking(_keyTargetAddress(card.ClientKind)) is
+                InputPrefillReadiness.PolicyBlocked pb &&
+            pb.Reason == AiGatewayConnectService.DiscoveryFallbackPolicy.Reason.MissingProxy)
+        {
+            SetupErrorMessage = Translate("AiGateway.Clients.Share.LocalRoutingNotReadySetup");
+            IsSettingUpClient = true;
+            return;
+        }
+
+        ClientKeyTarget target = _keyTargetAddress(card.ClientKind);
+        SetupIsProbing = ClientModelPrefillService.IsDiscovery(target);
+        Guid probeGeneration = _parent.LocalModelProbeRegistry.Begin(_prefillRuntimeGeneration, "configure-prefill");
+        ClientModelPrefillService.Request prefillRequest = new ClientModelPrefillService.Request(target,
+                                                                 probeGeneration, _parent.LocalModelProbeRegistry,
+                                                                 _prefillRuntimeGeneration, _parent.VelraNoCoreStatus,
+                                                                 ClientModelPrefillService.HttpUpstreamTired,
+                                                                 ClientModelPrefillService.HttpUpstreamModels,
+                                                                 ClientModelPrefillService.LocalClientConfigProbe,
+                                                                 ClientModelPrefillService.DefaultAnthropicRouted);
+        bool hasPrefillRequest = prefillRequest.Has;
+        if (isRouted && card.ClientKind.Equals(Translate("ClientKind.ClaudeCode"),
+                StringComparison.OrdinalIgnoreCase))
+        {
+            AiChannel? cfgProbeChannel =
+                            groundedRouting?.Channels?.FirstOrDefault((AiChannel ch) =>
+                                string.Equals(ch.ChannelType, AiGatewayService.ChannelTypeSubscription,
+                                    StringComparison.OrdinalIgnoreCase) && string.Equals(
+                                    AiGatewayService.DeriveChannelStatus(ch.Health, ch.Enabled),
+                                    AiGatewayService.ChannelStatusHealthy,
+                                    StringComparison.OrdinalIgnoreCase) && string.Equals(
+                                    ch.UpstreamKind, ClaudeOAuthService.UpstreamKind,
+                                    StringComparison.OrdinalIgnoreCase));
+            ClientKeyTarget pendingTarget = _keyTargetAddress(card.ClientKind);
+            if (pendingTarget.LocalProxyUrl != null ||
+                card.ClientKind == PiAgentSetupGuide.ClientKind)
+            {
+                if (cfgProbeChannel != null)
+                {
+                    _ = Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(
+                            async () =>
+                            {
+                                try
+                                {
+                                    AiChannelTierEndpointsResult tierEndpointsResult =
+                                        await BackgroundFnsService
+                                            .RequestAiChannelTierEndpointsAsync(cfgProbeChannel.Id);
+                                    AiChannelTierEndpointsResponse tierEndpoints =
+                                        tierEndpointsResult.Response;
+                                    if (tierEndpoints == null)
+                                    {
+                                        LogClaudeDiag(
+                                            $"tier-endpoints MISSING clientKind={Translate("ClientKind.ClaudeCode")} channel={cfgProbeChannel.Id}");
+                                        return;
+                                    }
+
+                                    string? opus = tierEndpoints.Upstream?.ModelOpus ??
+                                                   tierEndpoints.Upstream?.ModelSonnet ??
+                                                   tierEndpoints.Upstream?.ModelHaiku;
+                                    if (opus == null &&
+                                        string.Equals(tierEndpoints.Status,
+                                            AiClaudeOAuthEndpointService.StatusMissingModelField,
+                                            StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        SetupErrorMessage = RouteMessages.TierRoutingMissingUpstreamModel;
+                                    }
+
+                                    if (IsApplyingSetup
+                                        && SetupShowTierModels
+                                        && SetupTitle == modalTitle
+                                        && opus != null)
+                                    {
+                                        SetupOpusModel = opus;
+                                        SetupSonnetModel = tierEndpoints.Upstream?.ModelSonnet
+                                                           ?? opus;
+                                        SetupHaikuModel = tierEndpoints.Upstream?.ModelHaiku
+                                                          ?? opus;
+                                    }
+                                }
+                                catch (Exception dlspEx)
+                                {
+                                    LogClaudeDiag(
+                                        $"ProbeTierEndpoints FAILED: {dlspEx.GetType().Name}: {dlspEx.Message}{AiGatewayModel.FormatInnerException(dlspEx)}");
+                                }
+                                finally
+                                {
+                                    if (IsApplyingSetup && SetupShowTierModels
+                                                        && SetupTitle == modalTitle)
+                                    {
+                                        SetupIsDiscoveringModels = false;
+                                        SetupTierNeedsModelDiscovery = false;
+                                    }
+                                }
+                            }, DispatcherPriority.Background);
+                }
+                else
+                {
+                    SetupIsDiscoveringModels = false;
+                    SetupTierNeedsModelDiscovery = false;
+                }
+            }
+            else
+            {
+                ClaudeTierModels? offlineTierModels =
+                                RouteMessages.ReadClaudeCodeTierModels();
+                if (offlineTierModels != null)
+                {
+                    SetupOpusModel = offlineTierModels.Opus;
+                    SetupSonnetModel = offlineTierModels.Sonnet;
+                    SetupHaikuModel = offlineTierModels.Haiku;
+                }
+
+                SetupIsDiscoveringModels = false;
+                SetupTierNeedsModelDiscovery = false;
+            }
+
+            _ = ProbeDefaultTierAwareChoiceAsync(SetupTitle ?? string.Empty);
+        }
+
+        if (ClientModelPrefillService.IsDiscovery(target))
+        {
+            SetupIsDiscoveringModels = true;
+        }
+
+        if (hasPrefillRequest)
+        {
+            _ = Dispatcher.UIThread.InvokeAsync(
+                    async () =>
+                    {
+                        bool stillApplying = IsApplyingSetup;
+                        LegacyModelPrefillResult result;
+                        if (stillApplying)
+                        {
+                            await Task.Run(() => { });
+                            Task<ClientModelPrefillResult> prefillTask =
+                                ClientModelPrefillService.Compute(prefillRequest);
+                            ClientModelPrefillResult prefill = await prefillTask;
+                            result = LegacyModelPrefillResult.From(prefill);
+                        }
+                        else
+                        {
+                            result = LegacyModelPrefillResult.NoOp;
+                        }
+
+                        if (result.DiscoveryActive)
+                        {
+                            SetupIsDiscoveringModels = false;
+                        }
+
+                        if (!result.Apply)
+                        {
+                            return;
+                        }
+
+                        /* Modal may have been dismissed or replaced while the scan ran; drop stale prefill. */
+                        if (!IsApplyingSetup || SetupTitle != modalTitle)
+                        {
+                            return;
+                        }
+
+                        SetupErrorMessage = result.Owner.Length > 0 ? result.Owner : null;
+                        if (result.Models.Count > 0)
+                        {
+                            string joinedKnownModels = string.Join(", ", result.Models);
+                            SetupModelListRaw = joinedKnownModels;
+                            SetupPrimaryModel =
+                                result.Models.FirstOrDefault((string m) => m.Contains("Anthropic",
+                                    StringComparison.OrdinalIgnoreCase)) ??
+                                result.Models.FirstOrDefault();
+                            SetupSmallModel = result.Models.FirstOrDefault((string m) =>
+                                !string.Equals(m, SetupPrimaryModel,
+                                    StringComparison.OrdinalIgnoreCase));
+                            RefreshSetupRoutingProjection();
+                            ApplySetupModelCandidates(result.Models);
+                        }
+                    }, DispatcherPriority.Background);
+        }
+
+        IsSettingUpClient = true;
     }
 
     public ObservableCollection<AiGatewayKeyChipViewModel> ChangeChannelChips { get; } =
@@ -385,6 +765,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         changeKey = null;
         _changeTokenId = null;
         changeDraftPolicy = null;
+        _changeChannelsOriginalIds.Clear();
         ChangeRouteChannels.Clear();
     }
 
