@@ -120,7 +120,7 @@ public partial class AiGatewayClientsViewModel
                 new[] { card },
                 policy,
                 new Dictionary<string, AiGatewayConnectService.SetupModelChoice>(StringComparer.Ordinal) { [card.ClientKind] = modelChoice },
-                succeeded: true);
+                succeeded: false); // no first request was verified: the receipt says so
             IsSettingUpClient = false;
         }
         catch (Exception ex)
