@@ -25,7 +25,7 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
     public string DisplayName => Tr(_displayName);
     public string I18nPrefix => _i18nPrefix;
     public string KeyName => _keyName;
-    public string BaseUrl => _baseUrl;
+    public string BaseUrl => Tr(_baseUrl);
     public string ConfigPath => _configPath;
 
     /// <summary>The client's onboarding kind, if it has one.</summary>
