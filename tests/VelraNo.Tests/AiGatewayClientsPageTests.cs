@@ -11,7 +11,7 @@ using static VelraNo.Tests.AiGatewayTests;
 namespace VelraNo.Tests;
 
 /// <summary>The Clients page's view model under a temp HOME against the gateway stand-in: the setup sheet's Connect
-/// makes a key and points the client's file at the gateway; Disconnect (confirmed) puts the user's file back.</summary>
+/// makes a key and points the client's file at the gateway; Disconnect (confirmed) puts the user's file back and removes the key made for it.</summary>
 [Collection("App")]
 public class AiGatewayClientsPageTests
 {
@@ -58,6 +58,7 @@ public class AiGatewayClientsPageTests
                 await disconnect.WaitAsync(TimeSpan.FromSeconds(30));
                 Assert.Equal(original, File.ReadAllText(claude.ConfigPath));
                 Assert.False(claude.IsConnected);
+                Assert.DoesNotContain(await AiGatewayAdminClient.GetKeysAsync(), k => k.Id == key.Id);
             });
         }
         finally

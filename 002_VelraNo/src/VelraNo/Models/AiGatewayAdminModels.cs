@@ -85,6 +85,13 @@ public class KeyModelReachabilityReasons
 /// <summary>A model mapping: requests for a source model (pattern) go to a target model/channel.</summary>
 public class AiModelMapping : CreateModelMappingRequest
 {
+    /// <summary>The keys the mapping is scoped to (its token, for a token-scoped mapping).</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public List<string>? KeyIds => TokenId == null ? null : [TokenId];
+
+    /// <summary>The upstream model the mapping sends requests to.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string UpstreamModel => TargetModel;
     public const string ScopeGlobal = "global";
     public const string ScopeToken = "token";
     public const string ScopeClientKind = "client_kind";

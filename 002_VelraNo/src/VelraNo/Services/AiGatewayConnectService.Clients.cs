@@ -272,7 +272,7 @@ public sealed partial class AiGatewayConnectService
     }
 }
 
-public enum MappingCleanupOutcome { Completed, NotApplied, Failed }
+public enum MappingCleanupOutcome { Completed, NotApplied, Failed, Succeeded = Completed }
 
 // the source-model slots a client asks for; a connect with a chosen model maps each to it
 public static class ModelSlots
@@ -321,4 +321,11 @@ public static class AiGatewayBetaReview
 {
     // Claude Code's context-window suffix on a model id
     public const string ClaudeContextMarker = "[1m]";
+}
+
+/// <summary>A gateway key to revoke after its client moved to another key (RevokeOldKeyAsync).</summary>
+public sealed record OldKeyRevocation(bool Requested, string? Id)
+{
+    public bool IsRequested() => Requested;
+    public string? KeyId() => Id;
 }

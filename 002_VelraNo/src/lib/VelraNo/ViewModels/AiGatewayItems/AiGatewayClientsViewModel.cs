@@ -260,6 +260,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                         result.Success);
                     if (result.Success)
                     {
+                        await _connectService.ReconcileAfterTakeoverAsync(card.ClientKind);
                         try
                         {
                             if (UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings.Remove(card.ClientKind))

@@ -27,6 +27,10 @@ public class ModelMappingReconcileSkipped
 
     [JsonPropertyName("reason")]
     public string Reason { get; set; } = "model_mapping.unknown_value";
+
+    // the upstream model of the skipped mapping (a failed connection's cleanup leaves those alone)
+    [JsonPropertyName("upstream_model")]
+    public string UpstreamModel { get; set; } = string.Empty;
 }
 
 public class ModelMappingReconcileResponse
