@@ -22,10 +22,10 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
     private readonly Func<string, bool>? _receiptModelMatches;
     private readonly Func<string?>? _currentCredential;
 
-    public string DisplayName => _displayName;
+    public string DisplayName => Tr(_displayName);
     public string I18nPrefix => _i18nPrefix;
     public string KeyName => _keyName;
-    public string BaseUrl => _baseUrl;
+    public string BaseUrl => Tr(_baseUrl);
     public string ConfigPath => _configPath;
 
     /// <summary>The client's onboarding kind, if it has one.</summary>
@@ -37,6 +37,14 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
         "codeX" => AiGatewayClientKinds.Codex,
         "claudeCode" => AiGatewayClientKinds.ClaudeCode,
         "openclaw" => AiGatewayClientKinds.OpenClaw,
+        // the Clients page's cards (AiGatewayClientsViewModel's constructor) name their kind by their language prefix
+        "AI.Clients.Claude" => "ClaudeCode",
+        "AI.Clients.Codex" => "Codex",
+        "AI.Clients.Qwen" => "QwenCode",
+        "AI.Clients.Kimi" => "KimiCli",
+        "AI.Clients.CodeBuddy" => "CodeBuddy",
+        "AI.Clients.OpenCode" => "OpenCode",
+        "AI.Clients.Crush" => "Crush",
         _ => I18nPrefix,
     };
 
@@ -50,6 +58,11 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(CanDisconnect))]
     [NotifyPropertyChangedFor(nameof(CanBatchSetup))]
     private AiClientTakeoverState _state = AiClientTakeoverState.NotConnected;
+
+    partial void OnStateChanged(AiClientTakeoverState value) => StateChanged?.Invoke();
+
+    /// <summary>Set by the Clients page: its connected count follows the cards' states.</summary>
+    internal Action? StateChanged { get; set; }
 
     [ObservableProperty]
     private bool _isBusy;
@@ -102,6 +115,31 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
         => _receiptModelMatches?.Invoke(expectedModel!) ?? string.IsNullOrWhiteSpace(expectedModel);
 
     internal string? CurrentCredential() => _currentCredential?.Invoke();
+
+    internal string Token() => CurrentCredential() ?? string.Empty;
+
+    public string ClientName => DisplayName;
+
+    // The key this client was connected with (the page's binding, saved in the UI settings).
+    private AiGatewayClientBinding? Binding =>
+        UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings.TryGetValue(ClientKind, out var binding) ? binding : null;
+
+    public string ManagedKeyId => Binding?.KeyId ?? string.Empty;
+    public string KeyId => ManagedKeyId;
+    public bool HasManagedKeyForTarget => ManagedKeyId.Length > 0;
+    public bool ManagedKeyIsCurrent => HasManagedKeyForTarget && CanDisconnect;
+
+    /// <summary>Set by the page when the gateway lists the bound key as revoked.</summary>
+    public bool ManagedKeyRevoked { get; set; }
+
+    /// <summary>A card has one option (no variants): no option name.</summary>
+    public string OptionName => string.Empty;
+
+    /// <summary>The name a new key for this client gets (the bound key's name when there is one).</summary>
+    public string TargetTokenName => Binding?.KeyName ?? $"{ClientKind}-{DateTime.Now:yyMMddHHmmss}";
+
+    /// <summary>The card is part of the batch setup shown.</summary>
+    public bool InBatchVisibleScope => IsBatchSelected;
 
     /// <summary>Per-card inline result / progress line; null clears it.</summary>
     [ObservableProperty]
@@ -166,6 +204,8 @@ public partial class AiGatewayClientCardViewModel : ObservableObject
 
     // Disconnect only applies while the client is connected to this gateway.
     public bool CanDisconnect => State is AiClientTakeoverState.Verified or AiClientTakeoverState.ConnectedUnverified;
+
+    public bool IsConnected => CanDisconnect;
 
     public bool CanBatchSetup => CanSetup || CanSwitch || (CanDisconnect && HasBatchManagedKey);
 

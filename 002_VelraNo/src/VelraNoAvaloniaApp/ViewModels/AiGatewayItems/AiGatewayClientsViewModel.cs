@@ -24,7 +24,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
             try {
                 await AiGatewayWriteGate.EnsureRuntimeFactAsync();
                 var writeLease = AiGatewayWriteGate.CaptureLease();
-                var guardReason = AiGatewayWriteGate.EvaluateLease(writeLease, forceAllowAny: false, treatUnknownAsFailed: false, userSpecifiedNonGateway: false);
+                var guardReason = AiGatewayWriteGate.EvaluateLease(writeLease);
                 if (guardReason != AiGatewayWriteBlockReason.None) {
                     ChangeErrorMessage = AiGatewayGatePrompt.Text(guardReason);
                     AiGatewayGatePrompt.Send(guardReason, this);
@@ -36,7 +36,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     return;
                 }
                 var selectedChannelIds = policy.ChannelIds.ToList();
-                if (_changingModels == null) {
+                if (changeKey == null) {
                     throw new InvalidOperationException("Model candidates are missing.");
                 }
 
@@ -46,7 +46,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
 
                 var selectedChannels = selectedChannelIds.ToHashSet(StringComparer.Ordinal);
                 var geminiClient = string.Equals(changeClient.ClientKind, AiGatewayCli.Gemini, StringComparison.Ordinal);
-                guardReason = AiGatewayWriteGate.EvaluateLease(writeLease, forceAllowAny: false, treatUnknownAsFailed: false, userSpecifiedNonGateway: false);
+                guardReason = AiGatewayWriteGate.EvaluateLease(writeLease);
                 if (guardReason != AiGatewayWriteBlockReason.None) {
                     ChangeErrorMessage = AiGatewayGatePrompt.Text(guardReason);
                     AiGatewayGatePrompt.Send(guardReason, this);
@@ -62,7 +62,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                         }
                     }
                     // 取当前这一轮底表的"删专属"候选
-                    var allowedChannels = _changingModels.AllowedChannels;
+                    var allowedChannels = changeKey.AllowedChannels;
                     var candidateChannels = allowedChannels is { Count: > 0 } && !allowedChannels.Contains("*")
                         ? allowedChannels.ToList()
                         : _changeChannels.Select(static c => c.Id).ToList();
@@ -70,7 +70,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     // 正规性检查走连通逻辑（AiGatewayAdminClient.PreviewRouteAsync）
                     var modelMappingCandidates = AiGatewayClientModelMappings.ResolveCandidateModels(
                         changeClient.ClientKind,
-                        _changingModels.AllowedModels,
+                        changeKey.AllowedModels,
                         _changeChannels.Where(c => selectedChannels.Contains(c.Id)));
                     foreach (var sourceModel in modelMappingCandidates) {
                         // 正规性检查：按真实解析优先级链预览路由
@@ -91,7 +91,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     }
 
                     try {
-                        await (_changeTokenUpdateAsync ?? AiGatewayAdminClient.UpdateTokenAsync)(_changeTokenId, BuildUpdateRequest(_changingModels, policy));
+                        await (tokenUpdater ?? ((id, request) => AiGatewayAdminClient.UpdateKeyAsync(id, request, writeLease)))(_changeTokenId, BuildRoutingUpdateRequest(changeKey, policy));
                     } catch (Exception) {
                         await BuildAndSetOnboardingDiagnosticsAsync();
                         throw;
@@ -99,7 +99,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                     changeClient?.SetMessage(Translate("ai_gateway.change_model.saved"), AiClientMessageLevel.Success);
                     IsChangingChannels = false;
                     _changeTokenId = null;
-                    _changingModels = null;
+                    changeKey = null;
                     changeClient = null;
                     changeDraftPolicy = null;
                     _changeChannels.Clear();
@@ -141,7 +141,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
             if (client == null || client.IsBusy) return;
             LastSetupReceipt = null;
             client.IsBusy = true;
-            client.SetMessage(null);
+            client.SetMessage(null, AiClientMessageLevel.Neutral);
             try {
                 SetupIsBatch = false;
                 foreach (var c in Clients) {
@@ -155,7 +155,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 _setupRoutingChannels = channels.Select(ToRoutingConnectChannel).ToList();
                 _setupLoadBalanceStrategy = routingSettingsTask.Result.LoadBalanceStrategy;
                 _setupClient = client;
-                SetPreflightState(client.ClientKind);
+                SetSetupClientKind(client.ClientKind);
                 SetupNewName = $"{client.ClientKind}-{DateTime.Now:yyMMddHHmmss}";
                 SetupUseAllChannels = false;
                 var defaultChannel = channels
@@ -179,7 +179,7 @@ namespace VelraNo.ViewModels.AiGatewayItems {
                 SetupPrimaryModel = string.Empty;
                 SetupSmallModel = null;
                 SetupModelListRaw = string.Empty;
-                RefreshAvailableSetupModels();
+                RefreshModelCandidates();
                 SetupTitle = string.Format(Translate("ai_gateway.connect.title_fmt"), client.DisplayName);
                 SetupHint = string.Format(Translate("ai_gateway.connect.hint_fmt"), client.ConfigPath, client.BaseUrl);
                 SetupErrorMessage = null;
