@@ -24,6 +24,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayStatisticsViewModel StatisticsVM { get; } = new();
     public AiGatewaySubscriptionAccountsViewModel SubscriptionAccountsVM { get; } = new();
     public AiGatewayKeysViewModel KeysVM { get; } = new();
+    public AiGatewayClientsViewModel ClientsVM { get; } = new();
     public AiGatewayUsageRecordsViewModel UsageRecordsVM { get; }
 
     [ObservableProperty]
@@ -47,6 +48,8 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
         KeysVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Keys, "key", "AI_GATEWAY_NAV_KEYS", KeysVM));
+        ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.RoutingStrategy);
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Clients, "person", "AI_GATEWAY_NAV_CLIENTS", ClientsVM));
         SelectedNavItem = NavItems[0];
     }
 
