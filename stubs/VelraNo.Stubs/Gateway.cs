@@ -256,12 +256,13 @@ public static partial class Gateway
         store.Write(_ => { store.Coll("requests").Add(record); return 0; });
     }
 
-    /// <summary>Cost from the channel's pricing for the model (USD per million tokens); 0 without pricing.</summary>
+    /// <summary>Cost from the pricing of the channel's provider for the model (USD per million tokens); 0 without pricing.</summary>
     private static double CostOf(Store store, string channelId, string model, (long Input, long Output)? usage)
     {
-        var price = store.All("pricing").FirstOrDefault(p => Str(p, "channel_id") == channelId && Str(p, "model") == model);
+        var provider = store.Find("channels", channelId) is { } channel ? Str(channel, "channel_type") : "";
+        var price = store.All("pricing").FirstOrDefault(p => Str(p, "provider") == provider && Str(p, "model") == model);
         return price is null || usage is null ? 0
-            : (usage.Value.Input * Dbl(price, "input_price") + usage.Value.Output * Dbl(price, "output_price")) / 1_000_000;
+            : (usage.Value.Input * Dbl(price, "input_cost_per_1m") + usage.Value.Output * Dbl(price, "output_cost_per_1m")) / 1_000_000;
     }
 
     // ---------------------------------------------------------------- shared helpers

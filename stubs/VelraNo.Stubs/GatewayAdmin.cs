@@ -95,10 +95,19 @@ public static partial class Gateway
             store.Read(_ => store.Find("channels", id)?.DeepClone().AsObject()) is { } c ? Results.Json(await ProbeAsync(upstream, c)) : NotFound("channel"));
         app.MapGet("/admin/channels/{id}/health-history", (string id, int? limit) => store.Read(_ => Results.Json(
             store.All("health").Where(h => Str(h, "channel_id") == id).Reverse().Take(limit ?? 5))));
-        app.MapGet("/admin/channels/{id}/model-pricing", (string id) => store.Read(_ => Results.Json(new
+        // one row per model of the channel, priced by the channel's provider (its type) and the model
+        app.MapGet("/admin/channels/{id}/model-pricing", (string id) => store.Read(_ => store.Find("channels", id) is not { } c ? NotFound("channel") : Results.Json(new
         {
             channel_id = id,
-            items = store.All("pricing").Where(p => Str(p, "channel_id") == id),
+            provider = Str(c, "channel_type"),
+            models = (c["models"] as JsonArray ?? new JsonArray()).Select(m => m!.GetValue<string>()).Select(m => new
+            {
+                model = m, in_allowlist = true, in_inventory = true,
+                pricing = store.All("pricing").FirstOrDefault(p => Str(p, "provider") == Str(c, "channel_type") && Str(p, "model") == m) is { } p
+                    ? new { id = Str(p, "id"), provider = Str(p, "provider"), input_cost_per_1m = Dbl(p, "input_cost_per_1m"),
+                            output_cost_per_1m = Dbl(p, "output_cost_per_1m"), enabled = true, price_source = "manual" }
+                    : null,
+            }),
         })));
         app.MapPost("/admin/pricing", async (HttpRequest r) => Results.Json(Create(store, "pricing", "price", await BodyAsync(r))));
         app.MapMethods("/admin/pricing/{id}", new[] { "PATCH" }, async (string id, HttpRequest r) =>

@@ -73,7 +73,7 @@ public class AiGatewayStatisticsTests
             // a price that makes one request cost $7 (3 input + 4 output tokens at $1 each)
             var pricing = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:11581/admin/pricing")
             {
-                Content = new StringContent($$"""{"channel_id":"{{channelId}}","model":"echo-1","input_price":1000000,"output_price":1000000}""", Encoding.UTF8, "application/json"),
+                Content = new StringContent($$"""{"provider":"openai","model":"echo-1","input_cost_per_1m":1000000,"output_cost_per_1m":1000000}""", Encoding.UTF8, "application/json"),
             };
             pricing.Headers.Authorization = new AuthenticationHeaderValue("Bearer", File.ReadAllText(Path.Combine(AppSettings.basePath, "Server", "AIGateway", "admin.token")).Trim());
             Assert.True((await AiGatewayAdminClient.TestSendOverride!(pricing)).IsSuccessStatusCode);

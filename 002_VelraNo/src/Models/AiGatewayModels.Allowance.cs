@@ -21,4 +21,8 @@ public partial class AiAllowance
     /// <summary>Whether the card shows a remaining-share bar (the fraction is known).</summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public bool HasRemainingBar => RemainingFraction != null;
+
+    /// <summary>The reading is the gateway's estimate, not the provider's figure (like a request's cost).</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("is_estimated")]
+    public bool IsEstimated { get; set; }
 }

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Linq;
 using System.Threading;
@@ -74,6 +75,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
             }
         }
 
+        [RelayCommand]
         private async Task DeleteChannelAsync(string channelId)
         {
             var confirmed = await _dialogService.ShowConfirmation(
@@ -124,6 +126,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
         /// Auto-discovers the models the selected service exposes. Because this call happens before a
         /// channel exists, the request carries the form's base URL and key explicitly.
         /// </summary>
+        [RelayCommand]
         private async Task DiscoverModelsAsync()
         {
             var provider = SelectedProvider?.Provider;

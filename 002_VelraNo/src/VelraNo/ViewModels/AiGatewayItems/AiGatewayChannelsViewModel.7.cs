@@ -84,6 +84,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         }
     }
 
+    [RelayCommand]
     private async Task TestSavedChannelRowAsync(AiChannelViewModel channel)
     {
         if (channel == null) return;

@@ -163,7 +163,8 @@ public partial class AiGatewayChannelsViewModel
     {
         if (reason == AiGatewayWriteBlockReason.None)
             return true;
-        ErrorMessage = LanguageManager.GetTranslatedText(AiGatewayWriteGate.MessageKey(reason));
+        ErrorMessage = AiGatewayGatePrompt.Text(reason);
+        AiGatewayGatePrompt.Send(reason, this);
         DebugLog.Log($"[AiGateway] channel write refused: {reason}", area ?? nameof(AiGatewayChannelsViewModel), DebugLog.SkipHeaderName);
         return false;
     }

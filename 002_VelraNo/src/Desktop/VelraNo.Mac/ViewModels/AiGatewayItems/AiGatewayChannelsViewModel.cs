@@ -61,7 +61,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     private AiGatewayClientSetupReceipt? _channelAgentApplyResult;
     [ObservableProperty]
     private string? _channelSheetTitleOverride;
-    private readonly AiGatewayOnboardingCompletionGate _onboardingCompletionGate = new();
+    private readonly AiGatewayOnboardingCompletionGate _onboardingCompletionGate = new(AiGatewayAdminClient.VerifyOnboardingAsync);
     private readonly AiGatewayClientsViewModel _clientsViewModel;
     private readonly AiGatewayKeysViewModel _keysViewModel;
     private bool _isFinishingChannelCreation;

@@ -235,7 +235,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
         DestinationProjectViewModel.ApplyChannelPrefill(channelId);
         if (IsProjectDestination && string.IsNullOrWhiteSpace(DestinationProjectViewModel.NewKeyName))
-            DestinationProjectViewModel.BeginAddKey();
+            DestinationProjectViewModel.BeginAddKeyCommand.Execute(null);
     }
 
     [RelayCommand]

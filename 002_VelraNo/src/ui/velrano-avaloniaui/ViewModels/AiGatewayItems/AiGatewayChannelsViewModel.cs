@@ -65,6 +65,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         }
     }
 
+    [RelayCommand]
     private async Task SaveChannelEditAsync()
     {
         ErrorMessage = null;
@@ -194,6 +195,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         }
     }
 
+    [RelayCommand]
     private async Task SaveModelPricingRowAsync(AiModelPricingRowViewModel? row)
     {
         if (row == null

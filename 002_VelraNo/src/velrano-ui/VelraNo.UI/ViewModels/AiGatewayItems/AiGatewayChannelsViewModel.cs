@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Input;
 using VelraNo.Helpers;
 using VelraNo.Services;
 using VelraNo.Models;
@@ -71,6 +72,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     }
   }
 
+  [RelayCommand]
   private async Task StartAddingChannelAsync()
   {
     if (!CanLeaveCurrentEditor()) {
