@@ -41,6 +41,10 @@ public static partial class Gateway
             {
                 return BadRequest("a channel needs a name and a base URL");
             }
+            if (!Uri.TryCreate(Str(body, "base_url").Trim(), UriKind.Absolute, out var url) || url.Scheme is not ("http" or "https"))
+            {
+                return Results.Json(new { error = "the endpoint could not be verified", reason = "endpoint_unverified" }, statusCode: 400);
+            }
             body["enabled"] ??= true;
             return Results.Json(ChannelView(Create(store, "channels", "ch", body)));
         });

@@ -241,13 +241,18 @@ public static partial class Gateway
             return store.Read(_ =>
             {
                 var route = Resolve(store, Str(b, "token_id"), "", Str(b, "protocol") is "" ? "openai" : Str(b, "protocol"), Str(b, "model"));
-                bool tokenOk = store.Find("tokens", Str(b, "token_id")) is { } t && Str(t, "status") == "active";
+                // a channel's own check (the Channels page) names no key
+                bool tokenOk = Str(b, "token_id") is "" ? Str(b, "channel_id") is not "" : store.Find("tokens", Str(b, "token_id")) is { } t && Str(t, "status") == "active";
                 bool channelOk = Str(b, "channel_id") is "" || store.Find("channels", Str(b, "channel_id")) is { } c && Usable(c);
                 string? error = !tokenOk ? "token_not_usable" : !channelOk ? "channel_not_usable" : route.Channel is null ? "no_channel" : null;
                 return Results.Json(new
                 {
                     request_id = NewId("verify"), verification_mode = "route_only",
-                    stages = new[] { new { stage = "key", ok = tokenOk }, new { stage = "channel", ok = channelOk }, new { stage = "route", ok = route.Channel is not null } },
+                    stages = new
+                    {
+                        reachable = new { status = channelOk ? "ok" : "failed" }, authenticated = new { status = tokenOk ? "ok" : "failed" },
+                        models = new { status = route.Channel is not null ? "ok" : "failed" }, generation = new { status = "skipped" },
+                    },
                     resolved_channel_id = route.Channel is null ? null : Str(route.Channel, "id"), resolved_model = route.Model, error_code = error,
                 });
             });

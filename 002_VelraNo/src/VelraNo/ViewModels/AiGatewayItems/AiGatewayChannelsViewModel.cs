@@ -514,7 +514,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     public bool NextEnabled => WizardStep switch
     {
         AiGatewayChannelWizardStep.Choose => SelectedProvider != null,
-        AiGatewayChannelWizardStep.Config => !string.IsNullOrWhiteSpace(NewChannelName)
+        AiGatewayChannelWizardStep.Config => !string.IsNullOrWhiteSpace(NewChannelName) && !NewChannelNameIsDuplicate
             && !string.IsNullOrWhiteSpace(NewChannelBaseUrl)
             && (TestResult?.Reachable ?? TestResult?.Success ?? true),
         _ => true,

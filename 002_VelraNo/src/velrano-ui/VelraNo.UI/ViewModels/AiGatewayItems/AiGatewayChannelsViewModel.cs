@@ -88,6 +88,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     LastCreatedChannelId = null;
     LastCreatedChannelName = null;
     _lastCreatedUsedManualGateway = false;
+    ResetProviderPicker();
     SelectedProvider = null;
     IsChinaRegion = true;
     NewChannelName = string.Empty;

@@ -211,7 +211,8 @@ public static partial class AiGatewayAdminClient
             HttpMethod.Post, "/admin/channels", AiGatewayRequestDirection.Expand, lease);
         message.Content = JsonContent.Create(req, options: JsonOpts);
         using var resp = await SendAsync(message);
-        resp.EnsureSuccessStatusCode();
+        if (!resp.IsSuccessStatusCode)
+            throw new AiGatewayAdminException((int)resp.StatusCode, await ReadAdminError(resp));
         return (await ReadJsonAsync<AiChannel>(resp))!;
     }
 
