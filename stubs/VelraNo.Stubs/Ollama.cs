@@ -12,7 +12,7 @@ using System.Text.Json;
 
 namespace VelraNo.Stubs;
 
-public static class Ollama
+public static partial class Ollama
 {
     public record Options(int Port, string Registry, string Models)
     {
@@ -104,6 +104,7 @@ public static class Ollama
         });
 
         app.MapGet("/api/tags", () => Results.Json(new { models = Installed(options.Models) }));
+        MapOpenAi(app, options);
 
         return app;
     }

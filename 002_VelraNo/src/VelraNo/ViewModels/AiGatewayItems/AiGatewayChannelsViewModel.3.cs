@@ -13,6 +13,15 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         RefreshWizardState();
     }
 
+    // the step panels, Back/Next and Next's state follow the step and the last test
+    partial void OnWizardStepChanged(int value) => RefreshWizardState();
+
+    partial void OnTestResultChanged(TestChannelResult? value)
+    {
+        RefreshWizardState();
+        OnPropertyChanged(nameof(TestResultText));
+    }
+
     partial void OnNewChannelNameChanged(string value)
     {
         if (!iuo)
