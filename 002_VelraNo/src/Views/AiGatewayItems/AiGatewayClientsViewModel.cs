@@ -20,10 +20,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 ? new List<string> {
                     AiGatewayConstants.AllChannelsSelectionSentinel
                   }
-                : AiGatewayKeysViewModel.SelectedChannelIds(SetupChannelChips));
+                : SetupChannelChips.Where(chip => chip.IsSelected).Select(chip => chip.Id).ToList());
         if (_setupClient == null
             || !string.Equals(
-                _setupClient.I18nPrefix,
+                _setupClient.ClientKind,
                 AiGatewayClientOrder.ClaudeCode,
                 StringComparison.Ordinal))
         {
@@ -99,7 +99,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void RebuildSetupChannelStates(
         IReadOnlyList<AiGatewayRoutingConnectChannel> candidates)
     {
-        jqa = candidates
+        _setupCandidateChannelIds = candidates
             .Select(channel => channel.Id)
             .ToList();
 
@@ -164,9 +164,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             onboardingCompletionGate = null;
         }
 
-        OnPropertyChanged(nameof(IsEditingClient));
-        OnPropertyChanged(nameof(IsPureGuideEdit));
-        RefreshClientBindingPresentation(setup.Card);
+        RefreshCardState(setup.Card);
         LastSetupReceipt = BuildSetupReceipt(
             [setup.Card],
             setup.RoutingPolicy,
@@ -178,7 +176,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             failure,
             failure == null ? null : SetupVerificationModel(setup.Card));
         IsSettingUpClient = false;
-        RefreshClientTakeoverState(true);
+        RefreshStates();
     }
 
     private string? SetupVerificationModel(AiGatewayClientCardViewModel card)
@@ -220,10 +218,10 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         integrationReceiptStore.Upsert(
             new AiGatewayIntegrationReceipt
             {
-                ClientKind = ToIntegrationClient(card.OnboardingKind.Value),
+                ClientKind = ToReceiptClientKind(card.OnboardingKind.Value),
                 ConfigPath = card.ConfigPath,
                 TokenId = tokenId,
-                CredentialFingerprint = ComputeTokenCredentialFingerprint(card.Token()),
+                CredentialFingerprint = ComputeCredentialFingerprint(card.Token()),
                 CreatedAt = DateTime.UtcNow.ToString(
                     "yyyy-MM-dd HH:mm:ss",
                     CultureInfo.InvariantCulture),
@@ -243,11 +241,11 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
         try
         {
-            integrationReceiptStore.Remove(ToIntegrationClient(card.OnboardingKind.Value));
+            integrationReceiptStore.Remove(ToReceiptClientKind(card.OnboardingKind.Value));
         }
         catch (Exception ex)
         {
-            DebugLog.Log(AppStrings.AiIntegrationReceiptLoadFailedPrefix.Get() + ex.Message);
+            DebugLog.Log(Translate(AppStrings.AiIntegrationReceiptLoadFailedPrefix) + ex.Message);
         }
         card.State = AiClientTakeoverState.ConnectedUnverified;
     }
@@ -260,19 +258,19 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         {
             var card = setup.Cards.First(item =>
                 string.Equals(item.ClientKind, outcome.ClientKind, StringComparison.Ordinal));
-            if (joc.TryGetValue(outcome.ClientKind, out var completion))
+            if (completionOutcomesByKeyId.TryGetValue(outcome.ClientKind, out var completion))
             {
                 ApplyClientResult(card, outcome.TokenId, outcome.WrittenModel, completion);
             }
 
-            RefreshClientBindingPresentation(card);
+            RefreshCardState(card);
         }
 
         var allSucceeded = failure == null
             && setup.Outcomes.Count > 0
             && setup.Outcomes.Count == setup.Cards.Count;
         var verificationModel = failure != null
-            ? setup.Outcomes.ElementAtOrDefault(job)?.WrittenModel
+            ? setup.Outcomes.ElementAtOrDefault(_onboardingIndex)?.WrittenModel
                 ?? setup.Outcomes.FirstOrDefault()?.WrittenModel
             : null;
         LastSetupReceipt = BuildSetupReceipt(
@@ -285,15 +283,13 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         if (failure == null)
         {
             _pendingRoutedSetup = null;
-            joa = null;
+            _onboardingTargets = null;
             onboardingCompletionGate?.Cancel();
             onboardingCompletionGate = null;
         }
 
-        OnPropertyChanged(nameof(IsEditingClient));
-        OnPropertyChanged(nameof(IsPureGuideEdit));
         IsSettingUpClient = false;
-        RefreshClientTakeoverState(true);
+        RefreshStates();
     }
 
     private string? ReceiptModel(
@@ -379,7 +375,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 + string.Join(AiGatewayClientValues.ModelListSeparator, list.Models),
             AiGatewayConnectService.SetupModelChoice.ClaudeTiers =>
                 Translate(AppStrings.AiSetupClaudeDecisionMapping),
-            _ => string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal)
+            _ => string.Equals(card.ClientKind, AiGatewayClientOrder.ClaudeCode, StringComparison.Ordinal)
                 ? AiGatewayClaudeRoutingAnalyzer.AnalyzeClaudeCodeRouting(
                         _setupRoutingChannels,
                         routingPolicy.ChannelIds,
@@ -405,7 +401,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         AiGatewayClientCardViewModel card,
         IReadOnlyList<string> channelIds)
     {
-        if (!string.Equals(card.ClientKind, AiGatewayClientOrder.Codex, StringComparison.Ordinal))
+        if (!string.Equals(card.ClientKind, AiGatewayClientOrder.ClaudeCode, StringComparison.Ordinal))
         {
             if (string.Equals(card.ClientKind, AiGatewayClientOrder.MultiModelClient, StringComparison.Ordinal))
             {

@@ -208,7 +208,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         SetupSmallModel = null;
         SetupModelListRaw = string.Empty;
         SetupModelCandidates = Array.Empty<string>();
-        RefreshSetupChannelChips(null);
+        RebuildChannelChips(Array.Empty<AiChannel>());
     }
 
     /// <summary>Projects a channel into the routing-connect shape used by the setup form.</summary>
@@ -685,7 +685,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
     }
 
-    public TokenInfo? ChangeKeySnapshot => _changeKeySnapshot;
+    public TokenInfo? ChangeKeySnapshot => changeKey;
 
     private void SetChangeRouteMode(string mode)
     {
@@ -761,9 +761,9 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     private void CancelChangeChannels()
     {
         IsChangingChannels = false;
-        _changeChannelsCard = null;
-        _changeKeySnapshot = null;
-        _changeChannelsKeyId = null;
+        changeClient = null;
+        changeKey = null;
+        _changeTokenId = null;
         changeDraftPolicy = null;
         _changeChannelsOriginalIds.Clear();
         ChangeRouteChannels.Clear();
@@ -793,6 +793,6 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
     public override void OnPageActivated()
     {
         base.OnPageActivated();
-        RefreshOnActivated();
+        RefreshStates();
     }
 }

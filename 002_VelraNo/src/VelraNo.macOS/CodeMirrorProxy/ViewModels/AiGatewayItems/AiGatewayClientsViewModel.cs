@@ -16,7 +16,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         {
             var keys = await tokenLoader();
             int managedCount = keys.Count(k =>
-                !k.Disabled && BatchClientModelConfigurator.IsManagedTokenName(k.Name));
+                k.Enabled && BatchClientModelConfigurator.IsManagedTokenName(k.Name));
             return managedCount + addingCount > 3;
         }
         catch (Exception exception)
@@ -34,7 +34,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         if (first == null)
             return;
 
-        await ShowSetupDialogAsync(first);
+        await GenerateConfigForClientAsync(first);
         if (!IsSettingUpClient)
             return;
 
@@ -63,7 +63,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         }
 
         SetupIsBatch = true;
-        ResetSetupForm(null);
+        ResetSetupForm(keepSetupErrorMessage: false);
         SetupTitle = Translate("ments.aiGateway.clients.batchSetup.title");
         SetupHint = Translate("ments.aiGateway.clients.batchSetup.hint");
         RefreshClientCapability();
@@ -80,7 +80,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         try
         {
             var keys = await tokenLoader();
-            var definition = FindClientDefinition(card.ClientKind);
+            var definition = FindBinding(card.ClientKind);
             TokenInfo? token = null;
             if (definition != null && !string.IsNullOrEmpty(definition.KeyId))
                 token = keys.FirstOrDefault(x => string.Equals(x.Id,
@@ -111,7 +111,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             }
 
             changeDraftPolicy = new AiGatewayRoutingPolicyDraft(token, channels, allowancesTask.Result, 0.1);
-            ApplySelectedLevelWeightControls();
+            RebuildChangeRouteChannels();
             _changeTokenId = token.Id;
             changeKey = token;
             changeClient = card;
@@ -175,7 +175,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 _setupLoadBalanceStrategy);
         }
 
-        if (route is RoutingConnectDecision.Refuse or RoutingConnectDecision.NoCandidates)
+        if (route is RoutingConnectDecision.Mixed or RoutingConnectDecision.NoCandidates)
         {
             SetupErrorMessage = route == RoutingConnectDecision.NoCandidates
                 ? Translate("ments.aiGateway.clients.noClaudeModelCandidates")

@@ -38,15 +38,15 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 {
                     if (await RetryRoutedSetupVerificationAsync())
                     {
-                        ApplyConnectReceipt(pendingRouted.Card, pendingRouted.Result, _onboardingVerifier.LastOutcome);
+                        ApplyClientResult(pendingRouted.Card, pendingRouted.Result, _onboardingVerifier.LastOutcome);
                         pendingRouted.Card.SetMessage(
                             Translate(daa.eqy.aGO() + pendingRouted.Card.I18nPrefix + daa.eqy.cZO()),
                             AiClientMessageLevel.Success);
-                        CompleteRoutedSetup(pendingRouted, true, null);
+                        CompleteClientSetup(pendingRouted, true, null);
                     }
                     else if (IsShowingSetupReceipt)
                     {
-                        CompleteRoutedSetup(pendingRouted, false, _onboardingVerifier?.LastOutcome);
+                        CompleteClientSetup(pendingRouted, false, _onboardingVerifier?.LastOutcome);
                     }
                 }
                 finally
@@ -65,9 +65,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
             if (_setupClient == null || _setupClient.IsBusy) return;
             SetupErrorMessage = null;
             var card = _setupClient;
-            if (!await EnsureSetupWriteLeaseAsync(1, setupWriteLease)) return;
+            if (!await EnsureGatewayReadyAsync(1, setupWriteLease)) return;
             var lease = setupWriteLease.Value;
-            AiRoutingPolicy? policy = _routingPolicyDraft?.ToRoutingPolicy();
+            AiRoutingPolicy? policy = _setupPolicyDraft?.ToRoutingPolicy();
             if (policy == null) return;
 
             AiGatewayConnectService.SetupKeyChoice keyChoice = new AiGatewayConnectService.SetupKeyChoice.CreateNewRouted(
@@ -99,9 +99,9 @@ namespace VelraNo.ViewModels.AiGatewayItems
                             AiGatewayConnectService.SetupKeyChoice.CreateNewRouted routed => routed.Name,
                             _ => string.Empty
                         };
-                        await PersistClientBindingAsync(card, result, keyName);
+                        await SaveClientBindingAsync(result, card, keyName);
 
-                        var routedSetup = new RoutedSetupAttempt(card, result, policy, modelChoice);
+                        var routedSetup = new SingleClientSetup(card, result, policy, modelChoice);
                         if (card.OnboardingKind.HasValue && !string.IsNullOrWhiteSpace(result.TokenId))
                         {
                             MarkOnboardingStarted(card);
@@ -134,18 +134,18 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
                             _pendingRoutedSetup = routedSetup;
                             var protocol = card.ClientKind == daa.eqy.aAk() ? daa.eqy.aHN() : daa.eqy.aHK();
-                            if (!await VerifyOnboardingAsync(result.TokenId, card.ClientKind, model, protocol))
+                            if (!await VerifyOnboardingTokenAsync(result.TokenId, model, protocol))
                             {
-                                CompleteRoutedSetup(routedSetup, false, _onboardingVerifier?.LastOutcome);
+                                CompleteClientSetup(routedSetup, false, _onboardingVerifier?.LastOutcome);
                                 return;
                             }
 
-                            ApplyConnectReceipt(card, result, _onboardingVerifier.LastOutcome);
-                            CompleteRoutedSetup(routedSetup, true, null);
+                            ApplyClientResult(card, result, _onboardingVerifier.LastOutcome);
+                            CompleteClientSetup(routedSetup, true, null);
                             return;
                         }
 
-                        CompleteRoutedSetup(routedSetup, false, null);
+                        CompleteClientSetup(routedSetup, false, null);
                     }
                 }
                 catch (Exception ex)
@@ -176,7 +176,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                     Protocol = operation.Protocol,
                     PerformGeneration = true
                 }, setupWriteLease.GetValueOrDefault());
-                RecordVerificationOutcome(outcome);
+                ApplyCompletionOutcome(outcome);
                 if (!outcome.Succeeded)
                 {
                     return false;
@@ -224,8 +224,8 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
                     var channels = await AiGatewayAdminClient.GetChannelsAsync();
                     _setupRoutingChannels = channels.Select(ToRoutingConnectChannel).ToList();
-                    RebuildRoutingChannelOptions();
-                    RefreshSetupSelectionState();
+                    RebuildRouteRows();
+                    RefreshModelCandidates();
                     if (failures > 0)
                     {
                         SetupErrorMessage = string.Format(Translate(daa.eqy.cZR()), failures);
@@ -260,6 +260,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                         result.Success);
                     if (result.Success)
                     {
+                        await _connectService.ReconcileAfterTakeoverAsync(card.ClientKind);
                         try
                         {
                             if (UISettingsService.Instance.Settings.Ai.AiGatewayClientBindings.Remove(card.ClientKind))
