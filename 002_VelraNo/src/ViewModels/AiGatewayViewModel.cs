@@ -17,6 +17,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public ObservableCollection<AiGatewayNavItem> NavItems { get; } = new();
 
     public AiGatewayEndpointsViewModel EndpointsVM { get; } = new();
+    public AiGatewayChannelsViewModel ChannelsVM { get; } = new();
     public AiGatewayRequestDiagnosticsViewModel RequestsVM { get; } = new();
     public AiGatewayRoutingStrategyViewModel RoutingStrategyVM { get; } = new();
     // route plans have no sub-page: the routing page shows them
@@ -40,6 +41,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         EndpointsVM.AdminPort = AiGatewayConfHelper.ReadAdminPort();
         EndpointsVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Channels, "server", "AI_GATEWAY_NAV_CHANNELS", ChannelsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.RoutingStrategy, "route", "AI_GATEWAY_NAV_ROUTING", RoutingStrategyVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Statistics, "chart", "AI_GATEWAY_NAV_STATISTICS", StatisticsVM));
@@ -50,6 +52,10 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Keys, "key", "AI_GATEWAY_NAV_KEYS", KeysVM));
         ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.RoutingStrategy);
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Clients, "person", "AI_GATEWAY_NAV_CLIENTS", ClientsVM));
+        // a new channel's next steps open the Clients, Keys and Subscription accounts pages with it
+        ChannelsVM.NavigateToClientSetup = id => { NavigateTo(AiGatewaySubPage.Clients); _ = ClientsVM.BeginDraftAsync(id); };
+        ChannelsVM.NavigateToProjectKey = id => { NavigateTo(AiGatewaySubPage.Keys); KeysVM.BeginDraft(id); };
+        ChannelsVM.NavigateToSubscriptionConnect = _ => NavigateTo(AiGatewaySubPage.SubscriptionAccounts);
         SelectedNavItem = NavItems[0];
     }
 
