@@ -52,7 +52,8 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Keys, "key", "AI_GATEWAY_NAV_KEYS", KeysVM));
         ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.RoutingStrategy);
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Clients, "person", "AI_GATEWAY_NAV_CLIENTS", ClientsVM));
-        // a new channel's next steps open the Clients, Keys and Subscription accounts pages with it
+        // a new channel's next steps: the add sheet's key/client step, or the Clients, Keys, Subscription accounts pages
+        ChannelsVM.AttachDestinationViewModels(ClientsVM, KeysVM);
         ChannelsVM.NavigateToClientSetup = id => { NavigateTo(AiGatewaySubPage.Clients); _ = ClientsVM.BeginDraftAsync(id); };
         ChannelsVM.NavigateToProjectKey = id => { NavigateTo(AiGatewaySubPage.Keys); KeysVM.BeginDraft(id); };
         ChannelsVM.NavigateToSubscriptionConnect = _ => NavigateTo(AiGatewaySubPage.SubscriptionAccounts);

@@ -14,7 +14,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     }
 
     // the step panels, Back/Next and Next's state follow the step and the last test
-    partial void OnWizardStepChanged(int value) => RefreshWizardState();
+    partial void OnWizardStepChanged(int value)
+    {
+        RefreshWizardState();
+        OnPropertyChanged(nameof(IsDestinationApplyStep));
+    }
 
     partial void OnTestResultChanged(TestChannelResult? value)
     {
