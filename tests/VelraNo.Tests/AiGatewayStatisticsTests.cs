@@ -18,7 +18,7 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class AiGatewayStatisticsTests
 {
-    private static async Task<HttpStatusCode> SendAsync(int proxy, string token, string model)
+    internal static async Task<HttpStatusCode> SendAsync(int proxy, string token, string model)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{proxy}/v1/chat/completions")
         {

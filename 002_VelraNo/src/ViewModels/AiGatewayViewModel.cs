@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using VelraNo.ConfigHelper;
+using VelraNo.Helpers;
+using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.ViewModels.AiGatewayItems;
 
@@ -27,6 +29,9 @@ public partial class AiGatewayViewModel : ViewModelBase
     public AiGatewayKeysViewModel KeysVM { get; } = new();
     public AiGatewayClientsViewModel ClientsVM { get; } = new();
     public AiGatewayUsageRecordsViewModel UsageRecordsVM { get; }
+    public AiGatewayOverviewViewModel OverviewVM { get; } = new();
+    public AiGatewayMonitoringViewModel MonitoringVM { get; } = new();
+    public AiGatewayAccessManagementViewModel AccessManagementVM { get; }
 
     [ObservableProperty]
     private AiGatewayNavItem? _selectedNavItem;
@@ -40,6 +45,21 @@ public partial class AiGatewayViewModel : ViewModelBase
         EndpointsVM.ProxyPort = AiGatewayConfHelper.ReadProxyPort();
         EndpointsVM.AdminPort = AiGatewayConfHelper.ReadAdminPort();
         EndpointsVM.NavigateRequest = NavigateTo;
+        // Overview: its sheets take the Channels, Clients and Keys view models made ready for the row it was opened on
+        OverviewVM.NavigateRequest = NavigateTo;
+        OverviewVM.NavigateToRequests = NavigateToRequests;
+        OverviewVM.NavigateSuggestedAction = NavigateSuggestedAction;
+        OverviewVM.PrepareAddChannelEditor = async () => { await ChannelsVM.StartAddingChannelCommand.ExecuteAsync(null); return ChannelsVM; };
+        OverviewVM.PrepareChannelEditor = async id => { await ChannelsVM.OpenChannelByIdAsync(id ?? string.Empty); return ChannelsVM; };
+        OverviewVM.PrepareClientRouteEditor = async kind => { await ClientsVM.ShowChangeChannelsForClientAsync(kind ?? string.Empty); return ClientsVM; };
+        OverviewVM.PrepareProjectKeyEditor = async tokenId =>
+        {
+            await KeysVM.LoadKeys();
+            if (KeysVM.Keys.FirstOrDefault(k => k.Id == tokenId) is { } key) KeysVM.SelectKeyCommand.Execute(key);
+            else await KeysVM.BeginAddKeyCommand.ExecuteAsync(null);
+            return KeysVM;
+        };
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Overview, "home", "AI_GATEWAY_NAV_OVERVIEW", OverviewVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Endpoints, "link", "AI_GATEWAY_NAV_ENDPOINTS", EndpointsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Channels, "server", "AI_GATEWAY_NAV_CHANNELS", ChannelsVM));
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Requests, "list", "AI_GATEWAY_NAV_REQUESTS", RequestsVM));
@@ -50,13 +70,23 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.SubscriptionAccounts, "person", "AI_GATEWAY_NAV_SUBSCRIPTION_ACCOUNTS", SubscriptionAccountsVM));
         KeysVM.NavigateRequest = NavigateTo;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Keys, "key", "AI_GATEWAY_NAV_KEYS", KeysVM));
-        ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.RoutingStrategy);
+        ClientsVM.NavigateToChannels = () => NavigateTo(AiGatewaySubPage.Channels);
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Clients, "person", "AI_GATEWAY_NAV_CLIENTS", ClientsVM));
         // a new channel's next steps: the add sheet's key/client step, or the Clients, Keys, Subscription accounts pages
         ChannelsVM.AttachDestinationViewModels(ClientsVM, KeysVM);
         ChannelsVM.NavigateToClientSetup = id => { NavigateTo(AiGatewaySubPage.Clients); _ = ClientsVM.BeginDraftAsync(id); };
         ChannelsVM.NavigateToProjectKey = id => { NavigateTo(AiGatewaySubPage.Keys); KeysVM.BeginDraft(id); };
         ChannelsVM.NavigateToSubscriptionConnect = _ => NavigateTo(AiGatewaySubPage.SubscriptionAccounts);
+        ChannelsVM.NavigateRequest = NavigateTo;
+        ChannelsVM.NavigateToRequests = NavigateToRequests;
+        ClientsVM.NavigateToRequests = NavigateToRequests;
+        RequestsVM.NavigateSuggestedAction = NavigateSuggestedAction;
+        MonitoringVM.NavigateRequest = NavigateTo;
+        MonitoringVM.NavigateSuggestedAction = NavigateSuggestedAction;
+        MonitoringVM.OpenChannelRequested = id => { NavigateTo(AiGatewaySubPage.Channels); _ = ChannelsVM.OpenChannelByIdAsync(id); };
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Monitoring, "pulse", "AI_GATEWAY_NAV_MONITORING", MonitoringVM));
+        AccessManagementVM = new AiGatewayAccessManagementViewModel(ClientsVM, KeysVM);
+        NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.AccessManagement, "key", "AI_GATEWAY_NAV_ACCESS_MANAGEMENT", AccessManagementVM));
         SelectedNavItem = NavItems[0];
     }
 
@@ -65,6 +95,37 @@ public partial class AiGatewayViewModel : ViewModelBase
         var item = NavItems.FirstOrDefault(i => i.Page == page);
         if (item != null)
             SelectedNavItem = item;
+    }
+
+    private void NavigateToRequests(AiRequestNavigation navigation)
+    {
+        RequestsVM.ApplyNavigation(navigation);
+        NavigateTo(AiGatewaySubPage.Requests);
+    }
+
+    // a diagnosis' suggested action opens the page where it is done
+    private void NavigateSuggestedAction(AiRequestSuggestedAction action)
+    {
+        switch (action.Action)
+        {
+            case Common.AiGatewayDiagnosticSuggestedActionProviderDetails:
+                NavigateTo(AiGatewaySubPage.Channels);
+                if (!string.IsNullOrEmpty(action.TargetId)) _ = ChannelsVM.OpenChannelByIdAsync(action.TargetId);
+                break;
+            case Common.AiGatewayDiagnosticSuggestedActionTestRoute:
+                NavigateTo(AiGatewaySubPage.RoutingStrategy);
+                break;
+            case Common.AiGatewayDiagnosticSuggestedActionSwitchClientFormat:
+                NavigateTo(AiGatewaySubPage.Clients);
+                break;
+            case Common.AiGatewayDiagnosticSuggestedActionCheckBudget:
+                NavigateTo(AiGatewaySubPage.Statistics);
+                break;
+            case Common.AiGatewayDiagnosticSuggestedActionInspectPromptFeature:
+            case Common.AiGatewayDiagnosticSuggestedActionOpenRequestLog:
+                NavigateTo(AiGatewaySubPage.Requests);
+                break;
+        }
     }
 
     partial void OnSelectedNavItemChanged(AiGatewayNavItem? oldValue, AiGatewayNavItem? newValue)

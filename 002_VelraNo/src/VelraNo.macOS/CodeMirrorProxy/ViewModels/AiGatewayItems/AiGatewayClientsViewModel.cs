@@ -231,7 +231,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
             selectedClientKinds));
     }
 
-    private async Task<bool> ShowChangeChannelsForClientAsync(string clientKind)
+    internal async Task<bool> ShowChangeChannelsForClientAsync(string clientKind)
     {
         var card = Clients.FirstOrDefault(c => c.ClientKind == clientKind);
         if (card == null)

@@ -125,7 +125,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
   }
 
   // Reloads the channel list and opens the channel with the given id in the editor.
-  private async Task<bool> OpenChannelByIdAsync(string channelId)
+  internal async Task<bool> OpenChannelByIdAsync(string channelId)
   {
     if (string.IsNullOrWhiteSpace(channelId)) {
       return false;

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace VelraNo.Views.AiGatewayItems;
+
+public partial class AiGatewayAccessManagementView : UserControl
+{
+    public AiGatewayAccessManagementView()
+    {
+        InitializeComponent();
+    }
+}
