@@ -19,10 +19,10 @@ namespace VelraNo.Tests;
 
 public class AiGatewayChannelsTests
 {
-    /// <summary>The page, opened on the gateway with nothing in it, and its add wizard filled for the echo upstream.</summary>
-    private static async Task<AiGatewayChannelsViewModel> PageWithDraftAsync(string baseUrl, string name)
+    /// <summary>The page as the hub makes it, opened on the gateway, and its add wizard filled for the echo upstream.</summary>
+    private static async Task<AiGatewayChannelsViewModel> PageWithDraftAsync(string baseUrl, string name, AiGatewayChannelsViewModel? page = null)
     {
-        var vm = new AiGatewayChannelsViewModel();
+        var vm = page ?? new VelraNo.ViewModels.AiGatewayViewModel().ChannelsVM;
         vm.OnPageActivated();
         await Until(() => !vm.IsLoading);
         await vm.StartAddingChannelCommand.ExecuteAsync(null);
@@ -45,6 +45,24 @@ public class AiGatewayChannelsTests
             await Task.Delay(50);
         }
         await command.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    /// <summary>A channel added from the hub's Channels page goes on to the Clients page's setup with that channel chosen.</summary>
+    [AvaloniaFact]
+    public async Task A_new_channel_opens_the_client_setup_with_it_chosen()
+    {
+        await WithGateway("1.5.0", async (_, upstream) =>
+        {
+            SignIn(true);
+            await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            var hub = new VelraNo.ViewModels.AiGatewayViewModel();
+            var vm = await PageWithDraftAsync(upstream, "second", hub.ChannelsVM);
+            await Confirming(vm.SaveNewChannelCommand.ExecuteAsync(null));
+            Assert.Null(vm.ErrorMessage);
+            var created = (await AiGatewayAdminClient.GetChannelsAsync()).Single(c => c.Name == "second");
+            await Until(() => hub.ClientsVM.SetupRouteChannels.Any(r => r.IsSelected && r.Id == created.Id));
+            Assert.True(vm.IsDestinationApplyStep && hub.ClientsVM.IsSettingUpClient);
+        });
     }
 
     /// <summary>

@@ -127,6 +127,7 @@ public partial class AiGatewayChannelsViewModel
         SetChannelDestination(destination);
         _destinationApplyPending = true;
         WizardStep = AiGatewayChannelWizardStep.DestinationApply;
+        _ = BeginDestinationDraftAsync(channelId);
     }
 
     private static string NormalizeChannelType(string? channelType) =>

@@ -88,6 +88,10 @@ public partial class AiGatewayClientsViewModel
 
         await GenerateConfigForClientAsync(card);
         _setupPolicyDraft?.SetSelected(true, channelId);
+        RebuildRouteRows();
+        RefreshModelCandidates();
+        RefreshSetupRoutingDecision();
+        NotifyConfirmCanExecuteChanged();
     }
 
     /// <summary>Connects the client of the open setup sheet: creates its gateway key and writes its config.</summary>
