@@ -47,9 +47,23 @@ public class AiGatewayChannelsTests
         await command.WaitAsync(TimeSpan.FromSeconds(30));
     }
 
-    /// <summary>A channel added from the hub's Channels page goes on to the Clients page's setup with that channel chosen.</summary>
+    /// <summary>A channel added from the hub's Channels page goes on to the Clients page's setup with that channel chosen; the client's Connect ends on the receipt, Done closes the workflow.</summary>
     [AvaloniaFact]
-    public async Task A_new_channel_opens_the_client_setup_with_it_chosen()
+    public async Task A_new_channel_opens_the_client_setup_with_it_chosen_and_ends_on_its_receipt()
+    {
+        var savedHome = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("velrano-home").FullName);
+        try
+        {
+            await ClientWorkflowAsync();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", savedHome);
+        }
+    }
+
+    private static async Task ClientWorkflowAsync()
     {
         await WithGateway("1.5.0", async (_, upstream) =>
         {
@@ -62,6 +76,10 @@ public class AiGatewayChannelsTests
             var created = (await AiGatewayAdminClient.GetChannelsAsync()).Single(c => c.Name == "second");
             await Until(() => hub.ClientsVM.SetupRouteChannels.Any(r => r.IsSelected && r.Id == created.Id));
             Assert.True(vm.IsDestinationApplyStep && hub.ClientsVM.IsSettingUpClient);
+            await hub.ClientsVM.ConfirmSetupClientCommand.ExecuteAsync(null);
+            Assert.True(vm.IsWorkflowReceiptStep);
+            vm.FinishApplyStepToCodeCommand.Execute(null);
+            Assert.False(vm.IsAddingChannel);
         });
     }
 

@@ -18,6 +18,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     {
         RefreshWizardState();
         OnPropertyChanged(nameof(IsDestinationApplyStep));
+        OnPropertyChanged(nameof(IsWorkflowReceiptStep));
     }
 
     partial void OnTestResultChanged(TestChannelResult? value)
