@@ -119,7 +119,7 @@ public class AiGatewayClientsKeysTests
     [AvaloniaFact]
     public async Task Keys_page_creates_lists_and_revokes_keys_and_refuses_a_fourth_on_the_free_plan()
     {
-        await WithGateway("1.5.0", async (_, upstream) =>
+        await WithGateway("1.5.0", async (proxy, upstream) =>
         {
             var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
             desktop.MainWindow!.Show();
@@ -138,6 +138,10 @@ public class AiGatewayClientsKeysTests
             var made = Assert.Single(await AiGatewayAdminClient.GetKeysAsync());
             Assert.Equal((await AiGatewayAdminClient.GetKeyPlaintextAsync(made.Id))!.Token, vm.NewKeyReceipt!.Plaintext);
             Assert.Equal("cli", Assert.Single(vm.Keys).Name);
+            // the list shows each key's recorded requests
+            await AiGatewayStatisticsTests.SendAsync(proxy, vm.NewKeyReceipt.Plaintext!, "echo-1");
+            vm.OnPageActivated();
+            await Until(() => vm.Keys.Single().TotalRequests == 1);
 
             foreach (var name in new[] { "two", "three" })
                 await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = name }, AiGatewayWriteGate.CaptureLease());

@@ -87,6 +87,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
                         Keys.Add(item);
                     }
                     OnPropertyChanged(nameof(Keys));
+                    await EnrichAccessKeyBreakdownsAsync(new List<string>(), new List<string>(), new AiRoutingPolicy(), _tokenId ?? string.Empty);
                 }
                 catch (Exception ex)
                 {
