@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text.Json;
 using System.Threading.Tasks;
 using VelraNo.Models;
 
@@ -214,29 +212,11 @@ public static class RouteMessages
     /// <summary>The tier models Claude Code's settings name (env ANTHROPIC_DEFAULT_*_MODEL), when it has them.</summary>
     public static ClaudeTierModels? ReadClaudeCodeTierModels()
     {
-        var path = new AiGatewayConnectService().ClaudeConfigPath;
-        if (!File.Exists(path))
-        {
-            return null;
-        }
-
-        try
-        {
-            using var doc = JsonDocument.Parse(File.ReadAllText(path));
-            if (!doc.RootElement.TryGetProperty("env", out var env))
-            {
-                return null;
-            }
-
-            string? Read(string name) => env.TryGetProperty(name, out var value) ? value.GetString() : null;
-            var tiers = new ClaudeTierModels(Read("ANTHROPIC_DEFAULT_OPUS_MODEL"), Read("ANTHROPIC_DEFAULT_SONNET_MODEL"),
-                Read("ANTHROPIC_DEFAULT_HAIKU_MODEL"));
-            return tiers is { Opus: null, Sonnet: null, Haiku: null } ? null : tiers;
-        }
-        catch (JsonException)
-        {
-            return null;
-        }
+        var env = new ClaudeSettingsStore().Env();
+        string? Read(string name) => AiClientJsonFile.Str(env?[name]);
+        var tiers = new ClaudeTierModels(Read("ANTHROPIC_DEFAULT_OPUS_MODEL"), Read("ANTHROPIC_DEFAULT_SONNET_MODEL"),
+            Read("ANTHROPIC_DEFAULT_HAIKU_MODEL"));
+        return tiers is { Opus: null, Sonnet: null, Haiku: null } ? null : tiers;
     }
 }
 

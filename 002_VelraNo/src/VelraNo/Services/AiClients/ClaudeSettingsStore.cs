@@ -20,7 +20,10 @@ public sealed class ClaudeSettingsStore
     public string ClaudeDir => Path.Combine(_homeDir, ".claude");
     public string SettingsPath => Path.Combine(ClaudeDir, "settings.json");
 
-    private string? EnvValue(string key) => AiClientJsonFile.Str((AiClientJsonFile.TryLoad(SettingsPath)?[EnvKey] as JsonObject)?[key]);
+    // the settings' env object (null when the file is missing or unreadable)
+    internal JsonObject? Env() => AiClientJsonFile.TryLoad(SettingsPath)?[EnvKey] as JsonObject;
+
+    private string? EnvValue(string key) => AiClientJsonFile.Str(Env()?[key]);
 
     public string? CurrentBaseUrl() => EnvValue(BaseUrlKey);
 
