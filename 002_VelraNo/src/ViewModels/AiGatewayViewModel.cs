@@ -83,7 +83,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         RequestsVM.NavigateSuggestedAction = NavigateSuggestedAction;
         MonitoringVM.NavigateRequest = NavigateTo;
         MonitoringVM.NavigateSuggestedAction = NavigateSuggestedAction;
-        MonitoringVM.OpenChannelRequested = id => { NavigateTo(AiGatewaySubPage.Channels); _ = ChannelsVM.OpenChannelByIdAsync(id); };
+        MonitoringVM.OpenChannelRequested = OpenChannel;
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.Monitoring, "pulse", "AI_GATEWAY_NAV_MONITORING", MonitoringVM));
         AccessManagementVM = new AiGatewayAccessManagementViewModel(ClientsVM, KeysVM);
         NavItems.Add(new AiGatewayNavItem(AiGatewaySubPage.AccessManagement, "key", "AI_GATEWAY_NAV_ACCESS_MANAGEMENT", AccessManagementVM));
@@ -103,14 +103,21 @@ public partial class AiGatewayViewModel : ViewModelBase
         NavigateTo(AiGatewaySubPage.Requests);
     }
 
+    // the Channels page with the channel's editor open
+    private void OpenChannel(string channelId)
+    {
+        NavigateTo(AiGatewaySubPage.Channels);
+        _ = ChannelsVM.OpenChannelByIdAsync(channelId);
+    }
+
     // a diagnosis' suggested action opens the page where it is done
     private void NavigateSuggestedAction(AiRequestSuggestedAction action)
     {
         switch (action.Action)
         {
             case Common.AiGatewayDiagnosticSuggestedActionProviderDetails:
-                NavigateTo(AiGatewaySubPage.Channels);
-                if (!string.IsNullOrEmpty(action.TargetId)) _ = ChannelsVM.OpenChannelByIdAsync(action.TargetId);
+                if (string.IsNullOrEmpty(action.TargetId)) NavigateTo(AiGatewaySubPage.Channels);
+                else OpenChannel(action.TargetId);
                 break;
             case Common.AiGatewayDiagnosticSuggestedActionTestRoute:
                 NavigateTo(AiGatewaySubPage.RoutingStrategy);
