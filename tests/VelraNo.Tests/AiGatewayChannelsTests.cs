@@ -68,7 +68,8 @@ public class AiGatewayChannelsTests
         await WithGateway("1.5.0", async (_, upstream) =>
         {
             SignIn(true);
-            await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            var first = await AiGatewayAdminClient.CreateChannelAsync(Channel(upstream), AiGatewayWriteGate.CaptureLease());
+            await AiGatewayAdminClient.TestSavedChannelAsync(first.Id, AiGatewayWriteGate.CaptureLease());
             var hub = new VelraNo.ViewModels.AiGatewayViewModel();
             var vm = await PageWithDraftAsync(upstream, "second", hub.ChannelsVM);
             await Confirming(vm.SaveNewChannelCommand.ExecuteAsync(null));
@@ -76,9 +77,19 @@ public class AiGatewayChannelsTests
             var created = (await AiGatewayAdminClient.GetChannelsAsync()).Single(c => c.Name == "second");
             await Until(() => hub.ClientsVM.SetupRouteChannels.Any(r => r.IsSelected && r.Id == created.Id));
             Assert.True(vm.IsDestinationApplyStep && hub.ClientsVM.IsSettingUpClient);
+            // the tested channel reads as active in the setup's route rows
+            Assert.Equal(LanguageManager.GetTranslatedText("ai.routing.channel.status.active"),
+                hub.ClientsVM.SetupRouteChannels.Single(r => r.Id == first.Id).StatusText);
             await hub.ClientsVM.ConfirmSetupClientCommand.ExecuteAsync(null);
             Assert.True(vm.IsWorkflowReceiptStep);
             vm.FinishApplyStepToCodeCommand.Execute(null);
+            Assert.False(vm.IsAddingChannel);
+
+            // the setup's own Cancel on a next channel's destination step leaves the workflow
+            vm = await PageWithDraftAsync(upstream, "third", vm);
+            await Confirming(vm.SaveNewChannelCommand.ExecuteAsync(null));
+            await Until(() => vm.IsDestinationApplyStep && hub.ClientsVM.IsSettingUpClient);
+            hub.ClientsVM.CancelSetupClientCommand.Execute(null);
             Assert.False(vm.IsAddingChannel);
         });
     }
@@ -107,6 +118,7 @@ public class AiGatewayChannelsTests
 
             await vm.TestSavedChannelRowCommand.ExecuteAsync(row);
             Assert.True(row.RowTestSucceeded);
+            Assert.Equal(LanguageManager.GetTranslatedText("ai-gateway-channels-status-healthy"), row.LocalizedHealthStatus);
 
             vm.OpenEditChannelCommand.Execute(row);
             vm.EditWeight = 5;

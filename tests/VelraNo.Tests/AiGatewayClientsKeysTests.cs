@@ -138,10 +138,17 @@ public class AiGatewayClientsKeysTests
             var made = Assert.Single(await AiGatewayAdminClient.GetKeysAsync());
             Assert.Equal((await AiGatewayAdminClient.GetKeyPlaintextAsync(made.Id))!.Token, vm.NewKeyReceipt!.Plaintext);
             Assert.Equal("cli", Assert.Single(vm.Keys).Name);
-            // the list shows each key's recorded requests
+            // the list shows each key's recorded requests: the row tells its view when the count arrives
             await AiGatewayStatisticsTests.SendAsync(proxy, vm.NewKeyReceipt.Plaintext!, "echo-1");
+            var shown = new List<string?>();
+            vm.Keys.CollectionChanged += (_, e) =>
+            {
+                foreach (AiGatewayTokenItem row in e.NewItems ?? Array.Empty<AiGatewayTokenItem>())
+                    row.PropertyChanged += (_, p) => { if (p.PropertyName == nameof(AiGatewayTokenItem.RequestCountText)) shown.Add(row.RequestCountText); };
+            };
             vm.OnPageActivated();
-            await Until(() => vm.Keys.Single().TotalRequests == 1);
+            await Until(() => shown.Count > 0);
+            Assert.Contains("1", shown.Last());
 
             foreach (var name in new[] { "two", "three" })
                 await AiGatewayAdminClient.CreateTokenAsync(new CreateTokenRequest { Name = name }, AiGatewayWriteGate.CaptureLease());

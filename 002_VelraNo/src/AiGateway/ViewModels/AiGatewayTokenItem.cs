@@ -88,7 +88,9 @@ public partial class AiGatewayTokenItem : ObservableObject
         }
     }
 
-    public long TotalRequests { get; set; }
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(RequestCountText))]
+    private long _totalRequests;
     public string RequestCountText => string.Format(System.Globalization.CultureInfo.CurrentCulture,
         VelraNo.Helpers.LanguageManager.GetTranslatedText("admin-ai-gateway-keys-requests-count"),
         TotalRequests);

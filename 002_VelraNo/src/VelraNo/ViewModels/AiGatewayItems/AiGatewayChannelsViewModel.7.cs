@@ -93,6 +93,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         {
             var r = await AiGatewayAdminClient.TestSavedChannelAsync(channel.Id, AiGatewayWriteGate.CaptureLease());
             channel.RowTestSucceeded = r.Success;
+            // the gateway records the test as the channel's health: the row shows it without a reload
+            channel.HealthStatus = r.Success ? Common.AiGatewayChannelDerivedStatusHealthy : Common.AiGatewayChannelDerivedStatusUnhealthy;
             channel.RowTestDisplay = r.Success
                 ? r.LatencyMs.HasValue
                     ? $"{r.LatencyMs.Value} ms"

@@ -232,6 +232,11 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             && DestinationClientsViewModel?.LastSetupReceipt is { } setupReceipt
             && !_suppressPersistentReceiptCapture)
             RestoreApplyStepAfterCancel(setupReceipt, null);
+        // the sheet's own Cancel (setup closed without a receipt) leaves the channel workflow, as its ✕ does
+        else if (IsDestinationApplyStep && IsClientDestination && !_suppressApplyCancelOnDestinationSwitch
+            && e.PropertyName == nameof(AiGatewayClientsViewModel.IsSettingUpClient)
+            && DestinationClientsViewModel?.IsSettingUpClient == false)
+            CancelAddChannelCommand.Execute(null);
     }
 
     private void OnDestinationProjectPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -244,6 +249,10 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
             && e.PropertyName == nameof(AiGatewayKeysViewModel.NewKeyReceipt)
             && DestinationProjectViewModel?.NewKeyReceipt is { } keyReceipt)
             RestoreApplyStepAfterCancel(null, keyReceipt);
+        else if (IsDestinationApplyStep && IsProjectDestination && !_suppressApplyCancelOnDestinationSwitch
+            && e.PropertyName == nameof(AiGatewayKeysViewModel.IsAddingKey)
+            && DestinationProjectViewModel?.IsAddingKey == false)
+            CancelAddChannelCommand.Execute(null);
     }
 
     // MARK: - Channel metrics panel

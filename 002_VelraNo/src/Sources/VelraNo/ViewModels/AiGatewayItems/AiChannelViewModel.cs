@@ -28,7 +28,8 @@ public partial class AiChannelViewModel : ObservableObject
     public string BaseUrl { get; set; }
     public int Priority { get; set; }
     public int Weight { get; set; }
-    public string HealthStatus { get; set; }
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(LocalizedHealthStatus), nameof(HealthBrush), nameof(HealthTextBrush), nameof(HealthCheckDisplay))]
+    private string _healthStatus;
 
     /// <summary>Server-derived status key; the health helpers fall back to <see cref="HealthStatus"/>.</summary>
     public string DerivedStatus { get; set; }

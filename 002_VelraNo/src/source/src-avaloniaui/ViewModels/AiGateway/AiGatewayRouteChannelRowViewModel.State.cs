@@ -1,3 +1,4 @@
+using VelraNo.Helpers;
 using VelraNo.Models;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
@@ -16,9 +17,18 @@ public partial class AiGatewayRouteChannelRowViewModel
         ProviderIconName = state.ChannelType;
         IsAvailable = state.Enabled;
         _isSelected = state.IsSelected;
-        StatusText = GetStatusLabel(state.DisplayStatus);
-        StatusBrush = CreateStatusBrush(state.DisplayStatus);
-        StatusTextBrush = CreateStatusTextBrush(state.DisplayStatus);
+        // the channel's health (derived_status / health_status) in the row's status kinds
+        var statusKind = state.DisplayStatus switch
+        {
+            Common.AiGatewayChannelDerivedStatusHealthy => "active",
+            Common.AiGatewayChannelDerivedStatusDegraded => "warning",
+            Common.AiGatewayChannelDerivedStatusUnhealthy => "error",
+            Common.AiGatewayChannelDerivedStatusDisabled => "info",
+            var kind => kind
+        };
+        StatusText = GetStatusLabel(statusKind);
+        StatusBrush = CreateStatusBrush(statusKind);
+        StatusTextBrush = CreateStatusTextBrush(statusKind);
         HasAllowance = HasAllowanceData(state.PrimaryAllowance);
         IsAllowanceKnown = HasAllowance;
         AllowancePercent = (state.PrimaryAllowance?.RemainingFraction ?? 0) * 100;
