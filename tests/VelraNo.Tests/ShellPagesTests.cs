@@ -3,9 +3,11 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using CommunityToolkit.Mvvm.Messaging;
 using VelraNo.Helpers;
 using VelraNo.Models;
 using VelraNo.Models.Hardware;
+using VelraNo.ReferenceMessages;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
@@ -150,5 +152,17 @@ public class ShellPagesTests
         Assert.Equal("MinIO", cos.Service!.DisplayName);
         Assert.Equal("Meilisearch", new SearchViewModel().Service!.DisplayName);
         Assert.Equal("Mailpit", new MailViewModel().Service!.DisplayName);
+    }
+
+    [AvaloniaFact]
+    public void A_site_change_before_any_service_change_leaves_the_Email_COS_and_Search_pages_as_they_are()
+    {
+        StartDatabase();
+        var pages = (new MailViewModel(), new CosViewModel(), new SearchViewModel());
+        // as a site's save, pause/start or delete sends it; each page's service commands hear it
+        WeakReferenceMessenger.Default.Send(new WebsiteChangedMessage { Sender = new WeakReference(this) });
+        Dispatcher.UIThread.RunJobs();
+        Assert.Null(pages.Item1.ServiceCommands.MonitorModelList);
+        GC.KeepAlive(pages);
     }
 }

@@ -196,7 +196,7 @@ public partial class ServiceMonitorCardViewModel : ViewModelBase
 
     private ServiceMonitorCardModel? FindByLowerInvariantName(string lowerInvariantName)
     {
-        return MonitorModelList.Where(v => v.Name.ToLowerInvariant() == lowerInvariantName.ToLowerInvariant()).FirstOrDefault();
+        return MonitorModelList?.Where(v => v.Name.ToLowerInvariant() == lowerInvariantName.ToLowerInvariant()).FirstOrDefault();
     }
 
     private string GetGatewayStatus()
