@@ -80,6 +80,37 @@ public class StartTests
     }
 
     [AvaloniaFact]
+    public void A_database_of_the_times_before_schema_versions_is_migrated_at_start_and_the_next_start_too()
+    {
+        SqliteConnection.ClearAllPools();
+        if (File.Exists(DatabaseHelper.DbPath)) File.Delete(DatabaseHelper.DbPath);
+        var app = (App)Application.Current!;
+        Assert.True(app.StartAppDatabase());
+        // initialised, schema version 0, with the Mailpit site that a legacy step moves to its port
+        DatabaseHelper.MarkVelraNoInitialized();
+        DatabaseHelper.ExecuteSql("DELETE FROM app_metadata WHERE Key = 'DatabaseSchemaVersion'");
+        DatabaseHelper.ExecuteSql("INSERT INTO sites(name, domain, web_protocol, website_type, web_server_type, php_rewrite_rule, is_custom_port, ssl_mode, is_fully_custom_mode, is_cors_enabled, is_enabled, is_deletable, is_editable) VALUES ('Mailpit', 'mailpit.test', 0, 2, 0, 0, 0, 0, 0, 0, 1, 1, 1)");
+        try
+        {
+            AppInitializer.InitializeApplication();
+            Assert.Equal(8025, Count("SELECT bind_port FROM sites WHERE name = 'Mailpit'"));
+            AppInitializer.InitializeApplication();
+
+            // a start after a run that ended before its last step runs the steps again over the rows they added
+            DatabaseHelper.ExecuteSql("DELETE FROM app_metadata WHERE Key = 'VelraNoDatabasePackVersion'");
+            AppInitializer.InitializeApplication();
+            Assert.Contains(DatabaseHelper.GetAllServices(), s => s.ServiceName == "MinIO" && s.MajorVersion == "2024.10.29");
+        }
+        finally
+        {
+            // the other tests go on with a fresh folder's database
+            SqliteConnection.ClearAllPools();
+            File.Delete(DatabaseHelper.DbPath);
+            Assert.True(app.StartAppDatabase());
+        }
+    }
+
+    [AvaloniaFact]
     public async Task The_window_opens_with_its_menu_shows_a_page_and_a_global_message()
     {
         var desktop = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;

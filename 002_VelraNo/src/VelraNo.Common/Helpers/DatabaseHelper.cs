@@ -545,7 +545,7 @@ namespace VelraNo.Helpers
                                  latest_version TEXT,
                                  major_version TEXT,
                                  is_enabled INTEGER,
-                                 can_uninstall INTEGER,
+                                 can_uninstall INTEGER DEFAULT 0,
                                  is_installed INTEGER,
                                  is_show_on_list INTEGER,
                                  is_service INTEGER,
@@ -615,6 +615,7 @@ namespace VelraNo.Helpers
                                  redirect_url TEXT,
                                  proxy_host TEXT,
                                  proxy_port TEXT,
+                                 bind_port INTEGER,
                                  is_cors_enabled INTEGER,
                                  cors_factor TEXT,
                                  website_group_id INTEGER,
@@ -1529,7 +1530,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"INSERT INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state) 
+            cmd.CommandText = @"INSERT OR IGNORE INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state) 
                                 VALUES
                                     ('MinIO', 'MinIO 2024.10.29', 'Database', '2024.10.29', '2024.10.29', '2024.10.29', 0, 0, 1, 1, 0, '3', 'RUNNING'),
                                     ('Minio-Mc', 'Minio-Mc 2025.23.16', 'Tool', '2025.23.16', '2025.23.16', '2025.23.16', 0, 0, 0, 0, 0, '', ''),
@@ -1548,7 +1549,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"INSERT INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state) 
+            cmd.CommandText = @"INSERT OR IGNORE INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state) 
                                 VALUES('nat', 'Nat      72.1.1487', 'Tool', '72.1.1487', '72.1.1487', '72.1.1487', 0, 0, 1, 0, 0, '18888', 'FREE');";
             cmd.ExecuteNonQuery();
 
@@ -1564,7 +1565,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"INSERT INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state)
+            cmd.CommandText = @"INSERT OR IGNORE INTO services(service_name, display_name, category, version, latest_version, major_version, is_enabled, is_installed, is_show_on_list, is_service, pid, sort_id, state)
                                 VALUES
                                     ('Apache','httpd 245.2.0','webserver','245.2.0','245.2.0','245.2.0',1,0,1,1,0,'24','FREE'),
                                     ('Node.js','Node.js 24.12.0','runtime','24.12.0','24.12.0','24.12.0',0,0,0,0,0,'','FREE'),
