@@ -23,6 +23,7 @@ public class SettingsWebServerTests
     public void Web_server_page_shows_nginx_apache_caddy_in_the_config_frame()
     {
         StartDatabase();
+        AppSettings.Instance.AllServices.First(s => s.DisplayName == "Nginx").State = "Stopped";
         var vm = new WebServiceViewModel();
         Assert.Equal(["Nginx", "Apache", "Caddy"], vm.WebMenus.Select(m => m.Title));
         var window = new Window { Content = new WebServiceView { DataContext = vm } };
@@ -30,6 +31,7 @@ public class SettingsWebServerTests
         var frame = window.GetVisualDescendants().OfType<EditConfigView>().Single();
         Assert.Equal("Nginx", frame.PageTitle);
         Assert.True(frame.SaveBtnIsVisible);
+        Assert.True(frame.IsStartServiceButtonVisible);   // nginx doesn't run: the frame offers Start
         Assert.Single(window.GetVisualDescendants().OfType<NginxConfigView>());
 
         vm.MenuItemSelectedCommand.Execute(vm.WebMenus[2]);

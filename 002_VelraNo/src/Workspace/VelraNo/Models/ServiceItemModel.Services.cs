@@ -29,8 +29,8 @@ namespace VelraNo.Models
         {
         }
 
-        // The Dashboard's cards read the run state as ServiceStatus.
-        partial void OnStateChanged(string value) => ServiceStatus = value;
+        // The Dashboard's cards read the run state as ServiceStatus; the config frame offers Start on a row that doesn't run.
+        partial void OnStateChanged(string value) { ServiceStatus = value; IsStartServiceButtonVisible = value != VelraNo.Services.ServiceConstants.ServiceStarted; }
 
         // Argument order follows the columns of the services INSERT (… is_enabled, is_installed,
         // is_show_on_list, is_service, pid, sort_id, state, can_uninstall).
