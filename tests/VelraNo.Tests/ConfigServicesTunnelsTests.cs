@@ -67,6 +67,16 @@ public class ConfigServicesTunnelsTests
             Assert.Contains("OLLAMA_HOST=0.0.0.0:11434", File.ReadAllLines(Etc("ollama", "ollama-server.conf")));
     }
 
+    [AvaloniaFact]
+    public async Task Ollama_start_writes_its_missing_config()
+    {
+        var conf = Etc("ollama", "ollama.conf");
+        if (File.Exists(conf)) File.Delete(conf);
+        var start = await ServiceManager.ManageServiceAsync("Ollama", "start", autoRefresh: false);
+        await ServiceManager.ManageServiceAsync("Ollama", "stop", autoRefresh: false);
+        Assert.True(File.Exists(conf), start.ErrorMessage);
+    }
+
     [Fact]
     public async Task Meilisearch_writes_the_toml_its_definition_starts_it_with()
     {

@@ -1052,6 +1052,9 @@ namespace VelraNo.ServiceProcessManager
                 case "redis":
                     serviceKey = "redis";
                     return true;
+                case "ollama":
+                    serviceKey = "ollama";
+                    return true;
                 default:
                     return false;
             }
