@@ -74,6 +74,14 @@ public class PackageTests
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(Installed, "share", "data.bin")));
             Assert.True(IsInstalled());
 
+            // the row's enable switch off, then on again: the row is stored enabled again (a temp HOME for the PATH profile)
+            var home = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("velrano-home").FullName);
+            Assert.Equal(PackageEnableStatus.Ok, (await PackageEnableService.DisableAsync("mailpit", "1")).Status);
+            Assert.Equal(PackageEnableStatus.Ok, (await PackageEnableService.EnableAsync("mailpit", "1")).Status);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Assert.True(DatabaseHelper.GetAllServices().Single(s => s.ServiceName == "mailpit" && s.MajorVersion == "1").IsEnabled);
+
             var uninstall = await PackageUninstallService.UninstallAsync("mailpit");
             Assert.Equal(PackageUninstallStatus.Ok, uninstall.Status);
             Assert.False(Directory.Exists(Installed));

@@ -39,6 +39,8 @@ public static class PackageEnableService
         {
             var installer = new PackageInstaller(svc.ServiceName, svc.MajorVersion);
             await installer.GenerateConfCmdOnly();
+            svc.IsEnabled = true;
+            DatabaseHelper.UpdateServiceStatus(svc);
             return PackageEnableResult.Ok(true, true);
         }
         catch (Exception ex)
