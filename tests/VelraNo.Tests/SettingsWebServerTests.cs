@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using VelraNo.ConfigHelper;
 using VelraNo.Helpers;
+using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
 using VelraNo.Views;
@@ -76,6 +77,33 @@ public class SettingsWebServerTests
 
         vm.ConfigReseted();
         Assert.True(vm.ValidAndSaveConfFile());
+    }
+
+    // The first Save, with no Apache files yet: Apache starts on the saved httpd.conf (its mime.types and magic written too).
+    [AvaloniaFact]
+    public async Task Apache_starts_on_the_first_saved_setting()
+    {
+        if (!File.Exists("/usr/sbin/apache2")) return;
+        StartDatabase();
+        var dir = Path.Combine(AppSettings.basePath, "etc", "apache");
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        var vm = new ApacheConfigViewModel();
+        vm.ConfigModel.HttpPort = FreePort().ToString();
+        vm.ConfigModel.HttpsPort = FreePort().ToString();
+        vm.ConfigModel.Timeout = "77";
+        Assert.True(vm.ValidAndSaveConfFile());
+        try
+        {
+            var start = await ServiceManager.ManageServiceAsync("Apache", "start", autoRefresh: false);
+            Assert.True(start.Success, start.ErrorMessage);
+            Assert.Contains("Timeout 77", Etc("apache", "httpd.conf"));
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync("Apache", "fka", autoRefresh: false);
+            vm.ConfigReseted();
+            Assert.True(vm.ValidAndSaveConfFile());
+        }
     }
 
     [AvaloniaFact]

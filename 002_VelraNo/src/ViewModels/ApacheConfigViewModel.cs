@@ -100,6 +100,7 @@ public partial class ApacheConfigViewModel : ViewModelBase, IEditConfigViewModel
         if (result == true)
         {
             ConfFileWriter.CopyEditToWorkCopy(configFile);
+            Task.Run(() => ConfHelper.ApacheConfInitGenerate(ConfigModel)).Wait(); // httpd.conf with its magic and mime.types
             var jsonString = JsonSerializer.Serialize(ConfigModel);
             DatabaseHelper.UpsertSettingByKeyName(ConfigKeyName, jsonString);
             if (ServiceManager.GetServiceStatus(Constants.ApacheServiceName) == VelraNo.Models.ServiceStatus.Running)
