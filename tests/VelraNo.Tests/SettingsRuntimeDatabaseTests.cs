@@ -7,6 +7,7 @@ using VelraNo.Configuration.Template;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
+using VelraNo.Utils;
 using VelraNo.ViewModels;
 using VelraNo.Views;
 using Xunit;
@@ -40,10 +41,15 @@ public class SettingsRuntimeDatabaseTests
         Assert.NotEmpty(window.GetVisualDescendants().OfType<PhpExtensionView>());
 
         var ini = Etc("php", "8.2", "php.ini");
+        // PHP 8.2 running: the save restarts it (another php-cgi on 127.0.0.1:9082, reading the saved php.ini)
+        Assert.True((await ServiceManager.ManageServiceAsync("PHP 8.2", "start", autoRefresh: false)).Success);
+        var running = ProcessManager.GetProcessIdByPort(9082);
         page.PhpConfigVm.PhpConfigData.MemoryLimit = "384M";
         page.ConfigSaved();
         await Until(() => File.Exists(ini) && File.ReadAllText(ini).Contains("384M"));
         Assert.Matches(@"memory_limit\s*=\s*384M", File.ReadAllText(ini));
+        await Until(() => ProcessManager.GetProcessIdByPort(9082) is int pid && pid != running, 400);
+        await ServiceManager.ManageServiceAsync("PHP 8.2", "fka", autoRefresh: false);
 
         page.PhpConfigVm.PhpConfigData.MemoryLimit = "lots";
         page.ConfigSaved();

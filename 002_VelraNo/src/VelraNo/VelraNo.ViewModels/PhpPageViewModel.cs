@@ -320,7 +320,7 @@ public partial class PhpPageViewModel : ViewModelBase , IEditConfigViewModel
             DebugLog.Log($"VelraNo PHP restart serivce {ServiceName}",
                         LoggingManager.GetLogFilePath(LogCategory.System), DebugLog.LogLevel,
                         DebugLog.ShowDebugLog);
-            var result = await ServiceManager.ManageServiceAsync(ServiceName, "start", true);
+            var result = await ServiceManager.ManageServiceAsync(ServiceName, "restart", true);
             if (result.Success)
             {
                 DebugLog.Log($"VelraNo PHP restart serivce {ServiceName} success",
