@@ -7,6 +7,7 @@ using VelraNo.ConfigHelper;
 using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
+using VelraNo.ViewModels.BackupItems;
 using Xunit;
 using static VelraNo.Tests.TestSupport;
 
@@ -91,6 +92,26 @@ public class ServiceTests
             holder.Kill(true);
             holder.WaitForExit();
             await ServiceManager.ManageServiceAsync("Nginx", "fka", autoRefresh: false);
+        }
+    }
+
+    // A postgres of another program that has exited but is not yet reaped (a zombie, as a finished backend of any
+    // PostgreSQL on the machine): no PostgreSQL row counts as running for it, and the backup finds no running server.
+    [AvaloniaFact]
+    public async Task An_exited_postgres_of_another_program_runs_no_PostgreSQL_row()
+    {
+        if (!File.Exists("/usr/lib/postgresql/15/bin/postgres")) return;
+        using var parent = Process.Start("sh", ["-c", "/usr/lib/postgresql/15/bin/postgres --version >/dev/null & exec sleep 30"]);
+        try
+        {
+            await Task.Delay(1000);
+            Assert.Equal(ServiceStatus.Stopped, ServiceManager.GetServiceStatus("PostgreSQL 11"));
+            Assert.Null(PostgreSqlBackupHelper.GetRunningDb());
+        }
+        finally
+        {
+            parent.Kill();
+            parent.WaitForExit();
         }
     }
 

@@ -1089,7 +1089,7 @@ namespace VelraNo.ServiceProcessManager
                 if (string.IsNullOrEmpty(executablePath))
                 {
                     DebugLog.Log($"[ProcessVerify] Main module is not set for process {process.Id}");
-                    return true;
+                    return false; // on Linux: a process that has exited (zombie), no row's server
                 }
 
                 if (!string.IsNullOrEmpty(config.ActualExecutablePath))

@@ -57,7 +57,9 @@ namespace VelraNo.ViewModels.BackupItems
     public static string GetRunningDb(string dbType = "postgresql")
     {
       var runningDb = AppSettings.Instance.AllServices
-        .Where(service => service.ServiceName == dbType);
+        .Where(service => service.ServiceName == dbType
+          && service.IsEnabled == true
+          && service.IsInstalled == true);
 
       if (runningDb == null || !runningDb.Any())
         return null;
