@@ -1092,7 +1092,7 @@ namespace VelraNo.ServiceProcessManager
                 if (string.IsNullOrEmpty(executablePath))
                 {
                     DebugLog.Log($"[ProcessVerify] Main module is not set for process {process.Id}");
-                    return false; // on Linux: a process that has exited (zombie), no row's server
+                    return !OperatingSystem.IsLinux(); // on Linux: a process that has exited (zombie), no row's server
                 }
 
                 if (!string.IsNullOrEmpty(config.ActualExecutablePath))
