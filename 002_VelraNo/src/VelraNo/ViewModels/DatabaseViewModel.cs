@@ -69,7 +69,9 @@ public partial class DatabaseViewModel : ViewModelBase
             return;
         Execute(IsPostgres ? $"CREATE DATABASE \"{name.Replace("\"", "\"\"")}\"" : $"CREATE DATABASE {$"`{name.Replace("`", "``")}`"}");
         NewDatabaseName = string.Empty;
+        var message = Message;
         LoadDatabases();
+        if (message.Length > 0) Message = message; // the action's error stays readable after the reload
     }
 
     [RelayCommand]
@@ -79,7 +81,9 @@ public partial class DatabaseViewModel : ViewModelBase
         if (SelectedServer == null || string.IsNullOrEmpty(name))
             return;
         Execute(IsPostgres ? $"DROP DATABASE \"{name.Replace("\"", "\"\"")}\"" : $"DROP DATABASE {$"`{name.Replace("`", "``")}`"}");
+        var message = Message;
         LoadDatabases();
+        if (message.Length > 0) Message = message;
     }
 
     private bool IsPostgres => string.Equals(SelectedServer?.ServiceName, "postgresql", StringComparison.OrdinalIgnoreCase);
