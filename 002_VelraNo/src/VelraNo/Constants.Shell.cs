@@ -11,7 +11,7 @@ public static partial class Constants
 
     public static partial class Application
     {
-        // Services-page sub-menu title that DatabaseView opens for MariaDB and MySQL (the MySQL settings page).
+        // Services-page sub-menu title that DatabaseView opens for MySQL (the MySQL settings page).
         public const string MySQL = "MySQL";
     }
 }

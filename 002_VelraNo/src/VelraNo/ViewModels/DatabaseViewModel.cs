@@ -38,7 +38,7 @@ public partial class DatabaseViewModel : ViewModelBase
 
     partial void OnSelectedServerChanged(ServiceItemModel? value)
     {
-        // the Services page sub-menu title of the server ("MariaDB", "PostgreSQL"); DatabaseView maps MariaDB/MySQL to "MySQL"
+        // the Services page sub-menu title of the server ("MariaDB", "PostgreSQL"); DatabaseView maps MySQL to "MySQL"
         ServiceName = value?.DisplayName.Split(' ')[0] ?? string.Empty;
         LoadDatabases();
     }

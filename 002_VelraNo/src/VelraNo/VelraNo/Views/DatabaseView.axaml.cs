@@ -67,10 +67,10 @@ public partial class DatabaseView : UserControl
         if (string.IsNullOrEmpty(serviceName))
             return serviceName;
             
-        // Handle MariaDB and MySQL both work with "MySQL" menu
+        // MySQL opens the "MySQL" menu; MariaDB (and PostgreSQL) their own, named as the server
         return serviceName.ToLowerInvariant() switch
         {
-            "mariadb" or "mysql" => Constants.Application.MySQL,
+            "mysql" => Constants.Application.MySQL,
             _ => serviceName
         };
     }
