@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using MySqlConnector;
 using VelraNo.Helpers;
@@ -11,7 +12,7 @@ using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
-/// <summary>Databases page and Backup page against a MariaDB 10.11 (Debian's mariadbd) started on a free port.</summary>
+/// <summary>Databases page and Backup page against a MariaDB 10.11 (Debian's mariadbd) started on a free port, and a PostgreSQL 15.</summary>
 [Collection("App")]
 public class DatabaseBackupTests
 {
@@ -91,6 +92,48 @@ public class DatabaseBackupTests
             });
         }
         Directory.Delete(backupDir, true);
+    }
+
+    // PostgreSQL 15 (Debian's server as the postgres account on a free port, which the page reads from the server's saved
+    // settings): a database backed up, dropped and restored comes back with its row (not into the postgres database)
+    [AvaloniaFact]
+    public async Task Backup_page_dumps_a_PostgreSQL_database_and_restores_it_after_a_drop()
+    {
+        const string bin = "/usr/lib/postgresql/15/bin";
+        if (!File.Exists(Path.Combine(bin, "postgres"))) return;
+        StartDatabase();
+        var port = FreePort();
+        var dir = Directory.CreateTempSubdirectory("velrano-pg").FullName;
+        File.SetUnixFileMode(dir, (UnixFileMode)0x1FF);
+        var data = Path.Combine(dir, "data");
+        (int Code, string Output) Pg(string tool, params string[] args) => Environment.UserName == "root"
+            ? Run("runuser", ["-u", "postgres", "--", Path.Combine(bin, tool), .. args]) : Run(Path.Combine(bin, tool), args);
+        string Psql(string db, string sql) => Run("/usr/bin/psql", "-h", "127.0.0.1", "-p", $"{port}", "-U", "postgres", "-d", db, "-Atc", sql).Output.Trim();
+        Assert.Equal(0, Pg("initdb", "-D", data, "-A", "trust", "-U", "postgres").Code);
+        Assert.Equal(0, Pg("pg_ctl", "-D", data, "-l", Path.Combine(dir, "log"), "-w", "-o", $"-p {port} -k {dir} -c listen_addresses=127.0.0.1", "start").Code);
+        DatabaseHelper.UpsertSettingByKeyName("postgresql_15_config", JsonSerializer.Serialize(new PostgreSQLConfigModel("15") { Port = $"{port}" }));
+        try
+        {
+            Psql("postgres", "CREATE DATABASE pg_alpha");
+            Psql("pg_alpha", "CREATE TABLE t (v INT); INSERT INTO t VALUES (42)");
+            var vm = new BackupCategoryViewModel();
+            vm.GetCategoryItem(CategoryTypeFixed.sPostgreSql);
+            vm.CategoryItemList.Single(i => i.ItemName == "pg_alpha").IsChecked = true;
+            vm.ManualBackup(CategoryTypeFixed.sPostgreSql);
+            await Until(() => vm.BackupList.Count == 1);
+
+            Psql("postgres", "DROP DATABASE pg_alpha");
+            vm.RestoreBackupCommand.Execute(vm.BackupList[0]);
+            Assert.Equal("42", Psql("pg_alpha", "SELECT v FROM t"));
+            Assert.Equal("0", Psql("postgres", "SELECT count(*) FROM pg_tables WHERE schemaname = 'public'"));
+            vm.DeleteBackupCommand.Execute(vm.BackupList[0]);
+        }
+        finally
+        {
+            Pg("pg_ctl", "-D", data, "-m", "fast", "-w", "stop");
+            Sql("DELETE FROM global_configs WHERE name = 'postgresql_15_config'");
+            Directory.Delete(dir, true);
+        }
     }
 
     private static void Sql(string sql)

@@ -146,6 +146,8 @@ namespace VelraNo.ViewModels.BackupItems
       {
         foreach (var db in nameList)
         {
+          // the \connect line names the database for the restore (ExtractDatabaseNamesFromBackup), which creates it first
+          writer.WriteLine($"\\connect {QuotePostgresIdentifier(db)}");
           using (var process = new Process())
           {
             var psi = new ProcessStartInfo
