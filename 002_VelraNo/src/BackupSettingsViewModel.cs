@@ -38,7 +38,10 @@ namespace VelraNo.ViewModels
 
         public void ConfigReseted()
         {
-            Model = new BackupSettingsModel();
+            // the stored settings into the shown Model (a new Model under the shown page empties its combo boxes, which write null back)
+            var stored = Load();
+            foreach (var property in typeof(BackupSettingsModel).GetProperties().Where(p => p.CanWrite))
+                property.SetValue(Model, property.GetValue(stored));
         }
     }
 }

@@ -1,5 +1,8 @@
 using System.Text.Json;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
 using MySqlConnector;
 using VelraNo.Helpers;
 using VelraNo.ConfigHelper;
@@ -7,6 +10,8 @@ using VelraNo.Models;
 using VelraNo.ServiceProcessManager;
 using VelraNo.Services;
 using VelraNo.ViewModels;
+using VelraNo.Utils;
+using VelraNo.Views;
 using Xunit;
 using static VelraNo.Tests.TestSupport;
 
@@ -133,6 +138,38 @@ public class DatabaseBackupTests
             Pg("pg_ctl", "-D", data, "-m", "fast", "-w", "stop");
             Sql("DELETE FROM global_configs WHERE name = 'postgresql_15_config'");
             Directory.Delete(dir, true);
+        }
+    }
+
+    // Backup → Settings: the frame shows Save and Reset without a service of its own; Save stores backup_conf_data, which a
+    // new page (as after a restart) reads; Reset puts the stored schedule back into the shown page
+    [AvaloniaFact]
+    public void Backup_settings_are_saved_from_the_frame_and_read_back()
+    {
+        StartDatabase();
+        var page = new BackupViewModel();
+        var window = new Window { Content = new BackupView { DataContext = page } };
+        window.Show();
+        Button Toolbar(string name) => window.GetVisualDescendants().OfType<EditConfigView>().Single()
+            .GetVisualDescendants().OfType<Button>().Single(b => b.IsEffectivelyVisible && Equals(b.Content, name));
+        try
+        {
+            var settings = Assert.IsType<BackupSettingsViewModel>(page.CurrentPage);
+            settings.Model.BackupFrequency = "Weekly";
+            settings.Model.FrequencyTime = "04:15";
+            Toolbar("Save").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal(("Weekly", "04:15"), (new BackupSettingsViewModel().Model.BackupFrequency, new BackupSettingsViewModel().Model.FrequencyTime));
+
+            settings.Model.BackupFrequency = "Daily";
+            settings.Model.FrequencyTime = "06:00";
+            Toolbar("Reset").Command!.Execute(null);
+            window.UpdateLayout();
+            Assert.Equal(("Weekly", "04:15"), (settings.Model.BackupFrequency, settings.Model.FrequencyTime));
+        }
+        finally
+        {
+            Sql($"DELETE FROM global_configs WHERE name = '{BackupPathResolver.SettingName}'");
+            window.Close();
         }
     }
 
