@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Messaging;
 using VelraNo.ConfigHelper;
 using VelraNo.Models;
+using VelraNo.ReferenceMessages;
 using VelraNo.Services;
 using VelraNo.Utils;
 using static VelraNo.ConfigHelper.ConfHelper;
@@ -76,6 +78,8 @@ namespace VelraNo.Helpers
 					}
 				}
 
+				// the Projects list reads the sites again (their new SslId, so that a delete finds the new certificate)
+				if (configChanged) WeakReferenceMessenger.Default.Send(new RequestRefreshWebsiteMessage());
 				if (configChanged && regenerateWebServerConfig)
 				{
 					var webServer = DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer);
