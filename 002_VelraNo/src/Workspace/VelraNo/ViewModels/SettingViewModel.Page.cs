@@ -80,7 +80,7 @@ namespace VelraNo.ViewModels
                 WebServers.Clear();
                 foreach (var server in new[] { Constants.NGINX, Constants.APACHE, Constants.CADDY })
                     foreach (var item in DatabaseHelper.GetServiceVersionList(server).Take(1)) WebServers.Add(item);
-                SelectedWebServer = WebServers.FirstOrDefault(w => w.ServiceName == DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer));
+                SelectedWebServer = WebServers.FirstOrDefault(w => string.Equals(w.ServiceName, DatabaseHelper.GetSettingValueByName(Constants.kSettingWebServer), StringComparison.OrdinalIgnoreCase));
 
                 SelectedTheme = DatabaseHelper.GetSettingValueByName(GlobalConfig.CurrentAppTheme);
                 AutoRunServicesAfterStart = IsOn(GlobalConfig.GlobalAutoRunServicesAfterStart);
