@@ -117,6 +117,8 @@ public class DatabaseBackupTests
         Assert.Equal(0, Pg("initdb", "-D", data, "-A", "trust", "-U", "postgres").Code);
         Assert.Equal(0, Pg("pg_ctl", "-D", data, "-l", Path.Combine(dir, "log"), "-w", "-o", $"-p {port} -k {dir} -c listen_addresses=127.0.0.1", "start").Code);
         DatabaseHelper.UpsertSettingByKeyName("postgresql_15_config", JsonSerializer.Serialize(new PostgreSQLConfigModel("15") { Port = $"{port}" }));
+        var backups = Path.Combine(AppSettings.basePath, "backup", "postgresql");
+        if (Directory.Exists(backups)) Directory.Delete(backups, true);
         try
         {
             Psql("postgres", "CREATE DATABASE pg_alpha");
