@@ -119,6 +119,9 @@ public class DatabaseBackupTests
         DatabaseHelper.UpsertSettingByKeyName("postgresql_15_config", JsonSerializer.Serialize(new PostgreSQLConfigModel("15") { Port = $"{port}" }));
         var backups = Path.Combine(AppSettings.basePath, "backup", "postgresql");
         if (Directory.Exists(backups)) Directory.Delete(backups, true);
+        var row = AppSettings.Instance.AllServices.First(s => s.DisplayName == "PostgreSQL 15");
+        var (installed, enabled) = (row.IsInstalled, row.IsEnabled);
+        (row.IsInstalled, row.IsEnabled) = (true, true); // the backup reads installed, enabled rows
         try
         {
             Psql("postgres", "CREATE DATABASE pg_alpha");
@@ -137,6 +140,7 @@ public class DatabaseBackupTests
         }
         finally
         {
+            (row.IsInstalled, row.IsEnabled) = (installed, enabled);
             Pg("pg_ctl", "-D", data, "-m", "fast", "-w", "stop");
             Sql("DELETE FROM global_configs WHERE name = 'postgresql_15_config'");
             Directory.Delete(dir, true);

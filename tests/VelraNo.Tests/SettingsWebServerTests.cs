@@ -96,6 +96,9 @@ public class SettingsWebServerTests
         Assert.True(vm.ValidAndSaveConfFile());
         try
         {
+            // Apache's start needs 443 (its fixed extra port): an earlier test's web server may still hold it
+            foreach (var other in new[] { "Nginx", "Caddy" })
+                await ServiceManager.Instance.StopServiceAsync(other, forceKill: true);
             var start = await ServiceManager.ManageServiceAsync("Apache", "start", autoRefresh: false);
             Assert.True(start.Success, start.ErrorMessage);
             Assert.Contains("Timeout 77", Etc("apache", "httpd.conf"));

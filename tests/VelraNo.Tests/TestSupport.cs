@@ -76,7 +76,8 @@ internal static class TestSupport
         finally
         {
             await ServiceManager.ManageServiceAsync(name, "stop", autoRefresh: false);
-            try { using var left = Process.GetProcessById(pid ?? -1); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
+            // (no pid when the start failed: GetProcessById(-1) would stand for every process on Linux)
+            if (pid is int started) try { using var left = Process.GetProcessById(started); left.Kill(); left.WaitForExit(); } catch (ArgumentException) { }
             if (Directory.Exists(data)) Directory.Delete(data, true);
         }
     }
