@@ -100,9 +100,10 @@ public class DatabaseBackupTests
     }
 
     // PostgreSQL 15 (Debian's server as the postgres account on a free port, which the page reads from the server's saved
-    // settings): a database backed up, dropped and restored comes back with its row (not into the postgres database)
+    // settings): two databases backed up into one file, dropped and restored come back with their rows, each once (not into
+    // the postgres database)
     [AvaloniaFact]
-    public async Task Backup_page_dumps_a_PostgreSQL_database_and_restores_it_after_a_drop()
+    public async Task Backup_page_dumps_two_PostgreSQL_databases_and_restores_them_after_a_drop()
     {
         const string bin = "/usr/lib/postgresql/15/bin";
         if (!File.Exists(Path.Combine(bin, "postgres"))) return;
@@ -124,17 +125,21 @@ public class DatabaseBackupTests
         (row.IsInstalled, row.IsEnabled) = (true, true); // the backup reads installed, enabled rows
         try
         {
-            Psql("postgres", "CREATE DATABASE pg_alpha");
-            Psql("pg_alpha", "CREATE TABLE t (v INT); INSERT INTO t VALUES (42)");
+            string[] databases = ["pg_gamma", "pg_alpha"];
             var vm = new BackupCategoryViewModel();
+            foreach (var db in databases)
+            {
+                Psql("postgres", $"CREATE DATABASE {db}");
+                Psql(db, $"CREATE TABLE t (v TEXT); INSERT INTO t VALUES ('{db}')");
+            }
             vm.GetCategoryItem(CategoryTypeFixed.sPostgreSql);
-            vm.CategoryItemList.Single(i => i.ItemName == "pg_alpha").IsChecked = true;
+            foreach (var item in vm.CategoryItemList.Where(i => databases.Contains(i.ItemName))) item.IsChecked = true;
             vm.ManualBackup(CategoryTypeFixed.sPostgreSql);
             await Until(() => vm.BackupList.Count == 1);
 
-            Psql("postgres", "DROP DATABASE pg_alpha");
+            foreach (var db in databases) Psql("postgres", $"DROP DATABASE {db}");
             vm.RestoreBackupCommand.Execute(vm.BackupList[0]);
-            Assert.Equal("42", Psql("pg_alpha", "SELECT v FROM t"));
+            foreach (var db in databases) Assert.Equal(db, Psql(db, "SELECT string_agg(v, ',') FROM t"));
             Assert.Equal("0", Psql("postgres", "SELECT count(*) FROM pg_tables WHERE schemaname = 'public'"));
             vm.DeleteBackupCommand.Execute(vm.BackupList[0]);
         }

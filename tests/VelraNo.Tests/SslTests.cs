@@ -129,6 +129,7 @@ public class SslTests
         var temp = Directory.CreateTempSubdirectory("velrano-heal-").FullName;
         var hosts = Path.Combine(temp, "hosts");
         File.WriteAllText(hosts, "127.0.0.1 localhost\n");
+        var runHosts = Environment.GetEnvironmentVariable("VELRANO_HOSTS_FILE");
         Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
         try
         {
@@ -151,7 +152,7 @@ public class SslTests
         {
             await HostManager.DeleteWebsiteByNameAsync("heal");
             await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
-            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", runHosts);
             Directory.Delete(temp, true);
         }
     }

@@ -5,6 +5,7 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using System.Runtime.CompilerServices;
 using Microsoft.Data.Sqlite;
 using VelraNo.Helpers;
 using VelraNo.Utils;
@@ -19,6 +20,17 @@ namespace VelraNo.Tests;
 
 public class TestAppBuilder
 {
+    /// <summary>The run writes no file of the machine: the hosts file that site, certificate and DNS jobs update is a temp
+    /// file for the whole run (a test that points it at a file of its own puts this one back).</summary>
+    [ModuleInitializer]
+    internal static void PointTheHostsFileAtATempFile()
+    {
+        var folder = Directory.CreateTempSubdirectory("velrano-hosts-").FullName;
+        File.WriteAllText(Path.Combine(folder, "hosts"), "127.0.0.1 localhost\n");
+        Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", Path.Combine(folder, "hosts"));
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
+    }
+
     public static AppBuilder BuildAvaloniaApp() =>
         // drawn with Skia, as on the desktop (the Dashboard's chart draws through Skia)
         AppBuilder.Configure<DesktopApp>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });

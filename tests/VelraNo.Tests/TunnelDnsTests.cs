@@ -223,6 +223,7 @@ public class TunnelDnsTests
         StartDatabase();
         var hosts = Path.Combine(Directory.CreateTempSubdirectory("velrano-dns-").FullName, "hosts");
         File.WriteAllText(hosts, "127.0.0.1 localhost\n# === BEGIN Custom VelraNo Hosts ===\n# shop\n127.0.0.1 shop.test\n# === END Custom VelraNo Hosts ===\n");
+        var runHosts = Environment.GetEnvironmentVariable("VELRANO_HOSTS_FILE");
         Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
         try
         {
@@ -258,7 +259,7 @@ public class TunnelDnsTests
         }
         finally
         {
-            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", runHosts);
             Directory.Delete(Path.GetDirectoryName(hosts)!, true);
         }
     }

@@ -38,6 +38,7 @@ public class WebsiteTests
         var temp = Directory.CreateTempSubdirectory("velrano-web-").FullName;
         var hosts = Path.Combine(temp, "hosts");
         File.WriteAllText(hosts, "127.0.0.1 localhost\n");
+        var runHosts = Environment.GetEnvironmentVariable("VELRANO_HOSTS_FILE");
         Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", hosts);
         try
         {
@@ -51,7 +52,7 @@ public class WebsiteTests
                 await HostManager.DeleteWebsiteByNameAsync(site.Name);
             }
             await ServiceManager.ManageServiceAsync("nginx", "stop", autoRefresh: false);
-            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", null);
+            Environment.SetEnvironmentVariable("VELRANO_HOSTS_FILE", runHosts);
             Directory.Delete(temp, true);
         }
     }

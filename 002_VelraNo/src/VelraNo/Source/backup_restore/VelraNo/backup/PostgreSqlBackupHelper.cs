@@ -301,16 +301,14 @@ namespace VelraNo.ViewModels.BackupItems
           return false;
         }
 
+        // every database of the file exists first; the file (its \connect lines switch databases) is replayed once
         foreach (string databaseName in databaseNames)
         {
           if (CheckDatabaseExists(databaseName) || CreateDatabase(databaseName))
-          {
-            if (RestoreSingleDatabase(databaseName, backupFilePath))
-              restoredDatabases.Add(databaseName);
-          }
+            restoredDatabases.Add(databaseName);
         }
 
-        return restoredDatabases.Count > 0;
+        return restoredDatabases.Count > 0 && RestoreSingleDatabase(restoredDatabases[0], backupFilePath);
       }
       catch (Exception ex)
       {
