@@ -25,6 +25,7 @@ public class DownloadService : IDownloadService
     private static readonly HttpClient Http = new();
 
     private CancellationTokenSource? _cts;
+    private Task? _task;
     private SynchronizationContext? _context;
     private string _url = string.Empty;
     private string _zipPath = string.Empty;
@@ -74,6 +75,7 @@ public class DownloadService : IDownloadService
     {
         if (string.IsNullOrEmpty(_url)) return;
         _cts?.Cancel();
+        _task?.Wait();
         if (File.Exists(_zipPath)) File.Delete(_zipPath);
         Begin();
     }
@@ -88,7 +90,7 @@ public class DownloadService : IDownloadService
         CurrentStatistics.Progress = 0;
         CurrentStatistics.Speed = 0;
         SetStatus(DownloadStatus.Running);
-        Task.Run(() => RunAsync(token));
+        _task = Task.Run(() => RunAsync(token));
     }
 
     private async Task RunAsync(CancellationToken token)
