@@ -154,11 +154,11 @@ public partial class MainViewViewModel : ViewModelBase
             var path = string.Empty;
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                path="http://127.0.0.1:8080";
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ||
                      RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
+                path="http://127.0.0.1:8080";
             }
             else
             {
@@ -171,7 +171,7 @@ public partial class MainViewViewModel : ViewModelBase
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = path,
-                    UseShellExecute = false,
+                    UseShellExecute = true,
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
                 });
             }
