@@ -195,7 +195,7 @@ public partial class AiGatewayTokenItem : ObservableObject
             {
                 var label = VelraNo.Helpers.LanguageManager.GetTranslatedText("wallet-key-detail-requests");
                 return string.Format(System.Globalization.CultureInfo.CurrentCulture,
-                    LimitProgressFormat,
+                    VelraNo.Helpers.LanguageManager.GetTranslatedText(LimitProgressFormat),
                     label, TotalRequests, MaxRequests!.Value);
             }
 
@@ -203,7 +203,7 @@ public partial class AiGatewayTokenItem : ObservableObject
             {
                 var label = VelraNo.Helpers.LanguageManager.GetTranslatedText("wallet-key-detail-tokens-used-label");
                 return string.Format(System.Globalization.CultureInfo.CurrentCulture,
-                    LimitProgressFormat,
+                    VelraNo.Helpers.LanguageManager.GetTranslatedText(LimitProgressFormat),
                     label, TotalTokens, MaxTokens!.Value);
             }
 
@@ -217,7 +217,7 @@ public partial class AiGatewayTokenItem : ObservableObject
     /// <summary>Localized request/token usage summary.</summary>
     public string UsageSummary => string.Format(
         System.Globalization.CultureInfo.CurrentCulture,
-        "ai-gateway-key-usage-summary-format",
+        VelraNo.Helpers.LanguageManager.GetTranslatedText("ai-gateway-key-usage-summary-format"),
         VelraNo.Helpers.LanguageManager.GetTranslatedText("ai-gateway-key-usage-requests-label"),
         TotalRequests,
         VelraNo.Helpers.LanguageManager.GetTranslatedText("ai-gateway-key-usage-tokens-label"),
