@@ -44,7 +44,7 @@ public partial class FrpDomainInfo : ObservableObject
     // ========== Domain ==========
     partial void OnLocalDomainChanged(string? oldValue, string? newValue)
     {
-        if (string.IsNullOrWhiteSpace(newValue))
+        if (string.IsNullOrWhiteSpace(newValue) && !string.IsNullOrWhiteSpace(oldValue))
         {
             LocalDomain = oldValue ?? string.Empty;
         }
@@ -52,7 +52,7 @@ public partial class FrpDomainInfo : ObservableObject
     }
     partial void OnCertFileChanged(string? oldValue, string? newValue)
     {
-        if (string.IsNullOrWhiteSpace(newValue))
+        if (string.IsNullOrWhiteSpace(newValue) && !string.IsNullOrWhiteSpace(oldValue))
         {
             CertFile = oldValue ?? string.Empty;
         }
