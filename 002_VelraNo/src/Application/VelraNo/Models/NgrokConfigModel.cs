@@ -33,7 +33,7 @@ public partial class NgrokDomainInfo : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(newValue))
         {
-            LocalDomain = oldValue ?? string.Empty;
+            LocalDomain = string.IsNullOrWhiteSpace(oldValue) ? string.Empty : oldValue;
         }
     }
 }
