@@ -250,6 +250,7 @@ public partial class AddCertificateModel : ObservableObject
 
                 // 隐藏 Email
                 IsShowEmailBox = false;
+                this.CheckRequirement();
                 return;
             }
 
@@ -259,11 +260,13 @@ public partial class AddCertificateModel : ObservableObject
             {
                 // 显示 Email
                 IsShowEmailBox = true;
+                this.CheckRequirement();
                 return;
             }
 
             // 隐藏 Email
             IsShowEmailBox = false;
+            this.CheckRequirement();
         }
     }
 
@@ -338,7 +341,7 @@ public partial class AddCertificateModel : ObservableObject
                     break;
             }
 
-            DnsApiTokens = url;
+            DnsApiTokensWatermark = url;
         }
     }
 
