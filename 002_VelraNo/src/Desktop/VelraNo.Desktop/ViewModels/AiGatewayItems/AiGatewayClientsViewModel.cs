@@ -354,7 +354,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
                 .ToArray()
             : Array.Empty<AiGatewayRoutingConnectChannel>();
         SetupChannelChips.Clear();
-        foreach (AiGatewayRoutingConnectChannel pc in publicCapable)
+        foreach (AiGatewayRoutingConnectChannel pc in publicCapable.Take(AiGatewayService.PublicChannelGroupSize))
         {
             SetupChannelChips.Add(new AiGatewayKeyChipViewModel(pc.Id));
         }
