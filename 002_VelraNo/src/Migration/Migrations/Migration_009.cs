@@ -49,6 +49,8 @@ public class Migration_009
 
                     foreach (var (version, filePath, url, fileSize) in softwareData)
                     {
+                        var packageName = filePath.Split('/')[1];
+                        var titleName = packageName == "node" ? "Node.js" : packageName;
                         // Check if record already exists
                         bool exists = false;
 
@@ -58,7 +60,7 @@ public class Migration_009
 
                             var packageNameParam = checkCommand.CreateParameter();
                             packageNameParam.ParameterName = "@packageName";
-                            packageNameParam.Value = "node";
+                            packageNameParam.Value = packageName;
                             checkCommand.Parameters.Add(packageNameParam);
 
                             var urlParam = checkCommand.CreateParameter();
@@ -85,12 +87,12 @@ public class Migration_009
 
                                 var paramValues = new[]
                                 {
-                                    ("@packageName", (object)"node"),
+                                    ("@packageName", (object)packageName),
                                     ("@url", url),
                                     ("@platform", (object)1),
                                     ("@packageType", "packages"),
                                     ("@version", version),
-                                    ("@titleName", "Node.js"),
+                                    ("@titleName", titleName),
                                     ("@concurrenceMark", 0),
                                     ("@downloadCount", 0),
                                     ("@installed", 1),
@@ -123,7 +125,7 @@ public class Migration_009
 
                                 var packageNameParam = updateCommand.CreateParameter();
                                 packageNameParam.ParameterName = "@packageName";
-                                packageNameParam.Value = "node";
+                                packageNameParam.Value = packageName;
                                 updateCommand.Parameters.Add(packageNameParam);
 
                                 var urlParam = updateCommand.CreateParameter();
