@@ -11,9 +11,15 @@ public abstract class MigrationBase : IMigration
 {
     /// <summary>
     /// Gets or sets the unique migration identifier
-    /// Auto-generated as GUID if not manually set
+    /// Auto-generated as a stable GUID derived from the migration type if not manually set
     /// </summary>
-    public virtual string MigrationId { get; set; } = Guid.NewGuid().ToString();
+    public virtual string MigrationId
+    {
+        get => _migrationId ??= GetType().GUID.ToString();
+        set => _migrationId = value;
+    }
+
+    private string? _migrationId;
 
     /// <summary>
     /// Gets the version by which the migration was introduced
