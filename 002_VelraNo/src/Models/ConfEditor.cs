@@ -123,6 +123,7 @@ public class ConfEditor
         else if (trimmed.StartsWith(Variables.NOTE_CHAR))
         {
             confLine.Type = ConfItemType.Comment;
+            confLine.EndChar = string.Empty;
             confLine.Key = string.Empty;
             confLine.Value = line;
             confLine.Wrap = string.Empty;
@@ -158,6 +159,7 @@ public class ConfEditor
 
             //去掉行尾的结束符
             string content = trimmed.EndsWith(endChar) ? trimmed.Substring(0, trimmed.Length - endChar.Length).Trim() : trimmed;
+            if (!trimmed.EndsWith(endChar)) confLine.EndChar = string.Empty;
 
             // 查找第一个空格，分割 key 和 value
             // 例如：worker_processes  auto  -> key="worker_processes", value="auto"
@@ -254,7 +256,7 @@ public class ConfEditor
 
         foreach (ConfItem confLine in confLines)
         {
-            if (confLine.Key.ToLower().Contains(key.ToLower()))
+            if (confLine.Key.ToLower() == key.ToLower())
             {
                 value = confLine.Value;
                 break;
@@ -275,7 +277,7 @@ public class ConfEditor
     {
         foreach (ConfItem confLine in confLines)
         {
-            if (confLine.Key.ToLower().Contains(key.ToLower()))
+            if (confLine.Key.ToLower() == key.ToLower())
             {
                 confLine.Value = value;
                 break;
