@@ -45,8 +45,8 @@ namespace VelraNo.Models
                 {
                     foreach (var pageFile in searcher.Get())
                     {
-                        memoryInfo.SwapTotal += Convert.ToUInt64(pageFile["AllocatedBaseSize"]) / 1024 / 1024 / 1024.0;
-                        memoryInfo.SwapUsed += Convert.ToUInt64(pageFile["CurrentUsage"]) / 1024 / 1024 / 1024.0;
+                        memoryInfo.SwapTotal += Convert.ToUInt64(pageFile["AllocatedBaseSize"]) / 1024.0;
+                        memoryInfo.SwapUsed += Convert.ToUInt64(pageFile["CurrentUsage"]) / 1024.0;
                     }
                 }
 
@@ -187,11 +187,11 @@ namespace VelraNo.Models
                 
                 foreach (var line in vmStat)
                 {
-                    if (line.StartsWith("File-backed pages:"))
+                    if (line.StartsWith("Pages wired down:"))
                         wiredPages = ParseVmStatValue(line);
                     else if (line.StartsWith("Pages active:"))
                         appPages = ParseVmStatValue(line);
-                    else if (line.StartsWith("Anonymous pages:"))
+                    else if (line.StartsWith("Pages occupied by compressor:"))
                         compressedPages = ParseVmStatValue(line);
                 }
 
