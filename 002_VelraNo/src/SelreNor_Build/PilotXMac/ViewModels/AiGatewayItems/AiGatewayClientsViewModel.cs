@@ -259,7 +259,7 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
 
     public bool SetupNeedsSinglePrimary { get { var clientKind = _setupConfigureClientKind; return clientKind == "Codex" || clientKind == "KimiCli" || clientKind == "CodeBuddy"; } }
 
-    public bool SetupNeedsSmallModel { get { return _setupConfigureClientKind == "Claude Code"; } }
+    public bool SetupNeedsSmallModel { get { return _setupConfigureClientKind == "ClaudeCode"; } }
 
     public bool SetupNeedsModelList { get { return _setupConfigureClientKind == "QwenCode"; } }
 
