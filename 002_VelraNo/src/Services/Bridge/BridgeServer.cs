@@ -63,6 +63,11 @@ public sealed class BridgeServer : IDisposable
     {
         var dir = Path.GetDirectoryName(_tokenFilePath);
         if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+        if (!OperatingSystem.IsWindows())
+        {
+            using (File.Create(_tokenFilePath)) { }
+            File.SetUnixFileMode(_tokenFilePath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        }
         File.WriteAllText(_tokenFilePath, Token, new UTF8Encoding(false));
         if (OperatingSystem.IsWindows()) ApplyOwnerOnlyAcl(_tokenFilePath);
     }
