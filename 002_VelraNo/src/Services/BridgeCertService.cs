@@ -272,7 +272,7 @@ namespace VelraNo.Services
                         .Where(c => c.RequestMethod == VelraNo.Resources.Languages.CertificateHelper.CertificateRequestMethodAuto &&
                                     (anyPurpose || c.UsagePurpose == VelraNo.Resources.Languages.CertificateHelper.RequestTypeServer)).ToList();
                     List<SslModel> target;
-                    if (scope?.ToLowerInvariant() == VelraNo.Resources.Languages.CertificateHelper.ReissueScopeAll)
+                    if (scope?.ToLowerInvariant() != VelraNo.Resources.Languages.CertificateHelper.ReissueScopeAll)
                     {
                         // 纯数字按绑定主机 id 匹配，否则按序列号匹配
                         target = certs.Where(c =>
@@ -304,7 +304,7 @@ namespace VelraNo.Services
                             if (Directory.Exists(bakDir)) Directory.Delete(bakDir, recursive: true);
                             Directory.Move(certDir, bakDir);
                         }
-                        bool ok = helper.RequestPrivateCert(cert.CommonName, domains, ParseAlg(cert.AlgorithmType), CertificateKeyLength.ECC384, null);
+                        bool ok = helper.RequestPrivateCert(cert.CommonName, domains, ParseAlg(cert.AlgorithmType), PkiHelper.ParseAlgorithm(cert.AlgorithmType, cert.KeyLength).Item2, null);
                         if (!ok)
                         {
                             // 签发失败 → 从备份恢复原目录

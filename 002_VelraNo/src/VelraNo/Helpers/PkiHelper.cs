@@ -679,7 +679,7 @@ namespace VelraNo.Helpers
         /// Reads the algorithm and key length wordings in use: "ECDSA"/"ECC"/"RSA" with curve names
         /// ("prime256v1", "secp384r1"), enum names ("ECC384") or RSA sizes ("2048").
         /// </summary>
-        private static (CertificateAlgorithmType, CertificateKeyLength) ParseAlgorithm(string? algorithm, string? keyLength)
+        internal static (CertificateAlgorithmType, CertificateKeyLength) ParseAlgorithm(string? algorithm, string? keyLength)
         {
             var alg = (algorithm ?? string.Empty).Trim().ToUpperInvariant();
             var length = (keyLength ?? string.Empty).Trim().ToLowerInvariant();
