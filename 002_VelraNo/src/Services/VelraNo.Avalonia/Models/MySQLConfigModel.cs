@@ -268,49 +268,49 @@ namespace VelraNo.Models
             MySQLConfigModel templateModel = new();
             bool changed = false;
 
-            if (string.IsNullOrEmpty(this.KeyBufferSize))
+            if (string.IsNullOrEmpty(this.KeyBufferSize) && !string.IsNullOrEmpty(templateModel.KeyBufferSize))
             {
                 this.KeyBufferSize = templateModel.KeyBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.SortBufferSize))
+            if (string.IsNullOrEmpty(this.SortBufferSize) && !string.IsNullOrEmpty(templateModel.SortBufferSize))
             {
                 this.SortBufferSize = templateModel.SortBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.ReadBufferSize))
+            if (string.IsNullOrEmpty(this.ReadBufferSize) && !string.IsNullOrEmpty(templateModel.ReadBufferSize))
             {
                 this.ReadBufferSize = templateModel.ReadBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.ReadRndBufferSize))
+            if (string.IsNullOrEmpty(this.ReadRndBufferSize) && !string.IsNullOrEmpty(templateModel.ReadRndBufferSize))
             {
                 this.ReadRndBufferSize = templateModel.ReadRndBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.MyisamSortBufferSize))
+            if (string.IsNullOrEmpty(this.MyisamSortBufferSize) && !string.IsNullOrEmpty(templateModel.MyisamSortBufferSize))
             {
                 this.MyisamSortBufferSize = templateModel.MyisamSortBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.BulkInsertBufferSize))
+            if (string.IsNullOrEmpty(this.BulkInsertBufferSize) && !string.IsNullOrEmpty(templateModel.BulkInsertBufferSize))
             {
                 this.BulkInsertBufferSize = templateModel.BulkInsertBufferSize;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.NetBufferLength))
+            if (string.IsNullOrEmpty(this.NetBufferLength) && !string.IsNullOrEmpty(templateModel.NetBufferLength))
             {
                 this.NetBufferLength = templateModel.NetBufferLength;
                 changed = true;
             }
 
-            if (string.IsNullOrEmpty(this.MaxAllowedPacket))
+            if (string.IsNullOrEmpty(this.MaxAllowedPacket) && !string.IsNullOrEmpty(templateModel.MaxAllowedPacket))
             {
                 this.MaxAllowedPacket = templateModel.MaxAllowedPacket;
                 changed = true;
