@@ -101,10 +101,21 @@ public class SingleInstanceManager
             string args = Encoding.UTF8.GetString(buffer, 0, bytesRead);
             _callback?.Invoke(args);
         }
+        catch (Exception ex)
+        {
+            DebugLog.Log($"Socket connection error: {ex.Message}");
+        }
         finally
         {
             clientSocket?.Close();
-            _unixServer.BeginAccept(UnixServerAccept, null);
+            try
+            {
+                _unixServer!.BeginAccept(UnixServerAccept, null);
+            }
+            catch (Exception ex)
+            {
+                DebugLog.Log($"Socket accept error: {ex.Message}");
+            }
         }
     }
 
