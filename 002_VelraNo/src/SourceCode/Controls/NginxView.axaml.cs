@@ -144,7 +144,7 @@ public partial class NginxConfigViewModel : ViewModelBase, IEditConfigViewModel
             ProcessStartInfo startInfo = new()
             {
                 FileName = PathConvertor.GetFullPath([VelraNoPath.srvNginxBinaryPath]),  // Path to the Nginx executable
-                Arguments = $"-c {AppSettings.basePath}{VelraNoPath.srvNginxConfWorkerFile} -p {Path.GetDirectoryName(AppSettings.basePath + VelraNoPath.srvNginxConfWorkerFile)} -s reload",  // Nginx reload command
+                Arguments = $"-c \"{AppSettings.basePath}{VelraNoPath.srvNginxConfWorkerFile}\" -p \"{Path.GetDirectoryName(AppSettings.basePath + VelraNoPath.srvNginxConfWorkerFile)}\" -s reload",  // Nginx reload command
                 WorkingDirectory = AppSettings.basePath, // Set the working directory
                 UseShellExecute = false,  // Don't use OS shell to start the process
                 CreateNoWindow = true,    // Don't create a window for this process
