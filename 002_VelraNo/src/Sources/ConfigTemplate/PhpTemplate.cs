@@ -75,7 +75,7 @@ public class PhpTemplate
         sb.AppendLine("; UPDATE PATCH SECTION");
         sb.AppendLine("");
         sb.AppendLine("");
-        sb.AppendLine("php_admin_value[doc_root]=/www/php" + majorVersion.Replace(".", ""));
+        sb.AppendLine("php_admin_value[doc_root]=" + PathConvertor.Convert(AppSettings.basePath + "/www/php" + majorVersion.Replace(".", "")));
         sb.AppendLine("");
         sb.AppendLine("");
         sb.AppendLine("; Allows a pool to consider the process recycled, when it gets recycled by any");
