@@ -674,6 +674,8 @@ namespace VelraNo.Services
             {
                 if (originSnapshot != null)
                 {
+                    DatabaseHelper.SaveWebsite(originSnapshot);
+
                     var rollbackWebsites = sites.Where(w => w.Id != website.Id).Append(originSnapshot);
 
                     var rollbackTasks = new Task[]
