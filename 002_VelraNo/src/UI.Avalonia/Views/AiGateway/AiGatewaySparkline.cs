@@ -75,7 +75,7 @@ public static class AiGatewaySparklineGeometry
         using var context = geometry.Open();
         context.BeginFigure(new Point(points[0].X, height), isFilled: true);
 
-        foreach (var point in points.Skip(1))
+        foreach (var point in points)
         {
             context.LineTo(point);
         }
