@@ -48,10 +48,10 @@ public class TimeseriesColumnGeometry : BoundedDrawnGeometry, IDrawnElement<Skia
 
         using var path = new SKPath();
         // 底边起点
-        path.MoveTo(rect.Left, RoundBottom ? rect.Bottom - radius : rect.Bottom);
+        path.MoveTo(RoundBottom ? rect.Left + radius : rect.Left, rect.Bottom);
         if (RoundBottom) path.ArcTo(
             new SKRect(rect.Left, rect.Bottom - 2f * radius, rect.Left + 2f * radius, rect.Bottom),
-            180f, -90f, false);
+            90f, 90f, false);
         path.LineTo(rect.Left, RoundTop ? rect.Top + radius : rect.Top);
         if (RoundTop) path.ArcTo(
             new SKRect(rect.Left, rect.Top, rect.Left + 2f * radius, rect.Top + 2f * radius),
@@ -63,7 +63,7 @@ public class TimeseriesColumnGeometry : BoundedDrawnGeometry, IDrawnElement<Skia
         path.LineTo(rect.Right, RoundBottom ? rect.Bottom - radius : rect.Bottom);
         if (RoundBottom) path.ArcTo(
             new SKRect(rect.Right - 2f * radius, rect.Bottom - 2f * radius, rect.Right, rect.Bottom),
-            0f, -90f, false);
+            0f, 90f, false);
         path.Close();
 
         canvas.DrawPath(path, paint);
