@@ -192,10 +192,13 @@ public partial class NgrokConfigViewModel : ViewModelBase
                 return;
             }
 
-            foreach (var frp in ConfigModel.NgrokDomainInfoList)
+            Dispatcher.UIThread.Invoke(() =>
             {
-                frp.ExternalDomain = string.Empty;
-            }
+                foreach (var frp in ConfigModel.NgrokDomainInfoList)
+                {
+                    frp.ExternalDomain = string.Empty;
+                }
+            });
 
             ConfHelper.NgrokConfGenerate(CommonFolderManager.GetInstalledConfigurationFolderPath(), CommonFolderManager.GetInstalledLogFolderPath(), ConfigModel);
 
