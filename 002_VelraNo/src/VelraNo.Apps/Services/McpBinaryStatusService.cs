@@ -57,9 +57,7 @@ public sealed class McpBinaryStatusService
     private static string ResolveDefaultTokenPath()
     {
         if (!OperatingSystem.IsMacOS()) return VelraNo.Services.Bridge.BridgeServer.DefaultTokenFilePath;
-        return System.IO.Path.Combine(
-            System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory, "../Resources")),
-            "mcp", "VelraNoMCP.app/Contents/MacOS/velrano-mcp");
+        return VelraNo.Services.Bridge.BridgeServer.DefaultTokenFilePath;
     }
 
     public McpInstallStatus Detect()
