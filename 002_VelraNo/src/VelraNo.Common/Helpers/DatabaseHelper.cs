@@ -1586,7 +1586,7 @@ namespace VelraNo.Helpers
             using var transaction = connection.BeginTransaction();
             var       cmd         = connection.CreateCommand();
 
-            cmd.CommandText = @"UPDATE services SET display_name = 'Deno  ' || version, version = latest_version, major_version = latest_version WHERE service_name IN ('Bun');";
+            cmd.CommandText = @"UPDATE services SET display_name = service_name || ' ' || latest_version, version = latest_version, major_version = latest_version WHERE service_name IN ('Bun', 'Deno');";
             cmd.ExecuteNonQuery();
 
             transaction.Commit();
@@ -2644,7 +2644,7 @@ namespace VelraNo.Helpers
                 else
                 {
                     // Delete all configurations for the service
-                    cmd.CommandText = @"DELETE FROM global_configs WHERE name LIKE @ServicePrefix";
+                    cmd.CommandText = @"DELETE FROM global_configs WHERE name LIKE @ServicePrefix ESCAPE '\'";
                     cmd.Parameters.AddWithValue("@ServicePrefix", $"{serviceName}\\_%");
                 }
                 
@@ -3254,7 +3254,7 @@ namespace VelraNo.Helpers
             {
                 cmd = connection.CreateCommand();
                 cmd.Transaction = transaction;
-                cmd.CommandText = @"INSERT INTO ai_models (platform, model_name, model_parameter, model_size, is_installed) VALUES(@Platform, @ModelName, @ModelParameter, @ModelSize, @IsInstalled)";
+                cmd.CommandText = @"INSERT INTO ai_models (platform, model_name, model_parameter, model_size, is_installed) VALUES(@Platform, @ModelName, @ModelParameter, @ModelSize, @IsInstalled); SELECT last_insert_rowid();";
                 cmd.Parameters.AddWithValue("@Platform", model.Platform);
                 cmd.Parameters.AddWithValue("@ModelName", model.ModelName);
                 cmd.Parameters.AddWithValue("@ModelParameter", model.ModelParameter);
