@@ -540,7 +540,7 @@ public class ApacheTemplate
                 sb.AppendLine("    RewriteEngine On");
                 sb.AppendLine("    RewriteCond %{REQUEST_FILENAME} !-f");
                 sb.AppendLine("    RewriteCond %{REQUEST_FILENAME} !-d");
-                sb.AppendLine("    RewriteRule ^/?wiki(/.*)?$ %{DOCUMENT_ROOT}index.php [L]");
+                sb.AppendLine("    RewriteRule ^/?wiki(/.*)?$ %{DOCUMENT_ROOT}/index.php [L]");
                 break;
                 
             case PhpRewriteRule.DokuWiki:
