@@ -13,8 +13,6 @@ public partial class PhpTemplate
     {
         StringBuilder sb = new StringBuilder ();
 
-        sb.AppendLine ("<br />");
-
         sb.AppendLine ("directory_separator = \"/\"");
 
         sb.Append ("open_basedir = ");
@@ -135,7 +133,7 @@ public partial class PhpTemplate
         sb.Append ("false,\n");
         sb.Append ("  'open_basedir' => ");
         sb.Append ("'" + PathConvertor.Convert (AppSettings.basePath + PackageInstaller.productDir + majorVersion + "/") + "',\n");
-        sb.Append (")");
+        sb.Append (");");
 
         var conf = new ConfigFile
         {
