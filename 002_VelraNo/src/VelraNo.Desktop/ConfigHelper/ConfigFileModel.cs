@@ -26,8 +26,8 @@ public class ConfigFile
 
     public string GetFullFilePath(bool editSuffix = false)
     {
-        var fileName = editSuffix ? ".default" : string.Empty;
-        fileName += this.FileName;
+        var fileName = this.FileName;
+        fileName += editSuffix ? ".default" : string.Empty;
 
         return Path.Combine(this.FilePath, fileName);
     }
