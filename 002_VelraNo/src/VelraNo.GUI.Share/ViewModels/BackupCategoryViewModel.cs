@@ -313,7 +313,7 @@ namespace VelraNo.ViewModels
                 GlobalMessageService.ShowAsync(LanguageManager.GetTranslatedText(TranslationKeys.backupFailed));
             }
 
-            LoadCurrentBackup(categroyName);
+            GetCategoryItem(categroyName);
         }
 
         [RelayCommand]
