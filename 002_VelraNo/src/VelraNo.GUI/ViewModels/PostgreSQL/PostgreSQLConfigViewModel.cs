@@ -229,6 +229,7 @@ namespace VelraNo.ViewModels
 
             // Grab current setting, not the storage, since current value might not saved yet.
             var listenAddresses = ConfigModel.ListenAddresses;
+            var port = ConfigModel.Port;
             var rootUser = ConfigModel.RootUser;
             var currentPassword = ConfigModel.RootPassword;
             var newPassword = ConfigModel.RootPasswordNew;
@@ -247,7 +248,14 @@ namespace VelraNo.ViewModels
             {
                 try
                 {
-                    var connString = $"Host={listenAddresses}" +
+                    var host = listenAddresses?.Split(',')[0].Trim();
+                    if (string.IsNullOrEmpty(host) || host == "*" || host == "0.0.0.0" || host == "::")
+                    {
+                        host = "localhost";
+                    }
+
+                    var connString = $"Host={host}" +
+                        $";Port={port}" +
                         $";Username={rootUser}" +
                         $";Password={currentPassword}" +
                         ";Timeout=5;CommandTimeout=10";
