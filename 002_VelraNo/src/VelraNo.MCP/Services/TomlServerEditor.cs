@@ -140,6 +140,8 @@ public static class TomlServerEditor
                 return Reassemble(lines);
             }
         }
+        if (firstTable > 0 && !EndsWithNewline(lines[firstTable - 1]))
+            lines[firstTable - 1] += "\n";
         lines.Insert(firstTable, replacement + "\n");
         return Reassemble(lines);
     }
