@@ -99,6 +99,12 @@ namespace VelraNo.Migration.Migrations
                                 }
                                 else
                                 {
+                                    using (var command = connection.CreateCommand())
+                                    {
+                                        command.CommandText = "CREATE TABLE __MigrationHistory AS SELECT * FROM __VelraNoMigrations";
+                                        command.ExecuteNonQuery();
+                                        context.Logger.LogInformation("Alias table __MigrationHistory created");
+                                    }
                                     context.Logger.LogInformation("Migration tracking infrastructure ready (using legacy table)");
                                 }
                             }
