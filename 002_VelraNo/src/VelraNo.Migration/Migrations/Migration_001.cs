@@ -122,7 +122,7 @@ namespace VelraNo.Migration.Migrations
                                 }
                             }
 
-                            if (sqlServers.Length > 0)
+                            if (hasMySql)
                             {
                                 await PackageInstaller.RegenerateServiceCmdFileForService(ServiceManager.MySQL);
                                 await PackageInstaller.CreateDefaultSQLServerSymbolicLink(ServiceManager.MySQL, false);
