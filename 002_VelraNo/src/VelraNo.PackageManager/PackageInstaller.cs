@@ -221,8 +221,8 @@ public class PackageInstaller
                 Directory.CreateDirectory(directory);
             }
 
-            // 使用 ASCII 编码写入文件，确保与 Windows 环境兼容
-            await using var writer = new StreamWriter(batPath, false, Encoding.ASCII);
+            // 使用无 BOM 的 UTF-8 编码写入文件，保留路径中的非 ASCII 字符
+            await using var writer = new StreamWriter(batPath, false, new UTF8Encoding(false));
             await writer.WriteAsync(cmdInfo.BatStr).ConfigureAwait(false);
         }
         catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
@@ -675,8 +675,9 @@ public class PackageInstaller
         };
         process.Start();
 
+        var errorTask = process.StandardError.ReadToEndAsync();
         string output = process.StandardOutput.ReadToEnd();
-        string error = process.StandardError.ReadToEnd();
+        string error = errorTask.GetAwaiter().GetResult();
         process.WaitForExit();
 
         DebugLog.Log("[ExecuteBat] Output: " + output);
