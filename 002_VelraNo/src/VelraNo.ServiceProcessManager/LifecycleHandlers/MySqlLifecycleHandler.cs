@@ -321,7 +321,7 @@ public class MySqlLifecycleHandler : IServiceLifecycleHandler
             string adminUserCommand = $"-uroot -e \"SHOW DATABASES LIKE '{initialDataDir}';\"";
             if ((mysqlBinaryVersion.Major == 5 && (mysqlBinaryVersion.Minor == 1 || mysqlBinaryVersion.Minor == 5 || mysqlBinaryVersion.Minor == 6)))
             {
-                (bool passSuccess, string passStdOutput, string passStdError) = await RunCommandAsync(mysqladminPath, adminUserCommand + " password " + defaultPassword, Path.GetDirectoryName(mysqladminPath) ?? string.Empty, 30000);
+                (bool passSuccess, string passStdOutput, string passStdError) = await RunCommandAsync(mysqladminPath, "-uroot password \"" + defaultPassword + "\"", Path.GetDirectoryName(mysqladminPath) ?? string.Empty, 30000);
                 if (!passSuccess)
                 {
                     return ServiceOperationResult.Fail($"Initialized failed: {passStdError}");
