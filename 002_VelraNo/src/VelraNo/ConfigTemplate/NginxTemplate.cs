@@ -155,14 +155,13 @@ namespace VelraNo.ConfigTemplate
                             }
 
                             # 忽略参数列表：wd|app|core|profiles|index|rebuild|upgrade
-                            if ($uri ~*/(wd|app|core|profiles|index|rebuild|upgrade|cron)\.php) {
+                            if ($uri ~* /(wd|app|core|profiles|index|rebuild|upgrade|cron)\.php) {
                                 set $drupal_clean_url 0;
                             }
 
                             # 1. 存储上传文件，包括本地文件（Local file uploads）
                             # 2. Views 模块中缓存的图片样式（Imagecache）
                             # 3. 虚拟域名支持（Virtual host support）
-                            try_files $uri @drupal;
 
                             # 处理带有 '.' 的 URI，比如 index.json，需要重新检查 URI
                             if ($drupal_clean_url = 0) {
@@ -237,7 +236,7 @@ namespace VelraNo.ConfigTemplate
                     result.SpecialPhpHandlingPaths.Add("index.php");
                     result.SpecialPhpHandlingPaths.Add("pathinfo.php");
                     result.LocationBlockRules = """
-                        location / { try_files $uri $uri/ /index.php?args; }
+                        location / { try_files $uri $uri/ /index.php?$args; }
                         """;
                     result.ServerBlockRules = """
                         include pathinfo.conf;
