@@ -37,7 +37,7 @@ public class BoolToColorConverter : IValueConverter
     {
         var p = parameter?.ToString() ?? string.Empty;
         var parts = p.Split('|');
-        var trueColor = parts.Length > 0 ? parts[0] : daa.eqy.bGY();
+        var trueColor = parts.Length > 0 && parts[0].Length > 0 ? parts[0] : daa.eqy.bGY();
         var falseColor = parts.Length > 1 ? parts[1] : daa.eqy.bGY();
 
         return new SolidColorBrush(Color.Parse(value is bool b && b ? trueColor : falseColor));
