@@ -708,6 +708,12 @@ namespace VelraNo.ServiceProcessManager
                     {
                         try
                         {
+                            if (!IsVelraNoProcess(process, config))
+                            {
+                                DebugLog.Log($"[StopService] Skipping process {process.Id} named '{config.ProcessNameMatcher}', not owned by service '{serviceName}'");
+                                continue;
+                            }
+
                             DebugLog.Log($"[StopService] Killing process {process.ProcessName} (PID: {process.Id}) with name matching '{config.ProcessNameMatcher}'");
                             process.Kill(true);
                             process.WaitForExit(2000);
@@ -722,7 +728,7 @@ namespace VelraNo.ServiceProcessManager
                         }
                     }
 
-                    stopped = !Process.GetProcessesByName(config.ProcessNameMatcher).Any();
+                    stopped = !Process.GetProcessesByName(config.ProcessNameMatcher).Any(p => IsVelraNoProcess(p, config));
                 }
             }
 
@@ -1086,7 +1092,7 @@ namespace VelraNo.ServiceProcessManager
                 catch (Exception ex)
                 {
                     DebugLog.Log($"[ProcessVerify] Cannot get main module for process {process.Id}: {ex.Message}");
-                    return true;
+                    return false;
                 }
 
                 if (string.IsNullOrEmpty(executablePath))
