@@ -25,7 +25,7 @@ namespace VelraNo.Helpers
             return hosts;
         }
 
-        // Replaces the domain's line (or adds one)
+        // Takes the domain off its line and adds a line for it
         public static Task AddOrUpdateHost(string ip, string domain, string? comment)
         {
             var lines = WithoutDomain(domain);
@@ -43,9 +43,25 @@ namespace VelraNo.Helpers
 
         private static List<string> WithoutDomain(string domain)
         {
-            return HostsFileService.ReadCustomLines()
-                .Where(line => !Split(line).Names.Skip(1).Contains(domain, StringComparer.OrdinalIgnoreCase))
-                .ToList();
+            var result = new List<string>();
+            foreach (var line in HostsFileService.ReadCustomLines())
+            {
+                var (names, comment) = Split(line);
+                if (!names.Skip(1).Contains(domain, StringComparer.OrdinalIgnoreCase))
+                {
+                    result.Add(line);
+                    continue;
+                }
+
+                var rest = names.Skip(1).Where(n => !string.Equals(n, domain, StringComparison.OrdinalIgnoreCase)).ToList();
+                if (rest.Count > 0)
+                {
+                    var kept = names[0] + " " + string.Join(" ", rest);
+                    result.Add(string.IsNullOrEmpty(comment) ? kept : $"{kept} # {comment}");
+                }
+            }
+
+            return result;
         }
 
         // "127.0.0.1 a.test b.test # note" -> ([127.0.0.1, a.test, b.test], note); a comment line has no names
