@@ -29,14 +29,16 @@ namespace VelraNo.Migration.Migrations
                             context.Logger.LogInformation("开始检查路径优先级模式设置");
                             
                             // 插入默认值
+                            var existingValue = Helpers.DatabaseHelper.GetSettingByKeyName(SettingKeyConstants.Validators.ValidatorPathPriorityMode);
+                            if (string.IsNullOrEmpty(existingValue))
                                                             Helpers.DatabaseHelper.UpsertSettingByKeyName(SettingKeyConstants.Validators.ValidatorPathPriorityMode, PathPriorityMode.SYSTEM_PRIORITY.ToString());
                             
                             // 验证插入结果
                             var insertedValue = Helpers.DatabaseHelper.GetSettingByKeyName(SettingKeyConstants.Validators.ValidatorPathPriorityMode);
-                            if (insertedValue == PathPriorityMode.SYSTEM_PRIORITY.ToString())
+                            if (!string.IsNullOrEmpty(insertedValue))
                             {
-                                context.Logger.LogInformation("路径优先级模式设置已确保存在，默认值为 SYSTEM_PRIORITY");
-                                return Task.FromResult(MigrationStepResult.Success("路径优先级模式设置已初始化为 SYSTEM_PRIORITY"));
+                                context.Logger.LogInformation($"路径优先级模式设置已确保存在，当前值: {insertedValue}");
+                                return Task.FromResult(MigrationStepResult.Success($"路径优先级模式设置已初始化，当前值: {insertedValue}"));
                             }
                             else
                             {
