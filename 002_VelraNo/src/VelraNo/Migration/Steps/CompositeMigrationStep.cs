@@ -149,7 +149,11 @@ public class CompositeMigrationStep : MigrationStepBase
                         if (result.IsSuccess)
                         {
                             // Validate step
-                            await step.ValidateAsync(context);
+                            if (!await step.ValidateAsync(context))
+                            {
+                                context.Logger.LogWarning(VelraNo.Migration.Resources.Strings.CompositeStep_ChildStepValidationFailedFormat, step.Name);
+                                result = MigrationStepResult.Failure(string.Format(VelraNo.Migration.Resources.Strings.CompositeStep_ChildStepFailedMessageFormat, step.Name, VelraNo.Migration.Resources.Strings.CompositeStep_ValidationFailed));
+                            }
                         }
                         
                         return (step, result);
