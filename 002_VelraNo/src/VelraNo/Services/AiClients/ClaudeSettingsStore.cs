@@ -69,6 +69,7 @@ public sealed class ClaudeSettingsStore
     {
         var root = AiClientJsonFile.Load(SettingsPath);
         if (root?[EnvKey] is not JsonObject env) return true;
+        if (!AiClientJsonFile.UrlsMatch(AiClientJsonFile.Str(env[BaseUrlKey]), AiGatewayConnectService.GatewayBaseUrl)) return true;
         env.Remove(BaseUrlKey);
         env.Remove(AuthTokenKey);
         if (env.Count == 0) root.Remove(EnvKey);
