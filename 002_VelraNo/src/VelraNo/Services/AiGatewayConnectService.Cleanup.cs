@@ -31,5 +31,5 @@ public sealed partial class AiGatewayConnectService
         string sourceProtocol, ModelMappingReconcileResponse response,
         Func<string, string, string, Task<List<AiModelMapping>>>? readMappings) =>
         new AiGatewayConnectService().ReconcileAndCleanupForFailedConnectionAsync(tokenId, tokenId, clientKind, response,
-            readMappings == null ? null : (pool, client, actor) => readMappings(pool, client ?? clientKind, actor ?? sourceProtocol));
+            readMappings == null ? null : (pool, client, actor) => readMappings(pool, client ?? clientKind, actor ?? UiLaunchRequest.Actor.OnboardingCompletion));
 }
