@@ -75,7 +75,7 @@ namespace VelraNo.Services
         {
             try
             {
-                // Try the first hardware port device
+                // Try the first hardware port device that has an IP address
                 var interfacesOutput = ExecuteCommand("networksetup -listallhardwareports");
                 if (!string.IsNullOrEmpty(interfacesOutput))
                 {
@@ -87,7 +87,9 @@ namespace VelraNo.Services
                             var parts = line.Split(new[] { ':' }, 2);
                             if (parts.Length > 1)
                             {
-                                return parts[1].Trim();
+                                var device = parts[1].Trim();
+                                if (GetNetworkIpAddress(device) != "N/A")
+                                    return device;
                             }
                         }
                     }
