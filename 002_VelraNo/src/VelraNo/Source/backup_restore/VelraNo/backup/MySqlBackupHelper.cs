@@ -160,6 +160,7 @@ namespace VelraNo.ViewModels.BackupItems
           FileName = this._mysqlAdminPath,
           UseShellExecute = false,
           RedirectStandardOutput = true,
+          StandardOutputEncoding = System.Text.Encoding.UTF8,
           RedirectStandardError = true,
           CreateNoWindow = true,
         };
@@ -289,7 +290,7 @@ namespace VelraNo.ViewModels.BackupItems
         return null;
       }
 
-      Regex useRegex = new Regex(@"\bUSE\s+`?([a-zA-Z0-9_$]+)`?", RegexOptions.IgnoreCase);
+      Regex useRegex = new Regex(@"^\s*USE\s+`?([a-zA-Z0-9_$]+)`?", RegexOptions.IgnoreCase);
       Regex createRegex = new Regex(@"\bCREATE\s+(?:TABLESPACE\s+)?(?:DATABASE|SCHEMA)\s+`?([a-zA-Z0-9_$]+)`?", RegexOptions.IgnoreCase);
 
       using (var reader = new StreamReader(backupFilePath))
