@@ -34,7 +34,8 @@ public static class DataDirectoryInspector
             return true;
         }
 
-        if (fileExists(Path.Combine(dataDirectory!, "ibdata1")))
+        if (fileExists(Path.Combine(dataDirectory!, "ibdata1"))
+            && directoryExists(Path.Combine(dataDirectory!, "mysql")))
         {
             return true;
         }
