@@ -46,11 +46,12 @@ namespace VelraNo.ConfigTemplate
             {
                 if (website.IsEnabled && !website.IsFullyCustomMode)
                 {
-                    tasks.Add(ConfFileWriter.SaveConfFile(VhostTemplate(website), false));
+                    var vhost = VhostTemplate(website);
+                    tasks.Add(Task.Run(() => ConfFileWriter.SaveConfFile(vhost, false)));
                 }
             }
 
-            Task.WhenAll(tasks);
+            Task.WhenAll(tasks).GetAwaiter().GetResult();
 
             return new ConfigFile
             {
