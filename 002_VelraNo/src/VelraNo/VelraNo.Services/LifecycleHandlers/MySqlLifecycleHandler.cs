@@ -40,6 +40,7 @@ namespace VelraNo.Services.LifecycleHandlers
                 if (!await IsDatabaseServiceInitializedAsync(config, velraNoRootPath, dataPath))
                 {
                     DebugLog.Log($"MySQL data for '{config.Name}' is not initialized, initializing...", "Mysql(LifecycleHandler-Pre)");
+                    bool dataPathExisted = Directory.Exists(dataPath);
                     var initResult = await InitializeDatabaseAsync(config, velraNoRootPath, dataPath, basePath, configPath);
                     if (!initResult.Success)
                     {
@@ -47,7 +48,7 @@ namespace VelraNo.Services.LifecycleHandlers
                         DebugLog.Log($"Error: {initResult.ErrorMessage}", "Mysql(LifecycleHandler-Pre)");
                         try
                         {
-                            if (Directory.Exists(dataPath))
+                            if (!dataPathExisted && Directory.Exists(dataPath))
                             {
                                 Directory.Delete(dataPath, true);
                             }
@@ -345,7 +346,7 @@ namespace VelraNo.Services.LifecycleHandlers
 
         public Task<bool> IsDatabaseServiceInitializedAsync(ServiceConfig config, string velraNoRootPath, string specificDataPath)
         {
-            bool initialized = Directory.Exists(specificDataPath) && Directory.EnumerateFiles(specificDataPath).Any(f => f.EndsWith(".MYD") || f.EndsWith(".frm"));
+            bool initialized = Directory.Exists(specificDataPath) && (File.Exists(Path.Combine(specificDataPath, "initialized.txt")) || Directory.EnumerateFiles(specificDataPath).Any(f => f.EndsWith(".MYD") || f.EndsWith(".frm")));
 
             return Task.FromResult(initialized);
         }
