@@ -38,6 +38,7 @@ namespace VelraNo.Services.CpuInfoProvider
 				if (_isFirstCall)
 				{
 					_isFirstCall = false;
+					await Task.Delay(200);
 					return await GetCpuUsageAsync();
 				}
 				await Task.Delay(200);
@@ -47,7 +48,7 @@ namespace VelraNo.Services.CpuInfoProvider
 				long totalDelta = kernelDelta + userDelta;
 				float totalPercentage = (float)(100.0 - 100.0 * (double)idleDelta / (double)totalDelta);
 				float userPercentage = (float)(100.0 * (double)userDelta / (double)totalDelta);
-				float systemPercentage = (float)(100.0 * (double)kernelDelta / (double)totalDelta);
+				float systemPercentage = (float)(100.0 * (double)(kernelDelta - idleDelta) / (double)totalDelta);
 				float idlePercentage = (float)(100.0 * (double)idleDelta / (double)totalDelta);
 				return new CpuModel
 				{
