@@ -85,7 +85,7 @@ public static class ServiceInstallManager
     {
         DebugLog.Log("[Service] Starting service installation...", "Service Install Manager", "ServiceInstall.log");
 
-        var args = $"create \"{ServiceName}\" binPath= \"{ServiceExePath}\" type= own start= auto";
+        var args = $"create \"{ServiceName}\" binPath= \"\\\"{ServiceExePath}\\\"\" type= own start= auto";
         await RunSc(args);
 
         // Configure service description
