@@ -91,7 +91,10 @@ namespace VelraNo.Helpers
             try
             {
                 EmptyDirectory(directoryPath, ignoreReadOnly);
-                Directory.Delete(directoryPath);
+                if (!ignoreReadOnly || Directory.GetFileSystemEntries(directoryPath).Length == 0)
+                {
+                    Directory.Delete(directoryPath);
+                }
             }
             catch (UnauthorizedAccessException)
             {
