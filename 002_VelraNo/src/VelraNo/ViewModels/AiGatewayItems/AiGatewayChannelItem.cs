@@ -370,7 +370,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         private static string FormatQuotaValue(long value, string? quotaType)
         {
-            if (quotaType != "tokens")
+            if (quotaType != "usd")
             {
                 return value.ToString("N0", System.Globalization.CultureInfo.CurrentCulture);
             }
