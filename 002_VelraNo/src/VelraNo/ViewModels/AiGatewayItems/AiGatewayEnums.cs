@@ -7,7 +7,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
         EmptySubscription,
         // the card expander's names: a channel shown as itself, and one that only a projection (subscription) lists
         RegularChannel = Channel,
-        InactiveProjectionChannel,
+        InactiveProjectionChannel = EmptySubscription + 1,
     }
 
     public enum AiGatewayLedgerMode
