@@ -152,10 +152,10 @@ public partial class AiGatewayModelMappingSheetViewModel : ViewModelBase
             mapping.ClientKind,
             mapping.SourceProtocol,
             mapping.ChannelId,
-            string.Empty,
-            100,
-            true,
-            string.Empty));
+            mapping.TargetModel,
+            mapping.Priority,
+            mapping.Enabled,
+            mapping.SourceModelPattern));
     }
 
     [RelayCommand]
@@ -305,8 +305,8 @@ public partial class AiGatewayModelMappingSheetViewModel : ViewModelBase
             var attribution = state.Editing != null
                 ? AiGatewayMappingFormRules.GetPreviewAttribution(state.Editing)
                 : new AiGatewayMappingFormRules.PreviewAttribution(
-                    state.ScopeType == AiGatewayMappingFormRules.ScopeToken ? state.SelectedKeyId : null,
-                    state.ScopeType == AiGatewayMappingFormRules.ScopeClient ? state.ClientKind : null);
+                    state.ScopeType is AiGatewayMappingFormRules.ScopeToken or AiGatewayMappingFormRules.ScopeTokenClient ? state.SelectedKeyId : null,
+                    state.ScopeType is AiGatewayMappingFormRules.ScopeClient or AiGatewayMappingFormRules.ScopeTokenClient ? state.ClientKind : null);
             var previewRequest = new ModelMappingPreviewRequest
             {
                 TokenId = attribution.TokenId,
@@ -360,8 +360,8 @@ public partial class AiGatewayModelMappingSheetViewModel : ViewModelBase
                     Enabled = state.IsEnabled,
                     Priority = state.Priority,
                     ScopeType = state.ScopeType,
-                    TokenId = state.ScopeType == AiGatewayMappingFormRules.ScopeToken ? state.SelectedKeyId : null,
-                    ClientKind = state.ScopeType == AiGatewayMappingFormRules.ScopeClient ? state.ClientKind : null,
+                    TokenId = state.ScopeType is AiGatewayMappingFormRules.ScopeToken or AiGatewayMappingFormRules.ScopeTokenClient ? state.SelectedKeyId : null,
+                    ClientKind = state.ScopeType is AiGatewayMappingFormRules.ScopeClient or AiGatewayMappingFormRules.ScopeTokenClient ? state.ClientKind : null,
                     SourceProtocol = state.SourceProtocol,
                     SourceModelPattern = state.SourceModelPattern.Trim(),
                     TargetProtocol = AiGatewayProvider.OpenAIChat,
