@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 using VelraNo.Dialog;
 using VelraNo.Helpers;
 using VelraNo.Models;
@@ -618,10 +619,13 @@ namespace VelraNo.ViewModels.AiGatewayItems
             _ = Task.Run(async () =>
             {
                 await Task.Delay(250);
-                if (revision == _searchRevision)
+                await Dispatcher.UIThread.InvokeAsync(async () =>
                 {
-                    await RefreshAsync();
-                }
+                    if (revision == _searchRevision)
+                    {
+                        await RefreshAsync();
+                    }
+                });
             });
         }
 
