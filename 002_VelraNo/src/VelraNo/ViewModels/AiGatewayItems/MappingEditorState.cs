@@ -86,6 +86,7 @@ public partial class MappingEditorState : ObservableObject
             // The pattern alters resolution: a stale outcome is dropped.
             PreviewOutcome = null;
             OnPropertyChanged(nameof(SourceModelPattern));
+            OnPropertyChanged(nameof(SourcePatternError));
         }
     }
 
@@ -115,6 +116,7 @@ public partial class MappingEditorState : ObservableObject
                 OnPropertyChanged(nameof(ScopeIndex));
                 OnPropertyChanged(nameof(ScopeDisplay));
                 OnPropertyChanged(nameof(IsTokenScope));
+                OnPropertyChanged(nameof(IsClientScope));
                 PreviewOutcome = null;
             }
         }
