@@ -101,7 +101,7 @@ public partial class LanguageViewModel : BasePageViewModel
                     {
                         foreach (var kv in OpenSSLContext.EnvironmentVariables())
                             TermPty.FeedText(kv.Value);
-                        TermPty.FeedText($"cmd /c \"{command}\" {model.Args}");
+                        TermPty.FeedText($"cmd /c \"{command}\" {model.Args}\r");
                     }
                     catch (Exception ex)
                     {
@@ -114,7 +114,7 @@ public partial class LanguageViewModel : BasePageViewModel
                     {
                         foreach (var kv in OpenSSLContext.EnvironmentVariables())
                         TermPty.FeedText(kv.Value);
-                        TermPty.FeedText($"cmd /c \"{command}\" {model.Args}");
+                        TermPty.FeedText($"cmd /c \"{command}\" {model.Args}\r");
                     }
                     catch (Exception ex)
                     {
@@ -124,9 +124,9 @@ public partial class LanguageViewModel : BasePageViewModel
                 else
                 {
                     if (model.ServiceAction == VelraNo.Models.ServiceAction.Restart)
-                        TermPty.FeedText($"{command} restart");
+                        TermPty.FeedText($"{command} restart\r");
                     else
-                        TermPty.FeedText($"{command} start");
+                        TermPty.FeedText($"{command} start\r");
                 }
                 await Task.Delay(500);
             }
