@@ -172,7 +172,7 @@ public partial class PinggyConfigViewModel : ViewModelBase
                 CreateNoWindow = true
             };
             var process2 = new Process() { StartInfo = processStartInfo };
-            using (var process2Struct = process2)
+            var process2Struct = process2;
             {
                 process2Struct.Start();
                 // Read the output and error streams asynchronously
@@ -193,7 +193,7 @@ public partial class PinggyConfigViewModel : ViewModelBase
                 await using var fs = new FileStream(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 using var sr = new StreamReader(fs, Encoding.UTF8);
                 var logContent = sr.ReadToEnd();
-                while (logContent.Length < 200)
+                while (logContent.Length < 200 && !process2.HasExited)
                 {
                     await System.Threading.Tasks.Task.Delay(300);
                     fs.Seek(0, SeekOrigin.Begin);
