@@ -360,7 +360,7 @@ namespace VelraNo.ViewModels
         [RelayCommand]
         public void InstallRootCertificate()
         {
-            var path = @"var\cert\ssl";
+            var path = Path.Combine("var", "cert", "ssl");
             try
             {
                 string fullPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, path));
