@@ -57,6 +57,8 @@ namespace VelraNo.ViewModels.Wizard
         /// Whether operation is in progress
         /// </summary>
         [ObservableProperty]
+        [NotifyCanExecuteChangedFor(nameof(NextCommand))]
+        [NotifyCanExecuteChangedFor(nameof(PreviousCommand))]
         private bool _isNavigating = false;
 
         /// <summary>
