@@ -42,7 +42,7 @@ public partial class AiGatewayKeyReceiptSheetWindow : Window
         bool structured = ExtraFieldsToggle.IsChecked == true;
         ExtraFieldsStructuredView.IsVisible = structured;
         ExtraFieldsJsonView.IsVisible = !structured;
-        ExtraFieldsJsonHighlight.IsVisible = structured;
+        ExtraFieldsJsonHighlight.IsVisible = !structured;
     }
 
     private void CloseButton_OnClick(object? sender, RoutedEventArgs e)
