@@ -61,8 +61,7 @@ public sealed partial class AiGatewayConnectService
 
         public static readonly SetupClient[] OpenClaw =
         [
-            new(SetupClientIds.Trae, "OpenAI Responses"),
-            new(SetupClientIds.TraeCn, "OpenAI Responses"),
+            new(SetupClientIds.OpenClaw, "OpenAI Responses"),
         ];
 
         public static readonly SetupClient[] Trae =
@@ -73,8 +72,7 @@ public sealed partial class AiGatewayConnectService
 
         public static readonly SetupClient[] Cursor =
         [
-            new(SetupClientIds.Trae, "OpenAI Responses"),
-            new(SetupClientIds.TraeCn, "OpenAI Responses"),
+            new(SetupClientIds.Cursor, "OpenAI Responses"),
         ];
 
         public static SetupClient[]? For(string clientId) => clientId switch
