@@ -1114,7 +1114,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 			ErrorMessage = LanguageManager.GetTranslatedText(L.CeE());
 			return false;
 		}
-		if (RuleConditionType == L.CEV() && !double.TryParse(RuleCostThresholdUsd, out var _))
+		if (RuleConditionType == L.CEV() && !double.TryParse(RuleCostThresholdUsd, NumberStyles.Float, CultureInfo.InvariantCulture, out var _))
 		{
 			ErrorMessage = LanguageManager.GetTranslatedText(L.Cee());
 			return false;
@@ -1167,7 +1167,7 @@ public partial class AiGatewayRoutingStrategyViewModel : ViewModelBase
 				}
 			}
 		}
-		if (RuleConditionType == L.CEV() && !double.TryParse(RuleCostThresholdUsd, out var _))
+		if (RuleConditionType == L.CEV() && !double.TryParse(RuleCostThresholdUsd, NumberStyles.Float, CultureInfo.InvariantCulture, out var _))
 		{
 			yield return LanguageManager.GetTranslatedText(L.Cee());
 		}
