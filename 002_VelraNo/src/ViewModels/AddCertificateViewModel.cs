@@ -159,6 +159,7 @@ namespace VelraNo.ViewModels
             {
                 GlobalMessageService.ShowAsync(LanguageManager.GetTranslatedText("miss_certificate_details"), TimeSpan.FromSeconds(10));
                 ConfigModel.CanRequest = true;
+                ConfigModel.IsRequesting = false;
                 return Task.CompletedTask;
             }
                         
@@ -249,6 +250,7 @@ namespace VelraNo.ViewModels
             finally
             {
                 ConfigModel.CanRequest = true;
+                ConfigModel.IsRequesting = false;
                 DebugLog.Log("[AddCertificateViewModel] Acme.sh request finished.", nameof(CheckCertificateExistenceAsync), nameof(AddCertificateViewModel));
             }
         }
