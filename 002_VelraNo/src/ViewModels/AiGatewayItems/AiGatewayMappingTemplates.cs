@@ -48,14 +48,14 @@ public static class AiGatewayMappingTemplates
         new ModelMappingTemplate(
             Id: "openai-responses-to-anthropic",
             DisplayNameKey: "aigateway.template.openAIResponsesToAnthropic",
-            SourceProtocol: "openai_chat",
+            SourceProtocol: "openai_responses",
             TargetProtocol: "openai_chat",
             ScopeType: "global",
             Entries: new[]
             {
-                new ModelMappingTemplateEntry("gpt-5.4-mini", "gpt-5.4"),
-                new ModelMappingTemplateEntry("gpt-5.4", "gpt-5.4-mini"),
-                new ModelMappingTemplateEntry("gpt-5.1", "gpt-5.4")
+                new ModelMappingTemplateEntry("gpt-5.4-mini", "claude-sonnet-4-6"),
+                new ModelMappingTemplateEntry("gpt-5.4", "claude-sonnet-4-6"),
+                new ModelMappingTemplateEntry("gpt-5.1", "claude-sonnet-4-6")
             }),
         new ModelMappingTemplate(
             Id: "claudecode-fast-pro-ultra",
