@@ -141,6 +141,7 @@ public partial class AiGatewayViewModel : ViewModelBase
         {
             oldValue.IsActive = false;
             if (_isPageActive) oldValue.ViewModel.OnPageDeactivated();
+            if (_isPageActive && oldValue.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageDeactivated();
         }
         if (newValue != null)
         {
@@ -164,6 +165,7 @@ public partial class AiGatewayViewModel : ViewModelBase
     public override void OnPageDeactivated()
     {
         SelectedNavItem?.ViewModel.OnPageDeactivated();
+        if (SelectedNavItem?.Page == AiGatewaySubPage.RoutingStrategy) RoutePlansVM.OnPageDeactivated();
         _isPageActive = false;
         base.OnPageDeactivated();
     }
