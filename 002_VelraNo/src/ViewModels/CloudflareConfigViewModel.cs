@@ -212,9 +212,13 @@ public partial class CloudflareConfigViewModel : ViewModelBase
 
 				if (File.Exists(logPath))
 				{
-					// 检测是否出现Trying to open your browser to访问url
-					var txt = File.ReadAllText(logPath);
-					if (txt.Contains($"Trying to open your browser to"))
+					// 检测是否出现Trying to open your browser to访问url，并确认 cert.pem 已生成
+					string txt;
+					using (var reader = new StreamReader(new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					{
+						txt = reader.ReadToEnd();
+					}
+					if (txt.Contains($"Trying to open your browser to") && File.Exists(cloudflardConfigPath))
 					{
 						Dispatcher.UIThread.Post(Authorized);
 
@@ -262,7 +266,7 @@ public partial class CloudflareConfigViewModel : ViewModelBase
 
 			var primaryDomain = await RegisterDomainsForDNS(CLOUDFLARED_TUNNEL_NAME, [.. ConfigModel.CloudflaredTunnelDomainList]);
 
-			Dispatcher.UIThread.Post(() => { ConfigModel.PrimaryDomain = primaryDomain; });
+			await Dispatcher.UIThread.InvokeAsync(() => { ConfigModel.PrimaryDomain = primaryDomain; });
 
 			DatabaseHelper.UpsertSetting(CONFIG_KEY, JsonSerializer.Serialize(ConfigModel));
 
