@@ -61,7 +61,7 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         TodayTokens = stats.Sum((UsageStat s) => s.Tokens);
         TodayCost = stats.Sum((UsageStat s) => s.CostUsd);
         long totalLatencyRequests = stats.Sum((UsageStat s) => s.LatencyRequests);
-        AvgLatencyMs = ((totalLatencyRequests > 0) ? ((double)stats.Sum((UsageStat s) => s.AvgLatencyMs) / (double)totalLatencyRequests) : 0.0);
+        AvgLatencyMs = ((totalLatencyRequests > 0) ? (stats.Sum((UsageStat s) => (s.AvgLatencyMs ?? 0.0) * (double)s.LatencyRequests) / (double)totalLatencyRequests) : 0.0);
         O();
     }
 
