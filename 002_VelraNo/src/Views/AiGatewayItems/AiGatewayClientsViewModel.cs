@@ -297,9 +297,11 @@ public partial class AiGatewayClientsViewModel : ViewModelBase
         AiGatewayConnectService.SetupModelChoice? modelChoice,
         string? writtenModel)
     {
-        if (card.OnboardingKind == AiGatewayOnboardingClientKind.ClaudeCode)
+        if (card.OnboardingKind == AiGatewayOnboardingClientKind.ClaudeCode
+            && string.IsNullOrWhiteSpace(writtenModel)
+            && modelChoice is not AiGatewayConnectService.SetupModelChoice.ClaudeTiers)
         {
-            return AiGatewayClientValues.DefaultCodexModel;
+            return SetupSonnetModel ?? SetupOpusModel ?? SetupHaikuModel;
         }
 
         if (!string.IsNullOrWhiteSpace(writtenModel))
