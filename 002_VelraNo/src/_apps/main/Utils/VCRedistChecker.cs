@@ -172,7 +172,7 @@ public static class VCRedistChecker
                         if (versionValue != null && versionValue is string versionString)
                         {
                             // Version string is like "v14.29.30133.0"
-                            if (Version.TryParse(versionString, out Version? installedVersion))
+                            if (Version.TryParse(versionString.TrimStart('v', 'V'), out Version? installedVersion))
                             {
                                 if (installedVersion.Major == 14 && (uint)installedVersion.Build >= minimumBuild)
                                 {
