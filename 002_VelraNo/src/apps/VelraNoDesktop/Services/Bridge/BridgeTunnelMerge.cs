@@ -65,7 +65,7 @@ public static class BridgeTunnelMerge
                 System.IO.Path.Combine(basePath, "cloudflared", "cloudflared.yml")
             },
             _ => Array.Empty<string>()
-        }).Select(path => System.IO.Path.Combine(basePath, path)).ToList();
+        }).ToList();
     }
 
     public static void ApplyToFrpModel(FrpConfigModel model, TunnelMergedConfig merged)
