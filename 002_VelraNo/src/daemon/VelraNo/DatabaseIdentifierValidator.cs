@@ -9,7 +9,7 @@ namespace VelraNo.Services;
 public static class DatabaseIdentifierValidator
 {
     private static readonly Regex IdentifierPattern = new(
-        @"^[a-zA-Z0-9][a-zA-Z0-9_]*$", RegexOptions.Compiled);
+        @"^[a-zA-Z0-9][a-zA-Z0-9_]*\z", RegexOptions.Compiled);
 
     private static readonly char[] ForbiddenChars =
     {
