@@ -277,6 +277,10 @@ namespace VelraNo.PackageManager
                 await Task.Run(() =>
                 {
                     Dictionary<string, object> result = CreateTSLForDefaultWebsite(serviceName, serviceMainDomain);
+                    if (!result.ContainsKey("SslId"))
+                    {
+                        return;
+                    }
                     DatabaseHelper.SaveWebsite(
                         new WebsiteNavItemModel()
                         {
@@ -407,8 +411,9 @@ namespace VelraNo.PackageManager
                     })
                     )
                     {
+                        Task<string> standardErrorTask = process.StandardError.ReadToEndAsync();
                         string standardOutput = process.StandardOutput.ReadToEnd();
-                        string standardError = process.StandardError.ReadToEnd();
+                        string standardError = standardErrorTask.Result;
                         string result = standardOutput + standardError;
 
                         process.WaitForExit();
