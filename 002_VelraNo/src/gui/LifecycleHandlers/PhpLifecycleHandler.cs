@@ -23,7 +23,7 @@ namespace VelraNo.ServiceProcessManager.LifecycleHandlers
                 string serviceBaseType = config.ServiceType.ToLowerInvariant();
                 string phpVersionForSofwarePath = config.Version ?? "8.3";
 
-                string softwareConfPath = Path.Combine(velraNoRootPath, "SSL", serviceBaseType, phpVersionForSofwarePath);
+                string softwareConfPath = Path.Combine(velraNoRootPath, "Software", serviceBaseType, phpVersionForSofwarePath);
                 Directory.CreateDirectory(softwareConfPath);
                 DebugLog.Log($"[{LogPrefix}] Ensured PHP software conf directory: {softwareConfPath}", LogCategory, LogPrefix);
 
