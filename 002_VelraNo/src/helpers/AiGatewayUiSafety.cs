@@ -309,7 +309,7 @@ public static class AiGatewayUiSafety
         Common.AiGatewaySubscriptionSafetyStateActive => "ai-gateway-subscription-safety-state-active",
         Common.AiGatewaySubscriptionSafetyStateCooldown => "ai-gateway-subscription-safety-state-cooldown",
         Common.AiGatewaySubscriptionSafetyStateRevoked => "ai-gateway-subscription-safety-state-revoked",
-        Common.AiGatewayChannelDerivedStatusDisabled => "free",
+        Common.AiGatewayChannelDerivedStatusDisabled => "ai-gateway-subscription-safety-state-disabled",
         _ => "ai-gateway-subscription-safety-state-unknown"
     };
 
@@ -321,8 +321,8 @@ public static class AiGatewayUiSafety
     public static string SubscriptionRemoteRevokeResultKey(string? result) => result switch
     {
         Common.AiGatewaySubscriptionRemoteRevokeResultRevoked => Common.OperationConfirmed,
-        Common.AiGatewayCapabilityStatusObserveOnly => "ai-gateway-subscription-safety-inspect-result-failed",
-        Common.AiGatewayDiagnosticActionStatusFailed => "ai-gateway-subscription-safety-inspect-result-unsupported",
+        Common.AiGatewayCapabilityStatusObserveOnly => "ai-gateway-subscription-safety-inspect-result-unsupported",
+        Common.AiGatewayDiagnosticActionStatusFailed => "ai-gateway-subscription-safety-inspect-result-failed",
         Common.AiChannelTypeIdCustom => "ai-gateway-subscription-safety-inspect-result-unknown",
         _ => "ai-gateway-subscription-safety-inspect-result-unknown"
     };
