@@ -68,6 +68,17 @@ namespace VelraNo.Helpers
                     return exactMatch.VersionNumber;
                 }
 
+                // Traditional Chinese scripts and regions map to the Traditional Chinese entry
+                if (systemBaseLang.Equals("zh", StringComparison.OrdinalIgnoreCase) &&
+                    (systemLang.Contains("Hant", StringComparison.OrdinalIgnoreCase) ||
+                     systemLang.EndsWith("-TW", StringComparison.OrdinalIgnoreCase) ||
+                     systemLang.EndsWith("-HK", StringComparison.OrdinalIgnoreCase) ||
+                     systemLang.EndsWith("-MO", StringComparison.OrdinalIgnoreCase)))
+                {
+                    DebugLog.Log($"[System Language Detection] Found Traditional Chinese match: zh-CHT (System language: {systemLang})");
+                    return "zh-CHT";
+                }
+
                 // Then try to match the base language
                 var baseMatch = SupportedLanguages.FirstOrDefault(l =>
                     systemLang.StartsWith(l.VersionNumber.Split('-')[0], StringComparison.OrdinalIgnoreCase) &&
