@@ -660,6 +660,7 @@ namespace VelraNo.Helpers
 
         string pathDisplay = basePath.Replace(homeDirectory, "~");
         block.Add("# VelraNo base directory: \"" + pathDisplay + "\"");
+        block.Add("HOME_VELRANO_DIRECTORY=\"" + basePath + "\"");
         block.Add(string.Empty);
 
         // Build PATH entries
@@ -671,7 +672,7 @@ namespace VelraNo.Helpers
             if (string.IsNullOrWhiteSpace(entry.ExpandedPath))
                 continue;
 
-            string displayPath = entry.ExpandedPath.Replace(basePath, "$HOME_VELRANO_DIRECTORY").Replace(homeDirectory, "~");
+            string displayPath = entry.ExpandedPath.Replace(basePath, "$HOME_VELRANO_DIRECTORY").Replace(homeDirectory, "$HOME");
 
             if (entry.ExpandedPath.Contains(basePath, StringComparison.Ordinal))
             {
