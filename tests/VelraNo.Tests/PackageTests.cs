@@ -126,8 +126,7 @@ public class PackageTests
             if (range.Length > 0) lock (ranges) ranges.Add(range);
             if (cut && range.StartsWith("bytes=2097152-"))
             {
-                // the second unit: a part of it, then the connection drops
-                cut = false;
+                // the second unit: a part of it, then the connection drops (on every try: 1 + 3 retries)
                 context.Response.StatusCode = 206;
                 context.Response.ContentLength = 2097152;
                 await context.Response.Body.WriteAsync(new byte[4096]);
@@ -142,7 +141,9 @@ public class PackageTests
             var first = await Install();
             Assert.Equal(PackageInstallStatus.Failed, first.Status);
             Assert.False(IsInstalled());
+            Assert.Equal(4, ranges.Count(r => r == "bytes=2097152-4194303"));
 
+            cut = false;
             ranges.Clear();
             var second = await Install();
 

@@ -26,6 +26,7 @@ namespace VelraNo.PackageManager
 
         private Channel<DownloadWorkUnit> _workChannel;
         private long _totalDownloaded = 0;
+        private int _remainingUnits = 0;
         private long _lastReportedDownloaded = 0;
         private double _currentSpeed = 0;
         private DateTime _lastProgressUpdate = DateTime.Now;
@@ -88,7 +89,11 @@ namespace VelraNo.PackageManager
                     await _workChannel.Writer.WriteAsync(workUnit, cancellationToken);
                 }
 
-                _workChannel.Writer.Complete();
+                _remainingUnits = workUnits.Count;
+                if (_remainingUnits == 0)
+                {
+                    _workChannel.Writer.Complete();
+                }
 
                 var workerTasks = new List<Task>();
                 for (int i = 0; i < _options.WorkerThreadCount; i++)
@@ -179,6 +184,7 @@ namespace VelraNo.PackageManager
                 {
                     workUnit.MarkCompleted();
                     Interlocked.Add(ref _totalDownloaded, workUnit.Size);
+                    MarkUnitDone();
                     DebugLog.Log($"✅ 工作线程 {workerId}: 跳过已完成的工作单元 {workUnit}",
                         "[ProcessWorkUnitAsync]", "[WorkQueueDownloader]");
                     return;
@@ -224,6 +230,7 @@ namespace VelraNo.PackageManager
 
                 workUnit.MarkCompleted();
                 AppendCompletedWorkUnit(workUnit.Id, workUnit.EndPosition);
+                MarkUnitDone();
                 if (_options.EnableSpeedMonitoring)
                 {
                     _speedMonitor.MarkCompleted(workUnit.OriginalChunkId);
@@ -254,6 +261,7 @@ namespace VelraNo.PackageManager
                     {
                         _lastError = ex;
                     }
+                    _workChannel.Writer.TryComplete();
                     throw;
                 }
             }
@@ -315,8 +323,14 @@ namespace VelraNo.PackageManager
 
             try
             {
-                if (!File.Exists(_tempFilePath) || !File.Exists(StateFilePath))
+                if (!File.Exists(StateFilePath))
                     return;
+
+                if (!File.Exists(_tempFilePath))
+                {
+                    DeleteStateFile();
+                    return;
+                }
 
                 foreach (var line in File.ReadAllLines(StateFilePath))
                 {
@@ -335,6 +349,7 @@ namespace VelraNo.PackageManager
                     DebugLog.Log($"⚠️ 临时文件大小与总大小不符 ({new FileInfo(_tempFilePath).Length} / {_totalFileSize})，放弃续传状态，重新下载",
                         "[LoadCompletedWorkUnits]", "[WorkQueueDownloader]");
                     _completedIds.Clear();
+                    DeleteStateFile();
                     return;
                 }
 
@@ -445,6 +460,14 @@ namespace VelraNo.PackageManager
         private FileStream CreateFileStream(int workerId)
         {
             return new FileStream(_tempFilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+        }
+
+        private void MarkUnitDone()
+        {
+            if (Interlocked.Decrement(ref _remainingUnits) == 0)
+            {
+                _workChannel.Writer.TryComplete();
+            }
         }
 
         // 完成记录值类型
