@@ -67,14 +67,16 @@ public sealed class DefaultConfigValidator : IConfigValidator
             };
             using var p = new Process { StartInfo = psi };
             p.Start();
-            var stdout = p.StandardOutput.ReadToEnd();
-            var stderr = p.StandardError.ReadToEnd();
+            var stdoutTask = p.StandardOutput.ReadToEndAsync();
+            var stderrTask = p.StandardError.ReadToEndAsync();
             if (!p.WaitForExit(5000))
             {
                 try { p.Kill(); } catch { }
                 message = LanguageManager.GetTranslatedText(eqy.cDz());
                 return false;
             }
+            var stdout = stdoutTask.Result;
+            var stderr = stderrTask.Result;
             var ok = p.ExitCode == 0;
             var combined = (stdout + eqy.aGS() + stderr).Trim();
             message = ok
