@@ -9,7 +9,7 @@ public sealed class HttpProbe : IHttpProbe
 {
     public async Task<(int Status, string Body)?> GetAsync(string url, CancellationToken ct)
     {
-        // Swallowing every non-cancellation exception and returning null lets
+        // Swallowing every exception except caller cancellation and returning null lets
         // the caller distinguish "cancelled" (must propagate) from "site not
         // reachable".
         try
@@ -20,7 +20,7 @@ public sealed class HttpProbe : IHttpProbe
             string body = await resp.Content.ReadAsStringAsync(ct);
             return ((int)resp.StatusCode, body);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
             throw;
         }
