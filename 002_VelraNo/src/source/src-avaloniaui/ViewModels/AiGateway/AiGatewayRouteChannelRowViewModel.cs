@@ -64,7 +64,7 @@ public partial class AiGatewayRouteChannelRowViewModel : ObservableObject, IAiGa
         var fraction = allowance?.RemainingFraction;
         if (fraction.HasValue)
         {
-            var percentText = fraction.Value.ToString("0.#", CultureInfo.CurrentCulture);
+            var percentText = (fraction.Value * 100).ToString("0.#", CultureInfo.CurrentCulture);
             return string.Format(CultureInfo.CurrentCulture, LanguageManager.GetTranslatedText(
                 "ai.routing.channel.allowance.value"), percentText);
         }
