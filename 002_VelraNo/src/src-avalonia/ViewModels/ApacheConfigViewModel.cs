@@ -20,7 +20,7 @@ public partial class ApacheConfigViewModel : ViewModelBase
 {
     public string[] LogLevels { get; } = new string[]
     {
-        "emerg", "alert", "crit", "error", "warn", "warning", "notice", "info", "debug", "trace1", "trace2", "trace3", "trace4", "trace5", "trace6", "trace7", "trace8",
+        "emerg", "alert", "crit", "error", "warn", "notice", "info", "debug", "trace1", "trace2", "trace3", "trace4", "trace5", "trace6", "trace7", "trace8",
     };
 
     [ObservableProperty] private ApacheConfigModel _configModel;
