@@ -67,7 +67,6 @@ public partial class UpdatePromptViewModel : ViewModelBase
                 System.Diagnostics.Process.Start(processStartInfo);
 
                 bool AlwaysRestartService = true;
-                if (Utilities.IsWindows())
                 {
                     var velranoSetting = SystemInfoHelper.GetVelraNoSetting();
                     if (velranoSetting.ContainsKey("systemSettings"))
