@@ -99,7 +99,8 @@ public static class BridgeBackupWriteService
     {
         var root = PathConvertor.GetFullPath(AppSettings.basePath, daa.eqy.aJM(), daa.eqy.akS(), daa.eqy.aLN())!;
         IEnumerable<string> dirs = ids != null && ids.Count > 0
-            ? ids.Select(v => Path.Combine(root, v)).Where(Directory.Exists)
+            ? ids.Where(v => !string.IsNullOrEmpty(v) && Path.GetFileName(v) == v && v != "." && v != "..")
+                 .Select(v => Path.Combine(root, v)).Where(Directory.Exists)
             : (Directory.Exists(root) ? Directory.GetDirectories(root) : Enumerable.Empty<string>());
 
         var last = daa.eqy.Px();
@@ -189,13 +190,20 @@ public static class BridgeBackupWriteService
     {
         if (BackupPathResolver.IsSidecarFile(backupId)) return null;
 
-        if (Path.IsPathRooted(backupId) && File.Exists(backupId)) return backupId;
+        if (Path.IsPathRooted(backupId) && IsUnderDir(basePath, backupId) && File.Exists(backupId)) return backupId;
         foreach (var cat in Cats)
         {
             var candidate = Path.Combine(basePath, cat, backupId);
-            if (File.Exists(candidate)) return candidate;
+            if (IsUnderDir(Path.Combine(basePath, cat), candidate) && File.Exists(candidate)) return candidate;
         }
         return null;
+    }
+
+    private static bool IsUnderDir(string dir, string path)
+    {
+        var root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
+                   + Path.DirectorySeparatorChar;
+        return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
     }
 
     private static BackupRestoreResult RestoreRuntimeFile(string absPath)
