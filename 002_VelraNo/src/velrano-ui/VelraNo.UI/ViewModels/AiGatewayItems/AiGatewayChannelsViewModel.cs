@@ -163,8 +163,8 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
         EditingChannelId, AiGatewayWriteGate.CaptureLease());
       EditShowBalance = refreshed.CachedBalanceUsd != null;
       EditBalanceDisplay = refreshed.CachedBalanceUsd != null
-        ? string.Format(CultureInfo.InvariantCulture, "ai.editor.balanceTotalValue", refreshed.CachedBalanceUsd.Value)
-        : "ai.editor.openDataUnsupportedBalanceDisplay";
+        ? string.Format(CultureInfo.InvariantCulture, LanguageManager.GetTranslatedText("ai.editor.balanceTotalValue"), refreshed.CachedBalanceUsd.Value)
+        : LanguageManager.GetTranslatedText("ai.editor.openDataUnsupportedBalanceDisplay");
       EditShowBalanceUpdatedAt = !string.IsNullOrEmpty(refreshed.BalanceUpdatedAt);
       EditBalanceUpdatedAtDisplay = refreshed.BalanceUpdatedAt ?? string.Empty;
       await LoadChannelsAsync();
