@@ -56,7 +56,7 @@ public partial class CloudflaredTunnelDomainInfo : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(newValue))
         {
-            LocalDomain = oldValue ?? string.Empty;
+            LocalDomain = string.IsNullOrWhiteSpace(oldValue) ? string.Empty : oldValue;
         }
         var websitePort = DatabaseHelper.GetWebsitePortPtorocolByDomain(LocalDomain);
         LocalPort = websitePort.port;

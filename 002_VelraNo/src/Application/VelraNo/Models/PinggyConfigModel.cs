@@ -67,7 +67,7 @@ public partial class PinggyDomainInfo : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(newValue))
         {
-            LocalDomain = oldValue ?? string.Empty;
+            LocalDomain = string.IsNullOrWhiteSpace(oldValue) ? string.Empty : oldValue;
         }
         VelraNo.Utils.DebugLog.Log("[PinggyVC.OnLocalDomainChanged]: LocalDomain is : " + LocalDomain);
         var websitePort = DatabaseHelper.GetWebsitePortPtorocolByDomain(LocalDomain);
