@@ -157,6 +157,7 @@ namespace VelraNo.ViewModels.BackupItems
               FileName = this._dbAdminPath,
               UseShellExecute = false,
               RedirectStandardOutput = true,
+              StandardOutputEncoding = System.Text.Encoding.UTF8,
               RedirectStandardError = true,
               CreateNoWindow = true,
               EnvironmentVariables =
