@@ -75,7 +75,7 @@ public class DatabaseBackupTests
                     try { await db.OpenAsync(); }
                     catch (MySqlException) when (i < 50) { await Task.Delay(200); }
                 }
-                await new MySqlCommand("CREATE DATABASE velrano_backup_db; CREATE TABLE velrano_backup_db.t (v INT); INSERT INTO velrano_backup_db.t VALUES (42);", db).ExecuteNonQueryAsync();
+                await new MySqlCommand("CREATE DATABASE velrano_backup_db; CREATE TABLE velrano_backup_db.t (v INT); INSERT INTO velrano_backup_db.t VALUES (42); CREATE TABLE velrano_backup_db.n (s TEXT); INSERT INTO velrano_backup_db.n VALUES ('we use stray_db here');", db).ExecuteNonQueryAsync();
 
                 var vm = new BackupCategoryViewModel();
                 vm.GetCategoryItem(CategoryTypeFixed.sMySql);
@@ -83,12 +83,15 @@ public class DatabaseBackupTests
                 vm.CategoryItemList.Single(i => i.ItemName == "velrano_backup_db").IsChecked = true;
                 vm.ManualBackup(CategoryTypeFixed.sMySql);
                 await Until(() => vm.BackupList.Count == 1);
+                Assert.Contains(vm.CategoryItemList, i => i.ItemName == "velrano_backup_db");
                 var dump = vm.BackupList[0];
                 Assert.EndsWith("_10.11.sql", dump.FileName);
 
                 await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
                 vm.RestoreBackupCommand.Execute(dump);
                 Assert.Equal(42, Convert.ToInt32(await new MySqlCommand("SELECT v FROM velrano_backup_db.t", db).ExecuteScalarAsync()));
+                // "use stray_db" in a row's text names no database of the dump
+                Assert.Null(await new MySqlCommand("SHOW DATABASES LIKE 'stray_db'", db).ExecuteScalarAsync());
                 await new MySqlCommand("DROP DATABASE velrano_backup_db", db).ExecuteNonQueryAsync();
 
                 vm.DeleteBackupCommand.Execute(dump);
