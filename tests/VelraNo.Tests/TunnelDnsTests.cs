@@ -256,6 +256,13 @@ public class TunnelDnsTests
             Assert.Equal(["127.0.0.1 localhost", "# === BEGIN Custom VelraNo Hosts ===", "# shop", "127.0.0.1 shop.test", "# === END Custom VelraNo Hosts ==="],
                 File.ReadAllLines(hosts).Where(l => l.Length > 0));
             Assert.Equal(["shop.test"], vm.HostsfileMenus.Select(m => m.Title));
+
+            // a domain that shares its line: Delete leaves the line's other domain
+            File.WriteAllText(hosts, "# === BEGIN Custom VelraNo Hosts ===\n127.0.0.1 a.test b.test\n# === END Custom VelraNo Hosts ===\n");
+            vm = new DnsViewModel();
+            vm.MenuItemSelectedCommand.Execute(vm.HostsfileMenus.Single(m => m.Title == "b.test").PageView);
+            await vm.DeleteConfigCommand.ExecuteAsync(null);
+            Assert.Contains("127.0.0.1 a.test", File.ReadAllLines(hosts));
         }
         finally
         {
