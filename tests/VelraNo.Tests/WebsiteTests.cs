@@ -180,6 +180,9 @@ public class WebsiteTests
                 var created = await HostManager.CreateWebsiteAsync(Request(type.ToString().ToLower(), type, temp));
                 Assert.True(created.Status == WebsiteSaveStatus.Ok, $"{type}: {created.Status}");
             }
+            // a PHP site with the Drupal rewrite rule: its vhost passes nginx's check, so the reload keeps it
+            var drupal = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "drupal", Domains = ["drupal.velrano.test"], Type = WebsiteType.Php, Server = "nginx", RootPath = temp, PhpVersion = "8.2", Rewrite = "Drupal" });
+            Assert.Equal(WebsiteSaveStatus.Ok, drupal.Status);
             // HTTPS: a certificate from the app's CA, bound in the vhost
             var secure = await HostManager.CreateWebsiteAsync(new CreateWebsiteRequest { Name = "secure", Domains = ["secure.velrano.test"], Type = WebsiteType.Static, Server = "nginx", RootPath = temp, Scheme = HostProtocolType.HttpHttps, SslMode = SSLMode.VelraNo_CA });
             Assert.Equal(WebsiteSaveStatus.Ok, secure.Status);
