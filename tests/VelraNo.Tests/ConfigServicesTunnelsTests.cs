@@ -160,6 +160,12 @@ public class ConfigServicesTunnelsTests
     public async Task Tunnels_render_valid_files_from_a_real_site_and_certificate()
     {
         Assert.True(((App)Application.Current!).StartAppDatabase());
+        // a blank local domain (and FRP certificate) typed over a blank one stays blank, with no endless change loop
+        new FrpConfigModel().FrpDomainInfoList[0].LocalDomain = " ";
+        new FrpConfigModel().FrpDomainInfoList[0].CertFile = " ";
+        new NgrokConfigModel().NgrokDomainInfoList[0].LocalDomain = " ";
+        new CloudflaredConfigModel().CloudflaredTunnelDomainList[0].LocalDomain = " ";
+        new PinggyConfigModel().PinggyDomainInfoList[0].LocalDomain = " ";
         var site = new WebsiteNavItemModel { Name = "tunnel.test", Domains = "tunnel.test", HttpPort = "8080", IsEnabled = true };
         var siteId = DatabaseHelper.InsertWebsite(site)!.Value;
         var certFile = Path.Combine(AppSettings.basePath, "ssl", "tunnel.test", "tunnel.test.crt");
