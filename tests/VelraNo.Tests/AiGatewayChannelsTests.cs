@@ -201,4 +201,15 @@ public class AiGatewayChannelsTests
             Assert.Equal(3, (await AiGatewayAdminClient.GetChannelsAsync()).Count);
         });
     }
+
+    /// <summary>A channel that only a (removed) subscription listed is an inactive projection card, not an account card.</summary>
+    [Fact]
+    public void A_channel_whose_subscription_accounts_are_gone_is_built_as_an_inactive_projection()
+    {
+        var item = Assert.Single(AiGatewayCardEntryAssembler.Build(
+            [new AiChannel { Id = "c1", Name = "sub", ChannelType = "openai", BaseUrl = "http://127.0.0.1:1" }],
+            [], ["c1"], [], null!, null!));
+        Assert.Equal(AiGatewayCardEntryKind.InactiveProjectionChannel, item.EntryKind);
+        Assert.False(item.IsAccountEntry);
+    }
 }
