@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.ViewModels;
+using VelraNo.ViewModels.AiGatewayItems;
 using Xunit;
 using static VelraNo.Tests.AiGatewayTests;
 using static VelraNo.Tests.TestSupport;
@@ -73,6 +74,16 @@ public class AiGatewayPagesTests
             Assert.False(routing.IsRuleEditorOpen);
             Assert.Contains(routing.Rows, r => r.IsRoutingRule && r.TargetChannelId == secondId);
             Assert.Equal("second", await SendAsync());
+
+            // the key's mapping sheet: Edit opens a mapping with its own values, and Save keeps its target
+            await AiGatewayAdminClient.CreateModelMappingAsync(new CreateModelMappingRequest { ScopeType = "token", TokenId = key.Id, SourceProtocol = "openai_chat", SourceModelPattern = "gpt-5*", TargetProtocol = "openai_chat", TargetModel = "echo-2", Priority = 5, Enabled = true }, AiGatewayWriteGate.CaptureLease());
+            var sheet = new AiGatewayModelMappingSheetViewModel(key.Id);
+            await sheet.LoadAsync();
+            await sheet.EditAsync(sheet.Rows.Single(r => r.SourceModelPattern == "gpt-5*"));
+            Assert.Equal(("gpt-5*", "echo-2", 5), (sheet.Editor!.SourceModelPattern, sheet.Editor.TargetModel, sheet.Editor.Priority));
+            await sheet.SaveEditorCommand.ExecuteAsync(null);
+            Assert.Null(sheet.ErrorMessage);
+            Assert.Equal("echo-2", (await AiGatewayAdminClient.GetModelMappingsAsync()).Single(m => m.SourceModelPattern == "gpt-5*").TargetModel);
         });
     }
 
