@@ -171,4 +171,26 @@ public class SslTests
         Assert.Equal(VelraNo.Utils.CertificationStatus.Expired, details.CertStatus);
         Assert.True(details.ExpiresAt < DateTime.Now);
     }
+
+    /// <summary>The bridge's re-issue of one certificate (by serial) renews that one only, with its own key.</summary>
+    [AvaloniaFact]
+    public async Task Bridge_reissue_of_one_certificate_renews_it_alone()
+    {
+        StartDatabase();
+        var one = await BridgeCertService.IssueAsync("reissue-one.velrano.test", ["reissue-one.velrano.test"], "ECDSA", "ECC384", null);
+        var other = await BridgeCertService.IssueAsync("reissue-other.velrano.test", ["reissue-other.velrano.test"], "ECDSA", "ECC384", null);
+        var rows = DatabaseHelper.GetAllCertificates().Where(c => c.SerialNumber == one.Serial || c.SerialNumber == other.Serial).ToList();
+        try
+        {
+            var renewed = Assert.Single((await BridgeCertService.ReissueAsync("single", one.Serial, force: true)).Reissued!);
+            var pki = new PkiHelper(AppSettings.basePath);
+            var file = pki.GetCertificateInfo(rows.Single(c => c.SerialNumber == one.Serial).CertFile)!;
+            Assert.Equal((renewed, "ECDSA", "secp384r1"), (file.SerialNumber, file.AlgorithmType, file.KeyLength));
+            Assert.Equal(other.Serial, pki.GetCertificateInfo(rows.Single(c => c.SerialNumber == other.Serial).CertFile)!.SerialNumber);
+        }
+        finally
+        {
+            foreach (var row in rows) await BridgeCertService.DeleteBySerialAsync(row.SerialNumber);
+        }
+    }
 }
