@@ -96,20 +96,20 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     private bool _editCustomModelsEnabled = true;
 
 
-    // P6-10 — Override billing structure.
+    // Override billing structure.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(EditShowSubscriptionExpiresAt))]
     [NotifyPropertyChangedFor(nameof(EditBillingStructureIndex))]
     private string _editBillingStructure = ProviderBillingHelper.BillingStructurePicker.Auto.ToWire();
 
-    // P6-10 — Balance source of the key.
+    // Balance source of the key.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(EditShowOssBillingKind))]
     [NotifyPropertyChangedFor(nameof(EditBalanceSourceIndex))]
     [NotifyPropertyChangedFor(nameof(EditBalanceSourceHint))]
     private string _editBalanceSource = ProviderOriginSemanticsHelper.Wire.Platform;
 
-    // P6-10 — OSS billing kind.
+    // OSS billing kind.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(EditOssBillingKindIndex))]
     private string _editOssBillingKind = ProviderOriginSemanticsHelper.OssBillingKindPicker.ProvisionedByReferrer.ToWire();
@@ -184,7 +184,7 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     private int _newChannelMaxRetries = 1;
 
 
-    // P6-10 — initial billing structure override.
+    // initial billing structure override.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(NewChannelShowSubscriptionExpiresAt))]
     [NotifyPropertyChangedFor(nameof(NewChannelBillingStructureIndex))]
@@ -193,13 +193,13 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
     [ObservableProperty]
     private string _newChannelSubscriptionExpiresAt = string.Empty;
 
-    // P6-10 — initial balance source.
+    // initial balance source.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(NewChannelShowOssBillingKind))]
     [NotifyPropertyChangedFor(nameof(NewChannelBalanceSourceIndex))]
     private string _newChannelBalanceSource = ProviderOriginSemanticsHelper.Wire.Platform;
 
-    // P6-10 — initial OSS billing kind.
+    // initial OSS billing kind.
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(NewChannelOssBillingKindIndex))]
     private string _newChannelOssBillingKind = ProviderOriginSemanticsHelper.OssBillingKindPicker.ProvisionedByReferrer.ToWire();
