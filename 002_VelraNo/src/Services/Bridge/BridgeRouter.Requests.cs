@@ -274,11 +274,11 @@ public sealed partial class BridgeRouter
         return true;
     }
 
-    private static List<string>? ReadStringArray(JsonRpcRequest x, string y)
+    private static List<string>? ReadStringArray(JsonRpcRequest request, string key)
     {
         try
         {
-            if (x.Params?[y] is not JsonArray arr) return null;
+            if (request.Params?[key] is not JsonArray arr) return null;
             var list = new List<string>();
             foreach (var item in arr)
             {
@@ -294,11 +294,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static bool? ReadNullableOptionalBoolean(JsonRpcRequest x, string y)
+    private static bool? ReadNullableOptionalBoolean(JsonRpcRequest request, string key)
     {
         try
         {
-            return x.Params?[y]?.GetValue<bool>();
+            return request.Params?[key]?.GetValue<bool>();
         }
         catch
         {
@@ -306,11 +306,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static string? ReadNullableOptionalString(JsonRpcRequest x, string y)
+    private static string? ReadNullableOptionalString(JsonRpcRequest request, string key)
     {
         try
         {
-            return x.Params?[y]?.GetValue<string>();
+            return request.Params?[key]?.GetValue<string>();
         }
         catch
         {
@@ -318,11 +318,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static int? ReadNullableOptionalInt(JsonRpcRequest x, string y)
+    private static int? ReadNullableOptionalInt(JsonRpcRequest request, string key)
     {
         try
         {
-            return x.Params?[y]?.GetValue<int>();
+            return request.Params?[key]?.GetValue<int>();
         }
         catch
         {
@@ -330,11 +330,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static bool? ReadOptionalBool(JsonObject x, string y)
+    private static bool? ReadOptionalBool(JsonObject json, string key)
     {
         try
         {
-            return x[y]?.GetValue<bool>();
+            return json[key]?.GetValue<bool>();
         }
         catch
         {
@@ -342,11 +342,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static string? ReadOptionalString(JsonObject x, string y)
+    private static string? ReadOptionalString(JsonObject json, string key)
     {
         try
         {
-            return x[y]?.GetValue<string>();
+            return json[key]?.GetValue<string>();
         }
         catch
         {
@@ -354,11 +354,11 @@ public sealed partial class BridgeRouter
         }
     }
 
-    private static int? ReadOptionalInt(JsonObject x, string y)
+    private static int? ReadOptionalInt(JsonObject json, string key)
     {
         try
         {
-            return x[y]?.GetValue<int>();
+            return json[key]?.GetValue<int>();
         }
         catch
         {
@@ -371,9 +371,9 @@ public sealed partial class BridgeRouter
     /// object, if present. Fail-soft on malformed entries: anything off-shape
     /// is treated as "absent".
     /// </summary>
-    private static WebsiteCorsRequest? ExtractCors(JsonRpcRequest x)
+    private static WebsiteCorsRequest? ExtractCors(JsonRpcRequest request)
     {
-        var cors = x.Params?[BridgeMethodSchemas.ParamKeyCors] as JsonObject;
+        var cors = request.Params?[BridgeMethodSchemas.ParamKeyCors] as JsonObject;
         if (cors is null) return null;
 
         return new WebsiteCorsRequest
