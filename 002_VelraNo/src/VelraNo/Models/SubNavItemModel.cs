@@ -63,7 +63,7 @@ public partial class SubNavItemModel : ObservableObject
         IsShowStatus = isShowStatus;
     }
 
-    partial void OnStatusIconChanged(string d) 
+    partial void OnStatusIconChanged(string value)
     {
         OnPropertyChanged(nameof(StatusIcon));
         OnPropertyChanged(nameof(IsRunning));
@@ -71,13 +71,13 @@ public partial class SubNavItemModel : ObservableObject
         OnPropertyChanged(nameof(IsServiceStopped));
     }
 
-    partial void OnIsEnabledChanged(bool d)
+    partial void OnIsEnabledChanged(bool value)
     {
         OnPropertyChanged(nameof(IsServiceRunning));
         OnPropertyChanged(nameof(IsServiceStopped));
     }
 
-    partial void OnIsServiceChanged(bool d)
+    partial void OnIsServiceChanged(bool value)
     {
         OnPropertyChanged(nameof(IsServiceRunning));
         OnPropertyChanged(nameof(IsServiceStopped));

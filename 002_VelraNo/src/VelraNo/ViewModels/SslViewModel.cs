@@ -112,9 +112,9 @@ namespace VelraNo.ViewModels
         /// 更新证书
         /// </summary>
         [RelayCommand]
-        private async Task UpdateCertificate(object d)
+        private async Task UpdateCertificate(object item)
         {
-            var row = d as SslModel;
+            var row = item as SslModel;
             if (row != null)
             {
                 try
@@ -232,9 +232,9 @@ namespace VelraNo.ViewModels
         /// 删除证书
         /// </summary>
         [RelayCommand]
-        private async Task DeleteCertificate(object d)
+        private async Task DeleteCertificate(object item)
         {
-            var row = d as SslModel;
+            var row = item as SslModel;
             if (row != null)
             {
                 try
@@ -268,9 +268,9 @@ namespace VelraNo.ViewModels
         /// 导出证书
         /// </summary>
         [RelayCommand]
-        private async Task ExportCertificate(object d)
+        private async Task ExportCertificate(object item)
         {
-            var row = d as SslModel;
+            var row = item as SslModel;
             if (row != null)
             {
                 try
