@@ -25,15 +25,15 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         AllowanceState = AllowanceLoadState.Loading;
         try
         {
-            List<AiAllowance> list = await (G ?? AiGatewayAdminClient.GetAllowancesAsync)();
-            lwt = list;
+            List<AiAllowance> list = await (_allowancesLoader ?? AiGatewayAdminClient.GetAllowancesAsync)();
+            _allowances = list;
             await LoadRowTimeseriesAsync();
-            Z();
+            ShowChannelAllowances();
             AllowanceState = AllowanceLoadState.Loaded;
         }
         catch (System.Exception ex)
         {
-            lwt = new List<AiAllowance>();
+            _allowances = new List<AiAllowance>();
             ChannelAllowances.Clear();
             AllowanceState = AllowanceLoadState.Error;
             DebugLog.Log(daa.eqy.DaY() + ex.GetType().Name, daa.eqy.cyI(), daa.eqy.DaS());
@@ -48,7 +48,7 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
 
     private async Task LoadUsageStatsAsync()
     {
-        List<UsageStat> stats = await a(GroupBy);
+        List<UsageStat> stats = await QueryUsageByGroupAsync(GroupBy);
         string groupBy = GroupBy;
         UsageStats.Clear();
         foreach (var item in stats)
@@ -62,20 +62,20 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         TodayCost = stats.Sum((UsageStat s) => s.CostUsd);
         long totalLatencyRequests = stats.Sum((UsageStat s) => s.LatencyRequests);
         AvgLatencyMs = ((totalLatencyRequests > 0) ? (stats.Sum((UsageStat s) => (s.AvgLatencyMs ?? 0.0) * (double)s.LatencyRequests) / (double)totalLatencyRequests) : 0.0);
-        O();
+        OnPropertyChanged(nameof(UsageStats));
     }
 
     private async Task LoadBreakdownAsync()
     {
         try
         {
-            await S();
+            await LoadUsageStatsAsync();
             BreakdownLoadError = null;
-            lwz = true;
+            _breakdownLoaded = true;
         }
         catch (System.Exception value)
         {
-            BreakdownLoadError = A(value);
+            BreakdownLoadError = BuildErrorText(value);
             DebugLog.Log(daa.eqy.Day() + value.GetType().Name, daa.eqy.DaZ(), daa.eqy.DaS());
         }
         finally
@@ -88,7 +88,7 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
     {
         try
         {
-            List<AiBudget> budgets = await (cc_ ?? AiGatewayAdminClient.GetBudgetsAsync)();
+            List<AiBudget> budgets = await (_budgetsLoader ?? AiGatewayAdminClient.GetBudgetsAsync)();
             Budgets.Clear();
             foreach (var budget in budgets)
             {
@@ -124,8 +124,8 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         List<AiGatewayRoutingOption> channelOptions = new List<AiGatewayRoutingOption>();
         try
         {
-            List<TokenInfo> tokens = await (by_ ?? AiGatewayAdminClient.GetKeysAsync)();
-            lwv = tokens;
+            List<TokenInfo> tokens = await (_keysLoader ?? AiGatewayAdminClient.GetKeysAsync)();
+            _keys = tokens;
             consumerOptions.AddRange(tokens
                 .Where((TokenInfo token) => StatisticsItemHeaderMatchesPlatform(token))
                 .OrderBy((TokenInfo token) => token.Title, StringComparer.CurrentCultureIgnoreCase)
@@ -137,14 +137,14 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         }
         try
         {
-            List<AiChannel> channels = await (bz_ ?? AiGatewayAdminClient.GetChannelsAsync)();
+            List<AiChannel> channels = await (_channelsLoader ?? AiGatewayAdminClient.GetChannelsAsync)();
             channelOptions.AddRange(channels.OrderBy((AiChannel channel) => channel.Name, StringComparer.CurrentCultureIgnoreCase).Select((AiChannel channel) => new AiGatewayRoutingOption($"channel:{VelraNo.Helpers.AiGatewayUiSafety.SafeUiMessage(channel.Id ?? "")}", VelraNo.Helpers.AiGatewayUiSafety.SafeUiMessage(channel.Name))));
         }
         catch (System.Exception ex2)
         {
             DebugLog.Log(daa.eqy.DBb() + ex2.GetType().Name, daa.eqy.DBB(), daa.eqy.DaS());
         }
-        lvg = true;
+        _updatingFilterOptions = true;
         try
         {
             SelectedConsumer = PreserveOption(ConsumerOptions, LanguageManager.GetTranslatedText(daa.eqy.DBC()), consumerOptions, SelectedConsumer?.Value);
@@ -152,38 +152,38 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
         }
         finally
         {
-            lvg = false;
+            _updatingFilterOptions = false;
         }
     }
 
     private async Task LoadRowTimeseriesAsync()
     {
-        AiGatewayTimeseriesRequest? aiGatewayTimeseriesRequest = M();
+        AiGatewayTimeseriesRequest? aiGatewayTimeseriesRequest = CurrentRowTimeseriesRequest();
         if (!aiGatewayTimeseriesRequest.HasValue)
         {
-            lwi = null;
-            lwj = null;
+            _rowTimeseries = null;
+            _rowTimeseriesRequest = null;
             RowTimeseriesError = null;
             return;
         }
 
         AiGatewayTimeseriesRequest request = aiGatewayTimeseriesRequest.GetValueOrDefault();
-        if (lwj.HasValue && lwj.GetValueOrDefault() == request)
+        if (_rowTimeseriesRequest.HasValue && _rowTimeseriesRequest.GetValueOrDefault() == request)
         {
             return;
         }
 
         try
         {
-            lwi = await (cb_ ?? A)(request.ChannelId, n(), request.ConsumerId, request.Model);
-            lwj = request;
+            _rowTimeseries = await (_rowTimeseriesLoader ?? FetchRowTimeseriesAsync)(request.ChannelId, TimeRange, request.ConsumerId, request.Model);
+            _rowTimeseriesRequest = request;
             RowTimeseriesError = null;
         }
         catch (System.Exception value)
         {
-            lwi = null;
-            lwj = null;
-            RowTimeseriesError = A(value);
+            _rowTimeseries = null;
+            _rowTimeseriesRequest = null;
+            RowTimeseriesError = BuildErrorText(value);
             DebugLog.Log(daa.eqy.DBD() + value.GetType().Name, daa.eqy.DBd(), daa.eqy.DaS());
         }
     }
@@ -191,13 +191,13 @@ public partial class AiGatewayStatisticsViewModel : ViewModelBase
     private async Task LoadSummaryAsync()
     {
         SummaryStats summaryStats;
-        if (bt_ != null)
+        if (_summaryLoader != null)
         {
-            summaryStats = await bt_();
+            summaryStats = await _summaryLoader();
         }
         else
         {
-            summaryStats = await (bu_ ?? AiGatewayAdminClient.GetSummaryAsync)(H());
+            summaryStats = await (_summaryQueryLoader ?? AiGatewayAdminClient.GetSummaryAsync)(BuildSummaryQuery());
         }
         SummaryTotalRequests = summaryStats.TotalRequests;
         SummarySuccessRequests = summaryStats.SuccessRequests;

@@ -20,27 +20,27 @@ public readonly record struct AiGatewayTimeseriesRequest(string ChannelId, strin
 
 public enum AllowanceLoadState { Idle, Loading, Loaded, Error }
 
-// The members the two fragments of the Statistics page (VelraNo2026/… and Views/AiGateway/…) call and that neither
+// The members the two fragments of the Statistics page (AiGatewayStatisticsViewModel.cs here and in Views/AiGateway/) call and that neither
 // holds: filters (range, group, key, channel), the summary/usage/trend figures, budgets and the cost-trend hover API
-// that the Usage records page uses. The loaders named `x_` stand in for the admin client where a caller sets them.
+// that the Usage records page uses. The `_…Loader` fields stand in for the admin client where a caller sets them.
 public partial class AiGatewayStatisticsViewModel
 {
-    internal Func<Task<List<AiAllowance>>>? G;
-    internal Func<Task<List<AiBudget>>>? cc_;
-    internal Func<Task<List<TokenInfo>>>? by_;
-    internal Func<Task<List<AiChannel>>>? bz_;
-    internal Func<string, string, string?, string?, Task<AiChannelTimeseries>>? cb_;
-    internal Func<Task<SummaryStats>>? bt_;
-    internal Func<AiSummaryQuery, Task<SummaryStats>>? bu_;
+    internal Func<Task<List<AiAllowance>>>? _allowancesLoader;
+    internal Func<Task<List<AiBudget>>>? _budgetsLoader;
+    internal Func<Task<List<TokenInfo>>>? _keysLoader;
+    internal Func<Task<List<AiChannel>>>? _channelsLoader;
+    internal Func<string, string, string?, string?, Task<AiChannelTimeseries>>? _rowTimeseriesLoader;
+    internal Func<Task<SummaryStats>>? _summaryLoader;
+    internal Func<AiSummaryQuery, Task<SummaryStats>>? _summaryQueryLoader;
     internal Func<Task<AiGatewayDiagnostics>>? _diagnosticsLoader;
 
-    private List<AiAllowance> lwt = new();
-    private List<TokenInfo> lwv = new();
-    private AiChannelTimeseries? lwi;
-    private AiGatewayTimeseriesRequest? lwj;
+    private List<AiAllowance> _allowances = new();
+    private List<TokenInfo> _keys = new();
+    private AiChannelTimeseries? _rowTimeseries;
+    private AiGatewayTimeseriesRequest? _rowTimeseriesRequest;
     private AiChannelTimeseries? _trend;
-    private bool lvg;
-    private bool lwz;
+    private bool _updatingFilterOptions;
+    private bool _breakdownLoaded;
     private bool _expandingDetails;
     private string? _lastDayDrilldownKey;
 
@@ -121,7 +121,7 @@ public partial class AiGatewayStatisticsViewModel
 
     private void ReloadForFilters()
     {
-        if (!lvg && !IsLoading)
+        if (!_updatingFilterOptions && !IsLoading)
         {
             _ = RefreshCurrentPageAsync();
         }
@@ -138,7 +138,7 @@ public partial class AiGatewayStatisticsViewModel
     private void RefreshViews()
     {
         _lastDayDrilldownKey = null;
-        lwj = null;
+        _rowTimeseriesRequest = null;
     }
 
     private void UpdateViewState() => OnPropertyChanged(nameof(HasBudgets));
@@ -146,8 +146,6 @@ public partial class AiGatewayStatisticsViewModel
     private static string BuildErrorText(Exception ex) => ex is AiGatewayAdminException admin
         ? LanguageManager.GetTranslatedText(AiGatewayUiSafety.AdminErrorKey(admin))
         : AiGatewayUiSafety.SafeUiMessage(ex.Message);
-
-    private static string A(Exception ex) => BuildErrorText(ex);
 
     private static string? NormalizeFilterValue(AiGatewayRoutingOption? option)
         => string.IsNullOrEmpty(option?.Value) ? null : option.Value;
@@ -180,7 +178,7 @@ public partial class AiGatewayStatisticsViewModel
         _ => TimeSpan.FromHours(24),
     }).ToString("O");
 
-    private AiSummaryQuery H() => new()
+    private AiSummaryQuery BuildSummaryQuery() => new()
     {
         Start = RangeStart(),
         TokenId = IdOf(SelectedConsumer, "token:"),
@@ -189,7 +187,7 @@ public partial class AiGatewayStatisticsViewModel
 
     private Task<List<UsageStat>> QueryUsageStatsAsync(AiUsageQuery query) => AiGatewayAdminClient.GetUsageAsync(query);
 
-    private Task<List<UsageStat>> a(string groupBy) => QueryUsageStatsAsync(new AiUsageQuery
+    private Task<List<UsageStat>> QueryUsageByGroupAsync(string groupBy) => QueryUsageStatsAsync(new AiUsageQuery
     {
         GroupBy = groupBy,
         Start = RangeStart(),
@@ -197,34 +195,27 @@ public partial class AiGatewayStatisticsViewModel
         ChannelId = IdOf(SelectedChannel, "channel:"),
     });
 
-    private string n() => TimeRange;
-
-    private AiGatewayTimeseriesRequest? M() => IdOf(SelectedChannel, "channel:") is { } channelId
+    private AiGatewayTimeseriesRequest? CurrentRowTimeseriesRequest() => IdOf(SelectedChannel, "channel:") is { } channelId
         ? new AiGatewayTimeseriesRequest(channelId, IdOf(SelectedConsumer, "token:"), null)
         : null;
 
-    private static Task<AiChannelTimeseries> A(string channelId, string range, string? consumerId, string? model)
+    private static Task<AiChannelTimeseries> FetchRowTimeseriesAsync(string channelId, string range, string? consumerId, string? model)
         => AiGatewayAdminClient.GetChannelTimeseriesAsync(channelId, range, AiGatewayAdminClient.LocalUtcOffsetMinutes());
 
     private Task<AiChannelTimeseries> LoadTrendStatsAsync(string bucket)
         => AiGatewayAdminClient.GetUsageTimeseriesAsync(TimeRange, AiGatewayAdminClient.LocalUtcOffsetMinutes(),
             GroupBy, IdOf(SelectedChannel, "channel:"));
 
-    /// <summary>The breakdown: the usage grouped by the chosen group (the table under the chart).</summary>
-    private Task S() => LoadUsageStatsAsync();
-
     /// <summary>The allowances of the chosen channel (all when none is chosen).</summary>
-    private void Z()
+    private void ShowChannelAllowances()
     {
         ChannelAllowances.Clear();
         var channelId = IdOf(SelectedChannel, "channel:");
-        foreach (var allowance in lwt.Where(x => channelId is null || x.ResourceId == channelId))
+        foreach (var allowance in _allowances.Where(x => channelId is null || x.ResourceId == channelId))
         {
             ChannelAllowances.Add(allowance);
         }
     }
-
-    private void O() => OnPropertyChanged(nameof(UsageStats));
 
     /// <summary>One stacked column series per group (requests per bucket), labelled by the buckets' local times.</summary>
     private void ApplyTrend(AiChannelTimeseries stats)
