@@ -13,14 +13,14 @@ public partial class AiGatewayChannelsViewModel
     private const string ProviderTypeOpenAi = AiChannelProvider.OpenAi;
     private const string ProviderTypeOpenAiCompatibility = AiChannelProvider.OpenAiCompatibility;
 
-    // .2/.3: the name was typed by hand (iun), so a detected plan or provider default no longer overwrites it;
-    // iuo is set while the view model itself writes a field, so that write does not count as typed.
-    private bool iun;
-    private bool iuo;
-    private readonly ObservableCollection<AiModelChipViewModel> iuv = new();
-    private CancellationTokenSource? ivb;
-    private Func<ChannelProbeRequest, Task<AiChannelProbeResult?>>? ivh;
-    private Func<string, Task<AiChannelProbeResult?>>? ivi;
+    // Probe/WizardSteps: the name was typed by hand (_nameTypedByUser), so a detected plan or provider default no longer overwrites it;
+    // _settingNameInternally is set while the view model itself writes a field, so that write does not count as typed.
+    private bool _nameTypedByUser;
+    private bool _settingNameInternally;
+    private readonly ObservableCollection<AiModelChipViewModel> _discoveredModels = new();
+    private CancellationTokenSource? _probeCts;
+    private Func<ChannelProbeRequest, Task<AiChannelProbeResult?>>? _probeAction;
+    private Func<string, Task<AiChannelProbeResult?>>? _deepProbeAction;
 
     private CancellationTokenSource? _capabilityProbeCts;
     private CancellationTokenSource? _discoverCancel;

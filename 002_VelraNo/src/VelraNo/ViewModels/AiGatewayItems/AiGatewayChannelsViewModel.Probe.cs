@@ -16,7 +16,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
     {
         private void OnPlanDetected(AiChannelProbeResult? probe)
         {
-            if (this.iun)
+            if (this._nameTypedByUser)
                 return;
             string? kind = probe?.PlanDetection?.Kind;
             string? str;
@@ -30,14 +30,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 str = null;
             if (str == null)
                 return;
-            this.iuo = true;
+            this._settingNameInternally = true;
             try
             {
                 this.NewChannelBillingStructure = str;
             }
             finally
             {
-                this.iuo = false;
+                this._settingNameInternally = false;
             }
         }
 
@@ -124,7 +124,7 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         public bool NewChannelQuotaLimitIsUsd => this.NewChannelQuotaType == daa.eqy.aff();
 
-        public ObservableCollection<AiModelChipViewModel> DiscoveredModels => this.iuv;
+        public ObservableCollection<AiModelChipViewModel> DiscoveredModels => this._discoveredModels;
         public bool HasDiscoveredModels => this.DiscoveredModels.Count > 0;
 
         public bool NewChannelUseCustomModels
@@ -412,18 +412,18 @@ namespace VelraNo.ViewModels.AiGatewayItems
                 return;
             if (this.SelectedProvider?.Provider == null || string.IsNullOrWhiteSpace(this.NewChannelBaseUrl))
                 return;
-            this.ivb?.Cancel();
-            this.ivb?.Dispose();
-            this.ivb = new CancellationTokenSource();
-            CancellationToken token = this.ivb.Token;
+            this._probeCts?.Cancel();
+            this._probeCts?.Dispose();
+            this._probeCts = new CancellationTokenSource();
+            CancellationToken token = this._probeCts.Token;
             _ = Task.Run(async () => await this.RunProbeAsync(token), token);
         }
 
         private void HandleCancelProbe()
         {
-            this.ivb?.Cancel();
-            this.ivb?.Dispose();
-            this.ivb = null;
+            this._probeCts?.Cancel();
+            this._probeCts?.Dispose();
+            this._probeCts = null;
             this.IsProbing = false;
             this.ProbeUpstreamKind = null;
             this.ProbeNormalizedBaseUrl = null;
@@ -435,14 +435,14 @@ namespace VelraNo.ViewModels.AiGatewayItems
 
         internal Func<ChannelProbeRequest, Task<AiChannelProbeResult?>>? ProbeAction
         {
-            get => this.ivh;
-            set => this.ivh = value;
+            get => this._probeAction;
+            set => this._probeAction = value;
         }
 
         internal Func<string, Task<AiChannelProbeResult?>>? DeepProbeAction
         {
-            get => this.ivi;
-            set => this.ivi = value;
+            get => this._deepProbeAction;
+            set => this._deepProbeAction = value;
         }
 
         public bool HasCapabilityProbeError => !string.IsNullOrEmpty(this.CapabilityProbeErrorMessage);

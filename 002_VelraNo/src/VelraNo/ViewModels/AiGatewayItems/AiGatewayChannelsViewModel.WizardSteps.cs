@@ -29,9 +29,9 @@ public partial class AiGatewayChannelsViewModel : ViewModelBase
 
     partial void OnNewChannelNameChanged(string value)
     {
-        if (!iuo)
+        if (!_settingNameInternally)
         {
-            iun = true;
+            _nameTypedByUser = true;
         }
     }
 }
