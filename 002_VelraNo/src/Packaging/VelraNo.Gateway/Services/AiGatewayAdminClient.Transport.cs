@@ -16,9 +16,6 @@ public static partial class AiGatewayAdminClient
 {
     private const string JsonMediaType = "application/json";
 
-    /// <summary>The shared HTTP client under the service piece's name (the OP piece calls it httpClient).</summary>
-    private static HttpClient mxe => httpClient;
-
     /// <summary>The admin API speaks snake_case JSON; explicit JsonPropertyName attributes win.</summary>
     private static readonly JsonSerializerOptions JsonOpts = new()
     {

@@ -31,7 +31,7 @@ public static partial class AiGatewayAdminClient
 
     private static Task<HttpResponseMessage> SendAsync(HttpRequestMessage request)
     {
-        return TestSendOverride is null ? mxe.SendAsync(request) : TestSendOverride(request);
+        return TestSendOverride is null ? httpClient.SendAsync(request) : TestSendOverride(request);
     }
 
     private static string ReadAdminToken()
