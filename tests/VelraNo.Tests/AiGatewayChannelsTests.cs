@@ -17,6 +17,7 @@ using static VelraNo.Tests.TestSupport;
 
 namespace VelraNo.Tests;
 
+[Collection("App")]
 public class AiGatewayChannelsTests
 {
     /// <summary>The page as the hub makes it, opened on the gateway, and its add wizard filled for the echo upstream.</summary>
