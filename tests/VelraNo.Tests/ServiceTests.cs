@@ -42,6 +42,8 @@ public class ServiceTests
     [AvaloniaFact]
     public async Task Nginx_starts_runs_and_stops_through_the_service_manager()
     {
+        // no nginx that an earlier test left running (a start would find it running on its old config)
+        await ServiceManager.ManageServiceAsync("Nginx", "fka", autoRefresh: false);
         var port = WriteNginxConf();
         try
         {
