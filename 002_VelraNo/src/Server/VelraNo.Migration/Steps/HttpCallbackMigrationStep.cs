@@ -17,11 +17,18 @@ public class HttpCallbackMigrationStep : MigrationStepBase
     /// <summary>
     /// Reusable HttpClient instance (shared for better performance and connection pooling)
     /// </summary>
-    private static readonly HttpClient HttpClient = CreateHttpClient();
+    private static readonly HttpClient HttpClient = CreateHttpClient(true);
     
-    private static HttpClient CreateHttpClient()
+    /// <summary>
+    /// Shared client for steps with ValidateSslCertificate turned off (hosts with a self-signed certificate)
+    /// </summary>
+    private static readonly HttpClient NoValidationHttpClient = CreateHttpClient(false);
+    
+    private static HttpClient CreateHttpClient(bool validateSslCertificate)
     {
-        var client = new HttpClient();
+        var client = validateSslCertificate
+            ? new HttpClient()
+            : new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator });
         
         // Set User-Agent for migration requests
         try
@@ -127,7 +134,7 @@ public class HttpCallbackMigrationStep : MigrationStepBase
             HttpResponseMessage response;
             try
             {
-                response = await HttpClient.SendAsync(request, cts.Token);
+                response = await (ValidateSslCertificate ? HttpClient : NoValidationHttpClient).SendAsync(request, cts.Token);
             }
             catch (OperationCanceledException)
             {
