@@ -149,76 +149,32 @@ namespace VelraNo.Migration.Migrations
 
                             int addedCount = 0;
 
-                            foreach (var (oldId, newId, version) in requiredColumns)
+                            foreach (var (column, type, version) in requiredColumns)
                             {
-                                bool oldExists;
+                                bool exists;
                                 using (var command = connection.CreateCommand())
                                 {
-                                    command.CommandText = "SELECT COUNT(*) FROM __MigrationHistory WHERE MigrationId = @col";
+                                    command.CommandText = "SELECT COUNT(*) FROM pragma_table_info('__MigrationHistory') WHERE name = @col";
                                     var param = command.CreateParameter();
                                     param.ParameterName = "@col";
-                                    param.Value = oldId;
+                                    param.Value = column;
                                     command.Parameters.Add(param);
 
-                                    oldExists = Convert.ToInt32(command.ExecuteScalar()) > 0;
+                                    exists = Convert.ToInt32(command.ExecuteScalar()) > 0;
                                 }
 
-                                if (!oldExists)
+                                if (exists)
                                 {
-                                    context.Logger.LogInformation($"  '{oldId}' not found, skipping");
+                                    context.Logger.LogInformation($"  '{column}' already exists, skipping");
                                 }
                                 else
                                 {
-                                    bool newExists;
                                     using (var command = connection.CreateCommand())
                                     {
-                                        command.CommandText = "SELECT COUNT(*) FROM __MigrationHistory WHERE MigrationId = @ver";
-                                        var param = command.CreateParameter();
-                                        param.ParameterName = "@ver";
-                                        param.Value = newId;
-                                        command.Parameters.Add(param);
-
-                                        newExists = Convert.ToInt32(command.ExecuteScalar()) > 0;
-                                    }
-
-                                    if (newExists)
-                                    {
-                                        context.Logger.LogInformation($"  '{newId}' already exists, removing '{oldId}'");
-                                        using (var command = connection.CreateCommand())
-                                        {
-                                            command.CommandText = "DELETE FROM __MigrationHistory WHERE MigrationId = @col";
-                                            var param = command.CreateParameter();
-                                            param.ParameterName = "@col";
-                                            param.Value = oldId;
-                                            command.Parameters.Add(param);
-                                            command.ExecuteNonQuery();
-                                            continue;
-                                        }
-                                    }
-
-                                    using (var command = connection.CreateCommand())
-                                    {
-                                        command.CommandText = "UPDATE __MigrationHistory SET MigrationId = @ver, Description = @desc WHERE MigrationId = @col";
-                                        var param = command.CreateParameter();
-                                        param.ParameterName = "@col";
-                                        param.Value = oldId;
-                                        command.Parameters.Add(param);
-
-                                        var newIdParam = command.CreateParameter();
-                                        newIdParam.ParameterName = "@ver";
-                                        newIdParam.Value = newId;
-                                        command.Parameters.Add(newIdParam);
-
-                                        var desc = command.CreateParameter();
-                                        desc.ParameterName = "@desc";
-                                        desc.Value = version;
-                                        command.Parameters.Add(desc);
-
-                                        if (command.ExecuteNonQuery() > 0)
-                                        {
-                                            context.Logger.LogInformation($"  Renamed '{oldId}' to '{newId}' ({version})");
-                                            addedCount++;
-                                        }
+                                        command.CommandText = $"ALTER TABLE __MigrationHistory ADD COLUMN {column} {type}";
+                                        command.ExecuteNonQuery();
+                                        context.Logger.LogInformation($"  Added '{column}' ({version})");
+                                        addedCount++;
                                     }
                                 }
                             }
