@@ -30,7 +30,9 @@ public class AiGatewayOverviewTests
             Assert.Null(overview.ErrorMessage);
             Assert.True(overview.IsHealthy);
             Assert.Single(overview.ChannelHealthList);
-            Assert.Equal("cli", Assert.Single(overview.ProjectConsumers).DisplayName);
+            var consumer = Assert.Single(overview.ProjectConsumers);
+            Assert.Equal("cli", consumer.DisplayName);
+            Assert.StartsWith("$", consumer.TodayCostDisplay);
             Assert.Equal(2, overview.UsageSummary.TotalRequests);
         });
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using VelraNo.Helpers;
 
 namespace VelraNo.ViewModels.AiGatewayItems;
 
@@ -12,6 +13,6 @@ public class AiGatewayProjectConsumerItem
     public long?                  TodayRequestCount    { get; init; }
     public double?                TodayCostUsd         { get; init; }
     public IReadOnlyList<string>  RouteChannelIds      { get; init; } = Array.Empty<string>();
-    public string                 TodayRequestsDisplay => TodayRequestCount?.ToString("N0", CultureInfo.CurrentCulture) ?? "AiGatewayUnknownValue";
-    public string                 TodayCostDisplay => TodayCostUsd is { } cost ? string.Format(CultureInfo.InvariantCulture, "AiGatewayMoneyAmountFormat", cost) : "AiGatewayUnknownValue";
+    public string                 TodayRequestsDisplay => TodayRequestCount?.ToString("N0", CultureInfo.CurrentCulture) ?? LanguageManager.GetTranslatedText("AiGatewayUnknownValue");
+    public string                 TodayCostDisplay => TodayCostUsd is { } cost ? string.Format(CultureInfo.InvariantCulture, LanguageManager.GetTranslatedText("AiGatewayMoneyAmountFormat"), cost) : LanguageManager.GetTranslatedText("AiGatewayUnknownValue");
 }
