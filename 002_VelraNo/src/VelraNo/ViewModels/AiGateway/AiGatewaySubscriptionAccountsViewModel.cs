@@ -666,8 +666,8 @@ public partial class AiGatewaySubscriptionAccountsViewModel
             return;
         }
         var previousEnabled = FeatureEnabled;
-        FeatureEnabled = true;
         IsUpdatingFeature = true;
+        FeatureEnabled = true;
         ErrorMessage = null;
         try
         {
@@ -694,6 +694,8 @@ public partial class AiGatewaySubscriptionAccountsViewModel
         finally
         {
             IsUpdatingFeature = false;
+            // 服务端确认启用后才连接待定的提供方
+            OnFeatureEnabledChanged(FeatureEnabled);
         }
     }
 
@@ -974,18 +976,23 @@ public partial class AiGatewaySubscriptionAccountsViewModel
                 }
             }
 
-            await Dispatcher.UIThread.InvokeAsync(() =>
+            // 轮询被取消（新的授权或取消操作）时不是超时：其会话与待定状态已属于新的流程。在 UI 线程上检查并接手，与启动新授权的代码不并发
+            await Dispatcher.UIThread.InvokeAsync(new Func<Task>(async () =>
             {
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 WarningMessage = LanguageManager.GetTranslatedText(daa.eqy.DBm());
                 OAuthStage = daa.eqy.CYq();
-            });
-            var sessionId = _pendingSessionId;
-            _pendingSessionId = null;
-            if (!string.IsNullOrWhiteSpace(sessionId))
-            {
-                await (CancelSessionAsync ?? CancelSessionDefaultAsync)(sessionId);
-            }
-            ClearPendingAuthorization();
+                var sessionId = _pendingSessionId;
+                _pendingSessionId = null;
+                ClearPendingAuthorization();
+                if (!string.IsNullOrWhiteSpace(sessionId))
+                {
+                    await (CancelSessionAsync ?? CancelSessionDefaultAsync)(sessionId);
+                }
+            }));
         }, token);
     }
 
@@ -1203,7 +1210,7 @@ public partial class AiGatewaySubscriptionAccountsViewModel
 
     partial void OnFeatureEnabledChanged(bool value)
     {
-        if (value && !string.IsNullOrEmpty(PendingConnectProviderId))
+        if (value && !IsUpdatingFeature && !string.IsNullOrEmpty(PendingConnectProviderId))
         {
             _ = ConnectPendingProviderAsync();
         }
