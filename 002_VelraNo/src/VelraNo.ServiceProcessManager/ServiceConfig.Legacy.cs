@@ -11,6 +11,7 @@ namespace VelraNo.ServiceProcessManager
         public const string SERVICE_REDIS = "redis";
         public const string SERVICE_GROUP_BASE = "base";
         public const string SERVICE_STOP = "stop";
+        public const string SERVICE_RESTART = "restart";
 
         public const string APACHE_PORT = "8080";
         public const string APACHE_DEFAULT_SSL_PORT = "8443";

@@ -11,7 +11,7 @@ namespace VelraNo.Helpers {
     public static class StartupManager {
         private const string ServiceName = "VelraNoService";
         private static readonly string ServiceProcessPath = Path.Combine(AppContext.BaseDirectory, daa.eqy.aSJ(), daa.eqy.BUH());
-        public static async Task SetLaunchAtStartUp( bool IsLaunchAtStartup ) {
+        public static async Task<ServiceProcessManager.ServiceOperationResult> SetLaunchAtStartUp( bool IsLaunchAtStartup ) {
             DebugLog.Log(
                 daa.eqy.cmz() +
                 ServiceProcessPath, daa.eqy.cNA(),
@@ -19,15 +19,16 @@ namespace VelraNo.Helpers {
             );
             try {
                 if ( IsLaunchAtStartup ) {
-                    await InstallServiceAsync();
+                    return await InstallServiceAsync();
                 }
                 else {
-                    await UninstallServiceAsync();
+                    return await UninstallServiceAsync();
                 }
             }
             catch ( Exception ex ) {
                 DebugLog.Log( daa.eqy.cNa() + ex.Message, daa.eqy.cNA(),
                     daa.eqy.cNM());
+                return new ServiceProcessManager.ServiceOperationResult { Success = false, ErrorMessage = daa.eqy.cNa() + ex.Message };
             }
         }
 

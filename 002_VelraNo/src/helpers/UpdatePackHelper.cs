@@ -74,7 +74,7 @@ namespace VelraNo.Helpers {
                 // 安全加固
                 if (DatabaseHelper.IsServiceInstalled(ServiceConfig.SERVICE_REDIS, PackageManagerBase.RedisPathVersion)) {
                     DebugLog.Log("修正默认的 Redis 配置，重启 Redis 服务以生效");
-                    await ServiceManager.ManageServiceAsync(ServiceConfig.SERVICE_REDIS, ServiceConfig.SERVICE_STOP, true);  
+                    await ServiceManager.ManageServiceAsync(ServiceConfig.SERVICE_REDIS, ServiceConfig.SERVICE_RESTART, true);  
                 } else {
                     DebugLog.Log("Redis 未安装，无需修正配置");
                 }
