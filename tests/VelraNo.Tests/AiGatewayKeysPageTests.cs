@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using VelraNo.Models;
 using VelraNo.Services;
 using VelraNo.ViewModels.AiGatewayItems;
@@ -16,6 +17,32 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class AiGatewayKeysPageTests
 {
+    /// <summary>The workflow's receipt: the key's Copy puts the key on the clipboard, the address's Copy the address.</summary>
+    [AvaloniaFact]
+    public async Task Receipt_view_copies_the_key_and_the_address()
+    {
+        var receipt = new AiGatewayKeyReceipt { Name = "app", Plaintext = "sk-receipt", GatewayAddress = "http://127.0.0.1:11580" };
+        var window = new Window { Content = new AiGatewayKeyReceiptView { DataContext = receipt } };
+        window.Show();
+        try
+        {
+            var buttons = window.GetLogicalDescendants().OfType<Button>().ToList();
+            var clipboard = window.Clipboard!;
+            foreach (var (button, copied) in new[] { ("Copy", receipt.Plaintext), ("Copy address", receipt.GatewayAddress) })
+            {
+                await clipboard.ClearAsync();
+                buttons.Single(b => (string?)b.Content == button).RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+                string? text = null;
+                await Until(() => (text = clipboard.GetTextAsync().Result) is { Length: > 0 });
+                Assert.Equal(copied, text);
+            }
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
     /// <summary>
     /// Add key opens the key sheet, Save shows the receipt sheet with the key; Edit opens the sheet on the key and its
     /// limits and expiry are saved and read back; a row's Copy puts the key on the clipboard.

@@ -11,7 +11,7 @@ public partial class AiGatewayKeyReceiptView : UserControl
         InitializeComponent();
     }
 
-    private async void ExportCopyCsv_Click(object? sender, RoutedEventArgs e)
+    private async void CopyClosedApiKey_Click(object? sender, RoutedEventArgs e)
     {
         if (DataContext is AiGatewayKeyReceipt receipt)
         {
@@ -20,7 +20,7 @@ public partial class AiGatewayKeyReceiptView : UserControl
         }
     }
 
-    private async void CopyClosedApiKey_Click(object? sender, RoutedEventArgs e)
+    private async void ExportCopyCsv_Click(object? sender, RoutedEventArgs e)
     {
         if (sender is not Control { Tag: string payload })
         {
