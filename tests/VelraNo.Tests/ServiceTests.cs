@@ -64,6 +64,28 @@ public class ServiceTests
         }
     }
 
+    // a server that goes on writing to its output after the start returned keeps running: its writes keep succeeding
+    [AvaloniaFact]
+    public async Task A_started_server_that_keeps_writing_its_output_runs_on()
+    {
+        var dir = Directory.CreateTempSubdirectory("velrano-talker").FullName;
+        var manager = new ServiceProcessManager.ServiceProcessManager(
+            [new ServiceConfig { Name = "Talker", ExecutablePath = "/bin/sh", Arguments = "-c \"sleep 2; while echo tick; do sleep 0.1; done\"", WorkingDirectory = dir }],
+            dir, dir, []);
+        var start = await manager.StartServiceAsync("Talker");
+        Assert.True(start.Success, start.ErrorMessage);
+        using var server = Process.GetProcessById(int.Parse(start.Pid!));
+        try
+        {
+            await Task.Delay(3000);
+            Assert.False(server.HasExited);
+        }
+        finally
+        {
+            server.Kill();
+        }
+    }
+
     [AvaloniaFact]
     public void A_stopped_service_has_status_stopped_and_no_pid()
     {

@@ -382,7 +382,11 @@ namespace VelraNo.ServiceProcessManager
                     }
 
                     DebugLog.Log($"[StartService] Successfully started service '{serviceName}' with new process ID: {tempProcess.Id}");
-					return ServiceOperationResult.Ok(((int?)tempProcess.Id));
+                    // The server runs on and keeps writing to its redirected output: its Process goes on reading those
+                    // pipes, so it is not disposed (that would close them under the server).
+                    var startedProcess = tempProcess;
+                    tempProcess = null;
+					return ServiceOperationResult.Ok(((int?)startedProcess.Id));
                 }
                 else
                 {
