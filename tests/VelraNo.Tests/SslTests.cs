@@ -187,10 +187,13 @@ public class SslTests
             var file = pki.GetCertificateInfo(rows.Single(c => c.SerialNumber == one.Serial).CertFile)!;
             Assert.Equal((renewed, "ECDSA", "secp384r1"), (file.SerialNumber, file.AlgorithmType, file.KeyLength));
             Assert.Equal(other.Serial, pki.GetCertificateInfo(rows.Single(c => c.SerialNumber == other.Serial).CertFile)!.SerialNumber);
+            // the store knows the new serial and its dates
+            var stored = DatabaseHelper.GetCertificateById(rows.Single(c => c.SerialNumber == one.Serial).Id)!;
+            Assert.Equal((renewed, file.ExpiresAt), (stored.SerialNumber, stored.ExpiresAt));
         }
         finally
         {
-            foreach (var row in rows) await BridgeCertService.DeleteBySerialAsync(row.SerialNumber);
+            foreach (var row in rows) await BridgeCertService.DeleteBySerialAsync(DatabaseHelper.GetCertificateById(row.Id)!.SerialNumber);
         }
     }
 }

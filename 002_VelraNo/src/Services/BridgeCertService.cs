@@ -336,6 +336,12 @@ namespace VelraNo.Services
                         }
                         else
                         {
+                            // 记录新证书的序列号与日期
+                            cert.SerialNumber = newDetails.SerialNumber;
+                            cert.IssuedAt = newDetails.IssuedAt;
+                            cert.ExpiresAt = newDetails.ExpiresAt;
+                            cert.CertStatus = newDetails.CertStatus;
+                            DatabaseHelper.UpdateCertification(cert);
                             reissued.Add(newDetails.SerialNumber);
                         }
                     }
