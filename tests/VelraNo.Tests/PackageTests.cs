@@ -16,6 +16,28 @@ namespace VelraNo.Tests;
 [Collection("App")]
 public class PackageTests
 {
+    // the PATH block that an install writes puts VelraNo's folders on the PATH of a shell that sources it
+    [AvaloniaFact]
+    public void The_PATH_block_puts_VelraNos_folders_on_the_PATH_of_a_shell_that_sources_it()
+    {
+        var savedHome = Environment.GetEnvironmentVariable("HOME");
+        var home = Directory.CreateTempSubdirectory("velrano-home").FullName;
+        Environment.SetEnvironmentVariable("HOME", home);
+        try
+        {
+            Assert.True(SystemPathManager.UpdateSystemEnvironment(VelraNo.Models.PathPriorityMode.VelraNoFirst).success);
+            var shell = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/bin/sh", ["-c", ". \"$HOME/VelraNo/VelraNo.PathPriority.plist\"; echo \"$PATH\""])
+            { RedirectStandardOutput = true, RedirectStandardError = true })!;
+            var path = shell.StandardOutput.ReadToEnd().Trim();
+            shell.WaitForExit();
+            Assert.Contains(Path.Combine(home, "VelraNo", "bin") + ":", path);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", savedHome);
+        }
+    }
+
     private static readonly string Folder = Path.Combine(Path.GetTempPath(), "velrano-packages-" + Environment.ProcessId);
     private static readonly string Installed = Path.Combine(new ServiceConfigData().VelraNoPackagePath, "mailpit", "1");
 

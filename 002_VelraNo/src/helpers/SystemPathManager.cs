@@ -724,8 +724,15 @@ namespace VelraNo.Helpers
 
         block.Add(string.Empty);
 
+        // Linux has neither path_helper nor launchctl: the shell that sources the block exports PATH itself
+        if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+        {
+            block.Add(mode == PathPriorityMode.VelraNoFirst
+                ? "export PATH=\"" + string.Join(":", finalPathEntries) + ":$PATH\""
+                : "export PATH=\"$PATH:" + string.Join(":", finalPathEntries) + "\"");
+        }
         // Generate single launchctl setenv command with fallback to path_helper output
-        if (mode == PathPriorityMode.VelraNoFirst)
+        else if (mode == PathPriorityMode.VelraNoFirst)
         {
             block.Add("__velrano_system_path=\"$(/usr/libexec/path_helper -s | awk -F'\"' '/PATH=/ {print $2}')\"; if [ -z \"$__velrano_system_path\" ]; then __velrano_system_path=\"$PATH\"; fi; /bin/launchctl setenv PATH \"" + string.Join(":", finalPathEntries) + ":$__velrano_system_path\"");
         }
