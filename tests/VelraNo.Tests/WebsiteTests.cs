@@ -157,6 +157,7 @@ public class WebsiteTests
             Assert.Equal(WebsiteSaveStatus.Ok, result.Status);
 
             Assert.Contains(DatabaseHelper.GetAllWebsites(), w => w.Name == "shop" && w.Domains == "shop.velrano.test");
+            Assert.True(DatabaseHelper.IsNginxPHPInited());
             Assert.Contains("127.0.0.1 shop.velrano.test", File.ReadAllText(hosts));
             Assert.StartsWith("127.0.0.1 localhost", File.ReadAllText(hosts));
             Assert.Contains("server_name shop.velrano.test", File.ReadAllText(Vhost("shop.velrano.test")));

@@ -501,7 +501,9 @@ namespace VelraNo.Helpers
             {
                 using var connection = CreateConnection();
                 var cmd = connection.CreateCommand();
-                cmd.CommandText = @"SELECT 1 FROM sites WHERE website_type='normal' AND web_server_type='nginx' AND php_version!='' LIMIT 1;";
+                cmd.CommandText = @"SELECT 1 FROM sites WHERE website_type=@WebsiteType AND web_server_type=@WebServerType AND php_version!='' LIMIT 1;";
+                cmd.Parameters.AddWithValue("@WebsiteType", WebsiteType.Php);
+                cmd.Parameters.AddWithValue("@WebServerType", WebServerType.NGINX);
 
                 var result = cmd.ExecuteScalar();
                 return result != null;
