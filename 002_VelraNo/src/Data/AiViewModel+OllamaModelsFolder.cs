@@ -9,6 +9,6 @@ public partial class AiViewModel : ViewModelBase
     /// </summary>
     public static string GetOllamaModesFolder()
     {
-        return new OllamaConfigDataModel().Models;
+        return (OllamaConfigDataModel.ReadSettings() ?? new OllamaConfigDataModel()).Models;
     }
 }
