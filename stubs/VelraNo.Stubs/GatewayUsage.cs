@@ -41,13 +41,14 @@ public static partial class Gateway
             ["output_tokens"] = g.Sum(q => Num(q, "output_tokens")), ["avg_latency_ms"] = g.Average(q => (double)Num(q, "latency_ms")),
         }).ToArray());
 
-    private static JsonObject Timeseries(Store store, string range, int tzOffsetMinutes, string groupBy, string? channelId)
+    private static JsonObject Timeseries(Store store, string range, int tzOffsetMinutes, string groupBy, string? channelId, string? tokenId = null, string? model = null)
     {
         var (span, bucket) = range switch { "7d" => (TimeSpan.FromDays(7), TimeSpan.FromDays(1)), "30d" => (TimeSpan.FromDays(30), TimeSpan.FromDays(1)), _ => (TimeSpan.FromHours(24), TimeSpan.FromHours(1)) };
         var offset = TimeSpan.FromMinutes(tzOffsetMinutes);
         var local = DateTime.UtcNow + offset;
         var first = bucket.TotalDays >= 1 ? local.Date.AddDays(1) - span : local.Date.AddHours(local.Hour + 1) - span;
-        var records = store.All("requests").Where(q => channelId is null || Str(q, "final_channel_id") == channelId)
+        var records = store.All("requests").Where(q => (channelId is null || Str(q, "final_channel_id") == channelId)
+                && (tokenId is null || Str(q, "token_id") == tokenId) && (model is null || Str(q, "resolved_model") == model))
             .Select(q => (q, at: DateTime.Parse(Str(q, "started_at"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime() + offset))
             .Where(x => x.at >= first).ToList();
         var keys = records.Select(x => GroupKey(x.q, groupBy)).Distinct().ToList();

@@ -176,11 +176,19 @@ public static partial class AiGatewayAdminClient
 
     public static Task<AiChannelTimeseries> GetChannelTimeseriesAsync(
         string channelId, string range, int tzOffsetMinutes)
-        => GetRequiredAsync<AiChannelTimeseries>(
-            $"{AiGatewayAppPaths.AdminChannelsPath}/timeseries?" +
-            $"channel_id={Uri.EscapeDataString(channelId)}" +
+        => GetChannelTimeseriesAsync(channelId, range, tzOffsetMinutes, null, null);
+
+    /// <summary>The channel's timeseries of one key and/or model (a Statistics row).</summary>
+    public static Task<AiChannelTimeseries> GetChannelTimeseriesAsync(
+        string channelId, string range, int tzOffsetMinutes, string? tokenId, string? model)
+    {
+        var query = $"channel_id={Uri.EscapeDataString(channelId)}" +
             $"&range={Uri.EscapeDataString(range)}" +
-            $"&tz_offset_minutes={tzOffsetMinutes}");
+            $"&tz_offset_minutes={tzOffsetMinutes}";
+        AppendIfNotBlank(ref query, "token_id", tokenId);
+        AppendIfNotBlank(ref query, "model", model);
+        return GetRequiredAsync<AiChannelTimeseries>($"{AiGatewayAppPaths.AdminChannelsPath}/timeseries?{query}");
+    }
 
     /// <summary>
     /// 全部渠道合计时序（/ai/admin/usage/timeseries）。按模型/渠道/币种分组返回

@@ -200,7 +200,7 @@ public partial class AiGatewayStatisticsViewModel
         : null;
 
     private static Task<AiChannelTimeseries> FetchRowTimeseriesAsync(string channelId, string range, string? consumerId, string? model)
-        => AiGatewayAdminClient.GetChannelTimeseriesAsync(channelId, range, AiGatewayAdminClient.LocalUtcOffsetMinutes());
+        => AiGatewayAdminClient.GetChannelTimeseriesAsync(channelId, range, AiGatewayAdminClient.LocalUtcOffsetMinutes(), consumerId, model);
 
     private Task<AiChannelTimeseries> LoadTrendStatsAsync(string bucket)
         => AiGatewayAdminClient.GetUsageTimeseriesAsync(TimeRange, AiGatewayAdminClient.LocalUtcOffsetMinutes(),
