@@ -86,6 +86,31 @@ public class ServiceTests
         }
     }
 
+    // the default-site data fix restarts a running Redis on the corrected config (it stopped it)
+    [AvaloniaFact]
+    public async Task The_default_site_data_fix_restarts_a_running_Redis()
+    {
+        StartDatabase();
+        await ConfHelper.GenerateConfForService("redis", null);
+        var conf = Path.Combine(AppSettings.basePath, "etc", "redis", "redis.conf");
+        var port = FreePort();
+        File.WriteAllText(conf, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(conf), @"(?m)^port .*$", $"port {port}"));
+        try
+        {
+            var start = await ServiceManager.ManageServiceAsync("Redis", "start", autoRefresh: false);
+            Assert.True(start.Success, start.ErrorMessage);
+            var before = ServiceManager.GetProcessIdForService("Redis");
+            await VelraNo.Helpers.UpdatePackHelper.FixDataForDefaultSites();
+            Assert.Equal(ServiceStatus.Running, ServiceManager.GetServiceStatus("Redis"));
+            Assert.NotEqual(before, ServiceManager.GetProcessIdForService("Redis"));
+            Assert.True(Answers(port));
+        }
+        finally
+        {
+            await ServiceManager.ManageServiceAsync("Redis", "stop", autoRefresh: false);
+        }
+    }
+
     [AvaloniaFact]
     public void A_stopped_service_has_status_stopped_and_no_pid()
     {

@@ -74,7 +74,10 @@ namespace VelraNo.Helpers {
                 // 安全加固
                 if (DatabaseHelper.IsServiceInstalled(ServiceConfig.SERVICE_REDIS, PackageManagerBase.RedisPathVersion)) {
                     DebugLog.Log("修正默认的 Redis 配置，重启 Redis 服务以生效");
-                    await ServiceManager.ManageServiceAsync(ServiceConfig.SERVICE_REDIS, ServiceConfig.SERVICE_RESTART, true);  
+                    // 只重启正在运行的 Redis；已停止的在下次启动时读取修正后的配置
+                    if (ServiceManager.GetServiceStatus(ServiceConfig.SERVICE_REDIS) == Models.ServiceStatus.Running) {
+                        await ServiceManager.ManageServiceAsync(ServiceConfig.SERVICE_REDIS, ServiceConfig.SERVICE_RESTART, true);  
+                    }
                 } else {
                     DebugLog.Log("Redis 未安装，无需修正配置");
                 }
