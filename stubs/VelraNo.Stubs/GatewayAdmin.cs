@@ -119,8 +119,8 @@ public static partial class Gateway
             var body = await BodyAsync(r);
             return store.Write(_ => store.Find("pricing", id) is { } p ? Results.Json(Merge(p, body)) : NotFound("pricing"));
         });
-        app.MapGet("/admin/channels/timeseries", (string? channel_id, string? range, int? tz_offset_minutes, string? token_id, string? model) =>
-            store.Read(_ => Results.Json(Timeseries(store, range ?? "24h", tz_offset_minutes ?? 0, "model", channel_id, token_id, model))));
+        app.MapGet("/admin/channels/timeseries", (HttpRequest r, string? channel_id, string? range, int? tz_offset_minutes) =>
+            store.Read(_ => Results.Json(Timeseries(Requests(store, r), range ?? "24h", tz_offset_minutes ?? 0, "model", channel_id))));
     }
 
     private static async Task<(int Status, string Text, long Ms)?> GetModelsAsync(HttpClient upstream, JsonObject channel)

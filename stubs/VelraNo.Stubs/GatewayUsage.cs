@@ -41,14 +41,13 @@ public static partial class Gateway
             ["output_tokens"] = g.Sum(q => Num(q, "output_tokens")), ["avg_latency_ms"] = g.Average(q => (double)Num(q, "latency_ms")),
         }).ToArray());
 
-    private static JsonObject Timeseries(Store store, string range, int tzOffsetMinutes, string groupBy, string? channelId, string? tokenId = null, string? model = null)
+    private static JsonObject Timeseries(List<JsonObject> requests, string range, int tzOffsetMinutes, string groupBy, string? channelId)
     {
         var (span, bucket) = range switch { "7d" => (TimeSpan.FromDays(7), TimeSpan.FromDays(1)), "30d" => (TimeSpan.FromDays(30), TimeSpan.FromDays(1)), _ => (TimeSpan.FromHours(24), TimeSpan.FromHours(1)) };
         var offset = TimeSpan.FromMinutes(tzOffsetMinutes);
         var local = DateTime.UtcNow + offset;
         var first = bucket.TotalDays >= 1 ? local.Date.AddDays(1) - span : local.Date.AddHours(local.Hour + 1) - span;
-        var records = store.All("requests").Where(q => (channelId is null || Str(q, "final_channel_id") == channelId)
-                && (tokenId is null || Str(q, "token_id") == tokenId) && (model is null || Str(q, "resolved_model") == model))
+        var records = requests
             .Select(q => (q, at: DateTime.Parse(Str(q, "started_at"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime() + offset))
             .Where(x => x.at >= first).ToList();
         var keys = records.Select(x => GroupKey(x.q, groupBy)).Distinct().ToList();
@@ -123,8 +122,8 @@ public static partial class Gateway
                 by_event_type = new { routed = all.Count - failed, failed, failover = 0, no_channel = all.Count(q => Str(q, "error_category") == "no_channel") },
             });
         }));
-        app.MapGet("/admin/usage/timeseries", (string? range, int? tz_offset_minutes, string? group_by, string? channel_id) =>
-            store.Read(_ => Results.Json(Timeseries(store, range ?? "24h", tz_offset_minutes ?? 0, group_by ?? "model", channel_id))));
+        app.MapGet("/admin/usage/timeseries", (HttpRequest r, string? range, int? tz_offset_minutes, string? group_by, string? channel_id) =>
+            store.Read(_ => Results.Json(Timeseries(Requests(store, r), range ?? "24h", tz_offset_minutes ?? 0, group_by ?? "model", channel_id))));
 
         app.MapGet("/admin/requests", (HttpRequest r, string? cursor, int? limit) => store.Read(_ =>
         {
